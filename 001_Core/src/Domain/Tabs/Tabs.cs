@@ -1,0 +1,12 @@
+namespace Core.Domain.Tabs
+{
+    /// <summary>
+    /// Top-level tabs of the app.
+    /// </summary>
+    public enum Tabs
+    {
+        Rental,
+        Share,
+        ProfileLogin
+    }
+}

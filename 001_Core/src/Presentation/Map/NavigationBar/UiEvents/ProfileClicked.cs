@@ -1,0 +1,14 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.Map.NavigationBar.UiEvents
+{
+    /// <summary>
+    /// Navigation bar event with no payload.
+    /// </summary>
+    public sealed class ProfileClicked : UiEvent
+    {
+        public ProfileClicked()
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.Map.States
+{
+    public sealed class HideFilters : UiState
+    {
+        public float RadiusOnFilterClick { get; }
+        public double Latitude { get;  }
+        public double Longitude { get; }
+
+        /// <summary>
+        /// When no values are passed, the radius defaults to 5000 and the coordinates default to
+        /// 0.0.
+        /// </summary>
+        public HideFilters(double latitude = default, double longitude = default, float radius = 5000f)
+        {
+            RadiusOnFilterClick = radius;
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+    }
+}

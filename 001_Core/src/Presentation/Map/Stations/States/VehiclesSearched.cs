@@ -1,0 +1,11 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.Map.Stations.States
+{
+    /// <summary>
+    /// State with no data that marks a vehicle search as finished.
+    /// </summary>
+    public class VehiclesSearched : UiState
+    {
+    }
+}

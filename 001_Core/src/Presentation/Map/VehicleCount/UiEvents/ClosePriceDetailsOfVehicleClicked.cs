@@ -1,0 +1,11 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.Map.VehicleCount.UiEvents
+{
+    /// <summary>
+    /// Marker event with no payload; its type alone asks to close price details.
+    /// </summary>
+    public class ClosePriceDetailsOfVehicleClicked : UiEvent
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using Core.Data.DTO;
+using Core.Presentation.Base;
+
+namespace Core.Presentation.MapRental.States
+{
+  /// <summary>
+  /// State carrying a reservation that has just become active.
+  /// </summary>
+  public class ReservationJustMadeActive: UiState
+  {
+    public Reservation Reservation { get; }
+
+    public ReservationJustMadeActive(Reservation reservation)
+    {
+      Reservation = reservation;
+    }
+  }
+}

@@ -1,0 +1,23 @@
+using Core.Data.DTO;
+using Core.Presentation.Base;
+
+namespace Core.Presentation.MapRental.States.Reservations
+{
+  /// <summary>
+  /// State carrying a reservation and how to format its amounts.
+  /// </summary>
+  public class ReservationDetails : UiState
+  {
+    public Reservation Reservation { get; }
+    /// <summary>
+    /// Currency abbreviation plus whether amounts use a comma as separator.
+    /// </summary>
+    public (string Abbreviation, bool UsesComa) Currency { get; }
+
+    public ReservationDetails(Reservation reservation, (string Abbreviation, bool UsesComa) currency)
+    {
+      Reservation = reservation;
+      Currency = currency;
+    }
+  }
+}

@@ -1,0 +1,8 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.PaymentPresenter.UiStates
+{
+    public class PaymentFinished : UiState
+    {
+    }
+}

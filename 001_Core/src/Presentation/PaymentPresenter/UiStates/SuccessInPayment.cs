@@ -1,0 +1,8 @@
+using Redux;
+
+namespace Core.Presentation.PaymentPresenter.UiStates
+{
+    public class SuccessInPayment: IAction
+    {
+    }
+}

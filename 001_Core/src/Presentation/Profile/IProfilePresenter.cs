@@ -1,0 +1,15 @@
+using Core.Presentation.Base;
+
+namespace Core.Presentation.Profile
+{
+    /// <summary>
+    /// Profile actions.
+    /// </summary>
+    public interface IProfilePresenter
+    {
+        void Logout();
+
+        void UploadProfilePicClicked();
+
+    }
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Core.RefitInternalGenerated
+{
+    #pragma warning disable
+    [ExcludeFromCodeCoverage]
+    [global::System.AttributeUsageAttribute(global::System.AttributeTargets.Class | global::System.AttributeTargets.Constructor | global::System.AttributeTargets.Delegate | global::System.AttributeTargets.Enum | global::System.AttributeTargets.Event | global::System.AttributeTargets.Field | global::System.AttributeTargets.Interface | global::System.AttributeTargets.Method | global::System.AttributeTargets.Property | global::System.AttributeTargets.Struct)]
+    internal sealed class PreserveAttribute : global::System.Attribute
+    {
+        public bool AllMembers;
+
+        public bool Conditional;
+    }
+}
