@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 
 namespace Core.Extensions
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Core.Data.DTO;
 using Core.Domain.Auth;
-using Core.Domain.Reservations;
 
 namespace Core.Extensions
 {

@@ -1,4 +1,4 @@
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Domain.Errors;
 
 namespace Core.Data.DTO

@@ -1,7 +1,6 @@
 using Core.Extensions;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Core.Domain.App.Constants;
 
 namespace Core.Data.DTO
 {

@@ -1,5 +1,5 @@
 using Core.Domain;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Extensions;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -52,7 +52,7 @@ namespace Core.Data.Network
 
         
         /// <inheritdoc />
-        IObservable<ApiResult<Core.Data.DTO.User>> IQuaroLixApi.Authenticate(Core.Domain.DTO.LoginCredentials credentials)
+        IObservable<ApiResult<Core.Data.DTO.User>> IQuaroLixApi.Authenticate(Core.Data.DTO.LoginCredentials credentials)
         {
             
             // Argument order must follow the interface parameter order, because the request
@@ -60,12 +60,12 @@ namespace Core.Data.Network
             var arguments = new object[] {credentials};
 
             // No token is passed, so this is one of the calls made before sign-in.
-            return (IObservable<ApiResult<Core.Data.DTO.User>>)requestBuilder.BuildRestResultFuncForMethod("Authenticate", new Type[] { typeof(Core.Domain.DTO.LoginCredentials) })(Client, arguments);
+            return (IObservable<ApiResult<Core.Data.DTO.User>>)requestBuilder.BuildRestResultFuncForMethod("Authenticate", new Type[] { typeof(Core.Data.DTO.LoginCredentials) })(Client, arguments);
         }
 
         
         /// <inheritdoc />
-        IObservable<ApiResult<bool>> IQuaroLixApi.Register(Core.Domain.DTO.Credentials credentials)
+        IObservable<ApiResult<bool>> IQuaroLixApi.Register(Core.Data.DTO.Credentials credentials)
         {
             
             // The single credentials object is the only argument and is passed by position like
@@ -74,7 +74,7 @@ namespace Core.Data.Network
 
             // The result is a bool wrapped in ApiResult, so a false value and a failed request
             // have to be told apart through ApiResult rather than by the bool alone.
-            return (IObservable<ApiResult<bool>>)requestBuilder.BuildRestResultFuncForMethod("Register", new Type[] { typeof(Core.Domain.DTO.Credentials) })(Client, arguments);
+            return (IObservable<ApiResult<bool>>)requestBuilder.BuildRestResultFuncForMethod("Register", new Type[] { typeof(Core.Data.DTO.Credentials) })(Client, arguments);
         }
 
         

@@ -1,7 +1,6 @@
 using Core.Data.DTO;
 using Core.Data.DTO.Accounts;
 using Core.Data.DTO.Cards;
-using Core.Domain.DTO;
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
 using Refit;

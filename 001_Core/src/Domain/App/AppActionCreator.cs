@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Core.Data.DTO;
 using Core.Data.Network;
-using Core.Domain.Base;
 using Core.Domain.Errors;
 using Core.Extensions;
 using Core.Presentation.Base;
@@ -30,7 +29,7 @@ namespace Core.Domain.App
         /// The initialization request is dispatched synchronously when the thunk runs; the API call
         /// follows on the background scheduler.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestInitialization(CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestInitialization(CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

@@ -1,4 +1,3 @@
-using Core.Domain.Base;
 using Redux;
 using IAction = Redux.IAction;
 

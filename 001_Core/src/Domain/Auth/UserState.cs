@@ -1,7 +1,5 @@
 using Core.Data.DTO;
 using Core.Presentation.Base;
-using Core.Presentation.Login.UiStates;
-using SessionReady = Core.Presentation.Init.UiStates.SessionReady;
 
 namespace Core.Domain.Auth
 {

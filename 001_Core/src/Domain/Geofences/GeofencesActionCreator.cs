@@ -22,7 +22,7 @@ namespace Core.Domain.Geofences
         /// When fromPresenter is false the whole disposables container is cleared after the single
         /// result, which also disposes any other subscriptions added to it.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestGeofences(bool onlyAreas, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestGeofences(bool onlyAreas, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

@@ -7,12 +7,11 @@ using System.Threading.Tasks;
 using Core.Domain.App;
 using Core.Domain.Errors;
 using Core.Extensions;
-using Core.Presentation.UserLocation.Actions.Locating;
+using static Core.Presentation.UserLocation.Actions.Locating;
 using Redux;
 
 namespace Core.Domain.Location
 {
-    using Common;
     using Plugin.Permissions;
     using Plugin.Permissions.Abstractions;
     using Xamarin.Essentials;
@@ -44,7 +43,7 @@ namespace Core.Domain.Location
         /// </summary>
         public StoreExtensions.ActionsCreator<AppState> RequestPermission(
             CompositeDisposable disposables,
-            bool fromPresenter 
+            bool fromPresenter = true 
         )
         {
             return (Dispatcher dispatch, Func<AppState> state) =>

@@ -34,9 +34,9 @@ namespace Core.Domain.Location
         /// </summary>
         public static IObservable<UiState> PermissionsState =>
             ZALNODORApp.Store.Select(state => state.UserLocationState.Permission)
-                .Where(status => status == PermissionStatus.Granted || status == PermissionStatus.Denied)
+                .Where(status => status == Plugin.Permissions.Abstractions.PermissionStatus.Granted || status == Plugin.Permissions.Abstractions.PermissionStatus.Denied)
                 .DistinctUntilChanged()
-                .Select(state => state == PermissionStatus.Granted ? new Granted() as UiState : new Denied())
+                .Select(state => state == Plugin.Permissions.Abstractions.PermissionStatus.Granted ? new Granted() as UiState : new Denied())
                 .ManageThreading();
         
         /// <summary>

@@ -1,5 +1,5 @@
 using Redux;
-using Core.Presentation.UserLocation.Actions.Locating;
+using static Core.Presentation.UserLocation.Actions.Locating;
 using Core.Domain.Errors;
 
 namespace Core.Domain.Location

@@ -30,7 +30,7 @@ namespace Core.Domain.Lock
         /// call finishes; otherwise the caller clears them.
         /// </summary>
         public StoreExtensions.ActionsCreator<AppState> RequestUnLock(int id, IAccountManager manager, CompositeDisposable disposables,
-            ReservationActionCreator reservationActionCreator, bool fromPresenter, bool isRental = false) =>
+            ReservationActionCreator reservationActionCreator, bool fromPresenter = true, bool isRental = false) =>
             (dispatch, state) =>
             {
                 // The requested action is dispatched at once, while the pipeline is being built,
@@ -69,7 +69,7 @@ namespace Core.Domain.Lock
             };
 
         public StoreExtensions.ActionsCreator<AppState> RequestLock(int id, IAccountManager manager, CompositeDisposable disposables,
-            ReservationActionCreator reservationActionCreator, bool fromPresenter, bool isRental = false) =>
+            ReservationActionCreator reservationActionCreator, bool fromPresenter = true, bool isRental = false) =>
             (dispatch, state) =>
             {
                 // Same flow as unlock, but without resetting the rental selection.

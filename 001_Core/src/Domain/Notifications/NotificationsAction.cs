@@ -6,7 +6,7 @@ using Core.Domain.App;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
 using Core.Extensions;
-using Core.Extensions.StoreExtensions;
+using static Core.Extensions.StoreExtensions;
 using Redux;
 using Error = Core.Domain.Errors.Error;
 
@@ -100,7 +100,7 @@ namespace Core.Domain.Notifications
         /// When fromPresenter is false the whole disposables container is cleared on completion or
         /// error, which also disposes every other subscription added to it.
         /// </summary>
-        public ActionsCreator<AppState> UpdateToken(string token, IAccountManager manager, System.Reactive.Disposables.CompositeDisposable disposables, bool fromPresenter)
+        public ActionsCreator<AppState> UpdateToken(string token, IAccountManager manager, System.Reactive.Disposables.CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -135,7 +135,7 @@ namespace Core.Domain.Notifications
         /// Mirrors UpdateToken but calls DeleteFCM; success sets the token flag to false instead of
         /// true.
         /// </summary>
-        public ActionsCreator<AppState> DeleteToken(string token, IAccountManager manager, System.Reactive.Disposables.CompositeDisposable disposables, bool fromPresenter)
+        public ActionsCreator<AppState> DeleteToken(string token, IAccountManager manager, System.Reactive.Disposables.CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

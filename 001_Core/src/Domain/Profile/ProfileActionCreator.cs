@@ -2,7 +2,6 @@ using Core.Data.DTO;
 using Core.Data.DTO.Accounts;
 using Core.Data.Network;
 using Core.Domain.Auth;
-using Core.Domain.DTO;
 using Core.Domain.App;
 using Core.Domain.Errors;
 using Core.Domain.Notifications;
@@ -289,7 +288,7 @@ namespace Core.Domain.Profile
                         // Allowed or Unknown and the HasPush setting is on; otherwise the login
                         // result is wrapped as it is so both branches yield the same anonymous
                         // shape.
-                        if(((int)ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == (int)NotificationsStatus.Allowed ||
+                        if(((int)ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == (int)NotificationsStatus.Enabled ||
                         ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == NotificationsStatus.Unknown) && Constants.Settings.HasPush)
                             {
                                 // Zip waits for the token update to return before the login result
@@ -390,7 +389,7 @@ namespace Core.Domain.Profile
         #endregion
 
         #region Get User Profile
-        public ActionsCreator<AppState> RequestDriverProfile(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) => (dispatch, state) =>
+        public ActionsCreator<AppState> RequestDriverProfile(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) => (dispatch, state) =>
       {
           // The request action is dispatched at once, while the chain is being built, and not on
           // the background scheduler. StartWith with no values adds nothing to the stream.
@@ -456,7 +455,7 @@ namespace Core.Domain.Profile
         /// has one. Unlike the zipped paths, it assumes Results is not null; a null value throws
         /// inside the success handler.
         /// </summary>
-        public ActionsCreator<AppState> RequestCodes(CompositeDisposable disposables, bool fromPresenter) => (dispatch,state) =>
+        public ActionsCreator<AppState> RequestCodes(CompositeDisposable disposables, bool fromPresenter = true) => (dispatch,state) =>
         {
             Observable.Return(dispatch(CountryCodesRequest()))
             .StartWith()
@@ -496,7 +495,7 @@ namespace Core.Domain.Profile
         public ActionsCreator<AppState> RequestBillingProfile(
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
         {
             Observable.Return(dispatch(BillingAccountRequest()))
             .StartWith()
@@ -573,7 +572,7 @@ namespace Core.Domain.Profile
             DriverProfileToUpdate account,
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
             {
                 Observable.Return(dispatch(UpdatePersonalAccountRequest()))
                         .StartWith()
@@ -614,7 +613,7 @@ namespace Core.Domain.Profile
             BillingProfileToUpdate account,
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
             {
                 Observable.Return(dispatch(UpdateBillinglAccountRequest()))
                         .StartWith()
@@ -645,7 +644,7 @@ namespace Core.Domain.Profile
             string image,
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
             {
                 Observable.Return(dispatch(UploadProfilePicRequested()))
                    .StartWith()
@@ -753,7 +752,7 @@ namespace Core.Domain.Profile
            string vat,
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
            {
                Observable.Return(dispatch(UpdateBillinglAccountRequest()))
                        .StartWith()
@@ -794,7 +793,7 @@ namespace Core.Domain.Profile
             string password,
             IAccountManager manager,
             CompositeDisposable disposables,
-            bool fromPresenter) => (dispatch, state) =>
+            bool fromPresenter = true) => (dispatch, state) =>
             {
                 Observable.Return(dispatch(VerifyPasswordRequested()))
                     .StartWith()
@@ -840,7 +839,7 @@ namespace Core.Domain.Profile
               string languageCode,
               IAccountManager manager,
               CompositeDisposable disposables,
-              bool fromPresenter) => (dispatch, state) =>
+              bool fromPresenter = true) => (dispatch, state) =>
               {
                   Observable.Return(dispatch(ChangeLanguageRequested()))
                       .StartWith()

@@ -57,7 +57,7 @@ namespace Core.Domain.Profile
                                                                                        .DistinctUntilChanged()
                                                                                        .ManageThreading();                                                                                                            
 
-        public static IObservable<Async<ImmutableList<ReservationHistory>>> ReservationHistory => ZALNODORApp.Store.Select(state => state.ProfileState.ReservationHistory)
+        public static IObservable<Async<ImmutableList<Core.Data.DTO.ReservationHistory>>> ReservationHistory => ZALNODORApp.Store.Select(state => state.ProfileState.ReservationHistory)
                                                                                                              .DistinctUntilChanged()
                                                                                                              .ManageThreading();
 

@@ -33,18 +33,18 @@ namespace Core.Domain.Profile
             switch (action)
             {
                 case UserStateOnLogin.ChangeUserState change:
-                    return previous.With(loginFrom: change.LoginFrom);
+                    return previous.With(LoginFrom: change.LoginFrom);
                 case Login.LoginRequestLoading _:
-                    return previous.With(user: previous.User.LoadingState());
+                    return previous.With(User: previous.User.LoadingState());
                 case Login.UserLogged logged:
                     // Logging in also sets the language from the user's saved language code, so
                     // the interface follows the account without a separate request.
                     return previous.With(
-                        user: previous.User.ResultState(logged.User),
-                        language: previous.Language.ResultState(logged.User.Language.ToLanguage())
+                        User: previous.User.ResultState(logged.User),
+                        Language: previous.Language.ResultState(logged.User.Language.ToLanguage())
                     );
                 case Login.LoginRequestFailed failed:
-                    return previous.With(user: previous.User.ErrorState(failed.Error));
+                    return previous.With(User: previous.User.ErrorState(failed.Error));
 
                 case ResetError _:
                     // Each profile is only reset when it actually holds an error, so profiles
@@ -91,120 +91,120 @@ namespace Core.Domain.Profile
                         null);
 
                 case ReservationHistory.ReservationHistoryRequested _:
-                    return previous.With(reservationHistory: previous.ReservationHistory.LoadingState());
+                    return previous.With(ReservationHistory: previous.ReservationHistory.LoadingState());
                 case ReservationHistory.ReservationHistoryRequestSucceeded succes:
-                    return previous.With(reservationHistory:
+                    return previous.With(ReservationHistory:
                         previous.ReservationHistory.ResultState(succes.ReservationHistory.ToImmutableList()));
                 case ReservationHistory.ReservationHistoryRequestFailed failed:
-                    return previous.With(reservationHistory: previous.ReservationHistory.ErrorState(failed.Error));
+                    return previous.With(ReservationHistory: previous.ReservationHistory.ErrorState(failed.Error));
 
                 case Security.ChangePinRequested _:
-                    return previous.With(pinChanged: previous.PinChanged.LoadingState());
+                    return previous.With(PinChanged: previous.PinChanged.LoadingState());
                 case Security.ChangePinRequestSucceeded _:
-                    return previous.With(pinChanged: previous.PinChanged.ResultState(true));
+                    return previous.With(PinChanged: previous.PinChanged.ResultState(true));
                 case Security.ChangePinRequestFailed failed:
-                    return previous.With(pinChanged: previous.PinChanged.ErrorState(failed.Error));
+                    return previous.With(PinChanged: previous.PinChanged.ErrorState(failed.Error));
 
                 case Security.ChangePasswordRequested _:
-                    return previous.With(passwordChanged: previous.PasswordChanged.LoadingState());
+                    return previous.With(PasswordChanged: previous.PasswordChanged.LoadingState());
                 case Security.ChangePasswordRequestSucceeded _:
-                    return previous.With(passwordChanged: previous.PasswordChanged.ResultState(true));
+                    return previous.With(PasswordChanged: previous.PasswordChanged.ResultState(true));
                 case Security.ChangePasswordRequestFailed failed:
-                    return previous.With(passwordChanged: previous.PasswordChanged.ErrorState(failed.Error));
+                    return previous.With(PasswordChanged: previous.PasswordChanged.ErrorState(failed.Error));
 
                 case ResendVerification.ResendVerificationLoading _:
-                    return previous.With(resendVerification: previous.ResendVerification.LoadingState());
+                    return previous.With(ResendVerification: previous.ResendVerification.LoadingState());
                 case ResendVerification.ResendVerificationRequestSucceeded _:
-                    return previous.With(resendVerification: previous.ResendVerification.ResultState(true));
+                    return previous.With(ResendVerification: previous.ResendVerification.ResultState(true));
                 case ResendVerification.ResendVerificationFailed failed:
-                    return previous.With(resendVerification: previous.ResendVerification.ErrorState(failed.Error));
+                    return previous.With(ResendVerification: previous.ResendVerification.ErrorState(failed.Error));
 
                 case Login.PasswordResetLoading _:
-                    return previous.With(passwordResetRequested: previous.PasswordResetRequested.LoadingState());
+                    return previous.With(PasswordResetRequested: previous.PasswordResetRequested.LoadingState());
                 case Login.PasswordResetRequestSucceeded _:
-                    return previous.With(passwordResetRequested: previous.PasswordResetRequested.ResultState(true));
+                    return previous.With(PasswordResetRequested: previous.PasswordResetRequested.ResultState(true));
                 case Login.PasswordResetRequestFailed failed:
-                    return previous.With(passwordResetRequested: previous.PasswordResetRequested.ErrorState(failed.Error));
+                    return previous.With(PasswordResetRequested: previous.PasswordResetRequested.ErrorState(failed.Error));
 
                 case UploadProfilePicRequested _:
-                    return previous.With(profilePicChanged: previous.ProfilePicChanged.LoadingState());
+                    return previous.With(ProfilePicChanged: previous.ProfilePicChanged.LoadingState());
                 case UploadProfilePicRequestSucceeded res:
-                    return previous.With(profilePicChanged: previous.ProfilePicChanged.ResultState(res.Image));
+                    return previous.With(ProfilePicChanged: previous.ProfilePicChanged.ResultState(res.Image));
                 case UploadProfilePicRequestFailed failed:
-                    return previous.With(profilePicChanged: previous.ProfilePicChanged.ErrorState(failed.Error));
+                    return previous.With(ProfilePicChanged: previous.ProfilePicChanged.ErrorState(failed.Error));
 
                 case Cards.VivaWalletRegistrationRequested _:
-                    return previous.With(vivaRegistration: previous.VivaRegistration.LoadingState());
+                    return previous.With(VivaRegistration: previous.VivaRegistration.LoadingState());
                 case Cards.VivaWalletRegistrationSucceeded regCode:
-                    return previous.With(vivaRegistration: previous.VivaRegistration.ResultState(regCode.VivaRegistration));
+                    return previous.With(VivaRegistration: previous.VivaRegistration.ResultState(regCode.VivaRegistration));
                 case Cards.VivaWalletRegistrationFailed failed:
-                    return previous.With(vivaRegistration: previous.VivaRegistration.ErrorState(failed.Error));
+                    return previous.With(VivaRegistration: previous.VivaRegistration.ErrorState(failed.Error));
                 case Cards.VivaNativeRegistrationRequested _:
-                    return previous.With(vivaNativeRegistration: previous.VivaNativeRegistration.LoadingState());
+                    return previous.With(VivaNativeRegistration: previous.VivaNativeRegistration.LoadingState());
                 case Cards.VivaNativeRegistrationSucceeded nativeRegCode:
-                    return previous.With(vivaNativeRegistration: previous.VivaNativeRegistration.ResultState(nativeRegCode.VivaChargeToken));
+                    return previous.With(VivaNativeRegistration: previous.VivaNativeRegistration.ResultState(nativeRegCode.VivaChargeToken));
                 case Cards.VivaNativeRegistrationFailed failed:
-                    return previous.With(vivaNativeRegistration: previous.VivaNativeRegistration.ErrorState(failed.Error));
+                    return previous.With(VivaNativeRegistration: previous.VivaNativeRegistration.ErrorState(failed.Error));
                 case Cards.VivaNativeZALNODORRegistrationRequested _:
                     // Starting the final registration clears the earlier native charge token, so
                     // it cannot be reused once this step is under way.
-                    return previous.With(vivaNativeRegistration: new Async<VivaChargeToken>(),
-                                                    vivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.LoadingState());
+                    return previous.With(VivaNativeRegistration: new Async<VivaChargeToken>(),
+                                                    VivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.LoadingState());
                 case Cards.VivaNativeZALNODORRegistrationFailed failed:
-                    return previous.With(vivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.ErrorState(failed.Error));
+                    return previous.With(VivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.ErrorState(failed.Error));
                 case Cards.VivaNativeZALNODORRegistrationSucceeded _:
-                    return previous.With(vivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.ResultState(true));
+                    return previous.With(VivaNativeFinalRegistrationMade: previous.VivaNativeFinalRegistrationMade.ResultState(true));
 
                 case Cards.CardLinkRegistrationRequested _:
-                    return previous.With(cardLinkRegistration: previous.CardLinkRegistration.LoadingState());
+                    return previous.With(CardLinkRegistration: previous.CardLinkRegistration.LoadingState());
                 case Cards.CardLinkRegistrationSucceeded _:
-                    return previous.With(cardLinkRegistration: previous.CardLinkRegistration.ResultState(true));
+                    return previous.With(CardLinkRegistration: previous.CardLinkRegistration.ResultState(true));
                 case Cards.CardLinkRegistrationRequestedFailed failed:
-                    return previous.With(cardLinkRegistration: previous.CardLinkRegistration.ErrorState(failed.Error));
+                    return previous.With(CardLinkRegistration: previous.CardLinkRegistration.ErrorState(failed.Error));
 
                 case Cards.PaypalRegistrationRequested _:
-                    return previous.With(paypalRegistration: previous.PaypalRegistration.LoadingState());
+                    return previous.With(PaypalRegistration: previous.PaypalRegistration.LoadingState());
                 case Cards.PaypalRequestSucceeded res:
-                    return previous.With(paypalRegistration: previous.PaypalRegistration.ResultState(res.Nonce));
+                    return previous.With(PaypalRegistration: previous.PaypalRegistration.ResultState(res.Nonce));
                 case Cards.PaypalRequestFailed failed:
-                    return previous.With(paypalRegistration: previous.PaypalRegistration.ErrorState(failed.Error));
+                    return previous.With(PaypalRegistration: previous.PaypalRegistration.ErrorState(failed.Error));
                 case Cards.ResetPaypalRegistration _:
                     // Reset actions put back an empty Async instead of a loaded one, so the next
                     // registration attempt begins with no old result or error.
-                    return previous.With(paypalRegistration: new Async<string>());
+                    return previous.With(PaypalRegistration: new Async<string>());
                 case Cards.ResetCardLinkRegistration _:
-                    return previous.With(cardLinkRegistration: new Async<bool?>());
+                    return previous.With(CardLinkRegistration: new Async<bool?>());
                 
                 case Cards.PaypalNonceRequested _:
-                    return previous.With(nonceRegistration: previous.NonceRegistration.LoadingState());
+                    return previous.With(NonceRegistration: previous.NonceRegistration.LoadingState());
                 case Cards.PaypalNonceSucceeded _:
-                    return previous.With(nonceRegistration: previous.NonceRegistration.ResultState(true));
+                    return previous.With(NonceRegistration: previous.NonceRegistration.ResultState(true));
                 case Cards.PaypalNonceFailed failed:
-                    return previous.With(nonceRegistration: previous.NonceRegistration.ErrorState(failed.Error));
+                    return previous.With(NonceRegistration: previous.NonceRegistration.ErrorState(failed.Error));
                 case Cards.ResetPaypalNonce _:
-                    return previous.With(nonceRegistration: new Async<bool?>());
+                    return previous.With(NonceRegistration: new Async<bool?>());
 
                 case Cards.PaymentExpressRegistrationRequested _:
-                    return previous.With(paymentExpressRegistration: previous.PaymentExpressRegistration.LoadingState());
+                    return previous.With(PaymentExpressRegistration: previous.PaymentExpressRegistration.LoadingState());
                 case Cards.PaymentExpressRegistrationSucceded res:
-                    return previous.With(paymentExpressRegistration: previous.PaymentExpressRegistration.ResultState(res.PaymentExpressRegistration));
+                    return previous.With(PaymentExpressRegistration: previous.PaymentExpressRegistration.ResultState(res.PaymentExpressRegistration));
                 case Cards.PaymentExpressRegistrationFailed failed:
-                    return previous.With(paymentExpressRegistration: previous.PaymentExpressRegistration.ErrorState(failed.Error));
+                    return previous.With(PaymentExpressRegistration: previous.PaymentExpressRegistration.ErrorState(failed.Error));
                 case Cards.ResetPaymentExpressRegistration _:
-                    return previous.With(paymentExpressRegistration: new Async<PaymentExpressRegistration>());
+                    return previous.With(PaymentExpressRegistration: new Async<PaymentExpressRegistration>());
 
                 case Countries.CountriesRequested _:
-                    return previous.With(countryCodes: previous.CountryCodes.LoadingState());
+                    return previous.With(CountryCodes: previous.CountryCodes.LoadingState());
                 case Countries.CountriesRequestSucceeded res:
-                    return previous.With(countryCodes: previous.CountryCodes.ResultState(res.CountryCodes));
+                    return previous.With(CountryCodes: previous.CountryCodes.ResultState(res.CountryCodes));
                 case Countries.CountriesRequestFailed failed:
-                    return previous.With(countryCodes: previous.CountryCodes.ErrorState(failed.Error));
+                    return previous.With(CountryCodes: previous.CountryCodes.ErrorState(failed.Error));
                 case Accounts.Billing.AddVat vat:
                     // Adding a VAT number replaces the whole billing profile with a new one that
                     // holds only the VAT and the company flags. All other billing fields are lost
                     // until the billing account is fetched again. KnownVat is false because the
                     // VAT was entered locally.
-                    return previous.With(billingProfile: previous.BillingProfile.ResultState(new BillingProfile
+                    return previous.With(BillingProfile: previous.BillingProfile.ResultState(new BillingProfile
                         {
                             Vat = vat.VAT,
                             IsBillingCompany = true,
@@ -213,18 +213,18 @@ namespace Core.Domain.Profile
                         })
                     );
                 case Login.VerifyPasswordRequested _:
-                    return previous.With(password: previous.Password.LoadingState());
+                    return previous.With(Password: previous.Password.LoadingState());
                 case Login.VerifyPasswordRequestFailed failed:
-                    return previous.With(password: previous.Password.ErrorState(failed.Error));
+                    return previous.With(Password: previous.Password.ErrorState(failed.Error));
                 case Login.VerifyPasswordRequestSucceeded succeeded:
-                    return previous.With(password: previous.Password.ResultState(succeeded.Password));
+                    return previous.With(Password: previous.Password.ResultState(succeeded.Password));
 
                 case ChangeLanguageRequested _:
-                    return previous.With(language: previous.Language.LoadingState());
+                    return previous.With(Language: previous.Language.LoadingState());
                 case ChangeLanguageRequestFailed failed:
-                    return previous.With(language: previous.Language.ErrorState(failed.Error));
+                    return previous.With(Language: previous.Language.ErrorState(failed.Error));
                 case ChangeLanguageRequestSucceeded succeeded:
-                    return previous.With(language: previous.Language.ResultState(succeeded.LanuageCode.ToLanguage()));
+                    return previous.With(Language: previous.Language.ResultState(succeeded.LanuageCode.ToLanguage()));
                 
                 case Login.Logout _:
                     // Logout replaces the whole profile with a fresh state and keeps only the
@@ -233,65 +233,65 @@ namespace Core.Domain.Profile
                     return new ProfileState(App.ZALNODORApp.Store.GetState().ProfileState.LoginFrom);
 
                 case PersonalAccountRequested _:
-                    return previous.With(driverProfile: previous.DriverProfile.LoadingState());
+                    return previous.With(DriverProfile: previous.DriverProfile.LoadingState());
                 case PersonalAccountRequestSucceeded success:
-                    return previous.With(driverProfile: previous.DriverProfile.ResultState(success.PersonalAccount));
+                    return previous.With(DriverProfile: previous.DriverProfile.ResultState(success.PersonalAccount));
                 case PersonalAccountRequestFailed failed:
-                    return previous.With(driverProfile: previous.DriverProfile.ErrorState(failed.Error));
+                    return previous.With(DriverProfile: previous.DriverProfile.ErrorState(failed.Error));
 
                 case BillingAccountRequested _:
-                    return previous.With(billingProfile: previous.BillingProfile.LoadingState());
+                    return previous.With(BillingProfile: previous.BillingProfile.LoadingState());
                 case BillingAccountRequestSucceeded success:
-                    return previous.With(billingProfile: previous.BillingProfile.ResultState(success.BillingAccount));
+                    return previous.With(BillingProfile: previous.BillingProfile.ResultState(success.BillingAccount));
                 case BillingAccountRequestFailed billingError:
-                    return previous.With(billingProfile: previous.BillingProfile.ErrorState(billingError.Error));
+                    return previous.With(BillingProfile: previous.BillingProfile.ErrorState(billingError.Error));
 
                 case TransactionsRequested _:
-                    return previous.With(transactions: previous.Transactions.LoadingState());
+                    return previous.With(Transactions: previous.Transactions.LoadingState());
                 case TransactionsRequestSucceeded success:
-                    return previous.With(transactions: previous.Transactions.ResultState(success.Transactions.ToImmutableList()));
+                    return previous.With(Transactions: previous.Transactions.ResultState(success.Transactions.ToImmutableList()));
                 case TransactionsRequestFailed failed:
-                    return previous.With(transactions: previous.Transactions.ErrorState(failed.Error));
+                    return previous.With(Transactions: previous.Transactions.ErrorState(failed.Error));
                 case TransactionRequested _:
-                    return previous.With(transaction: previous.Transaction.LoadingState());
+                    return previous.With(Transaction: previous.Transaction.LoadingState());
                 case TransactionRequestSucceeded transaction:
                     // A finished transaction clears both Viva registrations so the next payment
                     // starts a new one. A failure clears only the wallet registration and keeps
                     // the native token.
-                    return previous.With(transaction: previous.Transaction.ResultState(transaction.Transaction), 
-                                                    vivaRegistration: new Async<VivaRegistration>(),
-                                                    vivaNativeRegistration: new Async<VivaChargeToken>());
+                    return previous.With(Transaction: previous.Transaction.ResultState(transaction.Transaction), 
+                                                    VivaRegistration: new Async<VivaRegistration>(),
+                                                    VivaNativeRegistration: new Async<VivaChargeToken>());
                 case TransactionRequestFailed failed:
-                    return previous.With(transaction: previous.Transaction.ErrorState(failed.Error), 
-                                                    vivaRegistration: new Async<VivaRegistration>());
+                    return previous.With(Transaction: previous.Transaction.ErrorState(failed.Error), 
+                                                    VivaRegistration: new Async<VivaRegistration>());
 
                 case UpdatePersonalAccountRequested _:
-                    return previous.With(driverProfile: previous.DriverProfile.LoadingState());
+                    return previous.With(DriverProfile: previous.DriverProfile.LoadingState());
                 case UpdatePersonalAccountSucceeded _:
                     // A successful update changes nothing here, so the driver profile stays in its
                     // loading state until something reloads it or sets a result.
                     return previous;
                 case UpdatePersonalAccountFailed personalAccountError:
-                    return previous.With(driverProfile: previous.DriverProfile.ErrorState(personalAccountError.Error));
+                    return previous.With(DriverProfile: previous.DriverProfile.ErrorState(personalAccountError.Error));
                 
                 case UpdateBillingAccountRequested _:
-                    return previous.With(billingProfile: previous.BillingProfile.LoadingState());
+                    return previous.With(BillingProfile: previous.BillingProfile.LoadingState());
                 case UpdateBillingAccountSucceeded _:
                     // As with the personal account, success leaves the billing profile in its
                     // loading state.
                     return previous;
                 case UpdateBillingAccountFailed billingError:
-                    return previous.With(billingProfile: previous.BillingProfile.ErrorState(billingError.Error));
+                    return previous.With(BillingProfile: previous.BillingProfile.ErrorState(billingError.Error));
 
                 case CardsRequested _:
-                    return previous.With(cardProfile: previous.CardProfile.LoadingState());
+                    return previous.With(CardProfile: previous.CardProfile.LoadingState());
                 case CardsRequestSucceeded success:
-                    return previous.With(cardProfile: previous.CardProfile.ResultState(success.CardProfile));
+                    return previous.With(CardProfile: previous.CardProfile.ResultState(success.CardProfile));
                 case CardsRequestFailed failed:
-                    return previous.With(cardProfile: previous.CardProfile.ErrorState(failed.Error));
+                    return previous.With(CardProfile: previous.CardProfile.ErrorState(failed.Error));
 
                 case UpdatePrimaryCardRequested _:
-                    return previous.With(primaryCardChanged: previous.PrimaryCardChanged.LoadingState());
+                    return previous.With(PrimaryCardChanged: previous.PrimaryCardChanged.LoadingState());
                 case UpdatePrimaryCardRequestSucceeded success:
                     var cards = new System.Collections.Generic.List<IPaymentMethod>();
                     // AddRange throws on a null argument. The null-conditional chain therefore
@@ -319,13 +319,13 @@ namespace Core.Domain.Profile
                     var reOrdered = new UserCardProfile(cards.OrderByDescending(x => x.IsActive()).ToList());
                     // A fresh Async is used here rather than previous.CardProfile, so any loading
                     // flag or error on the card profile is dropped along with the new result.
-                    return previous.With(cardProfile: new Async<UserCardProfile>().ResultState(reOrdered), primaryCardChanged: previous.PrimaryCardChanged.ResultState(success.Result));
+                    return previous.With(CardProfile: new Async<UserCardProfile>().ResultState(reOrdered), PrimaryCardChanged: previous.PrimaryCardChanged.ResultState(success.Result));
 
                 case UpdatePrimaryCardRequestFailed failed:
-                    return previous.With(primaryCardChanged: previous.PrimaryCardChanged.ErrorState(failed.Error));
+                    return previous.With(PrimaryCardChanged: previous.PrimaryCardChanged.ErrorState(failed.Error));
 
                 case DeleteCardRequested _:
-                    return previous.With(deleteCardRequested: previous.DeleteCardRequested.LoadingState());
+                    return previous.With(DeleteCardRequested: previous.DeleteCardRequested.LoadingState());
                 case DeleteCardRequestSucceeded success:
 
                     // SingleOrDefault throws if more than one card has the same id. If previous,
@@ -342,10 +342,10 @@ namespace Core.Domain.Profile
 
                     // Only the id and provider of the deleted card are recorded, as the (Id, Name)
                     // result. The result is set even when no card with that id was found.
-                    return previous.With(deleteCardRequested: previous.DeleteCardRequested.ResultState((success.Id, success.Provider)));
+                    return previous.With(DeleteCardRequested: previous.DeleteCardRequested.ResultState((success.Id, success.Provider)));
 
                 case DeleteCardRequestFailed failed:
-                    return previous.With(deleteCardRequested: previous.DeleteCardRequested.ErrorState(failed.Error));
+                    return previous.With(DeleteCardRequested: previous.DeleteCardRequested.ErrorState(failed.Error));
             }
 
             // Any action this reducer does not handle returns the same state instance unchanged.

@@ -46,7 +46,7 @@ namespace Core.Domain.Profile
             Password = new Async<string>();
             LoginFrom = loginFrom;
             // Language is the only slot created with a result already set.
-            Language = new Async<Language>().ResultState("en".ToLanguage());
+            Language = new Async<Core.Data.DTO.Language>().ResultState("en".ToLanguage());
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Core.Domain.Profile
                              Async<string> profilePicChanged, Async<VivaRegistration> vivaRegistration, Async<VivaChargeToken> vivaNativeRegistration, Async<PaymentExpressRegistration> paymentExpressRegistration, Async<Transaction> transaction,
                              Async<bool?> cardlinkRegistration, Async<string> paypalRegistration, Async<bool?> nonceRegistration,
                              Async<ImmutableList<CountryCode>> countryCodes, Async<bool?> vivaNativeFinalRegistrationMade, Async<string> password, 
-                             LoginFrom loginFrom, Async<Language> language)
+                             LoginFrom loginFrom, Async<Core.Data.DTO.Language> language)
         {
             User = user;
             DriverProfile = driverProfile;
@@ -118,7 +118,7 @@ namespace Core.Domain.Profile
                                  Async<bool?> VivaNativeFinalRegistrationMade = null,
                                  Async<string> Password = null, 
                                  LoginFrom? LoginFrom = null,
-                                 Async<Language> Language = null) =>
+                                 Async<Core.Data.DTO.Language> Language = null) =>
                                     new ProfileState(User ?? this.User, DriverProfile ?? this.DriverProfile,
                                                      BillingProfile ?? this.BillingProfile, CardProfile ?? this.CardProfile, ReservationHistory ?? this.ReservationHistory, Transactions ?? this.Transactions,
                                                      PinChanged ?? this.PinChanged,
@@ -162,7 +162,7 @@ namespace Core.Domain.Profile
         public Async<ImmutableList<CountryCode>> CountryCodes { get; }
         public Async<string> Password { get; }
         public LoginFrom LoginFrom { get; }
-        public Async<Language> Language { get; }
+        public Async<Core.Data.DTO.Language> Language { get; }
     }
 
     /// <summary>

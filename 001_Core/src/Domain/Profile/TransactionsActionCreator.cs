@@ -33,7 +33,7 @@ namespace Core.Domain.Profile
         /// the whole disposables container is cleared after completion, which also disposes any
         /// other subscriptions added to it.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestTransactions(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) =>
+        public StoreExtensions.ActionsCreator<AppState> RequestTransactions(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) =>
                     (dispatch, state) =>
                         (dispatch.Invoke(TransactionsRequest()).AsObservable()
                             .SelectMany(
@@ -60,7 +60,7 @@ namespace Core.Domain.Profile
         /// requested action and again inside SelectMany when the call is made. If the state changes
         /// between the two reads, they can differ. Any null along the path yields a null id.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestTransaction(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) =>
+        public StoreExtensions.ActionsCreator<AppState> RequestTransaction(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) =>
                     (dispatch, state) =>
                             (dispatch.Invoke(TransactionRequest(state()?.ProfileState?.VivaRegistration?.Result?.TransactionId)).AsObservable()
                                 .SelectMany(

@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Core.Domain.App;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Domain.Errors;
 using Core.Extensions;
 using Core.Presentation.Base;

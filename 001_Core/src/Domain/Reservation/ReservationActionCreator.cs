@@ -14,7 +14,6 @@ using Core.Domain.Stations;
 using Core.Domain.Telemetry;
 using Core.Domain.Rating;
 using Core.Extensions;
-using Core.Presentation.Booking;
 using Redux;
 using System.Collections.Generic;
 using System.Linq;
@@ -192,7 +191,7 @@ namespace Core.Domain.Reservation
         /// ReservationIdCreated is dispatched between the two calls, so state holds the id before
         /// the report arrives.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestReservation(ReservationRequest details, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestReservation(ReservationRequest details, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -319,7 +318,7 @@ namespace Core.Domain.Reservation
             };
         }
 
-        public StoreExtensions.ActionsCreator<AppState> RequestVivaInitCancelation(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestVivaInitCancelation(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             // The reservation id is read from the current state, and null-propagation passes a
             // null id when no reservation is held. The id is not used to get the charge token.
@@ -360,7 +359,7 @@ namespace Core.Domain.Reservation
         public StoreExtensions.ActionsCreator<AppState> RequestVivaAfterRedirectCancelation(
             int id, bool isRental, IAccountManager manager, CompositeDisposable disposables,
             SearchActionCreator searchActionCreator, 
-            VehicleGroupsActionCreator vehicleGroupsActionCreator, bool fromPresenter)
+            VehicleGroupsActionCreator vehicleGroupsActionCreator, bool fromPresenter = true)
         {
             // No Requested action is dispatched here, because RequestVivaInitCancelation already
             // sent one before the redirect.
@@ -416,7 +415,7 @@ namespace Core.Domain.Reservation
         /// Ends the trip, then runs the return-condition check on the result. Rating prompts are
         /// always raised on success, even when some conditions failed.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestReservationEnd(int id, bool isRental, Vehicle resesrvedVehicle, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestReservationEnd(int id, bool isRental, Vehicle resesrvedVehicle, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -463,7 +462,7 @@ namespace Core.Domain.Reservation
         /// runs only after the unlock call emits, and an unlock error skips EndTrip and goes to the
         /// failure action.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestReservationEndWithUnlock(int id, bool isRental, Vehicle resesrvedVehicle, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestReservationEndWithUnlock(int id, bool isRental, Vehicle resesrvedVehicle, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -606,7 +605,7 @@ namespace Core.Domain.Reservation
         /// A one-shot telemetry fetch. There is no SubscribeOn here, so the work runs on the thread
         /// that dispatches it.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestTelemetry(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestTelemetry(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -671,7 +670,7 @@ namespace Core.Domain.Reservation
         /// first fetch. The token is read once, when the chain is built. In the non-presenter case,
         /// Clear after the first response also stops the polling.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> StartTelemetryRequests(int seconds, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> StartTelemetryRequests(int seconds, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -780,7 +779,7 @@ namespace Core.Domain.Reservation
         /// or an empty string if none. The call is built when the chain is set up, using the state
         /// at that time.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestExtendReservation(ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> RequestExtendReservation(ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -812,7 +811,7 @@ namespace Core.Domain.Reservation
         /// The cost for the selected reservation is read at call time inside SelectMany. A null
         /// response passes a null cost to the success action.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> GetReservationCost(ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> GetReservationCost(ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -853,7 +852,7 @@ namespace Core.Domain.Reservation
         /// stored under the big-cost actions. The `?? string.Empty` never applies, because
         /// int.ToString is never null.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> GetReservationBigCost(int id, ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> GetReservationBigCost(int id, ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,
@@ -893,7 +892,7 @@ namespace Core.Domain.Reservation
         /// A copy of GetReservationBigCost that reports through the small-cost actions, so two
         /// quotes can be kept side by side.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> GetReservationSmallCost(int id, ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public StoreExtensions.ActionsCreator<AppState> GetReservationSmallCost(int id, ReservationExtendRequest request, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (
                 dispatch,

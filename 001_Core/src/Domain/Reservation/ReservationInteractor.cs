@@ -8,15 +8,12 @@ using Core.Data.DTO.Cards;
 using Core.Domain.App;
 using Core.Domain.Async;
 using Core.Domain.Errors;
-using Core.Domain.Interactor.Sse;
 using Core.Extensions;
 using Core.Presentation.Base;
 using Core.Presentation.Map.States;
-using Core.Presentation.Map.States.ReservationStates;
+using static Core.Presentation.Map.States.ReservationStates;
 using Core.Presentation.MapRental.States;
 using Core.Presentation.MapRental.States.Reservations;
-using Core.Presentation.MapRental.States.Reservations.Failed;
-using CoreGPSTracker;
 using Xamarin.Essentials;
 using static Core.Domain.App.ZALNODORApp;
 
@@ -184,7 +181,7 @@ namespace Core.Domain.Reservation
             => Store
                 .Select(state => state.CompanyState.Company)
                 .Where(company => company != null && company.Settings != null)
-                .Select(comp => comp.Settings.FreeCancellationTime + comp.Settings.PreCancellationTime + comp.Settings.MaxCancellationTime);
+                .Select(comp => (long)comp.Settings.FreeCancellationTime + comp.Settings.PreCancellationTime + comp.Settings.MaxCancellationTime);
 
         /// <summary>
         /// The stream only emits while the reservation has a start time and has not been unlocked,
@@ -338,7 +335,7 @@ namespace Core.Domain.Reservation
                 .Select(state => state.ReservationState.EndingReservation)
                 .DistinctUntilChanged()
                 .Where(result => result)
-                .Select(result => new ErrorState(new ReservationExpired(true)));
+                .Select(result => new ErrorState(new Errors.ReservationExpired(true)));
 
         /// <summary>
         /// An Id of -1 means no rental is selected. The deselected state carries whether the
@@ -350,7 +347,7 @@ namespace Core.Domain.Reservation
                 .DistinctUntilChanged()
                 .Select(result =>
                     result.Id == -1? 
-                    new RentalReservationDeselected(ZALNODORApp.Store.GetState()?.CompanyState.Company.Info != null
+                    (UiState)new RentalReservationDeselected(ZALNODORApp.Store.GetState()?.CompanyState.Company.Info != null
 						&& ZALNODORApp.Store.GetState().CompanyState.Company.Info.RentalSupport
                         && ZALNODORApp.Store.GetState()?.CompanyState.Company.Info != null 
 						&& ZALNODORApp.Store.GetState().CompanyState.Company.Info.SharingSupport):
@@ -381,7 +378,7 @@ namespace Core.Domain.Reservation
 					// A rental that is already on a trip is treated like no rental, so the screen
 					// returns to idle.
 					if(result.RentalReservationActive.Id == -1 || result.RentalReservationActive.State == Constants.States.OnTrip)
-						return new IdleRentalState();
+						return (UiState)new IdleRentalState();
 	                return new ReservationJustMadeActive(result.RentalReservationActive);})
                 .Skip(1);
         
@@ -395,7 +392,7 @@ namespace Core.Domain.Reservation
                 .Select(state => state.ReservationState.NewAssignedId)
                 .DistinctUntilChanged()
                 .Select(result => {
-                    if (result == -1) return new IdleRentalState();
+                    if (result == -1) return (UiState)new IdleRentalState();
                     var rental = ZALNODORApp.Store.GetState().ReservationState.RentalReservations.Result.FirstOrDefault(x => x.VehicleId == result) ;
                     if (rental == null) return new IdleRentalState();
 	                if (rental.State == Constants.States.OnTrip) return new IdleRentalState();

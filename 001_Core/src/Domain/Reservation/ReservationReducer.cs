@@ -2,7 +2,6 @@ using Core.Data.DTO;
 using Core.Data.DTO.Cards;
 using Core.Domain.App;
 using Core.Domain.Async;
-using Core.Domain.Body;
 using Core.Domain.Errors;
 using Core.Domain.Lock.Damages;
 using Core.Domain.LivePrice;
@@ -38,131 +37,131 @@ namespace Core.Domain.Reservation
             {
                 case NoInternet _:
                     return previous.With(
-                        done: false,
-                        error: new InternetConnectionFailed()
+                        Loading: false,
+                        Error: new InternetConnectionFailed()
                     );
                 // Expiry without an end keeps forceEnd false. The ended variant below sets it, and
                 // the error carries the same flag so both agree.
                 case ReservationExpired _:
                     return previous.With(
-                        done: false,
-                        forceEnd: false,
-                        error: new Errors.ReservationExpired(false)
+                        Loading: false,
+                        EndingReservation: false,
+                        Error: new Errors.ReservationExpired(false)
                     );
                 case ExpiredReservationEnded _:
                     return previous.With(
-                        done: false,
-                        forceEnd: true,
-                        error: new Errors.ReservationExpired(true)
+                        Loading: false,
+                        EndingReservation: true,
+                        Error: new Errors.ReservationExpired(true)
                     );
                 // Clears forceEnd and done but leaves any expiry error in place; ResetError
                 // removes that.
                 case ExpiredReservationReset _:
                     return previous.With(
-                        done: false,
-                        forceEnd: false
+                        Loading: false,
+                        EndingReservation: false
                     );
                 // Clears every per-operation error and the shared error while keeping results and
                 // loading flags. Passing ReservationEndedReport explicitly keeps it as it was. The
                 // PIN reset is cleared outright rather than error-reset.
                 case ResetError _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        rentalReservations: previous.RentalReservations.ResetErrorState(),
-                        damageReportSent: previous.DamageReportSent.ResetErrorState(),
-                        cardlinkPaid: previous.CardlinkPaid.ResetErrorState(),
-                        vivaPaid: previous.VivaPaid.ResetErrorState(),
-                        vivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResetErrorState(),
-                        paymentExpressPaid: previous.PaymentExpressPaid.ResetErrorState(),
-                        paypalPaid: previous.PaypalPaid.ResetErrorState(),
-                        paypassPaid: previous.PaypassPaid.ResetErrorState(),
-                        cancelReservation: previous.CancelReservation.ResetErrorState(),
-                        resetPin: new Async<bool?>(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        RentalReservations: previous.RentalReservations.ResetErrorState(),
+                        DamageReportSent: previous.DamageReportSent.ResetErrorState(),
+                        CardlinkPaid: previous.CardlinkPaid.ResetErrorState(),
+                        VivaPaid: previous.VivaPaid.ResetErrorState(),
+                        VivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResetErrorState(),
+                        PaymentExpressPaid: previous.PaymentExpressPaid.ResetErrorState(),
+                        PaypalPaid: previous.PaypalPaid.ResetErrorState(),
+                        PaypassPaid: previous.PaypassPaid.ResetErrorState(),
+                        CancelReservation: previous.CancelReservation.ResetErrorState(),
+                        ResetPin: new Async<bool?>(),
+                        Error: null
                     );
                 case ReservationIdCreated reservationIdCreated:
                     return previous.With(
-                        reservationId: reservationIdCreated.ReservationId,
-                        error: null
+                        ReservationId: reservationIdCreated.ReservationId,
+                        Error: null
                     );
                 case VehicleReservationRequested reservationRequested:
                     return previous.With(
-                        done: true,
-                        reservationRequest: reservationRequested.ReservationRequest,
-                        error: null
+                        Loading: true,
+                        ReservationRequest: reservationRequested.ReservationRequest,
+                        Error: null
                     );
                 // The unlock time is taken from the nested report. Any missing level yields null
                 // and overwrites the previous value.
                 case VehicleReservationRequestSucceeded reservationRequestSucceeded:
                     return previous.With(
-                        done: false,
-                        reservationReport: reservationRequestSucceeded.ReservationReport,
-                        unlockTimeUTC: reservationRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
-                        error: null
+                        Loading: false,
+                        ReservationReport: reservationRequestSucceeded.ReservationReport,
+                        UnlockTimeUTC: reservationRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
+                        Error: null
                     );
                 case VehicleReservationRequestFailed reservationRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: reservationRequestFailed.Error
+                        Loading: false,
+                        Error: reservationRequestFailed.Error
                     );
                 // Starting a cancellation clears all payment progress, including the pending
                 // redirect token, so a stale payment result cannot be read after the cancel.
                 case VehicleReservationCancellationRequested _:
                     return previous.With(
-                        cancelReservation: previous.CancelReservation.LoadingState(),
-                        cardlinkPaid: new Async<bool?>(),
-                        paypassPaid: new Async<bool?>(),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>(),
-                        paypalPaid: new Async<bool?>(),
-                        paymentExpressPaid: new Async<bool?>(),
-                        vivaPaid: new Async<bool?>()
+                        CancelReservation: previous.CancelReservation.LoadingState(),
+                        CardlinkPaid: new Async<bool?>(),
+                        PaypassPaid: new Async<bool?>(),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>(),
+                        PaypalPaid: new Async<bool?>(),
+                        PaymentExpressPaid: new Async<bool?>(),
+                        VivaPaid: new Async<bool?>()
                     );
                 // The rental cancellation only clears its own loading state and the redirect
                 // token; the rest of the state survives. The vehicle cancellation below resets
                 // everything.
                 case RentalReservationCancellationRequestSucceeded _:
                     return previous.With(
-                        cancelReservation: new Async<bool?>(),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>()
+                        CancelReservation: new Async<bool?>(),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>()
                     );
                 case VehicleReservationCancellationRequestSucceeded _:
                     return new ReservationState();
 
                 case VehicleReservationCancellationRequestFailed vehicleReservationCancellationRequestFailed:
                     return previous.With(
-                        cancelReservation: previous.CancelReservation.ErrorState(vehicleReservationCancellationRequestFailed.Error),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>()
+                        CancelReservation: previous.CancelReservation.ErrorState(vehicleReservationCancellationRequestFailed.Error),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>()
                     );
                 // The cancellation needs a redirect to the Viva flow. The token is stored so the
                 // UI can follow it, while CancelReservation stays loading.
                 case VehicleReservationCancellationNeedRedirect vehicleReservationCancellationNeedRedirect:
                     return previous.With(
-                        vivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResultState(vehicleReservationCancellationNeedRedirect.VivaChargeToken)
+                        VivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResultState(vehicleReservationCancellationNeedRedirect.VivaChargeToken)
                     );
                 // Ending a rental sets forceEnd together with done and isLoading. forceEnd stays
                 // true on both success and failure, so later screens still treat the rental as
                 // ending.
                 case ReservationEndedRequested _:
                     return previous.With(
-                        done: true,
-                        forceEnd: true,
-                        isLoading: true
+                        Loading: true,
+                        EndingReservation: true,
+                        LoadingTelemetry: true
                     );
                 case ReservationEndedRequestSucceeded reservationEndedRequestSucceeded:
                     return previous.With(
-                        done: true,
-                        reservationEndedReport: reservationEndedRequestSucceeded.ReservationEndedReport,
-                        forceEnd: true
+                        Loading: true,
+                        ReservationEndedReport: reservationEndedRequestSucceeded.ReservationEndedReport,
+                        EndingReservation: true
                     );
                 case ReservationEndedRequestFailed reservationRequestEndedFailed:
                     return previous.With(
-                        done: false,
-                        error: reservationRequestEndedFailed.Error,
-                        forceEnd: true
+                        Loading: false,
+                        Error: reservationRequestEndedFailed.Error,
+                        EndingReservation: true
                     );
                 case ResetReservationLoading _:
                     return previous.With(
-                        done: false
+                        Loading: false
                     );
                 // Drops all reservation, rental, payment and extension state at once.
                 case RemoveReservation _:
@@ -170,7 +169,7 @@ namespace Core.Domain.Reservation
                 // Only raises isLoading. The telemetry success and failure cases below clear it.
                 case Telemetry.TelemetryRequested _:
                     return previous.With(
-                        isLoading: true
+                        LoadingTelemetry: true
                     );
                 case Telemetry.TelemetryRequestSucceeded telemetryRequestSucceeded:
                     // Full telemetry: a report with a reservation and a rental list. The list is
@@ -231,22 +230,22 @@ namespace Core.Domain.Reservation
                         }
                         // Only the first rental flagged RentalActive becomes the active rental.
                         // With none, the -1 marker is stored rather than null.
-                        var _rentalReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.RentalActive);
-                        var rentalReservation = _rentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
+                        var _activeReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.RentalActive);
+                        var activeReservation = _activeReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
 
                         // The selection is stored as null when it resolved to -1, while the active
                         // rental keeps the -1 marker object. Readers must handle both forms.
                         return previous.With(
-                            done: false,
-                            reservationReport: telemetryRequestSucceeded.ReservationReport,
-                            reservationId: new ReservationId(telemetryRequestSucceeded.ReservationReport.Reservation.Id),
-                            selectedRentalReservation: selectedReservation.Id != -1 ? selectedReservation : null,
-                            rentalReservation: rentalReservation,
-                            expiringSteps: rentalReservation.Id != -1 ? rentalReservation.ReservationInformation.ExpiresIn : 0,
-                            unlockTimeUTC: telemetryRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
-                            rentalReservations: previous.RentalReservations.ResultState(telemetryRequestSucceeded.RentalReservations),
-                            isLoading: false,
-                            error: null
+                            Loading: false,
+                            ReservationReport: telemetryRequestSucceeded.ReservationReport,
+                            ReservationId: new ReservationId(telemetryRequestSucceeded.ReservationReport.Reservation.Id),
+                            SelectedRentalReservation: selectedReservation.Id != -1 ? selectedReservation : null,
+                            RentalReservationActive: activeReservation,
+                            ReservationExpiresIn: activeReservation.Id != -1 ? activeReservation.ReservationInformation.ExpiresIn : 0,
+                            UnlockTimeUTC: telemetryRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
+                            RentalReservations: previous.RentalReservations.ResultState(telemetryRequestSucceeded.RentalReservations),
+                            LoadingTelemetry: false,
+                            Error: null
                         );
                     }
                     else 
@@ -295,18 +294,18 @@ namespace Core.Domain.Reservation
                                 var _selectedReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.Id == selectedReservation.Id);
                                 selectedReservation = _selectedReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
                             }
-                            var _rentalReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.RentalActive);
-                            var rentalReservation = _rentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
+                            var _activeReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.RentalActive);
+                            var activeReservation = _activeReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
 
                             return previous.With(
-                                done: false,
-                                reservationReport: new ReservationReport(),
-                                rentalReservations: previous.RentalReservations.ResultState(telemetryRequestSucceeded.RentalReservations),
-                                selectedRentalReservation: selectedReservation.Id != -1 ? selectedReservation : null,
-                                rentalReservation: rentalReservation,
-                                expiringSteps: rentalReservation.Id != -1 ? rentalReservation.ReservationInformation.ExpiresIn : 0,
-                                isLoading: false,
-                                error: null
+                                Loading: false,
+                                ReservationReport: new ReservationReport(),
+                                RentalReservations: previous.RentalReservations.ResultState(telemetryRequestSucceeded.RentalReservations),
+                                SelectedRentalReservation: selectedReservation.Id != -1 ? selectedReservation : null,
+                                RentalReservationActive: activeReservation,
+                                ReservationExpiresIn: activeReservation.Id != -1 ? activeReservation.ReservationInformation.ExpiresIn : 0,
+                                LoadingTelemetry: false,
+                                Error: null
                             );
                         }
                         else
@@ -315,13 +314,13 @@ namespace Core.Domain.Reservation
                             // to a fresh Async, while the selection, active rental and countdown
                             // keep their previous values.
                             return previous.With(
-                                done: false,
-                                reservationReport: telemetryRequestSucceeded.ReservationReport,
-                                reservationId: new ReservationId(telemetryRequestSucceeded.ReservationReport.Reservation.Id),
-                                rentalReservations: new Async<List<Core.Data.DTO.Reservation>>(),
-                                unlockTimeUTC: telemetryRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
-                                isLoading: false,
-                                error: null
+                                Loading: false,
+                                ReservationReport: telemetryRequestSucceeded.ReservationReport,
+                                ReservationId: new ReservationId(telemetryRequestSucceeded.ReservationReport.Reservation.Id),
+                                RentalReservations: new Async<List<Core.Data.DTO.Reservation>>(),
+                                UnlockTimeUTC: telemetryRequestSucceeded.ReservationReport?.Reservation?.ReservationInformation?.UnlockTimeUTC,
+                                LoadingTelemetry: false,
+                                Error: null
                             );
                         }
                     }
@@ -337,27 +336,27 @@ namespace Core.Domain.Reservation
                     // Other telemetry failures keep the previous report and selection. The error
                     // is stored both on the rental list and on the shared error field.
                     return previous.With(
-                        done: false,
-                        rentalReservations: previous.RentalReservations.ErrorState(telemetryRequestFailed.Error),
-                        isLoading: false,
-                        error: telemetryRequestFailed.Error
+                        Loading: false,
+                        RentalReservations: previous.RentalReservations.ErrorState(telemetryRequestFailed.Error),
+                        LoadingTelemetry: false,
+                        Error: telemetryRequestFailed.Error
                     );
                 case NewRentalReservationMade newRentalReservationMade:
                     var newSelectedReservation = newRentalReservationMade.Reservation;
                     return previous.With(
-                        newRentalReservation: newSelectedReservation
+                        NewReservationForPaying: newSelectedReservation
                         );
                 // Marks the new rental as seen by replacing it with the -1 marker.
                 case NewRentalReservationMarked _:
                     return previous.With(
-                        newRentalReservation: new Core.Data.DTO.Reservation() { Id = -1 }
+                        NewReservationForPaying: new Core.Data.DTO.Reservation() { Id = -1 }
                     );
                 // Id -1 clears the selection to the marker object, not to null as telemetry does.
                 case RentalReservationSelected rentalReservationSelected:
                     if (rentalReservationSelected.Id == -1)
                     {
                         return previous.With(
-                            selectedRentalReservation: new Core.Data.DTO.Reservation() { Id = -1 }
+                            SelectedRentalReservation: new Core.Data.DTO.Reservation() { Id = -1 }
                         );
                     }
 
@@ -366,256 +365,256 @@ namespace Core.Domain.Reservation
                     var rentalReservation = previous.RentalReservations?.Result?.FirstOrDefault(x => x.Id.Equals(rentalReservationSelected.Id));
                     var _rentalReservation = rentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
                     return previous.With(
-                        selectedRentalReservation: _rentalReservation
+                        SelectedRentalReservation: _rentalReservation
                     );
                 case VerificationRequested _:
                     return previous.With(
-                        done: true,
-                        error: null
+                        Loading: true,
+                        Error: null
                     );
                 case VerificationRequestSucceeded _:
                     return previous.With(
-                        done: false
+                        Loading: false
                     );
                 case VerificationRequestFailed verificationRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: verificationRequestFailed.Error
+                        Loading: false,
+                        Error: verificationRequestFailed.Error
                     );
                 case ResetPinRequested _:
                     return previous.With(
-                        resetPin: previous.ResetPin.LoadingState(),
-                        error: null
+                        ResetPin: previous.ResetPin.LoadingState(),
+                        Error: null
                     );
                 case ResetPinRequestSucceeded _:
                     return previous.With(
-                        resetPin: previous.ResetPin.ResultState(true),
-                        error: null
+                        ResetPin: previous.ResetPin.ResultState(true),
+                        Error: null
                     );
                 // A failed resend is recorded on the PIN reset state only. The shared error is
                 // cleared so no general error dialog appears.
                 case ResendVerificationFailed resendVerificationFailed:
                     return previous.With(
-                        resetPin: previous.ResetPin.ErrorState(resendVerificationFailed.Error),
-                        error: null
+                        ResetPin: previous.ResetPin.ErrorState(resendVerificationFailed.Error),
+                        Error: null
                     );
                 case Lock.UnlockRequested _:
                     return previous.With(
-                        done: true,
-                        error: null
+                        Loading: true,
+                        Error: null
                         );
                 case Lock.UnlockRequestFailed unlockRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: unlockRequestFailed.Error
+                        Loading: false,
+                        Error: unlockRequestFailed.Error
                         );
                 case Lock.LockRequested _:
                     return previous.With(
-                        done: true,
-                        error: null
+                        Loading: true,
+                        Error: null
                         );
                 case Lock.LockRequestFailed lockRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: lockRequestFailed.Error
+                        Loading: false,
+                        Error: lockRequestFailed.Error
                         );
                 case PriceRequested _:
                     return previous.With(
-                        done: true,
-                        error: null
+                        Loading: true,
+                        Error: null
                         );
                 // Live price updates replace the whole report and its unlock time but leave done
                 // as it was. Only the failure case clears done.
                 case PriceRequestSucceeded priceReservationRequestSucceeded:
                     return previous.With(
-                        reservationReport: priceReservationRequestSucceeded.Report,
-                        unlockTimeUTC: priceReservationRequestSucceeded.Report?.Reservation?.ReservationInformation?.UnlockTimeUTC,
-                        error: null
+                        ReservationReport: priceReservationRequestSucceeded.Report,
+                        UnlockTimeUTC: priceReservationRequestSucceeded.Report?.Reservation?.ReservationInformation?.UnlockTimeUTC,
+                        Error: null
                         );
                 case PriceRequestFailed priceRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: priceRequestFailed.Error
+                        Loading: false,
+                        Error: priceRequestFailed.Error
                         );
                 case Lock.Damages.SendDamageReportRequested sendDamageReportRequested:
                     return previous.With(
-                        damageReportSent: previous.DamageReportSent.LoadingState(),
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        error: null
+                        DamageReportSent: previous.DamageReportSent.LoadingState(),
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        Error: null
                     );
                 // A sent damage report also raises isLoading, presumably for the follow-up step;
                 // it is cleared by the next telemetry result.
                 case Lock.Damages.SendDamageReportRequestSucceeded sendDamageReportRequestSucceeded:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        damageReportSent: previous.DamageReportSent.ResultState(true),
-                        isLoading: true,
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        DamageReportSent: previous.DamageReportSent.ResultState(true),
+                        LoadingTelemetry: true,
+                        Error: null
                     );
                 case Lock.Damages.SendDamageReportRequestFailed sendDamageReportRequestFailed:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        damageReportSent: previous.DamageReportSent.ErrorState(sendDamageReportRequestFailed.Error),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        DamageReportSent: previous.DamageReportSent.ErrorState(sendDamageReportRequestFailed.Error),
+                        Error: null
                     );
                 // Resetting damages stores false as a result rather than clearing the Async, so
                 // "not sent" is distinguishable from "never attempted".
                 case ResetDamages _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        damageReportSent: previous.DamageReportSent.ResultState(false),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        DamageReportSent: previous.DamageReportSent.ResultState(false),
+                        Error: null
                     );
                 // Provider payment cases touch only their own Async field. Payment errors go into
                 // that field while the shared error is cleared, so they are shown per provider.
                 case CardlinkPayRequested _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        cardlinkPaid: previous.CardlinkPaid.LoadingState(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        CardlinkPaid: previous.CardlinkPaid.LoadingState(),
+                        Error: null
                     );
                 case CardlinkPaySucceeded cardlinkPaySucceeded:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        cardlinkPaid: previous.CardlinkPaid.ResultState(true),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        CardlinkPaid: previous.CardlinkPaid.ResultState(true),
+                        Error: null
                         );
                 case CardlinkPayFailed cardlinkPayFailed:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        cardlinkPaid: previous.CardlinkPaid.ErrorState(cardlinkPayFailed.Error),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        CardlinkPaid: previous.CardlinkPaid.ErrorState(cardlinkPayFailed.Error),
+                        Error: null
                         );
                 // Every Viva outcome clears the redirect token, so a token from an earlier attempt
                 // is never reused. Only VivaPayNeedsRedirect stores one.
                 case VivaPayRequested _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        vivaPaid: previous.VivaPaid.LoadingState(),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        VivaPaid: previous.VivaPaid.LoadingState(),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>(),
+                        Error: null
                     );
                 case VivaPaySucceeded vivaPaySucceeded:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        vivaPaid: previous.VivaPaid.ResultState(true),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>(),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        VivaPaid: previous.VivaPaid.ResultState(true),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>(),
+                        Error: null
                         );
                 case VivaPayFailed vivaPayFailed:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        vivaPaid: previous.VivaPaid.ErrorState(vivaPayFailed.Error),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>(),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        VivaPaid: previous.VivaPaid.ErrorState(vivaPayFailed.Error),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>(),
+                        Error: null
                         );
                 case VivaPayNeedsRedirect vivaPayNeedsRedirect:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        vivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResultState(vivaPayNeedsRedirect.VivaChargeToken),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        VivaPaidAfterRedirect: previous.VivaPaidAfterRedirect.ResultState(vivaPayNeedsRedirect.VivaChargeToken),
+                        Error: null
                         );
                 case PaymentExpressPayRequested _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paymentExpressPaid: previous.PaymentExpressPaid.LoadingState(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaymentExpressPaid: previous.PaymentExpressPaid.LoadingState(),
+                        Error: null
                     );
                 case PaymentExpressPaySucceeded _:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paymentExpressPaid: previous.PaymentExpressPaid.ResultState(true),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaymentExpressPaid: previous.PaymentExpressPaid.ResultState(true),
+                        Error: null
                     );
                 case PaymentExpressPayFailed paymentExpressPayFailed:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paymentExpressPaid: previous.PaymentExpressPaid.ErrorState(paymentExpressPayFailed.Error),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaymentExpressPaid: previous.PaymentExpressPaid.ErrorState(paymentExpressPayFailed.Error),
+                        Error: null
                    );
                 case PaypalPayRequest _:
                         return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypalPaid: previous.PaypalPaid.LoadingState(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypalPaid: previous.PaypalPaid.LoadingState(),
+                        Error: null
                     );
                 case PaypalPaySucceeded paypalPaySucceeded:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypalPaid: previous.PaypalPaid.ResultState(true),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypalPaid: previous.PaypalPaid.ResultState(true),
+                        Error: null
                         );
                 case PaypalPayFailed paypalPayFailed:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypalPaid: previous.PaypalPaid.ErrorState(paypalPayFailed.Error),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypalPaid: previous.PaypalPaid.ErrorState(paypalPayFailed.Error),
+                        Error: null
                         );
                 case PaypassPayRequested _:
                     return previous.With(
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypassPaid: previous.PaypassPaid.LoadingState(),
-                        error: null
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypassPaid: previous.PaypassPaid.LoadingState(),
+                        Error: null
                     );
                 case PaypassPaySucceeded paypassPaySucceeded:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypassPaid: previous.PaypassPaid.ResultState(true),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypassPaid: previous.PaypassPaid.ResultState(true),
+                        Error: null
                         );
                 case PaypassPayFailed paypassPayFailed:
                     return previous.With(
-                        done: false,
-                        reservationEndedReport: previous.ReservationEndedReport,
-                        paypassPaid: previous.PaypassPaid.ErrorState(paypassPayFailed.Error),
-                        error: null
+                        Loading: false,
+                        ReservationEndedReport: previous.ReservationEndedReport,
+                        PaypassPaid: previous.PaypassPaid.ErrorState(paypassPayFailed.Error),
+                        Error: null
                         );
                 case VehicleGroupReservationRequested _:
                     return previous.With(
-                        done: true,
-                        error: null
+                        Loading: true,
+                        Error: null
                     );
                 case VehicleGroupReservationRequestSucceeded _:
                     return previous.With(
-                        done: false,
-                        error: null
+                        Loading: false,
+                        Error: null
                     );
                 case VehicleGroupReservationRequestFailed vehicleGroupReservationRequestFailed:
                     return previous.With(
-                        done: false,
-                        error: vehicleGroupReservationRequestFailed.Error
+                        Loading: false,
+                        Error: vehicleGroupReservationRequestFailed.Error
                         );
                 // Resets payment progress to "not started". The Payment sentinel uses Id -1 with
                 // Done false. PaypassPaid is not cleared here.
                 case ClearPayments _:
                     return previous.With(
-                        cardlinkPaid: new Async<bool?>(),
-                        paypalPaid: new Async<bool?>(),
-                        vivaPaid: new Async<bool?>(),
-                        paymentExpressPaid: new Async<bool?>(),
-                        vivaPaidAfterRedirect: new Async<VivaChargeToken>(),
-                        payment: new PaymentWithCard() { Done = false, Id = -1, Error = null }
+                        CardlinkPaid: new Async<bool?>(),
+                        PaypalPaid: new Async<bool?>(),
+                        VivaPaid: new Async<bool?>(),
+                        PaymentExpressPaid: new Async<bool?>(),
+                        VivaPaidAfterRedirect: new Async<VivaChargeToken>(),
+                        Payment: new PaymentWithCard() { Done = false, Id = -1, Error = null }
                     );
                 case StartPayment startPayment:
                     return previous.With(
-                        payment: startPayment.Payment,
-                        error: null
+                        Payment: startPayment.Payment,
+                        Error: null
                     );
                 // Error and success copy Id, Provider and Url from the current Payment, so
                 // StartPayment must have run first. Both mark the payment Done and differ only in
                 // Error.
                 case ErrorInPayment errorInPayment:
                     return previous.With(
-                        payment: new PaymentWithCard()
+                        Payment: new PaymentWithCard()
                         {
                             Done = true,
                             Error = errorInPayment.Error,
@@ -623,11 +622,11 @@ namespace Core.Domain.Reservation
                             Provider = previous.Payment.Provider,
                             Url = previous.Payment.Url
                         },
-                        error: null
+                        Error: null
                     );
                 case SuccessInPayment _:
                     return previous.With(
-                        payment: new PaymentWithCard()
+                        Payment: new PaymentWithCard()
                         {
                             Done = true,
                             Error = null,
@@ -635,106 +634,106 @@ namespace Core.Domain.Reservation
                             Provider = previous.Payment.Provider,
                             Url = previous.Payment.Url
                         },
-                        error: null
+                        Error: null
                     );
                 // Preparing an extension snapshots the currently selected rental and drops any
                 // earlier extension report. Changing the stop date builds a fresh preparation from
                 // the new date and the current selection.
                 case ExtendReservationSelected _:
                     return previous.With(
-                        extendReservation: new PrepareReservationExtension(previous.SelectedRentalReservation),
-                        reservationExtendReport: new Async<ReservationExtendReport>(),
-                        error: null
+                        PrepareExtendReservation: new PrepareReservationExtension(previous.SelectedRentalReservation),
+                        ReservationExtendReport: new Async<ReservationExtendReport>(),
+                        Error: null
                         );
                 // Deselecting clears the preparation but keeps the last extension report.
                 case ExtendReservationDeselected _:
                     return previous.With(
-                        extendReservation: new PrepareReservationExtension(),
-                        error: null
+                        PrepareExtendReservation: new PrepareReservationExtension(),
+                        Error: null
                         );
                 case ExtendReservationChangeStopDate extendReservationChangeStopDate:
                     return previous.With(
-                        extendReservation: new PrepareReservationExtension(extendReservationChangeStopDate.NewStopDateTime, previous.SelectedRentalReservation),
-                        error: null
+                        PrepareExtendReservation: new PrepareReservationExtension(extendReservationChangeStopDate.NewStopDateTime, previous.SelectedRentalReservation),
+                        Error: null
                         );
                 case ExtendReservationRequested _:
                     return previous.With(
-                        reservationExtendReport: previous.ReservationExtendReport.LoadingState(),
-                        error: null
+                        ReservationExtendReport: previous.ReservationExtendReport.LoadingState(),
+                        Error: null
                         );
                 case ExtendReservationRequestFailed extendReservationRequestFailed:
                     return previous.With(
-                        reservationExtendReport: previous.ReservationExtendReport.ErrorState(extendReservationRequestFailed.Error),
-                        error: null
+                        ReservationExtendReport: previous.ReservationExtendReport.ErrorState(extendReservationRequestFailed.Error),
+                        Error: null
                         );
                 case ExtendReservationRequestSucceeded extendReservationRequestSucceeded:
                     return previous.With(
-                        reservationExtendReport: previous.ReservationExtendReport.ResultState(extendReservationRequestSucceeded.ReservationExtendReport),
-                        error: null
+                        ReservationExtendReport: previous.ReservationExtendReport.ResultState(extendReservationRequestSucceeded.ReservationExtendReport),
+                        Error: null
                         );
                 case RemoveReservationExtendReport _:
                     return previous.With(
-                        reservationExtendReport: new Async<ReservationExtendReport>(),
-                        error: null
+                        ReservationExtendReport: new Async<ReservationExtendReport>(),
+                        Error: null
                         );
                 case ExtendReservationCostRequested _:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.LoadingState(),
-                        error: null
+                        ReservationCost: previous.ReservationCost.LoadingState(),
+                        Error: null
                         );
                 case ExtendReservationCostRequestFailed extendReservationCostRequestFailed:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
-                        error: null
+                        ReservationCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
+                        Error: null
                         );
                 case ExtendReservationCostRequestSucceeded extendReservationCostRequestSucceeded:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
-                        error: null
+                        ReservationCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
+                        Error: null
                         );
                 case ResetReservationCost _:
                     return previous.With(
-                        reservationCost: new Async<ReservationCost>(),
-                        error: null
+                        ReservationCost: new Async<ReservationCost>(),
+                        Error: null
                         );
                 // The big and small cost fields are derived from the ReservationCost Async's
                 // state, not from their own previous values.
                 case ExtendReservationBigCostRequested _:
                     return previous.With(
-                        reservationBigCost: previous.ReservationCost.LoadingState(),
-                        error: null
+                        ReservationBigCost: previous.ReservationCost.LoadingState(),
+                        Error: null
                         );
                 case ExtendReservationBigCostRequestFailed extendReservationCostRequestFailed:
                     return previous.With(
-                        reservationBigCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
-                        error: null
+                        ReservationBigCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
+                        Error: null
                         );
                 case ExtendReservationBigCostRequestSucceeded extendReservationCostRequestSucceeded:
                     return previous.With(
-                        reservationBigCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
-                        error: null
+                        ReservationBigCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
+                        Error: null
                         );
                 case ExtendReservationSmallCostRequested _:
                     return previous.With(
-                        reservationSmallCost: previous.ReservationCost.LoadingState(),
-                        error: null
+                        ReservationSmallCost: previous.ReservationCost.LoadingState(),
+                        Error: null
                         );
                 case ExtendReservationSmallCostRequestFailed extendReservationCostRequestFailed:
                     return previous.With(
-                        reservationSmallCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
-                        error: null
+                        ReservationSmallCost: previous.ReservationCost.ErrorState(extendReservationCostRequestFailed.Error),
+                        Error: null
                         );
                 case ExtendReservationSmallCostRequestSucceeded extendReservationCostRequestSucceeded:
                     return previous.With(
-                        reservationSmallCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
-                        error: null
+                        ReservationSmallCost: previous.ReservationCost.ResultState(extendReservationCostRequestSucceeded.ReservationCost),
+                        Error: null
                         );
                 // Sets the expiry countdown directly from the action; telemetry later overwrites
                 // it with the server value or 0.
                 case UpdateExpiringMinutes updateExpiringMinutes:
                     return previous.With(
-                        expiringSteps: updateExpiringMinutes.ExpiresIn,
-                        error: null
+                        ReservationExpiresIn: updateExpiringMinutes.ExpiresIn,
+                        Error: null
                         );
                 default:
                     return previous;

@@ -20,6 +20,7 @@ namespace Core.Domain.Reservation
 		OnTrip, //in this state, user has reserved a vehicle + KEY and no credentials.
 		NeedsVerification,
         NeedsUnlocking, //in this state, user has a reservation and the vehicle is ready to unlock
-        NeedsLocking //in this state, user has a reservation and the vehicle is ready to lock
+        NeedsLocking, //in this state, user has a reservation and the vehicle is ready to lock
+        Payment //payment failed after the vehicle was unlocked
 	}
 }

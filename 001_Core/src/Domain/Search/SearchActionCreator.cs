@@ -1,6 +1,5 @@
 using Core.Data.DTO;
 using Core.Data.Network;
-using Core.Data.Network.Request;
 using Core.Domain.App;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
@@ -45,7 +44,7 @@ namespace Core.Domain.Search
 
         public IAction SelectSearchResult(int id) => new SearchResultSelected(id);
 
-        public IAction SelectSearchStationResult(int id, bool isRental) => new StationSelected(id, isRental);
+        public IAction SelectSearchStationResult(int id, bool isRental = false) => new StationSelected(id, isRental);
 
         public IAction SelectSearchStationRentalReturn(int id) => new StationRentalReturnSelected(id);
 
@@ -60,7 +59,7 @@ namespace Core.Domain.Search
         /// </summary>
         /// <returns>The search.</returns>
         /// <param name="terms">Terms.</param>
-        public ActionsCreator<AppState> PublicSearch(SearchTerms terms, CompositeDisposable disposables, bool fromPresenter, bool isInitSearch = false)
+        public ActionsCreator<AppState> PublicSearch(SearchTerms terms, CompositeDisposable disposables, bool fromPresenter = true, bool isInitSearch = false)
         {
             // The returned thunk dispatches the request action synchronously, then runs the public
             // search on the background scheduler; the subscription is added to the caller's
@@ -102,7 +101,7 @@ namespace Core.Domain.Search
         /// Same flow as PublicSearch but signed in: the token is read from the manager when the API
         /// call is made, after the request action is dispatched.
         /// </summary>
-        public ActionsCreator<AppState> Search(SearchTerms terms, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter, bool isInitSearch = false)
+        public ActionsCreator<AppState> Search(SearchTerms terms, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true, bool isInitSearch = false)
         {
             return (dispatch, state) =>
             {
@@ -132,7 +131,7 @@ namespace Core.Domain.Search
         /// <summary>
         /// Reverse geocodes a map point and dispatches InProgress, then Success or Failed.
         /// </summary>
-        public ActionsCreator<AppState> FindLocation(double latitude, double longitude, CompositeDisposable disposables, bool fromPresenter)
+        public ActionsCreator<AppState> FindLocation(double latitude, double longitude, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

@@ -28,114 +28,114 @@ namespace Core.Domain.Search
             switch (action)
             {
                 case Init.InitRequested _:
-                    return previous.With(isLoading: true);
+                    return previous.With(InitInFlight: true);
                 case InitRequestedSucceded initSucceded:
                     // Init data fills brands, vehicle types and equipments in one step. This lets
                     // the separate lookups for those lists be skipped after startup.
-                    return previous.With(brands: previous.Brands.ResultState(initSucceded.InitData.Brands.ToImmutableList()),
-                        vehicleTypes: previous.VehicleTypes.ResultState(initSucceded.InitData.Types),
-                        equipments: previous.Equipments.ResultState(initSucceded.InitData.Equipments),
-                        isLoading: false);
+                    return previous.With(Brands: previous.Brands.ResultState(initSucceded.InitData.Brands.ToImmutableList()),
+                        VehicleTypes: previous.VehicleTypes.ResultState(initSucceded.InitData.Types),
+                        Equipments: previous.Equipments.ResultState(initSucceded.InitData.Equipments),
+                        InitInFlight: false);
                 case InitRequestedFailed _:
-                    return previous.With(isLoading: false);
+                    return previous.With(InitInFlight: false);
                 case Errors.ResetError _:
                     // This clears the error on each lookup listed here. StationsRental and
                     // VehicleGroups are not listed, so their errors remain until their next
                     // request.
-                    return previous.With(vehicles: previous.Vehicles.ResetErrorState(),
-                        total: previous.Total.ResetErrorState(),                
-                        brands: previous.Brands.ResetErrorState(),
-                        models: previous.Models.ResetErrorState(),
-                        vehicleTypes: previous.VehicleTypes.ResetErrorState(),
-                        equipments: previous.Equipments.ResetErrorState(),
-                        geofences: previous.Geofences.ResetErrorState(),
-                        stationsShare: previous.StationsShare.ResetErrorState(),                
-                        reservationCost: previous.ReservationCost.ResetErrorState());                
+                    return previous.With(Vehicles: previous.Vehicles.ResetErrorState(),
+                        Total: previous.Total.ResetErrorState(),                
+                        Brands: previous.Brands.ResetErrorState(),
+                        Models: previous.Models.ResetErrorState(),
+                        VehicleTypes: previous.VehicleTypes.ResetErrorState(),
+                        Equipments: previous.Equipments.ResetErrorState(),
+                        Geofences: previous.Geofences.ResetErrorState(),
+                        StationsShare: previous.StationsShare.ResetErrorState(),                
+                        ReservationCost: previous.ReservationCost.ResetErrorState());                
                 case InitSearchRequested initSearch:
                     // This copies the vehicle list with the flag set to true instead of using
                     // LoadingState. The last results therefore stay available while the new search
                     // runs. The total uses LoadingState. isInitialSearch stays true until
                     // InitActionsCompleted arrives.
-                    return previous.With(searchTerms: initSearch.SearchTerms,
-                        vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
-                        total: previous.Total.LoadingState(), isInitialSearch: true);
+                    return previous.With(SearchTerms: initSearch.SearchTerms,
+                        Vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
+                        Total: previous.Total.LoadingState(), InitSearch: true);
                 case InitActionsCompleted _:
-                    return previous.With(isInitialSearch: false);
+                    return previous.With(InitSearch: false);
                 case SearchRequested searchRequest:
-                    return previous.With(searchTerms: searchRequest.SearchTerms,
-                        vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
-                        total: previous.Total.LoadingState());
+                    return previous.With(SearchTerms: searchRequest.SearchTerms,
+                        Vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
+                        Total: previous.Total.LoadingState());
                 case SearchResultsReceived receivedSearchResults:
                     return previous.With(
-                        vehicles: previous.Vehicles.ResultState(receivedSearchResults.Vehicles.ToImmutableList()),
-                        total: previous.Total.ResultState(receivedSearchResults.Total));
+                        Vehicles: previous.Vehicles.ResultState(receivedSearchResults.Vehicles.ToImmutableList()),
+                        Total: previous.Total.ResultState(receivedSearchResults.Total));
                 case SearchRequestFailed failedSearchResult:
                     return previous.With(
-                        vehicles: previous.Vehicles.ErrorState(failedSearchResult.Error),
-                        total: previous.Total.ErrorState(failedSearchResult.Error));
+                        Vehicles: previous.Vehicles.ErrorState(failedSearchResult.Error),
+                        Total: previous.Total.ErrorState(failedSearchResult.Error));
                 case PrivateSearchRequested searchRequest:
-                    return previous.With(searchTerms: searchRequest.SearchTerms,
-                        vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
-                        total: previous.Total.LoadingState());
+                    return previous.With(SearchTerms: searchRequest.SearchTerms,
+                        Vehicles: previous.Vehicles.Copy(previous.Vehicles, true),
+                        Total: previous.Total.LoadingState());
                 case PrivateSearchResultsReceived receivedSearchResults:
                     return previous.With(
-                        vehicles: previous.Vehicles.ResultState(receivedSearchResults.Vehicles.ToImmutableList()),
-                        total: previous.Total.ResultState(receivedSearchResults.Total));
+                        Vehicles: previous.Vehicles.ResultState(receivedSearchResults.Vehicles.ToImmutableList()),
+                        Total: previous.Total.ResultState(receivedSearchResults.Total));
                 case PrivateSearchRequestFailed failedSearchResult:
                     return previous.With(
-                        vehicles: previous.Vehicles.ErrorState(failedSearchResult.Error),
-                        total: previous.Total.ErrorState(failedSearchResult.Error));
+                        Vehicles: previous.Vehicles.ErrorState(failedSearchResult.Error),
+                        Total: previous.Total.ErrorState(failedSearchResult.Error));
                 case SearchResultSelected vehicleSelected:
-                    return previous.With(selectedVehicleId: vehicleSelected.SelectedId,
-                        selectedStationId: -1);
+                    return previous.With(SelectedId: vehicleSelected.SelectedId,
+                        StationShareSelectedId: -1);
 
                 case BrandsRequested _:
-                    return previous.With(brands: previous.Brands.LoadingState());
+                    return previous.With(Brands: previous.Brands.LoadingState());
                 case BrandsRequestSucceeded brandsResult:
-                    return previous.With(brands: previous.Brands.ResultState(brandsResult.Brands.ToImmutableList()));
+                    return previous.With(Brands: previous.Brands.ResultState(brandsResult.Brands.ToImmutableList()));
                 case BrandsRequestFailed failedBrandSearchResult:
-                    return previous.With(brands: previous.Brands.ErrorState(failedBrandSearchResult.Error));
+                    return previous.With(Brands: previous.Brands.ErrorState(failedBrandSearchResult.Error));
 
                 case ModelsRequested _:
-                    return previous.With(models: previous.Models.LoadingState());
+                    return previous.With(Models: previous.Models.LoadingState());
                 case ModelsRequestSucceeded modelsResult:
-                    return previous.With(models: previous.Models.ResultState(modelsResult.Models.ToImmutableList()));
+                    return previous.With(Models: previous.Models.ResultState(modelsResult.Models.ToImmutableList()));
                 case ModelsRequestFailed failedModelSearchResult:
-                    return previous.With(models: previous.Models.ErrorState(failedModelSearchResult.Error));
+                    return previous.With(Models: previous.Models.ErrorState(failedModelSearchResult.Error));
                 case VehicleTypesRequested _:
-                    return previous.With(vehicleTypes: previous.VehicleTypes.LoadingState());
+                    return previous.With(VehicleTypes: previous.VehicleTypes.LoadingState());
                 case VehicleTypesRequestSucceeded vehicleTypesResult:
-                    return previous.With(vehicleTypes: previous.VehicleTypes.ResultState(vehicleTypesResult.VehicleTypes.ToImmutableList()));
+                    return previous.With(VehicleTypes: previous.VehicleTypes.ResultState(vehicleTypesResult.VehicleTypes.ToImmutableList()));
                 case VehicleTypesRequestFailed failedVehicleTypesSearchResult:
-                    return previous.With(vehicleTypes: previous.VehicleTypes.ErrorState(failedVehicleTypesSearchResult.Error));       
+                    return previous.With(VehicleTypes: previous.VehicleTypes.ErrorState(failedVehicleTypesSearchResult.Error));       
                 
                 case EquipmentTypeRequested _:
-                    return previous.With(equipments: previous.Equipments.LoadingState());
+                    return previous.With(Equipments: previous.Equipments.LoadingState());
                 case EquipmentTypesRequestSucceeded equipmentTypesResult:
-                    return previous.With(equipments: previous.Equipments.ResultState(equipmentTypesResult.EquipmentTypes.ToImmutableList()));
+                    return previous.With(Equipments: previous.Equipments.ResultState(equipmentTypesResult.EquipmentTypes.ToImmutableList()));
                 case EquipmentTypesRequestFailed failedEquipmentTypesSearchResult:
-                    return previous.With(equipments: previous.Equipments.ErrorState(failedEquipmentTypesSearchResult.Error));
+                    return previous.With(Equipments: previous.Equipments.ErrorState(failedEquipmentTypesSearchResult.Error));
                 case GeofencesRequested _:
-                    return previous.With(geofences: previous.Geofences.LoadingState());
+                    return previous.With(Geofences: previous.Geofences.LoadingState());
                 case GeofencesRequestSucceeded geofencesResult:
-                    return previous.With(geofences: previous.Geofences.ResultState(geofencesResult.Results.ToImmutableList()));
+                    return previous.With(Geofences: previous.Geofences.ResultState(geofencesResult.Results.ToImmutableList()));
                 case GeofencesRequestFailed failedGeofenceSearchResult:
-                    return previous.With(geofences: previous.Geofences.ErrorState(failedGeofenceSearchResult.Error));
+                    return previous.With(Geofences: previous.Geofences.ErrorState(failedGeofenceSearchResult.Error));
 
                 case StationsShareRequested _:
                     // Stations are copied the same way as vehicles, so the previous stations stay
                     // available while the request runs.
-                    return previous.With(stationsShare: previous.StationsShare.Copy(previous.StationsShare, true));
+                    return previous.With(StationsShare: previous.StationsShare.Copy(previous.StationsShare, true));
                 case StationsShareRequestSucceeded receivedStationsShareSearchResults:
-                    return previous.With(stationsShare: previous.StationsShare.ResultState(receivedStationsShareSearchResults.Stations));
+                    return previous.With(StationsShare: previous.StationsShare.ResultState(receivedStationsShareSearchResults.Stations));
                 case StationsShareRequestFailed failedStationsShareSearchResult:
-                    return previous.With(stationsShare: previous.StationsShare.ErrorState(failedStationsShareSearchResult.Error));
+                    return previous.With(StationsShare: previous.StationsShare.ErrorState(failedStationsShareSearchResult.Error));
                 case StationsRentalRequested _:
-                    return previous.With(stationsRental: previous.StationsRental.Copy(previous.StationsRental, true));
+                    return previous.With(StationsRental: previous.StationsRental.Copy(previous.StationsRental, true));
                 case StationsRentalRequestSucceeded receivedStationsRentalSearchResults:
-                    return previous.With(stationsRental: previous.StationsRental.ResultState(receivedStationsRentalSearchResults.Stations));
+                    return previous.With(StationsRental: previous.StationsRental.ResultState(receivedStationsRentalSearchResults.Stations));
                 case StationsRentalRequestFailed failedStationsRentalSearchResult:
-                    return previous.With(stationsRental: previous.StationsRental.ErrorState(failedStationsRentalSearchResult.Error));
+                    return previous.With(StationsRental: previous.StationsRental.ErrorState(failedStationsRentalSearchResult.Error));
                 case StationSelected stationSelected:
                     // Rental and sharing stations are selected differently. A rental pickup of -1
                     // keeps the return station, dates and same-point flag, and clears
@@ -147,21 +147,21 @@ namespace Core.Domain.Search
                         if (stationSelected.SelectedId == -1)
                         {
                             return previous.With(
-                                stationRentalSearchModel: new StationRentalSearchModel(stationSelected.SelectedId, previous.StationRentalSearchModel.StationRentalReturnId, previous.StationRentalSearchModel.PickupDateTime, previous.StationRentalSearchModel.ReturnDateTime, previous.StationRentalSearchModel.SamePoints),
-                                fullStationRentalSearch: false);
+                                StationRentalSearchModel: new StationRentalSearchModel(stationSelected.SelectedId, previous.StationRentalSearchModel.StationRentalReturnId, previous.StationRentalSearchModel.PickupDateTime, previous.StationRentalSearchModel.ReturnDateTime, previous.StationRentalSearchModel.SamePoints),
+                                VehicleGroupsReceived: false);
                         }
                         else
                         {
                             return previous.With(
-                                stationRentalSearchModel: new StationRentalSearchModel(stationSelected.SelectedId));
+                                StationRentalSearchModel: new StationRentalSearchModel(stationSelected.SelectedId));
                         }
                     }
                     // For sharing, a station selection and a vehicle selection exclude each other.
                     // Choosing a station sets the vehicle id to -1, and SearchResultSelected does
                     // the reverse.
-                    return previous.With(selectedVehicleId: -1, selectedStationId: stationSelected.SelectedId);
+                    return previous.With(SelectedId: -1, StationShareSelectedId: stationSelected.SelectedId);
                 case StationRentalReturnSelected stationSelected:
-                    return previous.With(stationRentalSearchModel: new StationRentalSearchModel(previous.StationRentalSearchModel.StationRentalPickupId, stationSelected.SelectedId, previous.StationRentalSearchModel.PickupDateTime, previous.StationRentalSearchModel.ReturnDateTime, previous.StationRentalSearchModel.SamePoints));
+                    return previous.With(StationRentalSearchModel: new StationRentalSearchModel(previous.StationRentalSearchModel.StationRentalPickupId, stationSelected.SelectedId, previous.StationRentalSearchModel.PickupDateTime, previous.StationRentalSearchModel.ReturnDateTime, previous.StationRentalSearchModel.SamePoints));
                 case StationRentalPickupDateSelected dateSelected:
                     DateTime returnDate;
 
@@ -180,7 +180,7 @@ namespace Core.Domain.Search
                     }
 
                     return previous.With(
-                    stationRentalSearchModel: new StationRentalSearchModel(
+                    StationRentalSearchModel: new StationRentalSearchModel(
                     previous.StationRentalSearchModel.StationRentalPickupId,
                     previous.StationRentalSearchModel.StationRentalReturnId,
                     dateSelected.PickupDateTime,
@@ -206,7 +206,7 @@ namespace Core.Domain.Search
                     // The value computed above goes into the return-date position of the model.
                     // The pickup date comes from `previous`.
                     return previous.With(
-                        stationRentalSearchModel: new StationRentalSearchModel(
+                        StationRentalSearchModel: new StationRentalSearchModel(
                             previous.StationRentalSearchModel.StationRentalPickupId,
                             previous.StationRentalSearchModel.StationRentalReturnId,
                             previous.StationRentalSearchModel.PickupDateTime,
@@ -217,7 +217,7 @@ namespace Core.Domain.Search
                 // the flag to its earlier value.
                 case StationRentalSamePointSelected _:
                     return previous.With(
-                        stationRentalSearchModel: new StationRentalSearchModel(
+                        StationRentalSearchModel: new StationRentalSearchModel(
                             previous.StationRentalSearchModel.StationRentalPickupId,
                             previous.StationRentalSearchModel.StationRentalReturnId, 
                             previous.StationRentalSearchModel.PickupDateTime, 
@@ -225,13 +225,13 @@ namespace Core.Domain.Search
                             !previous.StationRentalSearchModel.SamePoints));
                 case FilterUpdated filterUpdated:
                     return previous.With(
-                        filter: filterUpdated.Filter);
+                        Filter: filterUpdated.Filter);
 
                 case SetTerms setTerms:
                     // This replaces the whole SearchTerms object. Any other field previously set
                     // on it returns to its default. The radius is narrowed to float.
                     return previous.With(
-                        searchTerms: new SearchTerms
+                        SearchTerms: new SearchTerms
                         {
                             Latitude = setTerms.Latitude,
                             Longitude = setTerms.Longitude,
@@ -239,14 +239,14 @@ namespace Core.Domain.Search
                         });
                     
                 case VehicleGroupsRequested _:
-                    return previous.With(vehicleGroups: previous.VehicleGroups.LoadingState());
+                    return previous.With(VehicleGroups: previous.VehicleGroups.LoadingState());
                 case VehicleGroupsRequestSucceeded receivedVehicleGroups:
                     // A successful group lookup marks the rental search as complete. Clearing the
                     // rental pickup station resets this flag to false.
-                    return previous.With(vehicleGroups: previous.VehicleGroups.ResultState(receivedVehicleGroups.VehicleGroups.ToImmutableList()),
-                        fullStationRentalSearch: true);
+                    return previous.With(VehicleGroups: previous.VehicleGroups.ResultState(receivedVehicleGroups.VehicleGroups.ToImmutableList()),
+                        VehicleGroupsReceived: true);
                 case VehicleGroupsRequestFailed failedVehicleGroupsSearchResult:
-                    return previous.With(vehicleGroups: previous.VehicleGroups.ErrorState(failedVehicleGroupsSearchResult.Error));
+                    return previous.With(VehicleGroups: previous.VehicleGroups.ErrorState(failedVehicleGroupsSearchResult.Error));
                 case VehicleGroupSelected vehicleGroupSelected:
                     // A SelectedId of -1 clears the selection. The reservation being edited is
                     // reset to a fresh VehicleGroupToReserve. If that reservation had a real Id, a
@@ -268,15 +268,15 @@ namespace Core.Domain.Search
                             );
                         }
 
-                        return previous.With(vehicleGroupSelectedId: vehicleGroupSelected
+                        return previous.With(VehicleGroupSelectedId: vehicleGroupSelected
                                 .SelectedId,
-                            vehicleGroupToReserve: new VehicleGroupToReserve(),
-                            singleReservationCopy: singleReservation);
+                            VehicleGroupToReserve: new VehicleGroupToReserve(),
+                            VehicleGroupReserved: singleReservation);
                     }
 
                     // Selecting a real group only changes the selected id. The reservation and its
                     // copy stay as they were until CreateVehicleGroupToReserve runs.
-                    return previous.With(vehicleGroupSelectedId: vehicleGroupSelected
+                    return previous.With(VehicleGroupSelectedId: vehicleGroupSelected
                         .SelectedId);
                 case CreateVehicleGroupToReserve createVehicleGroup:
                     // This builds the reservation from the loaded vehicle groups and the current
@@ -335,7 +335,7 @@ namespace Core.Domain.Search
                         // moment the reservation is created. They are not updated if the stations
                         // change afterwards.
                         return previous.With(
-                            vehicleGroupToReserve: new VehicleGroupToReserve(vehicleGroup.Id,
+                            VehicleGroupToReserve: new VehicleGroupToReserve(vehicleGroup.Id,
                                 pickupDateTime.Value,
                                 returnDateTime.Value,
                                 defaultProtection,
@@ -367,7 +367,7 @@ namespace Core.Domain.Search
                             extra.Count = changeRangeExtra.Value;
 
                             return previous.With(
-                                vehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
+                                VehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
                                     previous.VehicleGroupToReserve.PickupDateTime,
                                     previous.VehicleGroupToReserve.ReturnDateTime,
                                     previous.VehicleGroupToReserve.Protection,
@@ -395,7 +395,7 @@ namespace Core.Domain.Search
 
 
                             return previous.With(
-                                vehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
+                                VehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
                                     previous.VehicleGroupToReserve.PickupDateTime,
                                     previous.VehicleGroupToReserve.ReturnDateTime,
                                     previous.VehicleGroupToReserve.Protection,
@@ -421,7 +421,7 @@ namespace Core.Domain.Search
                         if (protection != null)
                         {
                             return previous.With(
-                                vehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
+                                VehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
                                     previous.VehicleGroupToReserve.PickupDateTime,
                                     previous.VehicleGroupToReserve.ReturnDateTime,
                                     protection,
@@ -441,7 +441,7 @@ namespace Core.Domain.Search
                     if (vehicleGroupExtraPayNow != null)
                     {
                         return previous.With(
-                            vehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
+                            VehicleGroupToReserve: new VehicleGroupToReserve(previous.VehicleGroupToReserve.Id,
                                 previous.VehicleGroupToReserve.PickupDateTime,
                                 previous.VehicleGroupToReserve.ReturnDateTime,
                                 previous.VehicleGroupToReserve.Protection,
@@ -454,13 +454,13 @@ namespace Core.Domain.Search
                     return previous;
                 case RentalReservationCostRequested _:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.LoadingState());
+                        ReservationCost: previous.ReservationCost.LoadingState());
                 case RentalReservationCostRequestSucceeded rentalReservationCostRequested:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.ResultState(rentalReservationCostRequested.ReservationCost));
+                        ReservationCost: previous.ReservationCost.ResultState(rentalReservationCostRequested.ReservationCost));
                 case RentalReservationCostRequestFailed rentalReservationCostRequestFailed:
                     return previous.With(
-                        reservationCost: previous.ReservationCost.ErrorState(rentalReservationCostRequestFailed.Error));
+                        ReservationCost: previous.ReservationCost.ErrorState(rentalReservationCostRequestFailed.Error));
                 default:
                     return previous;
             }

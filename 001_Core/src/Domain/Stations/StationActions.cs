@@ -180,7 +180,7 @@ namespace Core.Domain.Stations
 
         public ActionsCreator<AppState> PrivateRequestStations(
             IAccountManager accountManager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return new ActionsCreator<AppState>((dispatch, state) =>
             {
@@ -204,7 +204,7 @@ namespace Core.Domain.Stations
             });
         }
         public ActionsCreator<AppState> PublicRequestStations(
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return new ActionsCreator<AppState>((dispatch, state) =>
             {

@@ -28,13 +28,13 @@ namespace Core.Domain.Telemetry
     /// </summary>
     public class TelemetryRequestSucceeded : IAction
     {
-        public TelemetryRequestSucceeded(ReservationReport reservationReport, List<Reservation> reservations)
+        public TelemetryRequestSucceeded(ReservationReport reservationReport, List<Core.Data.DTO.Reservation> reservations)
         {
             ReservationReport = reservationReport;
             RentalReservations = reservations;
         }
 
         public ReservationReport ReservationReport { get; set; }
-        public List<Reservation> RentalReservations { get; set; }
+        public List<Core.Data.DTO.Reservation> RentalReservations { get; set; }
     }
 }

@@ -1,8 +1,6 @@
 using Core.Data.DTO;
-using Core.Data.Managers;
 using Core.Data.Network;
 using Core.Domain.App;
-using Core.Domain.Connectivity;
 using Core.Domain.Errors;
 using Core.Extensions;
 using Redux;

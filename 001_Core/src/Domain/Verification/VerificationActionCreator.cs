@@ -4,11 +4,9 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Core.Data.DTO;
-using Core.Data.Managers;
 using Core.Data.Network;
 using Core.Domain.App;
 using Core.Domain.Auth;
-using Core.Domain.Connectivity;
 using Core.Domain.Errors;
 using Core.Domain.Telemetry;
 using Core.Extensions;
@@ -49,7 +47,7 @@ namespace Core.Domain.Verification
             return new VerificationRequestFailed(error);
         }
 
-        private IAction TelemetryAfterVerificationSucceded(ReservationReport report, List<Reservation> reservations)
+        private IAction TelemetryAfterVerificationSucceded(ReservationReport report, List<Core.Data.DTO.Reservation> reservations)
         {
             return new TelemetryRequestSucceeded(report, reservations);
         }
@@ -59,7 +57,7 @@ namespace Core.Domain.Verification
         /// arrives, including any other subscriptions held in it.
         /// </summary>
         public ActionsCreator<AppState> RequestVerification(string pin, IAccountManager manager
-          , CompositeDisposable disposables, bool fromPresenter)
+          , CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -68,7 +66,7 @@ namespace Core.Domain.Verification
                 Observable.Return(dispatch(VerificationRequest(state().ReservationState.ReservationId.Id, pin)))
                 .StartWith()
                 .SelectMany(ZALNODORApp.Api.VerifyReservationByPin( state().ReservationState.ReservationId.Id,
-                                                                    new Data.Model.PinToVerify(pin),
+                                                                    new Data.DTO.PinToVerify(pin),
                                                                     manager.GetToken()))
                 .SelectMany(result => ZALNODORApp.Api.GetReservedVehicleTelemetry(manager.GetToken()))
                 .SubscribeOn(ZALNODORApp.BackgroundPolicy.Scheduler)
@@ -92,7 +90,7 @@ namespace Core.Domain.Verification
         /// Follows the same dispatch-then-call pattern as RequestVerification, including clearing
         /// the composite when fromPresenter is false.
         /// </summary>
-        public ActionsCreator<AppState> RequestPinReset(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter)
+        public ActionsCreator<AppState> RequestPinReset(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

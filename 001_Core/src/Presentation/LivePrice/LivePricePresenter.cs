@@ -382,7 +382,7 @@ namespace Core.Presentation.LivePrice
 
         public void AskForTripEnd()
         {
-            ReservationState state = ZALNODORApp.Store.GetState().ReservationState;
+            Core.Domain.Reservation.ReservationState state = ZALNODORApp.Store.GetState().ReservationState;
             // The fuel-delta confirmation is used only when a positive fuel cost is present in the
             // live data; otherwise the plain confirmation is shown.
             if (state.ReservationReport != null && state.ReservationReport.Reservation != null && state.ReservationReport.Reservation.ReservationInformation != null && state.ReservationReport.Reservation.ReservationInformation.Price != null && state.ReservationReport.Reservation.ReservationInformation.Price.LiveData != null && state.ReservationReport.Reservation.ReservationInformation.Price.LiveData.FuelCost > 0)

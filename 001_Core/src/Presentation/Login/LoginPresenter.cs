@@ -9,14 +9,10 @@ using Core.Domain.Async;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
 using Core.Domain.FAQ;
-using Core.Domain.FAQ.States;
 using Core.Domain.Profile;
-using Core.Domain.Profile.States;
 using Core.Domain.Tabs;
 using Core.Extensions;
 using Core.Presentation.Base;
-using Core.Presentation.Magic.Actions;
-using Core.Presentation.Team.States;
 
 namespace Core.Presentation.Login
 {

@@ -8,7 +8,7 @@ using Core.Data.DTO;
 using Core.Domain.App;
 using Core.Domain.App.UiEvents;
 using Core.Domain.Auth;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Domain.Errors;
 using Core.Domain.Geofences;
 using Core.Domain.Location;
@@ -27,7 +27,7 @@ using Core.Presentation.Map.NavigationBar.UiEvents;
 using Core.Presentation.Map.Search.Actions;
 using Core.Presentation.Map.Search.UiEvents;
 using Core.Presentation.Map.States;
-using Core.Presentation.Map.States.ReservationStates;
+using static Core.Presentation.Map.States.ReservationStates;
 using Core.Presentation.Map.Stations.States;
 using Core.Presentation.Map.Stations.UiEvents;
 using Core.Presentation.Map.Trip.States;
@@ -41,7 +41,7 @@ using Core.Presentation.Map.VehicleCount.UiEvents;
 using Core.Presentation.Map.VehicleView.UiEvents;
 using Core.Presentation.MapRental.States.Reservations;
 using Core.Presentation.RentalReservationDetails.UiEvents;
-using Core.Presentation.UserLocation.Actions.Locating;
+using static Core.Presentation.UserLocation.Actions.Locating;
 using Core.Presentation.UserLocation.States;
 using Core.Presentation.Map.VehicleCount.Interactor;
 
@@ -195,7 +195,7 @@ namespace Core.Presentation.Map
         {
             var errorState = state as States.ErrorState;
             if (errorState != null && !(errorState.Error is InternetConnectionFailed ||
-                                        errorState.Error is ReservationExpired))
+                                        errorState.Error is Core.Domain.Errors.ReservationExpired))
                 ZALNODORApp.Store.Dispatch(new ResetError());
         }
 
@@ -211,7 +211,7 @@ namespace Core.Presentation.Map
                 var errorState = state as States.ErrorState;
                 if (errorState == null || (errorState?.Error?.ToString() == TokenExpired) ||
                     (errorState?.Error?.ToString() == TokenNotFound) || errorState.Error is InternetConnectionFailed ||
-                    errorState.Error is ReservationExpired)
+                    errorState.Error is Core.Domain.Errors.ReservationExpired)
                     return;
             }
 

@@ -7,7 +7,7 @@ using Core.Data.DTO;
 using Core.Domain;
 using Core.Domain.Async;
 using Core.Domain.Auth;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Domain.App;
 using Core.Domain.Errors;
 using Core.Domain.Geofences;
@@ -172,7 +172,7 @@ namespace Core.Presentation.MapRental
                     _emitterRental.OnNext(new StationRentalClosed());
                     break;
 
-                case VehicleGroupSelected vehicleGroupSelected:
+                case UiEvents.VehicleGroupSelected vehicleGroupSelected:
                     ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(vehicleGroupSelected.VehicleGroup.Id));
                     // Selecting a group also builds the reservation draft.
                     // VehicleGroupToReseveUpdated then triggers a cost request further down.
@@ -600,7 +600,7 @@ namespace Core.Presentation.MapRental
         {
             if (state is UserIsLogged ||
                 state is UserIsAutoLogged ||
-                state is ErrorState error && error?.Error?.ToString() != TokenExpired && error?.Error?.ToString() != TokenNotFound && !(error.Error is InternetConnectionFailed || error.Error is ReservationExpired))
+                state is ErrorState error && error?.Error?.ToString() != TokenExpired && error?.Error?.ToString() != TokenNotFound && !(error.Error is InternetConnectionFailed || error.Error is Core.Domain.Errors.ReservationExpired))
             {
                 if (!string.IsNullOrEmpty(_accountManager.GetToken()))
                 {
@@ -613,7 +613,7 @@ namespace Core.Presentation.MapRental
         {
             // Connectivity and reservation-expiry errors are kept in the store. All other errors
             // are reset once they have been emitted.
-            if (state is ErrorState error && !(error.Error is InternetConnectionFailed || error.Error is ReservationExpired))
+            if (state is ErrorState error && !(error.Error is InternetConnectionFailed || error.Error is Core.Domain.Errors.ReservationExpired))
                 ZALNODORApp.Store.Dispatch(new ResetError());
         }
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Immutable;
 using Core.Data.DTO;
 using Core.Data.DTO.Cards;
-using Core.Data.DTO.VehicleGroups;
 using Core.Domain.App;
-using Core.Domain.App.Constants;
 using Core.Domain.Async;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
@@ -13,7 +11,6 @@ using Core.Domain.Search;
 using Core.Domain.Search.VehicleGroups;
 using Core.Extensions;
 using Core.Presentation.Base;
-using Core.Utils;
 using Newtonsoft.Json;
 
 namespace Core.Presentation.MiniPresenters

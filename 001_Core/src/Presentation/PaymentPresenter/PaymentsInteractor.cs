@@ -1,9 +1,7 @@
 using Core.Domain.App;
-using Core.Domain.App.Constants;
 using Core.Domain.Errors;
 using Core.Presentation.Base;
 using Core.Presentation.PaymentPresenter.UiStates;
-using Core.Presentation.Reservation.UiStates;
 using System;
 using System.Reactive.Linq;
 

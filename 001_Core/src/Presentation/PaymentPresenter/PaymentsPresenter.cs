@@ -1,5 +1,5 @@
 using Core.Domain.App;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
 using Core.Domain.Search;
@@ -8,8 +8,6 @@ using Core.Extensions;
 using Core.Presentation.Base;
 using Core.Presentation.PaymentPresenter.UiEvents;
 using Core.Presentation.PaymentPresenter.UiStates;
-using Core.Presentation.Profile.UiEvents;
-using Core.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Reactive.Linq;
@@ -60,7 +58,7 @@ namespace Core.Presentation.PaymentPresenter
             {
                 ZALNODORApp.Store.Dispatch(new Presentation.PaymentPresenter.UiStates.ErrorInPayment(new CardlinkFailed()));
             }
-            else if(provider != null && provider == Provider.Cardlink)
+            else if(provider != null && provider == Provider.CardLink)
             {
                 if (apiResult.Success)
                     ZALNODORApp.Store.Dispatch(new SuccessInPayment());

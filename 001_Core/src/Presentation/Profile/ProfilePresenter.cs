@@ -140,7 +140,7 @@ namespace Core.Presentation.Profile
             if (state is ReservationWillExpireIn reservationWillExpireIn &&
                 reservationWillExpireIn.ExpiresIn == ExpiringSteps.Expired)
             {
-                View?.ShowError(new ReservationExpired(false));
+                View?.ShowError(new Core.Domain.Errors.ReservationExpired(false));
             }
         }
 

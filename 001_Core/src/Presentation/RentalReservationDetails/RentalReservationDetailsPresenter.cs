@@ -141,7 +141,7 @@ namespace Core.Presentation.RentalReservationDetails
                     switch (primaryPaymentMethod)
                     {
                         case "cardlink":
-                            ZALNODORApp.Store.Dispatch(new StartPayment(Provider.Cardlink,
+                            ZALNODORApp.Store.Dispatch(new StartPayment(Provider.CardLink,
                                 ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation.Id,
                                 Constants.CardLinkEnvReserve(ZALNODORApp.Store.GetState().ReservationState
                                         .SelectedRentalReservation.Id.ToString(),
@@ -199,7 +199,7 @@ namespace Core.Presentation.RentalReservationDetails
                     {
                         // The reservation id falls back to -1 if the state changes between the
                         // checks above and this read.
-                        ZALNODORApp.Store.Dispatch(new StartPayment(Provider.Cardlink, ZALNODORApp.Store.GetState()?.ReservationState?.SelectedRentalReservation?.Id ?? -1, Constants.CancelCardLink((ZALNODORApp.Store.GetState()?.ReservationState?.SelectedRentalReservation?.Id ?? -1).ToString(), _accountManager.GetTokenOnly())));
+                        ZALNODORApp.Store.Dispatch(new StartPayment(Provider.CardLink, ZALNODORApp.Store.GetState()?.ReservationState?.SelectedRentalReservation?.Id ?? -1, Constants.CancelCardLink((ZALNODORApp.Store.GetState()?.ReservationState?.SelectedRentalReservation?.Id ?? -1).ToString(), _accountManager.GetTokenOnly())));
                     }
                     else if (ZALNODORApp.Store.GetState().ReservationState != null && ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation != null && !string.IsNullOrEmpty(primaryPaymentMethod) && primaryPaymentMethod.Equals("viva"))
                     {

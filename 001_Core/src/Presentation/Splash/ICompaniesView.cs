@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Domain.Errors;
 using Core.Presentation.Base;
 

@@ -15,7 +15,6 @@ namespace Core.Domain.Lock.Damages
 {
     using System.Collections.Concurrent;
     using System.Threading;
-    using Common;
     using Company;
     using Core.Data.DTO;
     using Core.Data.Network;
@@ -102,7 +101,7 @@ namespace Core.Domain.Lock.Damages
         /// </summary>
         private string GetReservationId(Tabs.Tabs currectTab)
         {
-            if (currectTab == Tabs.Tabs.RENTALS)
+            if (currectTab == Tabs.Tabs.Rental)
             {
                 return ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation.Id.ToString();
             }

@@ -10,12 +10,9 @@ using Core.Domain.Tabs;
 using Core.Extensions;
 using Core.Presentation;
 using Core.Presentation.Base;
-using Core.Services;
 
 namespace Core.Domain.Lock.Damages
 {
-    using UiStates;
-    
     public static class DamagesInteractor
     {
         /// <summary>
@@ -58,7 +55,7 @@ namespace Core.Domain.Lock.Damages
         public static TripState ResolveTripState(ReservationState state, Tabs.Tabs tab)
         {
             
-            if (tab == Tabs.Tabs.RENTALS)
+            if (tab == Tabs.Tabs.Rental)
             {
 
                 if (state.SelectedRentalReservation != null &&

@@ -6,11 +6,9 @@ using Core.Domain.Errors;
 using Core.Extensions;
 using Core.Presentation;
 using Redux;
-using Utils.Extensions;
 
 namespace Core.Domain.Lock.Damages
 {
-    using Common;
     using Location;
     using Reservation;
 

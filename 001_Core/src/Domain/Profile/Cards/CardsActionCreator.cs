@@ -235,7 +235,7 @@ namespace Core.Domain.Profile.Cards
         #endregion
 
         public StoreExtensions.ActionsCreator<AppState> RequestVivaWalletRegistration(IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -275,7 +275,7 @@ namespace Core.Domain.Profile.Cards
             long amount,
             string redirectUrl,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -358,7 +358,7 @@ namespace Core.Domain.Profile.Cards
         public StoreExtensions.ActionsCreator<AppState> RequestVivaFinalNativeRegistration(
             VivaChargeToken vivaChargeToken,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -395,7 +395,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestPaymentExpressRegistration(
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -427,7 +427,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequesPaypalRegistration(string nonce,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -491,7 +491,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestVivaNativePayment(
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -526,7 +526,7 @@ namespace Core.Domain.Profile.Cards
         public StoreExtensions.ActionsCreator<AppState> RequestVivaWalletPaymentAfterRedirect(
             int id,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -563,7 +563,7 @@ namespace Core.Domain.Profile.Cards
         public StoreExtensions.ActionsCreator<AppState> RequestPaymentExpressPayment(
             int id,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -595,7 +595,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestPaypalPayment(int id,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -627,7 +627,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestPaypassPayment(int id,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -658,7 +658,7 @@ namespace Core.Domain.Profile.Cards
         }
 
         public StoreExtensions.ActionsCreator<AppState> RequestCards(IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -714,7 +714,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestUpdatePrimaryCard(int id,
             string provider, IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {
@@ -748,7 +748,7 @@ namespace Core.Domain.Profile.Cards
 
         public StoreExtensions.ActionsCreator<AppState> RequestDeleteCard(int id, string provider,
             IAccountManager manager,
-            CompositeDisposable disposables, bool fromPresenter)
+            CompositeDisposable disposables, bool fromPresenter = true)
         {
             return (dispatch, state) =>
             {

@@ -3,7 +3,6 @@ using Redux;
 using Autofac;
 using Core.Domain.App;
 using Core.Domain.Async;
-using Core.Domain.Extensions;
 
 namespace Core.Domain.Profile.Language
 {

@@ -4,7 +4,6 @@ using Core.Extensions;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using Core.Views.Cells;
 
 namespace Core.Domain.Profile.Register
 {

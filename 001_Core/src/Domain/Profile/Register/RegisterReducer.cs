@@ -1,8 +1,6 @@
 using Core.Domain.Async;
-using Core.Domain.Async.Reducer;
 using Core.Domain.Errors;
 using Redux;
-using static Core.Domain.Errors.ErrorsExtension;
 
 namespace Core.Domain.Profile.Register
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
@@ -26,7 +27,7 @@ namespace Core.Domain.Profile.ReservationHistory
         /// SelectMany. When fromPresenter is false, the shared disposables are cleared after
         /// completion.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestReservationHistory(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) =>
+        public StoreExtensions.ActionsCreator<AppState> RequestReservationHistory(IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) =>
                          (dispatch, state) =>
                             (dispatch.Invoke(ReservationHistoryRequest()).AsObservable()
                                 .SelectMany(

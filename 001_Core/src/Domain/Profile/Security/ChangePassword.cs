@@ -59,7 +59,7 @@ namespace Core.Domain.Profile.Security
         /// property names, currentPassword and newPassword, tell the two apart. Renaming these
         /// parameters therefore changes the request.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestChangePassword(string currentPassword, string newPassword, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) => 
+        public StoreExtensions.ActionsCreator<AppState> RequestChangePassword(string currentPassword, string newPassword, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) => 
 
                     (dispatch, state) =>
                     (dispatch.Invoke(ChangePasswordRequest(currentPassword, newPassword)).AsObservable()

@@ -53,7 +53,7 @@ namespace Core.Domain.Profile.Security
         /// newPin, so renaming these parameters changes the payload sent. Clearing disposables when
         /// fromPresenter is false disposes everything in the container, not only this request.
         /// </summary>
-        public StoreExtensions.ActionsCreator<AppState> RequestChangePin(int currentPin, int newPin, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter) => 
+        public StoreExtensions.ActionsCreator<AppState> RequestChangePin(int currentPin, int newPin, IAccountManager manager, CompositeDisposable disposables, bool fromPresenter = true) => 
 
                     (dispatch, state) =>
                     (dispatch.Invoke(ChangePinRequest(currentPin, newPin)).AsObservable()

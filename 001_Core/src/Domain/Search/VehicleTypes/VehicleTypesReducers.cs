@@ -1,7 +1,6 @@
 using Core.Data.DTO;
 using Core.Domain.Async;
 using Core.Domain.Errors;
-using Core.Domain.Total;
 using System.Collections.Immutable;
 using Core.Extensions;
 using Redux;

@@ -64,9 +64,9 @@ namespace Core.Presentation.Map.States
             /// A mutable list stored by reference, so changes made elsewhere show through this
             /// property.
             /// </summary>
-            public List<Reservation> Reservations { get; }
+            public List<Core.Data.DTO.Reservation> Reservations { get; }
 
-            public RentalReservations(List<Reservation> rentalReservations)
+            public RentalReservations(List<Core.Data.DTO.Reservation> rentalReservations)
             {
                 Reservations = rentalReservations;
             }

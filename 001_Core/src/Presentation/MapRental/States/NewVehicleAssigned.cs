@@ -8,9 +8,9 @@ namespace Core.Presentation.MapRental.States
   /// </summary>
   public class NewVehicleAssigned : UiState
   {
-    public Reservation Reservation { get; }
+    public Core.Data.DTO.Reservation Reservation { get; }
 
-    public NewVehicleAssigned(Reservation reservation) {
+    public NewVehicleAssigned(Core.Data.DTO.Reservation reservation) {
       Reservation = reservation;
     }
   }

@@ -8,9 +8,9 @@ namespace Core.Presentation.MapRental.States
   /// </summary>
   public class ReservationJustMadeActive: UiState
   {
-    public Reservation Reservation { get; }
+    public Core.Data.DTO.Reservation Reservation { get; }
 
-    public ReservationJustMadeActive(Reservation reservation)
+    public ReservationJustMadeActive(Core.Data.DTO.Reservation reservation)
     {
       Reservation = reservation;
     }

@@ -1,5 +1,5 @@
 using Core.Data.DTO;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Redux;
 
 namespace Core.Presentation.PaymentPresenter.UiEvents

@@ -1,4 +1,4 @@
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Presentation.Base;
 
 namespace Core.Presentation.PaymentPresenter.UiStates

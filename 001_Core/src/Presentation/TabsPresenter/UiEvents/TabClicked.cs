@@ -1,4 +1,3 @@
-using Core.Data.DTO.Location;
 using Core.Domain.Reservation;
 using Core.Domain.Tabs;
 using Core.Extensions;

@@ -8,13 +8,13 @@ namespace Core.Presentation.MapRental.States.Reservations
   /// </summary>
   public class ReservationDetails : UiState
   {
-    public Reservation Reservation { get; }
+    public Core.Data.DTO.Reservation Reservation { get; }
     /// <summary>
     /// Currency abbreviation plus whether amounts use a comma as separator.
     /// </summary>
     public (string Abbreviation, bool UsesComa) Currency { get; }
 
-    public ReservationDetails(Reservation reservation, (string Abbreviation, bool UsesComa) currency)
+    public ReservationDetails(Core.Data.DTO.Reservation reservation, (string Abbreviation, bool UsesComa) currency)
     {
       Reservation = reservation;
       Currency = currency;
