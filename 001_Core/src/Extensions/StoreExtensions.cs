@@ -22,5 +22,21 @@ namespace Core.Extensions
         public delegate void ActionsCreator<in TState>(
         Dispatcher dispatcher,
         Func<TState> getState);
+
+        /// <summary>
+        /// Runs the action creator at once with the store's dispatcher and state getter.
+        /// </summary>
+        public static void Dispatch<TState>(this IStore<TState> store, ActionsCreator<TState> actionsCreator)
+        {
+            actionsCreator(store.Dispatch, store.GetState);
+        }
+
+        /// <summary>
+        /// Wraps a dispatched action in a one-item observable, so it can start an Rx chain.
+        /// </summary>
+        public static IObservable<IAction> AsObservable(this IAction action)
+        {
+            return Observable.Return(action);
+        }
     }
 }

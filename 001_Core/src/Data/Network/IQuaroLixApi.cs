@@ -168,13 +168,13 @@ namespace Core.Data.Network
         /// The body is dynamic, so the fields sent are set by the caller at run time.
         /// </summary>
         [Put("/member/account")]
-        IObservable<ApiResult<Boolean>> UpdateAccount(dynamic details, [Header("Authorization")] string token);
+        IObservable<ApiResult<Boolean>> UpdateAccount(object details, [Header("Authorization")] string token);
 
         /// <summary>
         /// The id fills the route; provider is sent as the body.
         /// </summary>
         [Put("/member/cards/{id}")]
-        IObservable<ApiResult<Boolean>> UpdatePrimaryCard(Int32 id, dynamic provider, [Header("Authorization")] string token);
+        IObservable<ApiResult<Boolean>> UpdatePrimaryCard(Int32 id, object provider, [Header("Authorization")] string token);
 
         /// <summary>
         /// The provider goes into the query string through the {provider} placeholder, next to the
@@ -190,13 +190,13 @@ namespace Core.Data.Network
         /// Called without a token, since the user may not be signed in.
         /// </summary>
         [Put("/member/account/reset/password")]
-        IObservable<ApiResult<Boolean>> ResetPassword(dynamic email);
+        IObservable<ApiResult<Boolean>> ResetPassword(object email);
 
         /// <summary>
         /// Also called without a token, so an unverified user can ask for a new verification.
         /// </summary>
         [Post("/member/account/verify/generation")]
-        IObservable<ApiResult<Boolean>> ResendVerification(dynamic email);
+        IObservable<ApiResult<Boolean>> ResendVerification(object email);
 
         [Post("/member/viva/register")]
         IObservable<ApiResult<VivaRegistration>> RegisterVivaWallet([Header("Authorization")] string token);
@@ -212,7 +212,7 @@ namespace Core.Data.Network
         /// the card.
         /// </summary>
         [Post("/member/viva/tokens/card")]
-        IObservable<ApiResult<Boolean>> SendVivaChargeToken(dynamic chargeToken, [Header("Authorization")] string token);
+        IObservable<ApiResult<Boolean>> SendVivaChargeToken(object chargeToken, [Header("Authorization")] string token);
 
         [Post("/member/reservations/{reservationId}/pay/viva")]
         IObservable<ApiResult<Boolean>> PayVivaWallet(string reservationId, [Header("Authorization")] string token);
@@ -240,7 +240,7 @@ namespace Core.Data.Network
         IObservable<ApiResult<IEnumerable<FAQItem>>> GetFaq(string locale_iso, string scope);
 
         [Post("/member/paypal/register")]
-        IObservable<ApiResult<string>> RegisterPaypal(dynamic nonce, [Header("Authorization")] string token);
+        IObservable<ApiResult<string>> RegisterPaypal(object nonce, [Header("Authorization")] string token);
 
         /// <summary>
         /// The locale is fixed in the path, so country names always come back for that locale.
@@ -292,7 +292,7 @@ namespace Core.Data.Network
         /// [Query("&amp;")].
         /// </summary>
         [Get("/public/vehiclegroups?scopes[]=rental")]
-        IObservable<ApiResult<IEnumerable<VehicleGroup>>> GetVehicleGroups([Query("&")] dynamic terms);
+        IObservable<ApiResult<IEnumerable<VehicleGroup>>> GetVehicleGroups([Query("&")] object terms);
 
         /// <summary>
         /// Same path as ReserveVehicleGroup; only calculate_cost_only differs. With true the server
@@ -323,7 +323,7 @@ namespace Core.Data.Network
         /// The body is posted to /member/exists; the bool reports the check result.
         /// </summary>
         [Post("/member/exists")]
-        IObservable<ApiResult<bool>> VerifyPassword(dynamic body, [Header("Authorization")] string token);
+        IObservable<ApiResult<bool>> VerifyPassword(object body, [Header("Authorization")] string token);
 
         [Put("/member/profile/language?lang={value}")]
         IObservable<ApiResult<User>> ChangeLanguage(string value, [Header("Authorization")] string token);
@@ -332,10 +332,10 @@ namespace Core.Data.Network
         /// [Body] is set explicitly so the FCM value is sent as the body of the DELETE request.
         /// </summary>
         [Delete("/member/notification/token/delete")]
-        IObservable<ApiResult<bool>> DeleteFCM([Body] dynamic fcm, [Header("Authorization")] string token);
+        IObservable<ApiResult<bool>> DeleteFCM([Body] object fcm, [Header("Authorization")] string token);
 
         [Put("/member/notification/token/update")]
-        IObservable<ApiResult<bool>> UpdateFCM(dynamic fcm, [Header("Authorization")] string token);
+        IObservable<ApiResult<bool>> UpdateFCM(object fcm, [Header("Authorization")] string token);
 
         [Put("/member/reset/pin")]
         IObservable<ApiResult<bool>> ResetPin([Header("Authorization")] string token);

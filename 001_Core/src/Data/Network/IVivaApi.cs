@@ -13,6 +13,6 @@ namespace Core.Data.Network
     public interface IVivaApi
     {
         [Post("/chargetokens")]
-        IObservable<VivaChargeToken> PostCardToViva(dynamic card, [Header("Authorization")] string token);
+        IObservable<VivaChargeToken> PostCardToViva(object card, [Header("Authorization")] string token);
     }
 }

@@ -1,0 +1,9 @@
+namespace Core.Presentation.Base
+{
+    /// <summary>
+    /// Marker for the screens a presenter drives.
+    /// </summary>
+    public interface IView
+    {
+    }
+}

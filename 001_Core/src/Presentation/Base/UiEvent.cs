@@ -1,0 +1,9 @@
+namespace Core.Presentation.Base
+{
+    /// <summary>
+    /// Base of every event a view sends to its presenter.
+    /// </summary>
+    public abstract class UiEvent
+    {
+    }
+}
