@@ -289,7 +289,7 @@ namespace Core.Domain.Profile.Cards
                         // The scope is disposed in the finally block as soon as the request
                         // observable has been returned, before anything subscribes to it.
                         var container = Ioc.Container.BeginLifetimeScope(builder => builder
-                            .Register(api => RestService.For<IVivaApi>(vivaUrl))
+                            .Register(api => RestService.For<IVivaApi>(vivaUrl, new RefitSettings(new NewtonsoftJsonContentSerializer())))
                             .As<IVivaApi>());
 
                         try
