@@ -9,7 +9,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using Core.Domain.Customer;
 using Core.Domain.Search;
 using Core.Extensions;
 using QuaroLix.Droid.Main;

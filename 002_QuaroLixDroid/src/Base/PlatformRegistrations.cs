@@ -7,7 +7,6 @@ using Core.Domain.App;
 using Core.Domain.Auth;
 using QuaroLix.Droid.Interactors;
 using QuaroLix.Droid.Managers;
-using Plugin.CurrentActivity;
 using Refit;
 using System;
 using System.Net.Http;
@@ -40,7 +39,7 @@ namespace QuaroLix.Droid.Base
             client.DefaultRequestHeaders.Add("access_token", Constants.AccessToken);
             // Applies to each call; a slower request is cancelled and fails.
             client.Timeout = TimeSpan.FromSeconds(Constants.TimeoutSeconds);
-            builder.Register(api => RestService.For<IQuaroLixApi>(client)).As<IQuaroLixApi>().SingleInstance();
+            builder.Register(api => RestService.For<IQuaroLixApi>(client, new RefitSettings(new NewtonsoftJsonContentSerializer()))).As<IQuaroLixApi>().SingleInstance();
         }
 
         public void RegisterDependencies(ContainerBuilder builder)

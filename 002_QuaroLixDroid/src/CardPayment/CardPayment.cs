@@ -10,9 +10,8 @@ using QuaroLix.Droid.Managers;
 using System.Reactive.Disposables;
 using Android.Graphics;
 using Core.Data.DTO.Cards;
-using Core.Data.Exceptions;
 using QuaroLix.Droid.Main;
-using QuaroLix.Droid.Profile.Info.PaymentsFragment;
+using static QuaroLix.Droid.Profile.Info.PaymentsFragment;
 
 namespace QuaroLix.Droid.CardPayment
 {
@@ -47,7 +46,7 @@ namespace QuaroLix.Droid.CardPayment
         public void ShowFrame(VivaChargeToken vivaChargeToken = null)
         {
             _webView.Settings.JavaScriptEnabled = true;
-            var client = new ZALNODORWebClient(vivaChargeToken == null ? PaymentType.Debit : PaymentType.Charge);
+            var client = new ZALNODORWebClient(vivaChargeToken == null ? PaymentType.Cardlink : PaymentType.VivaNative);
             
             // Calling ShowFrame again replaces the previous client subscription, so only the
             // current client reports results.

@@ -7,7 +7,6 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Autofac;
 using Core.Data.Di;
-using Core.Data.Navigation;
 using Core.Domain.App;
 using Core.Domain.Errors;
 using Core.Extensions;
@@ -145,17 +144,17 @@ namespace QuaroLix.Droid.Companies
 
         public void NavigateToMapWithTabs()
         {
-            MainActivity?.HandleNavigationEvent(new States.NavigateToTabs(Resource.Id.my_nav_graph, true));
+            MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.my_nav_graph, true));
         }
 
         public void NavigateToRentalMap()
         {
-            MainActivity?.HandleNavigationEvent(new States.NavigateToRentalMap());
+            MainActivity?.HandleNavigationEvent(new NavigateToRentalMap());
         }
 
         public void NavigateToShareMap()
         {
-            MainActivity?.HandleNavigationEvent(new States.NavigateToShareMap());
+            MainActivity?.HandleNavigationEvent(new NavigateToShareMap());
         }
 
         public void ShowEnvironments(List<(string, string, Constants.Variant)> companies)

@@ -10,9 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Core.Extensions;
-using Core.Managers;
-using Plugin.CurrentActivity;
-using EventTypes = Core.Tracing.EventTypes;
 
 #endregion
 

@@ -157,8 +157,8 @@ namespace QuaroLix.Droid.Damages
 							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbFrontBumper.CheckedChange += handler, handler => _cbFrontBumper.CheckedChange -= handler).Select(_ => DamageMarkers.FrontBumper),
 							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbStartUpper.CheckedChange += handler, handler => _cbStartUpper.CheckedChange -= handler).Select(_ => DamageMarkers.StartUpper),
 							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbStartLower.CheckedChange += handler, handler => _cbStartLower.CheckedChange -= handler).Select(_ => DamageMarkers.StartLower),
-							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEnd.CheckedChange += handler, handler => _cbEnd.CheckedChange -= handler).Select(_ => DamageMarkers.End),
-							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEndBumper.CheckedChange += handler, handler => _cbEndBumper.CheckedChange -= handler).Select(_ => DamageMarkers.EndBumper),
+							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEnd.CheckedChange += handler, handler => _cbEnd.CheckedChange -= handler).Select(_ => DamageMarkers.Back),
+							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEndBumper.CheckedChange += handler, handler => _cbEndBumper.CheckedChange -= handler).Select(_ => DamageMarkers.BackBumper),
 							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEndUpper.CheckedChange += handler, handler => _cbEndUpper.CheckedChange -= handler).Select(_ => DamageMarkers.EndUpper),
 							Observable.FromEventPattern<CheckBox.CheckedChangeEventArgs>(handler => _cbEndLower.CheckedChange += handler, handler => _cbEndLower.CheckedChange -= handler).Select(_ => DamageMarkers.EndLower))
 							.Subscribe(_presenter.DamageMarkerCheckedChanged)

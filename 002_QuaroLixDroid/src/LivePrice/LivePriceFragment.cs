@@ -30,10 +30,9 @@ using Core.Presentation.RentalReservationDetails.UiStates;
 using Core.Presentation.Splash.States;
 using Google.Android.Material.Snackbar;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Extensions;
 using QuaroLix.Droid.Managers;
 using QuaroLix.Droid.Profile.Info;
-using static Core.Data.DTO.Cards;
+using Core.Data.DTO.Cards;
 
 namespace QuaroLix.Droid.LivePrice
 {
@@ -250,7 +249,7 @@ namespace QuaroLix.Droid.LivePrice
 			}
 		}
 
-		public void ShowPrice(LivePricing livePrice, (string, bool) currency)
+		public void ShowPrice(LivePricing livePrice, (string currency, bool isPreAuth) currency)
 		{
 			// The boolean in the currency tuple decides where the symbol goes: true puts it after
 			// the value, false puts it before.
@@ -386,34 +385,34 @@ namespace QuaroLix.Droid.LivePrice
 		{
 			switch (condition)
 			{
-				case Condition.Precondition1Completed:
+				case Condition.InsideGeofence:
 					_precondition1Loading.Visibility = ViewStates.Gone;
 					_precondition1Done.Visibility = ViewStates.Visible;
 					break;
 
-				case Condition.Precondition2Completed:
+				case Condition.KeyPlaced:
 					_precondition2Loading.Visibility = ViewStates.Gone;
 					_precondition2Done.Visibility = ViewStates.Visible;
 					break;
 
-				case Condition.Precondition3Completed:
+				case Condition.EngineOff:
 					_precondition3Loading.Visibility = ViewStates.Gone;
 					_precondition3Done.Visibility = ViewStates.Visible;
 					break;
 
-				case Condition.Precondition4Completed:
+				case Condition.InsideStation:
 					_precondition4Loading.Visibility = ViewStates.Gone;
 					_precondition4Done.Visibility = ViewStates.Visible;
 					break;
 
-				case Condition.Precondition5Completed:
+				case Condition.IsCharging:
 					_precondition5Loading.Visibility = ViewStates.Gone;
 					_precondition5Done.Visibility = ViewStates.Visible;
 					break;
 				// Pay is the final step. Payment starts only if no condition failed during this
 				// check. After a failure the flag is reset and End trip is shown again, so the
 				// user can retry.
-				case Condition.Pay:
+				case Condition.ConditionsMet:
 					DismissPreconditionsDialog();
 					if (!_hasError)
 					{
@@ -699,7 +698,7 @@ namespace QuaroLix.Droid.LivePrice
 			_webView.Visibility = ViewStates.Visible;
 		}
 		
-		public void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string, bool) currency)
+		public void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string currency, bool isPreAuth) currency)
 		{
 			if (_endTripDialog == null)
 			{

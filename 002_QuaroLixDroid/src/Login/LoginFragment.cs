@@ -29,7 +29,6 @@ using Core.Presentation.Login.States;
 using Google.Android.Material.TextField;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.CustomViews;
-using QuaroLix.Droid.Errors;
 using QuaroLix.Droid.Faq;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Managers;

@@ -12,10 +12,10 @@ using Core.Domain.App;
 using Core.Presentation.Base;
 using Core.Presentation.Map;
 using Core.Presentation.Map.NavigationBar.UiEvents;
-using Core.Presentation.Map.Search.States.SearchBarStates;
+using static Core.Presentation.Map.Search.States.SearchBarStates;
 using Core.Presentation.Map.Search.UiEvents;
 using Core.Presentation.Map.States;
-using Core.Presentation.Map.States.ReservationStates;
+using static Core.Presentation.Map.States.ReservationStates;
 using Core.Presentation.Map.Stations.States;
 using Core.Presentation.Map.UiEvents;
 using Core.Presentation.Map.VehicleView.UiEvents;
@@ -157,7 +157,7 @@ public class MapComponent
                 if (_fromFilter)
                 {
                     _fromFilter = false;
-                    FocusCameraOnLocation(new Location(_latitude, _longitude), _mapRadius);
+                    FocusCameraOnLocation(new Xamarin.Essentials.Location(_latitude, _longitude), _mapRadius);
                     return;
                 }
 
@@ -229,7 +229,7 @@ public class MapComponent
             StreetsLevel));
     }
 
-    private void FocusCameraOnLocation(Location? location)
+    private void FocusCameraOnLocation(Xamarin.Essentials.Location? location)
     {
         if (location == null) return;
         _uiView.AnimateCamera(CameraUpdateFactory.NewLatLngZoom(
@@ -240,7 +240,7 @@ public class MapComponent
     /// <summary>
     /// The mapRadius value is passed straight to the camera as a zoom level, not as a distance.
     /// </summary>
-    private void FocusCameraOnLocation(Location? location, float mapRadius)
+    private void FocusCameraOnLocation(Xamarin.Essentials.Location? location, float mapRadius)
     {
         if (location == null) return;
         _uiView.AnimateCamera(CameraUpdateFactory.NewLatLngZoom(

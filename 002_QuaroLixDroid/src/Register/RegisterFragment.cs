@@ -206,7 +206,7 @@ namespace QuaroLix.Droid.Register
         /// </summary>
         private void RegisterUser()
         {
-            _presenter.RegisterUser(_username.Text, _password.Text, _confirmPassword.Text, _customerTypeValue, _termsCheck.Checked);
+            _presenter.RegisterUser(_username.Text, _password.Text, _confirmPassword.Text, _customerTypeValue, _termsCheck.Checked, false);
         }
 
         /// <summary>

@@ -7,17 +7,13 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using Autofac;
-using QuaroLix.Controls;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.MapRental.Components;
 using QuaroLix.Droid.SelectedRentalReservation.Components;
-using QuaroLix.Droid.SelectedRentalReservation.Adapter;
 using Core.Data.Di;
-using Core.Data.Helpers;
 using Core.Presentation.RentalReservationDetails;
 using Core.Presentation.Base;
 using Core.Extensions;
-using QuaroLix.Controls.ExpandableLayout.Interfaces;
 using AndroidX.AppCompat.App;
 
 namespace QuaroLix.Droid.SelectedRentalReservation

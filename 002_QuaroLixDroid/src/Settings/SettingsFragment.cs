@@ -12,7 +12,6 @@ using AndroidX.Fragment.App;
 using Autofac;
 using Core.Data.Di;
 using Core.Data.DTO;
-using Core.Data.Navigation;
 using Core.Domain.App;
 using Core.Domain.Auth;
 using Core.Domain.Errors;
@@ -26,12 +25,10 @@ using Google.Android.Material.TextField;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.CustomViews;
 using QuaroLix.Droid.Managers;
-using QuaroLix.Droid.Push;
 using AndroidX.Core.App;
 using QuaroLix.Droid.Register;
 using Xamarin.Essentials;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
-using Object = Core.Data.DTO.Object;
 using Observable = System.Reactive.Linq.Observable;
 
 namespace QuaroLix.Droid.Settings
@@ -149,7 +146,7 @@ namespace QuaroLix.Droid.Settings
             // swapped for the profile screen in one transaction.
             if (MainActivity?.IsTabPresented() ?? false)
             {
-                MainActivity?.HandleNavigationEvent(new States.NavigateToTabs(Resource.Id.my_nav_graph, true));
+                MainActivity?.HandleNavigationEvent(new Core.Presentation.Splash.States.NavigateToTabs(Resource.Id.my_nav_graph, true));
             }
             else
             {

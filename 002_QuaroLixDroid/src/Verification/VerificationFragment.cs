@@ -9,15 +9,14 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
 using Autofac;
-using QuaroLix.Core.Data.Di;
-using QuaroLix.Core.Extensions;
-using QuaroLix.Core.Presentation.LockUnlock.States;
-using QuaroLix.Core.Presentation.RentalReservationDetails.UiStates;
-using QuaroLix.Core.Presentation.Splash.States;
-using QuaroLix.Core.Presentation.Verification;
-using QuaroLix.Core.Presentation.Verification.States;
+using Core.Data.Di;
+using Core.Extensions;
+using Core.Presentation.LockUnlock.States;
+using Core.Presentation.RentalReservationDetails.UiStates;
+using Core.Presentation.Splash.States;
+using Core.Presentation.Verification;
+using Core.Presentation.Verification.States;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Shared;
 
 namespace QuaroLix.Droid.Verification
 {

@@ -17,6 +17,18 @@ namespace Core.Data.DTO
         /// Most days one reservation may last; null or 0 means no limit.
         /// </summary>
         [JsonProperty("day_limit")] public int? DayLimit { get; set; }
+        [JsonProperty("max_travel_km")] public int? MaxTravelKm { get; set; }
+        [JsonProperty("max_travel_minute")] public int? MaxTravelMinute { get; set; }
+        /// <summary>
+        /// Price per km past MaxTravelKm.
+        /// </summary>
+        [JsonProperty("after_n_km")] public Price AfterNKm { get; set; }
+        /// <summary>
+        /// Price per minute past MaxTravelMinute.
+        /// </summary>
+        [JsonProperty("after_n_min")] public Price AfterNMin { get; set; }
+        [JsonProperty("collision_damage")] public Price CollisionDamage { get; set; }
+        [JsonProperty("parking_cost")] public Price ParkingCost { get; set; }
     }
 
     /// <summary>

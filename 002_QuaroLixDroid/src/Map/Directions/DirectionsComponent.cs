@@ -5,18 +5,16 @@ using Android.Gms.Maps;
 using Android.Media;
 using Android.Widget;
 using Core.Domain.Auth;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Presentation.Base;
 using Core.Presentation.Filter.States;
 using Core.Presentation.Map.NavigationBar.UiEvents;
 using Google.Android.Material.Snackbar;
 using Android.Views;
-using Core.Domain.Car;
 
 using Core.Presentation.Map.Directions.UiEvents;
 using Core.Presentation.Map.States;
-using Core.Presentation.Map.States.ReservationStates;
-using GoogleMapsApiWrapper.Models;
+using static Core.Presentation.Map.States.ReservationStates;
 
 namespace QuaroLix.Droid.Map.Directions
 {

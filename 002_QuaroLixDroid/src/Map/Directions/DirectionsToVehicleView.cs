@@ -198,10 +198,10 @@ namespace QuaroLix.Droid.Map.Directions
         /// <summary>
         /// Only the destination point is kept, and it is used later by OpenDirections.
         /// </summary>
-        public void ShowLatLon((double fromLat, double fromLng, double toLat, double toLng) location)
+        public void ShowLatLon((double origLat, double origLon, double destLat, double destLon) location)
         {
-            _vehicleLat = location.toLat;
-            _vehicleLon = location.toLng;
+            _vehicleLat = location.destLat;
+            _vehicleLon = location.destLon;
         }
 
         public void NavigateToPinVerification() => (Context as MainActivity)?.NavigateToPinVerification();

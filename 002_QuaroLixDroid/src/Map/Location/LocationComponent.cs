@@ -9,16 +9,12 @@ using FFImageLoading;
 using FFImageLoading.Transformations;
 using Google.Android.Material.Snackbar;
 using Core.Domain.Auth;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Domain.Errors;
-using Core.Domain.Vehicles;
 using Core.Presentation.Base;
 using Core.Domain.App.UiEvents;
 using Core.Presentation.UserLocation.States;
 using QuaroLix.Droid.Main;
-using QuaroLix.Droid.Profile.Fragments;
-using QuaroLix.Droid.Register.Fragments;
-using QuaroLix.Droid.Scanner.Components;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using View = Android.Views.View;
 

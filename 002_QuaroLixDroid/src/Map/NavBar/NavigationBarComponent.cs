@@ -3,7 +3,7 @@ using System.Reactive.Linq;
 using Android.Content;
 using Android.Widget;
 using AndroidX.CardView.Widget;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Presentation.Base;
 using Core.Presentation.Filter.States;
 using Core.Presentation.Map.NavigationBar.UiEvents;

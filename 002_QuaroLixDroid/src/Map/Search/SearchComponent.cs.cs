@@ -1,7 +1,7 @@
 using Android.Views;
 using Android.Widget;
 using Core.Presentation.Base;
-using Core.Presentation.Map.Search.States.SearchBarStates;
+using static Core.Presentation.Map.Search.States.SearchBarStates;
 using Core.Presentation.Map.Search.UiEvents;
 using Core.Presentation.Map.States;
 using AndroidX.CardView.Widget;

@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.Transitions;
-using Common.Parsing;
 using Core.Data.DTO;
 using Core.Domain.App;
 using Core.Presentation.Base;

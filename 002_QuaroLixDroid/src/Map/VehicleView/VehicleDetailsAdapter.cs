@@ -2,8 +2,6 @@ using System;
 using Android.Graphics.Drawables;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using Common;
-using Common.Parsing;
 using Core.Data.DTO;
 using Core.Domain.App;
 using Core.Presentation.Base;

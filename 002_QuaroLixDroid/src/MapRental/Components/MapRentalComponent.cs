@@ -73,7 +73,7 @@ namespace QuaroLix.Droid.MapRental.Components
                                   h => _uiView.CameraIdle -= h)
                                   .Select(_ => new CameraMoveEnded(_uiView.CameraPosition?.Target?.Latitude,
                                                                    _uiView.CameraPosition?.Target?.Longitude,
-                                                                   GetMapRadius(_uiView),
+                                                                   _uiView.GetMapRadius(),
                                                                    false));
 
             _emitter = new Subject<UiEvent>();

@@ -10,13 +10,11 @@ using AndroidX.Core.Graphics;
 using Core.Data.DTO;
 using Core.Domain.Errors;
 using Core.Presentation.Base;
-using Core.Presentation.Map.AddSharing.UiEvents;
 using Core.Presentation.Map.States;
 using Core.Presentation.MapRental.States;
 using Core.Presentation.MapRental.States.Reservations;
 using Core.Presentation.RentalReservationDetails.UiEvents;
 using Core.Presentation.RentalReservationDetails.UiStates;
-using QuaroLix.Droid.MapRental.ReservationDetail;
 using QuaroLix.Droid.MapRental.ReservationPopup;
 using Dialog = Android.App.Dialog;
 
@@ -75,9 +73,9 @@ namespace QuaroLix.Droid.MapRental.Components
                     _uiPaymentView.Visibility = ViewStates.Visible;
                     _uiPaymentView.BindReservation();
                     break;
-                // No alert is shown at the half step, at dismiss, or when no minutes remain.
+                // No alert is shown before the notice step, once expired, or when no minutes remain.
                 case ReservationWillExpireIn willExpireIn:
-                    if (willExpireIn.ExpiresIn == ExpiringSteps.Half || willExpireIn.ExpiresIn == ExpiringSteps.Dismiss || willExpireIn.ExpiresInMinutes <= 0)
+                    if (willExpireIn.ExpiresIn == ExpiringSteps.NoNotice || willExpireIn.ExpiresIn == ExpiringSteps.Expired || willExpireIn.ExpiresInMinutes <= 0)
                         return;
                     ShowEndingReservationAlert(willExpireIn.ExpiresInMinutes, willExpireIn.CanExtend);
                     break;

@@ -3,7 +3,7 @@ using System.Linq;
 using Android.Views;
 using Core.Data.DTO;
 using Core.Presentation.Base;
-using Core.Presentation.Map.States.ReservationStates;
+using static Core.Presentation.Map.States.ReservationStates;
 using Core.Presentation.MapRental.States.Reservations;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.MapRental.ReservationsList;

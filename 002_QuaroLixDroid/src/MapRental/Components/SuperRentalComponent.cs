@@ -27,5 +27,12 @@ namespace QuaroLix.Droid.MapRental.Components
             _rentalReservationsComponent = rentalReservationsComponent;
             _activity = activity;
         }
+
+        /// <summary>
+        /// Each held component renders its own states, so nothing is left to draw here.
+        /// </summary>
+        internal void Render(Core.Presentation.Base.UiState state)
+        {
+        }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Linq;
 using Android.Views;
 using Android.Widget;
-using Core.Domain.Auth.UserStates;
+using static Core.Domain.Auth.UserStates;
 using Core.Presentation.Base;
 using Core.Presentation.Map.NavigationBar.UiEvents;
 using Core.Presentation.Map.States;

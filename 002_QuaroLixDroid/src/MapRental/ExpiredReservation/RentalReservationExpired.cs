@@ -10,9 +10,7 @@ using AndroidX.ConstraintLayout.Widget;
 using Core.Data;
 using Core.Presentation.Base;
 using Core.Presentation.RentalReservationDetails.UiEvents;
-using Core.Presentation.ScanFlow.UiStates;
 using QuaroLix.Droid.MapRental.ReservationPopup;
-using QuaroLix.Droid.ScanFlow.Fragments.VehiclePopup;
 
 namespace QuaroLix.Droid.MapRental.ExpiredReservation
 {

@@ -14,10 +14,10 @@ using Core.Presentation.Base;
 using Core.Presentation.Map.UiEvents;
 using Core.Presentation.MapRental.UiEvents.Reservations;
 using Core.Presentation.RentalReservationDetails.UiEvents;
-using QuaroLix.Droid.ScanFlow.Fragments.VehiclePopup;
 
 namespace QuaroLix.Droid.MapRental.ReservationPopup
 {
+    using Reservation = Core.Data.DTO.Reservation;
     /// <summary>
     /// Popup describing the current reservation. The OK button emits whichever event the most
     /// recent Bind call set.

@@ -9,10 +9,8 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.RecyclerView.Widget;
-using Core.Can_I_Reserve.UiEvents;
 using Core.Data.DTO;
 using Core.Presentation.Base;
-using Core.Reservations.UiEvents;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.MapRental.ReservationsList.Adapter;
 
@@ -94,7 +92,7 @@ namespace QuaroLix.Droid.MapRental.ReservationsList
             _tempText = text;
         }
 
-        public void BindReservations(List<Reservation> reservations, MainActivity mainActivity)
+        public void BindReservations(List<Core.Data.DTO.Reservation> reservations, MainActivity mainActivity)
         {
             _reservationsAdapter.UpdateItems(System.Collections.Immutable.ImmutableList.ToImmutableList(reservations));
             DisplayMetrics displaymetrics = new DisplayMetrics();

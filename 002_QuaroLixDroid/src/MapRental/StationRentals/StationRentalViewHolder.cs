@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Core.Data.DTO;
 using Core.Domain.App;
-using Core.Domain.Base.Data;
 using Core.Presentation.Base;
 using Core.Presentation.MapRental.UiEvents;
 using AndroidX.RecyclerView.Widget;

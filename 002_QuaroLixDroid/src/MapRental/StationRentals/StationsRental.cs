@@ -12,7 +12,6 @@ using Core.Presentation.Base;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Core.Presentation.MapRental.UiEvents;
-using Core.Domain.Base.Data;
 using QuaroLix.Droid.Base;
 
 namespace QuaroLix.Droid.MapRental.StationRentals

@@ -8,7 +8,6 @@ using Core.Data.Di;
 using Core.Domain.Errors;
 using Core.Presentation.Profile.History;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Info;
 using AndroidX.RecyclerView.Widget;
 
 namespace QuaroLix.Droid.Profile.History
@@ -79,7 +78,7 @@ namespace QuaroLix.Droid.Profile.History
 		{
 		}
 
-		public void ShowTransactionHistory(ImmutableList<Transaction> result, (string currency, bool showRight) currency)
+		public void ShowTransactionHistory(ImmutableList<Transaction> result, (string currency, bool isPreAuth) currency)
 		{
 			// Set before UpdateItems so rows bound during the update use the new currency.
 			_chargesAdapter.Currency = currency;

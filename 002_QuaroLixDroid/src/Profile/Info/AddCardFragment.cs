@@ -14,7 +14,6 @@ namespace QuaroLix.Droid.Profile.Info
     using Android.Widget;
     using AndroidX.Core.Content;
     using AndroidX.Fragment.App;
-    using Common.Droid.Extensions;
     using Core.Data.DTO.Cards;
     using Core.Extensions;
     using Google.Android.Material.TextField;

@@ -14,7 +14,6 @@ using QuaroLix.Droid.Base;
 using QuaroLix.Droid.Camera;
 using QuaroLix.Droid.Camera.Interfaces;
 using QuaroLix.Droid.Interactors;
-using QuaroLix.Droid.Views;
 using Core.Data.Di;
 using android = Android;
 using Core.Data.DTO.Accounts;

@@ -6,15 +6,11 @@ using Android.Graphics;
 using Android.OS;
 using AndroidX.Fragment.App;
 using AndroidX.Core.Content;
-using ApplicationInformation.Extensions;
 using Core.Data.Di;
 using Core.Extensions;
-using Core.Presentation.ProfileInfo;
-using Core.Presentation.ProfileTabs.States;
 using Core.Presentation.ProfileTabsPresenter;
 using LabelAndroidX = AndroidX.Fragment.App.Fragment;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Trips;
 using Autofac;
 using Core.Presentation.Splash.States;
 using Fragment = AndroidX.Fragment.App.Fragment;
@@ -24,13 +20,12 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ViewPager.Widget;
 using Java.Lang;
-using QuaroLix.Droid.Extensions;
 
 namespace QuaroLix.Droid.Profile.Info
 {
     public class InfoFragment
         : ZALNODORFragment
-        , ProfileTabsPresenter.IProfileTabsView
+        , IProfileTabsView
         , ViewPager.IOnPageChangeListener
     {
         private ProfileTabsPresenter _profileTabsPresenter;
@@ -141,7 +136,7 @@ namespace QuaroLix.Droid.Profile.Info
             // fragment is swapped for a new ProfileFragment.
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.profile_navigation, IsBackTransition: true));
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.profile_navigation, IsUserLogged: true));
                 return;
             }
             

@@ -6,7 +6,6 @@ using Android.Widget;
 using Core.Data.DTO.Accounts;
 using Core.Data.DTO.Cards;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Trips;
 using Observable = System.Reactive.Linq.Observable;
 using System.Reactive.Subjects;
 
@@ -87,7 +86,7 @@ namespace QuaroLix.Droid.Profile.Info
             // in the layout.
             Provider.Alpha = 0;
             // PayPal entries show no number; cards show only their last digits after a fixed mask.
-            Number.Text = card.GetProvider() == CardProviders.PayPal ? "" : "XXXX-XXXX-XXXX-" + card.GetNumber();
+            Number.Text = card.GetProvider() == CardProviders.Paypal ? "" : "XXXX-XXXX-XXXX-" + card.GetNumber();
             Active.Text = card.IsActive().Value ? ItemView.Context.GetString(Resource.String.AccountProfilePaymentMethodPrimary) : ItemView.Context.GetString(Resource.String.AccountProfilePaymentMethodMakePrimary);
             // The primary card cannot be deleted from its row because the delete control is
             // removed.

@@ -99,7 +99,7 @@ public class ConfirmReservationFragment : DialogFragment, IReservationView
   _loading.Visibility = loading ? ViewStates.Visible : ViewStates.Gone;
  }
 
- public void ShowReservationReport(ReservationReport report, (string currency, bool isPromotionalCode) currency)
+ public void ShowReservationReport(ReservationReport report, (string, bool) currency)
  {
   // Reservation details may be null, so name, plate and prices may show empty; the code itself is
   // read without a null check.
@@ -111,9 +111,9 @@ public class ConfirmReservationFragment : DialogFragment, IReservationView
 
   // Without a promotional code the currency goes before each amount, as in "EUR 0.30"; with one it
   // goes after, as in "0.30 EUR".
-  _tarif.Text = !currency.isPromotionalCode
-   ? $"{currency.currency} {report.Reservation.ReservedVehicleDetails?.PricingModel?.MinutePrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_minutes)}, {currency.currency} {report.Reservation.ReservedVehicleDetails?.PricingModel?.HourPrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_hour)}, {currency.currency} {report.Reservation.ReservedVehicleDetails?.PricingModel?.DayPrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_day)}"
-   : $"{report.Reservation.ReservedVehicleDetails?.PricingModel?.MinutePrice.Gross} {currency.currency} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_minutes)}, {report.Reservation.ReservedVehicleDetails?.PricingModel?.HourPrice.Gross} {currency.currency} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_hour)}, {report.Reservation.ReservedVehicleDetails?.PricingModel?.DayPrice.Gross} {currency.currency} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_day)}";
+  _tarif.Text = !currency.Item2
+   ? $"{currency.Item1} {report.Reservation.ReservedVehicleDetails?.PricingModel?.MinutePrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_minutes)}, {currency.Item1} {report.Reservation.ReservedVehicleDetails?.PricingModel?.HourPrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_hour)}, {currency.Item1} {report.Reservation.ReservedVehicleDetails?.PricingModel?.DayPrice.Gross} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_day)}"
+   : $"{report.Reservation.ReservedVehicleDetails?.PricingModel?.MinutePrice.Gross} {currency.Item1} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_minutes)}, {report.Reservation.ReservedVehicleDetails?.PricingModel?.HourPrice.Gross} {currency.Item1} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_hour)}, {report.Reservation.ReservedVehicleDetails?.PricingModel?.DayPrice.Gross} {currency.Item1} {GetString(Resource.String.screen_reservation_confirm_tarif_gross_day)}";
  }
 
  public void ShowError(Error error)

@@ -1,5 +1,5 @@
 using Core.Presentation.Base;
-using Core.Presentation.Map.States.ReservationStates;
+using CancellingReservation = Core.Presentation.Map.States.ReservationStates.CancellingReservation;
 using Core.Presentation.PaymentPresenter.UiStates;
 using Core.Presentation.RentalReservationDetails.UiStates;
 using QuaroLix.Droid.SelectedRentalReservation.ConfirmCancelationView;

@@ -21,7 +21,6 @@ using QuaroLix.Droid.Damages;
 using QuaroLix.Droid.Main;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Core.Domain.Extensions;
 
 namespace QuaroLix.Droid.SelectedRentalReservation.Components
 {

@@ -17,7 +17,6 @@ using System.Reactive.Linq;
 using Core.Data.DTO;
 using QuaroLix.Droid.SelectedRentalReservation.ExtendStep2View.Adapter;
 using Android.Widget;
-using QuaroLix.Controls;
 using AndroidX.AppCompat.App;
 using DatePickerDialog = Android.App.DatePickerDialog;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;

@@ -155,8 +155,6 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView
         /// </summary>
         private void RenderPreconditionsError(Error error)
         {
-            // This mapping differs from RenderPreconditions, where the same rows are keyed by
-            // other condition names. Both switches have to be edited together.
             switch (error)
             {
                 case VehicleNotInGeofenceError _:
@@ -203,19 +201,19 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView
         {
             switch (condition)
             {
-                case Condition.VehicleIsNearby:
+                case Condition.InsideGeofence:
                 {
                     _precondition1Loading.Visibility = ViewStates.Gone;
                     _precondition1Done.Visibility = ViewStates.Visible;
                     break;
                 }
-                case Condition.EngineOff:
+                case Condition.KeyPlaced:
                 {
                     _precondition2Loading.Visibility = ViewStates.Gone;
                     _precondition2Done.Visibility = ViewStates.Visible;
                     break;
                 }
-                case Condition.InPark:
+                case Condition.EngineOff:
                 {
                     _precondition3Loading.Visibility = ViewStates.Gone;
                     _precondition3Done.Visibility = ViewStates.Visible;
@@ -223,26 +221,26 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView
 
                     break;
                 }
-                case Condition.BatteryChargingPlug:
+                case Condition.InsideStation:
                 {
                     _precondition4Loading.Visibility = ViewStates.Gone;
                     _precondition4Done.Visibility = ViewStates.Visible;
                     break;
                 }
-                case Condition.BatteryCharging:
+                case Condition.IsCharging:
                 {
                     _precondition5Loading.Visibility = ViewStates.Gone;
                     _precondition5Done.Visibility = ViewStates.Visible;
                     break;
                 }
-                // BatteryDone has no row and leaves the view unchanged.
-                case Condition.BatteryDone:
+                // Idle has no row and leaves the view unchanged.
+                case Condition.Idle:
                 {
                     break;
                 }
-                // None means no condition is left pending, so this emits the ended event to
+                // ConditionsMet means no condition is left pending, so this emits the ended event to
                 // subscribers instead of changing any row.
-                case Condition.None:
+                case Condition.ConditionsMet:
                 {
                     _emitter.OnNext(new RentalReservationEndedClicked());
                     break;

@@ -138,7 +138,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView
         /// The adapter must already exist through SetFragmentManager. Otherwise the first call here
         /// throws.
         /// </summary>
-        public void BindReservation(Reservation reservation, (string, bool) currency)
+        public void BindReservation(Core.Data.DTO.Reservation reservation, (string, bool) currency)
         {
             var damageText = string.Empty;
             var unlockLockText = string.Empty;

@@ -2,18 +2,13 @@ using System;
 using System.Reactive.Linq;
 using Android.Graphics.Drawables;
 using Core.Data.DTO;
-using Core.Domain.Auth.UserStates;
-using Core.Domain.Locations;
-using Core.Domain.Locations.UIEvents;
-using Core.Domain.Maps.Events;
-using Core.Domain.Payment;
+using static Core.Domain.Auth.UserStates;
 using Core.Domain.Profile;
 using Core.Presentation.Base;
 using QuaroLix.Droid.CardPayment;
 using QuaroLix.Droid.Map.Location;
 using QuaroLix.Droid.Map.Update;
-using QuaroLix.Droid.Profile.Info.PaymentsFragment;
-using QuaroLix.Droid.Survival.Start;
+using static QuaroLix.Droid.Profile.Info.PaymentsFragment;
 using Android.Webkit;
 
 namespace QuaroLix.Droid.TabsApp.Components

@@ -9,14 +9,12 @@ using AndroidX.RecyclerView.Widget;
 using Core.Data.DTO;
 using Core.Domain.App;
 using Core.Presentation.Base;
-using Core.Search.UiEvents;
 using FFImageLoading;
 using QuaroLix.Droid.Base;
-using QuaroLix.Droid.Utils;
-using QuaroLix.Droid.Utils.States.CureentState;
 
 namespace QuaroLix.Droid.MapRental.ReservationsList.Adapter
 {
+    using Reservation = Core.Data.DTO.Reservation;
     /// <summary>
     /// Binds Reservation items to rows. Row clicks go into the emitter shared with
     /// RentalReservationsList.

@@ -9,7 +9,6 @@ using Core.Presentation.MapRental.UiEvents.VehicleGroupDetail;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Core.Data.DTO;
-using Core.Domain.Base.Data;
 
 namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.Adapter
 {

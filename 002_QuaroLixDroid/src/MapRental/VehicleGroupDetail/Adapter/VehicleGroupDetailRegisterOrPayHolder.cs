@@ -4,7 +4,6 @@ using AndroidX.RecyclerView.Widget;
 using Android.Views;
 using Android.Widget;
 using Core.Data.DTO;
-using Core.Domain.Base.Data;
 using Core.Presentation.Base;
 using Core.Presentation.MapRental.UiEvents.VehicleGroupDetail;
 using System.Reactive.Linq;

@@ -9,7 +9,6 @@ using Core.Presentation.Base;
 using Core.Presentation.MapRental.UiEvents.VehicleGroupDetail;
 using System.Reactive.Linq;
 using QuaroLix.Droid.Base;
-using Core.Domain.Base.Data;
 
 namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.Adapter
 {

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Core.Presentation.Base;
-using Core.Search.UiEvents;
 
 namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.PaymentLoading
 {

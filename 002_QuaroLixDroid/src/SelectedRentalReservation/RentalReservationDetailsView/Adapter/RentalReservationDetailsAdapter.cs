@@ -5,7 +5,7 @@ using Android.Views;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Core.Data.DTO;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using Core.Presentation.Base;
 using Core.Presentation.RentalReservationDetails.UiEvents;
 using QuaroLix.Droid.Main;

@@ -7,7 +7,6 @@ using Core.Presentation.Base;
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using static Core.Presentation.Base.UiEvents;
 using static QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.Adapter.RentalReservationDetailsAdapter;
 
 namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.Adapter

@@ -12,7 +12,7 @@ using Android.Views;
 using Android.Graphics;
 using Android.Gms.Common;
 using Android.Util;
-using Core.Domain.App.Constants;
+using static Core.Domain.App.Constants;
 using System.Reactive.Subjects;
 
 namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.Adapter
