@@ -237,7 +237,6 @@ namespace QuaroLix.Droid
             public const int charges_recycler = 0x7f060050;
             public const int CheckedExtra = 0x7f060051;
             public const int CheckPayNow = 0x7f060052;
-            public const int cityInfoTab = 0x7f060053;
             public const int clear = 0x7f060054;
             public const int click_list = 0x7f060055;
             public const int click_map = 0x7f060056;
@@ -326,7 +325,6 @@ namespace QuaroLix.Droid
             public const int fragment_companies_loading = 0x7f0600a9;
             public const int fragment_container = 0x7f0600aa;
             public const int fragment_settings_header_back = 0x7f0600ab;
-            public const int fragmentContainer = 0x7f0600ac;
             public const int fragmentsContainer = 0x7f0600ad;
             public const int frame_lo = 0x7f0600ae;
             public const int frameLayout = 0x7f0600af;
@@ -412,9 +410,7 @@ namespace QuaroLix.Droid
             public const int mapView = 0x7f0600ff;
             public const int mileage = 0x7f060100;
             public const int mobile = 0x7f060101;
-            public const int my_nav_graph = 0x7f060102;
             public const int nav_host_fragment = 0x7f060103;
-            public const int nav_profile = 0x7f060104;
             public const int new_password = 0x7f060105;
             public const int new_password_input = 0x7f060106;
             public const int new_payment_loading = 0x7f060107;
@@ -467,6 +463,7 @@ namespace QuaroLix.Droid
             public const int price_button = 0x7f060136;
             public const int price_ring = 0x7f060137;
             public const int priceDetails = 0x7f060138;
+            public const int priceDetailsList = 0x7f0602ff;
             public const int PricePerDay = 0x7f060139;
             public const int prices = 0x7f06013a;
             public const int Pricing = 0x7f06013b;
@@ -475,12 +472,10 @@ namespace QuaroLix.Droid
             public const int pricingvalueitem_title = 0x7f06013e;
             public const int pricingvalueitem_value = 0x7f06013f;
             public const int privacyPolicy = 0x7f060140;
-            public const int profile = 0x7f060141;
             public const int profile_card = 0x7f060142;
             public const int profile_container = 0x7f060143;
             public const int profile_event_rv = 0x7f060144;
             public const int profile_image = 0x7f060145;
-            public const int profile_navigation = 0x7f060146;
             public const int profile_status = 0x7f060147;
             public const int progress_1 = 0x7f060148;
             public const int progress_2 = 0x7f060149;
@@ -523,7 +518,6 @@ namespace QuaroLix.Droid
             public const int rental_vehicle_nearby_loading_progressbar = 0x7f06016e;
             public const int rentalReservationDetailsBtn = 0x7f06016f;
             public const int rentalReservationDetailsBtnLoading = 0x7f060170;
-            public const int rentalsFragment = 0x7f060171;
             public const int request_pin_reset = 0x7f060172;
             public const int reservation_code = 0x7f060173;
             public const int reservation_dates = 0x7f060174;
@@ -614,7 +608,6 @@ namespace QuaroLix.Droid
             public const int tab_profile_login = 0x7f0601c9;
             public const int tabs_app_container = 0x7f0601ca;
             public const int tabs_app_item_rental = 0x7f0601cb;
-            public const int tabsAppFragment = 0x7f0601cc;
             public const int takePhoto = 0x7f0601cd;
             public const int takeSelfie = 0x7f0601ce;
             public const int tarif = 0x7f0601cf;

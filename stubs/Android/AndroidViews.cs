@@ -115,7 +115,26 @@ namespace Android.Views
 
         public Java.Lang.Object Tag { get; set; }
 
-        public virtual ViewStates Visibility { get; set; }
+        private ViewStates _visibility;
+
+        /// <summary>
+        /// Showing a view lays out the lists inside it that were waiting to be shown.
+        /// </summary>
+        public virtual ViewStates Visibility
+        {
+            get => _visibility;
+            set
+            {
+                _visibility = value;
+                if (value == ViewStates.Visible)
+                    AndroidX.RecyclerView.Widget.RecyclerView.LayoutPending(this);
+            }
+        }
+
+        /// <summary>
+        /// Visible, and so is every ancestor.
+        /// </summary>
+        public bool IsShown => Visibility == ViewStates.Visible && (!(Parent is View parent) || parent.IsShown);
 
         public virtual bool Enabled { get; set; } = true;
 

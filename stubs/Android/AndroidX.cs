@@ -99,11 +99,29 @@ namespace AndroidX.RecyclerView.Widget
         internal int ItemCount => _adapter?.ItemCount ?? 0;
 
         /// <summary>
+        /// Lays out the waiting lists in a view's tree once it is shown.
+        /// </summary>
+        internal static void LayoutPending(View view)
+        {
+            if (view is RecyclerView recycler && recycler._pending)
+                recycler.Rebind();
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    LayoutPending(group.GetChildAt(i));
+        }
+
+        private bool _pending;
+
+        /// <summary>
         /// Drops every holder and binds a fresh one per item; a notification during binding runs
         /// another pass after this one.
         /// </summary>
         internal void Rebind()
         {
+            // As on a device, a list that is not on screen is not laid out until it is shown.
+            _pending = !IsShown;
+            if (_pending)
+                return;
             if (_binding)
             {
                 _again = true;

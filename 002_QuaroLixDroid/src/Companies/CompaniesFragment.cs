@@ -144,7 +144,7 @@ namespace QuaroLix.Droid.Companies
 
         public void NavigateToMapWithTabs()
         {
-            MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.my_nav_graph, true));
+            MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_list, true));
         }
 
         public void NavigateToRentalMap()

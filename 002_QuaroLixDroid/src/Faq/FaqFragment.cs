@@ -117,7 +117,7 @@ namespace QuaroLix.Droid.Faq
             if(_fromLogin)
             {
                 if(MainActivity?.IsTabPresented() ?? false) {
-                    MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.fragmentContainer, false));
+                    MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, false));
                 } else {
                     MainActivity.SupportFragmentManager.BeginTransaction()
                         .SetCustomAnimations(
@@ -131,7 +131,7 @@ namespace QuaroLix.Droid.Faq
             else
             {
                 if(MainActivity?.IsTabPresented() ?? false) {
-                    MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.fragmentContainer, true));
+                    MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, true));
                 } else {
                     MainActivity.SupportFragmentManager.BeginTransaction()
                         .SetCustomAnimations(

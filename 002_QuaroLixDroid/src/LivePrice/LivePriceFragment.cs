@@ -214,7 +214,7 @@ namespace QuaroLix.Droid.LivePrice
 			// With a rental the user goes back to the rentals tab; otherwise only this overlay is
 			// hidden.
 			MainActivity?.HandleNavigationEvent(_hasRental
-				? (UiState)new NavigateToTabs(Resource.Id.rentalsFragment, true)
+				? (UiState)new NavigateToTabs(Resource.Id.click_list, true)
 				: new HideLivePrice());
 		}
 

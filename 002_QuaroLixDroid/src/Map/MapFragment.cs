@@ -341,7 +341,7 @@ namespace QuaroLix.Droid.Map
                         if (Activity.SupportFragmentManager.Fragments.Any(x => x is TabsAppFragment))
                         {
                             (Context as MainActivity)?.HandleNavigationEvent(
-                                new NavigateToTabs(Resource.Id.tabsAppFragment)
+                                new NavigateToTabs(Resource.Id.click_user)
                             );
                         }
                         else

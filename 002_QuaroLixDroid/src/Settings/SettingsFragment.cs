@@ -146,7 +146,7 @@ namespace QuaroLix.Droid.Settings
             // swapped for the profile screen in one transaction.
             if (MainActivity?.IsTabPresented() ?? false)
             {
-                MainActivity?.HandleNavigationEvent(new Core.Presentation.Splash.States.NavigateToTabs(Resource.Id.my_nav_graph, true));
+                MainActivity?.HandleNavigationEvent(new Core.Presentation.Splash.States.NavigateToTabs(Resource.Id.click_list, true));
             }
             else
             {

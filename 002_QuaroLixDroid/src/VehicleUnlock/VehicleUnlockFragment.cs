@@ -338,7 +338,7 @@ namespace QuaroLix.Droid.VehicleUnlock
                 return;
             // Without a rental the lock screen is only hidden. With one, the app jumps to the city
             // info tab.
-            MainActivity?.HandleNavigationEvent((_hasRental==false) ? (UiState)new HideLockUnlock() : new NavigateToTabs(Resource.Id.cityInfoTab, true));
+            MainActivity?.HandleNavigationEvent((_hasRental==false) ? (UiState)new HideLockUnlock() : new NavigateToTabs(Resource.Id.click_list, true));
         }
 
         public void ShowStopTime(string timer)

@@ -247,7 +247,7 @@ namespace QuaroLix.Droid.Verification
             // is just hidden.
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.profile, true));
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, true));
             }
             else
             {

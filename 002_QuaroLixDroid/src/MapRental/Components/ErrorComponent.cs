@@ -71,7 +71,7 @@ namespace QuaroLix.Droid.MapRental.Components
                             if (!_hasRental)
                                 _activity?.HandleNavigationEvent(new ShowLogin());
                             else
-                                _activity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.nav_host_fragment, false));
+                                _activity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, false));
                             return;
                         }
                     }

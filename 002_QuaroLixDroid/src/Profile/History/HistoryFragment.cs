@@ -73,7 +73,7 @@ namespace QuaroLix.Droid.Profile.History
         {
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.nav_profile, true));
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, true));
             }
             else
             {

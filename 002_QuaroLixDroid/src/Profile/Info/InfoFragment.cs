@@ -136,7 +136,7 @@ namespace QuaroLix.Droid.Profile.Info
             // fragment is swapped for a new ProfileFragment.
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.profile_navigation, IsUserLogged: true));
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, IsUserLogged: true));
                 return;
             }
             

@@ -97,7 +97,7 @@ namespace QuaroLix.Droid.Profile.Security
         {
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.nav_profile, true));
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user, true));
             }
             else
             {

@@ -60,7 +60,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.PriceDetails
             base.OnFinishInflate();
 
             _close = _view.FindViewById<ImageButton>(Resource.Id.close);
-            _priceDetails = _view.FindViewById<RecyclerView>(Resource.Id.priceDetails);
+            _priceDetails = _view.FindViewById<RecyclerView>(Resource.Id.priceDetailsList);
 
             _priceDetailsAdapter = new PriceDetailsAdapter(_priceDetails.Context);
             _priceDetails.SetLayoutManager(new LinearLayoutManager(Context, LinearLayoutManager.Vertical, false));
