@@ -134,9 +134,9 @@ namespace QuaroLix.Droid.Companies
 
         public void ShowRetry(Error error)
         {
-            // The retry dialog opens only when exactly two fragments are present and none is
-            // tagged as the retry dialog, so it never stacks.
-            if (FragmentManager.Fragments.Count == 2 && FragmentManager.FindFragmentByTag(nameof(RetryDialogFragment)) == null)
+            // The retry dialog opens only when none is tagged as the retry dialog, so it never
+            // stacks.
+            if (FragmentManager.FindFragmentByTag(nameof(RetryDialogFragment)) == null)
             {
                 _updateView.Show(FragmentManager, nameof(RetryDialogFragment));
             }

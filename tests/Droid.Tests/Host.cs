@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using Android.App;
+using Android.OS;
+using Android.Views;
+using AndroidX.Fragment.App;
+using Core.Data.Di;
+using Microsoft.AspNetCore.Builder;
+using QuaroLix.Droid.Main;
+using QuaroLix.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Droid.Tests
+{
+    /// <summary>
+    /// Does what a phone and its backend do for a test: the stand-in server on a free local port
+    /// (the app's own QUAROLIX_SERVER_PORT setting points it there), a fresh data folder, and the
+    /// app launched through MainActivity on the Android stand-in's main loop.
+    /// </summary>
+    public static class Host
+    {
+        private static readonly int Port = FreePort();
+        private static WebApplication _server;
+
+        static Host()
+        {
+            Environment.SetEnvironmentVariable("QUAROLIX_SERVER_PORT", Port.ToString());
+        }
+
+        public static string Api => $"http://127.0.0.1:{Port}/api/v1";
+
+        public static void StartServer()
+        {
+            StopServer();
+            _server = StandInServer.Create(Port);
+            _server.StartAsync().Wait();
+        }
+
+        public static void StopServer()
+        {
+            _server?.StopAsync().Wait();
+            _server = null;
+        }
+
+        /// <summary>
+        /// A new install: empty preferences and no container yet; MainActivity builds it.
+        /// </summary>
+        public static MainActivity Launch()
+        {
+            Environment.SetEnvironmentVariable("QUAROLIX_DATA_DIR", Directory.CreateTempSubdirectory("quarolix").FullName);
+            Ioc.Container = null;
+            ActivityThread.Dialogs.Clear();
+            return ActivityThread.Launch<MainActivity>();
+        }
+
+        /// <summary>
+        /// The app started on a running server and showing its first main screen.
+        /// </summary>
+        public static MainActivity Started()
+        {
+            StartServer();
+            var activity = Launch();
+            WaitFor(() => Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity));
+            return activity;
+        }
+
+        /// <summary>
+        /// Runs the main loop until find gives something.
+        /// </summary>
+        public static T WaitFor<T>(Func<T> find, int timeoutMillis = 15000) where T : class
+        {
+            T found = null;
+            Assert.True(Looper.RunUntil(() => (found = find()) != null, timeoutMillis), $"{typeof(T).Name} did not appear");
+            return found;
+        }
+
+        /// <summary>
+        /// The first fragment of that type on screen, at any depth.
+        /// </summary>
+        public static T Find<T>(FragmentActivity activity) where T : Fragment => Find<T>(activity.SupportFragmentManager);
+
+        private static T Find<T>(FragmentManager manager) where T : Fragment =>
+            manager.Fragments.OfType<T>().FirstOrDefault() ?? manager.Fragments.Select(f => Find<T>(f.ChildFragmentManager)).FirstOrDefault(f => f != null);
+
+        /// <summary>
+        /// Sends a request to the server as a test's own call (only tests may call /test routes).
+        /// </summary>
+        public static void Post(string route, string json)
+        {
+            using var client = new HttpClient();
+            client.PostAsync(Api + route, new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}

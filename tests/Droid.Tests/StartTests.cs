@@ -1,0 +1,42 @@
+using Android.Widget;
+using Core.Domain.App;
+using QuaroLix.Droid.MapRental;
+using QuaroLix.Droid.Splash;
+using QuaroLix.Droid.TabsApp;
+using Xunit;
+
+namespace Droid.Tests
+{
+    /// <summary>
+    /// J1: from MainActivity through the splash and the company step to the tabs, with the
+    /// server's init data in the store; and the retry dialog when the server is down.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void Start_loads_the_company_and_opens_the_tabs_on_the_rental_map()
+        {
+            var activity = Host.Started();
+
+            Host.WaitFor(() => Host.Find<MapRentalFragment>(activity));
+            var init = ZALNODORApp.Store.GetState().InitState.Init;
+            Assert.Equal("EUR", init.Result.Company.Info.Currency);
+            Assert.Null(init.Error);
+        }
+
+        [Fact]
+        public void Server_down_shows_the_retry_dialog_and_retry_succeeds_once_it_is_up()
+        {
+            Host.StopServer();
+            var activity = Host.Launch();
+
+            var retry = Host.WaitFor(() => Host.Find<RetryDialogFragment>(activity));
+            Assert.Null(Host.Find<TabsAppFragment>(activity));
+
+            Host.StartServer();
+            retry.View.FindViewById<Button>(QuaroLix.Droid.Resource.Id.close).PerformClick();
+
+            Host.WaitFor(() => Host.Find<TabsAppFragment>(activity));
+        }
+    }
+}
