@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using Android.App;
+using Autofac;
 using Android.OS;
 using Android.Views;
 using AndroidX.Fragment.App;
@@ -67,6 +68,24 @@ namespace Droid.Tests
             StartServer();
             var activity = Launch();
             WaitFor(() => Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity));
+            return activity;
+        }
+
+        /// <summary>
+        /// The app started and the seeded driver logged in through the login tab.
+        /// </summary>
+        public static MainActivity LoggedIn(string email = "driver@example.com", string password = "Driver123")
+        {
+            var activity = Started();
+            var tabs = Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<Google.Android.Material.BottomNavigation.BottomNavigationView>(QuaroLix.Droid.Resource.Id.nav_host_fragment).SelectedItemId = QuaroLix.Droid.Resource.Id.click_user;
+            var login = WaitFor(() => Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            login.FindViewById<Android.Widget.EditText>(QuaroLix.Droid.Resource.Id.username).Text = email;
+            login.FindViewById<Android.Widget.EditText>(QuaroLix.Droid.Resource.Id.password).Text = password;
+            login.FindViewById<Android.Widget.Button>(QuaroLix.Droid.Resource.Id.login).PerformClick();
+            var accounts = Ioc.Container.Resolve<Core.Domain.Auth.IAccountManager>();
+            WaitFor(() => string.IsNullOrEmpty(accounts.GetToken()) ? null : accounts);
+            Looper.RunUntil(() => false, 500);
             return activity;
         }
 

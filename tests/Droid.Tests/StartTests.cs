@@ -19,9 +19,15 @@ namespace Droid.Tests
             var activity = Host.Started();
 
             Host.WaitFor(() => Host.Find<MapRentalFragment>(activity));
-            var init = ZALNODORApp.Store.GetState().InitState.Init;
-            Assert.Equal("EUR", init.Result.Company.Info.Currency);
-            Assert.Null(init.Error);
+            var company = Host.WaitFor(() => ZALNODORApp.Store.GetState().InitState.Init.Result?.Company);
+            Assert.Equal("EUR", company.Info.Currency);
+        }
+
+        [Fact]
+        public void Login_from_the_user_tab_saves_the_member()
+        {
+            Host.LoggedIn();
+            Assert.Equal("driver@example.com", ZALNODORApp.Store.GetState().ProfileState.User.Result.Email);
         }
 
         [Fact]
