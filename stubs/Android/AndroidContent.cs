@@ -361,9 +361,12 @@ namespace Android.Content.PM
     /// </summary>
     public class PackageManager : Java.Lang.Object
     {
+        /// <summary>
+        /// The stand-in phone has the app itself and Google Maps installed.
+        /// </summary>
         public ApplicationInfo GetApplicationInfo(string packageName, int flags)
         {
-            if (packageName != ResourceTable.PackageName)
+            if (packageName != ResourceTable.PackageName && packageName != "com.google.android.apps.maps")
             {
                 throw new NameNotFoundException(packageName);
             }

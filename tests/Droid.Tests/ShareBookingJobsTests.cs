@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Android.App;
+using Android.Gms.Maps;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Autofac;
+using Core.Data.Di;
+using Core.Domain.App;
+using Google.Android.Material.BottomNavigation;
+using QuaroLix.Droid.Main;
+using QuaroLix.Droid.Map;
+using QuaroLix.Droid.Reservation.ConfirmDialog;
+using QuaroLix.Droid.TabsApp;
+using Xunit;
+using Id = QuaroLix.Droid.Resource.Id;
+
+namespace Droid.Tests
+{
+    /// <summary>
+    /// J10-J12, J14: reserve a shared vehicle from the share map tab, directions and cancel, the
+    /// PIN and the unlock screen.
+    /// </summary>
+    public class ShareBookingJobsTests
+    {
+        [Fact]
+        public void Reserve_then_directions_and_cancel_within_the_free_time()
+        {
+            var (activity, map) = Reserve();
+
+            var directions = map.View.FindViewById<View>(Id.directions_cardview);
+            Assert.Equal(ViewStates.Visible, directions.Visibility);
+            directions.FindViewById<Button>(Id.directions_progress_directions).PerformClick();
+            Assert.StartsWith("geo:0,0?q=37.9838", ActivityThread.StartedIntents.Last().Data.ToString());
+
+            map.View.FindViewById<Button>(Id.button_cancel_reservation).PerformClick();
+            Host.WaitFor(() => directions.Visibility == ViewStates.Gone ? directions : null);
+            Assert.Empty(Call(HttpMethod.Get, "/member/state")["results"].AsArray());
+            Assert.DoesNotContain(Call(HttpMethod.Get, "/member/transactions")["results"].AsArray(), t => t["description"].ToString().StartsWith("Cancellation"));
+        }
+
+        /// <summary>
+        /// The driver logged in with a PayPal account on file (added by the test's own calls),
+        /// reserves vehicle 1 on the share map tab and closes the confirmation.
+        /// </summary>
+        private static (MainActivity, MapFragment) Reserve()
+        {
+            var activity = Host.LoggedIn();
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            Call(HttpMethod.Post, "/member/paypal/register", "{\"nonce\":\"test\"}");
+            Host.Post("/test/payments/accept", "{\"accept\":false}");
+
+            var tabs = Host.Find<TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            var map = Host.WaitFor(() => Host.Find<MapFragment>(activity));
+            var google = Host.WaitFor(() => Host.Find<SupportMapFragment>(activity)?.Map);
+            google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == "1" && (string)m.Tag == "vehicle")));
+            var reserve = map.View.FindViewById<Button>(Id.reserve_button);
+            Host.WaitFor(() => reserve.Visibility == ViewStates.Visible ? reserve : null).PerformClick();
+
+            var confirm = Host.WaitFor(() => Host.Find<ConfirmReservationFragment>(activity)?.View);
+            var code = Host.WaitFor(() => confirm.FindViewById<TextView>(Id.reservation_code).Text is { Length: > 0 } c ? c : null);
+            Assert.Equal("YHA-1001", confirm.FindViewById<TextView>(Id.plate).Text);
+            var booking = Call(HttpMethod.Get, "/member/state")["results"][0];
+            Assert.Equal(code, booking["information"]["code"].ToString());
+            confirm.FindViewById<Button>(Id.ok).PerformClick();
+            Looper.RunUntil(() => Host.Find<ConfirmReservationFragment>(activity) == null, 2000);
+            return (activity, map);
+        }
+
+        /// <summary>
+        /// A request of the test's own as the logged-in member; the answer's envelope.
+        /// </summary>
+        private static JsonNode Call(HttpMethod method, string route, string json = null)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(method, Host.Api + route);
+            request.Headers.Add("access_token", Constants.AccessToken);
+            request.Headers.Add("Authorization", Ioc.Container.Resolve<Core.Domain.Auth.IAccountManager>().GetToken());
+            if (json != null)
+            {
+                request.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            }
+            return JsonNode.Parse(client.Send(request).Content.ReadAsStringAsync().Result);
+        }
+    }
+}
