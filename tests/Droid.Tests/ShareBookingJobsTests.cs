@@ -14,7 +14,9 @@ using Google.Android.Material.BottomNavigation;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Map;
 using QuaroLix.Droid.Reservation.ConfirmDialog;
+using QuaroLix.Droid.Damages;
 using QuaroLix.Droid.TabsApp;
+using QuaroLix.Droid.Verification;
 using Xunit;
 using Id = QuaroLix.Droid.Resource.Id;
 
@@ -41,6 +43,53 @@ namespace Droid.Tests
             Assert.Empty(Call(HttpMethod.Get, "/member/state")["results"].AsArray());
             Assert.DoesNotContain(Call(HttpMethod.Get, "/member/transactions")["results"].AsArray(), t => t["description"].ToString().StartsWith("Cancellation"));
         }
+
+        [Fact]
+        public void Pin_wrong_once_then_reset_then_right_verifies_the_reservation()
+        {
+            var (activity, map) = Reserve();
+
+            var tabs = Host.Find<TabsAppFragment>(activity);
+            var pin = GetTheCar(activity, map);
+            EnterPin(pin, Id.one, Id.one, Id.one, Id.one);
+            Host.WaitFor(() => DialogMessage("Wrong PIN"));
+            tabs = Host.WaitFor(() => Host.Find<TabsAppFragment>(activity) is var t && t != tabs ? t : null);
+            map = Host.WaitFor(() => Host.Find<MapFragment>(activity));
+
+            pin = GetTheCar(activity, map, pin);
+            pin.FindViewById<TextView>(Id.request_pin_reset).PerformClick();
+            Host.WaitFor(() => DialogMessage(activity.GetString(QuaroLix.Droid.Resource.String.caption_pin_code_reset)));
+            EnterPin(pin, Id.one, Id.two, Id.three, Id.four);
+            Host.WaitFor(() => Host.Find<DamagesFragment>(activity));
+            Assert.Equal("verified", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
+        }
+
+        /// <summary>
+        /// Back on the share map tab, the directions panel's "get the car" (enabled beside the
+        /// vehicle) opens the PIN screen.
+        /// </summary>
+        private static View GetTheCar(MainActivity activity, MapFragment map, View earlier = null)
+        {
+            Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            var getCar = Host.WaitFor(() => map.View.FindViewById<Button>(Id.directions_progress_get_car) is { Enabled: true } b && map.View.FindViewById<View>(Id.directions_cardview).Visibility == ViewStates.Visible ? b : null);
+            getCar.PerformClick();
+            return Host.WaitFor(() => activity.SupportFragmentManager.Fragments.OfType<VerificationFragment>().LastOrDefault()?.View is var v && v != earlier ? v : null);
+        }
+
+        private static void EnterPin(View pin, params int[] digits)
+        {
+            foreach (var digit in digits)
+            {
+                pin.FindViewById<Button>(digit).PerformClick();
+            }
+            pin.FindViewById<Button>(Id.verify).PerformClick();
+        }
+
+        /// <summary>
+        /// The text of the newest dialog when it is the one expected, else null.
+        /// </summary>
+        private static string DialogMessage(string expected) =>
+            ActivityThread.Dialogs.LastOrDefault()?.FindViewById<TextView>(Android.Resource.Id.Message)?.Text == expected ? expected : null;
 
         /// <summary>
         /// The driver logged in with a PayPal account on file (added by the test's own calls),
