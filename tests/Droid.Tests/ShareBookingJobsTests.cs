@@ -17,6 +17,7 @@ using QuaroLix.Droid.Reservation.ConfirmDialog;
 using QuaroLix.Droid.Damages;
 using QuaroLix.Droid.TabsApp;
 using QuaroLix.Droid.Verification;
+using QuaroLix.Droid.VehicleUnlock;
 using Xunit;
 using Id = QuaroLix.Droid.Resource.Id;
 
@@ -62,6 +63,27 @@ namespace Droid.Tests
             EnterPin(pin, Id.one, Id.two, Id.three, Id.four);
             Host.WaitFor(() => Host.Find<DamagesFragment>(activity));
             Assert.Equal("verified", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
+        }
+
+        [Fact]
+        public void After_the_pin_call_info_and_unlock_start_the_trip()
+        {
+            var (activity, map) = Reserve();
+            EnterPin(GetTheCar(activity, map), Id.one, Id.two, Id.three, Id.four);
+            var damages = Host.WaitFor(() => Host.Find<DamagesFragment>(activity)?.View);
+            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).PerformClick();
+
+            var unlock = Host.WaitFor(() => Host.Find<VehicleUnlockFragment>(activity)?.View);
+            unlock.FindViewById<ImageButton>(Id.makeCall).PerformClick();
+            Assert.Equal("tel:+302100000000", ActivityThread.StartedIntents.Last().Data.ToString());
+            unlock.FindViewById<ImageButton>(Id.info).PerformClick();
+            Assert.Equal("https://www.example.com/info", ActivityThread.StartedIntents.Last().Data.ToString());
+
+            var button = Host.WaitFor(() => unlock.FindViewById<Button>(Id.lockUnlock) is { Text: var t } b && t == activity.GetString(QuaroLix.Droid.Resource.String.unlockButtonText) ? b : null);
+            button.PerformClick();
+            Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("LivePriceFragment"));
+            Assert.Equal("ontrip", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
         }
 
         /// <summary>
