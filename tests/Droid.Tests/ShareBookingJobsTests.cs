@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
@@ -11,28 +10,39 @@ using Autofac;
 using Core.Data.Di;
 using Core.Domain.App;
 using Google.Android.Material.BottomNavigation;
+using QuaroLix.Droid.Login;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Map;
-using QuaroLix.Droid.Reservation.ConfirmDialog;
 using QuaroLix.Droid.Damages;
+using QuaroLix.Droid.Reservation.ConfirmDialog;
 using QuaroLix.Droid.TabsApp;
-using QuaroLix.Droid.Verification;
 using QuaroLix.Droid.VehicleUnlock;
+using QuaroLix.Droid.Verification;
 using Xunit;
 using Id = QuaroLix.Droid.Resource.Id;
 
 namespace Droid.Tests
 {
     /// <summary>
-    /// J10-J12, J14: reserve a shared vehicle from the share map tab, directions and cancel, the
-    /// PIN and the unlock screen.
+    /// J10-J12, J14: reserve a shared vehicle from the share map tab (or be sent to log in),
+    /// directions and cancel, the PIN with its reset, and the unlock screen: call, info, unlock,
+    /// and lock once the trip is paid.
     /// </summary>
     public class ShareBookingJobsTests
     {
         [Fact]
+        public void Reserve_without_login_opens_the_login_tab()
+        {
+            var activity = Host.Started();
+            TapReserve(activity);
+            Host.WaitFor(() => Host.Find<LoginFragment>(activity));
+        }
+
+        [Fact]
         public void Reserve_then_directions_and_cancel_within_the_free_time()
         {
-            var (activity, map) = Reserve();
+            var activity = Reserve();
+            var map = Host.Find<MapFragment>(activity);
 
             var directions = map.View.FindViewById<View>(Id.directions_cardview);
             Assert.Equal(ViewStates.Visible, directions.Visibility);
@@ -48,16 +58,15 @@ namespace Droid.Tests
         [Fact]
         public void Pin_wrong_once_then_reset_then_right_verifies_the_reservation()
         {
-            var (activity, map) = Reserve();
+            var activity = Reserve();
 
             var tabs = Host.Find<TabsAppFragment>(activity);
-            var pin = GetTheCar(activity, map);
+            var pin = GetTheCar(activity);
             EnterPin(pin, Id.one, Id.one, Id.one, Id.one);
             Host.WaitFor(() => DialogMessage("Wrong PIN"));
-            tabs = Host.WaitFor(() => Host.Find<TabsAppFragment>(activity) is var t && t != tabs ? t : null);
-            map = Host.WaitFor(() => Host.Find<MapFragment>(activity));
+            Host.WaitFor(() => Host.Find<TabsAppFragment>(activity) is var t && t != tabs ? t : null);
 
-            pin = GetTheCar(activity, map, pin);
+            pin = GetTheCar(activity, pin);
             pin.FindViewById<TextView>(Id.request_pin_reset).PerformClick();
             Host.WaitFor(() => DialogMessage(activity.GetString(QuaroLix.Droid.Resource.String.caption_pin_code_reset)));
             EnterPin(pin, Id.one, Id.two, Id.three, Id.four);
@@ -66,10 +75,10 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void After_the_pin_call_info_and_unlock_start_the_trip()
+        public void After_the_pin_call_info_unlock_and_after_payment_lock()
         {
-            var (activity, map) = Reserve();
-            EnterPin(GetTheCar(activity, map), Id.one, Id.two, Id.three, Id.four);
+            var activity = Reserve();
+            EnterPin(GetTheCar(activity), Id.one, Id.two, Id.three, Id.four);
             var damages = Host.WaitFor(() => Host.Find<DamagesFragment>(activity)?.View);
             damages.FindViewById<Button>(Id.next).PerformClick();
             damages.FindViewById<Button>(Id.next).PerformClick();
@@ -83,16 +92,33 @@ namespace Droid.Tests
             var button = Host.WaitFor(() => unlock.FindViewById<Button>(Id.lockUnlock) is { Text: var t } b && t == activity.GetString(QuaroLix.Droid.Resource.String.unlockButtonText) ? b : null);
             button.PerformClick();
             Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("LivePriceFragment"));
+            var id = Call(HttpMethod.Get, "/member/state")["results"][0]["id"].ToString();
             Assert.Equal("ontrip", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
+
+            // The trip ended and paid (J16) by the test's own calls; back on the map the app asks to lock.
+            Call(HttpMethod.Put, $"/member/reservations/{id}/endtrip");
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            Call(HttpMethod.Post, $"/member/reservations/{id}/pay/paypal");
+            Host.Post("/test/payments/accept", "{\"accept\":false}");
+            // Back lands on the tabs; the app opens the share map itself or the user taps it.
+            activity.OnBackPressed();
+            if (!Looper.RunUntil(() => Host.Find<VehicleUnlockFragment>(activity) != null, 3000))
+            {
+                ShareMapTab(activity);
+            }
+            unlock = Host.WaitFor(() => Host.Find<VehicleUnlockFragment>(activity)?.View);
+            button = Host.WaitFor(() => unlock.FindViewById<Button>(Id.lockUnlock) is { Text: var t } b && t == activity.GetString(QuaroLix.Droid.Resource.String.@lock) ? b : null);
+            button.PerformClick();
+            Host.WaitFor(() => Call(HttpMethod.Get, "/member/state")["results"].AsArray().Count == 0 ? unlock : null);
         }
 
         /// <summary>
         /// Back on the share map tab, the directions panel's "get the car" (enabled beside the
         /// vehicle) opens the PIN screen.
         /// </summary>
-        private static View GetTheCar(MainActivity activity, MapFragment map, View earlier = null)
+        private static View GetTheCar(MainActivity activity, View earlier = null)
         {
-            Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            var map = ShareMapTab(activity);
             var getCar = Host.WaitFor(() => map.View.FindViewById<Button>(Id.directions_progress_get_car) is { Enabled: true } b && map.View.FindViewById<View>(Id.directions_cardview).Visibility == ViewStates.Visible ? b : null);
             getCar.PerformClick();
             return Host.WaitFor(() => activity.SupportFragmentManager.Fragments.OfType<VerificationFragment>().LastOrDefault()?.View is var v && v != earlier ? v : null);
@@ -117,20 +143,14 @@ namespace Droid.Tests
         /// The driver logged in with a PayPal account on file (added by the test's own calls),
         /// reserves vehicle 1 on the share map tab and closes the confirmation.
         /// </summary>
-        private static (MainActivity, MapFragment) Reserve()
+        private static MainActivity Reserve()
         {
             var activity = Host.LoggedIn();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             Call(HttpMethod.Post, "/member/paypal/register", "{\"nonce\":\"test\"}");
             Host.Post("/test/payments/accept", "{\"accept\":false}");
 
-            var tabs = Host.Find<TabsAppFragment>(activity);
-            tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
-            var map = Host.WaitFor(() => Host.Find<MapFragment>(activity));
-            var google = Host.WaitFor(() => Host.Find<SupportMapFragment>(activity)?.Map);
-            google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == "1" && (string)m.Tag == "vehicle")));
-            var reserve = map.View.FindViewById<Button>(Id.reserve_button);
-            Host.WaitFor(() => reserve.Visibility == ViewStates.Visible ? reserve : null).PerformClick();
+            TapReserve(activity);
 
             var confirm = Host.WaitFor(() => Host.Find<ConfirmReservationFragment>(activity)?.View);
             var code = Host.WaitFor(() => confirm.FindViewById<TextView>(Id.reservation_code).Text is { Length: > 0 } c ? c : null);
@@ -139,7 +159,35 @@ namespace Droid.Tests
             Assert.Equal(code, booking["information"]["code"].ToString());
             confirm.FindViewById<Button>(Id.ok).PerformClick();
             Looper.RunUntil(() => Host.Find<ConfirmReservationFragment>(activity) == null, 2000);
-            return (activity, map);
+            return activity;
+        }
+
+        /// <summary>
+        /// On the share map tab the user taps vehicle 1 and its reserve button.
+        /// </summary>
+        private static void TapReserve(MainActivity activity)
+        {
+            var map = ShareMapTab(activity);
+            var google = Host.WaitFor(() => Host.Find<SupportMapFragment>(activity)?.Map);
+            var details = map.View.FindViewById<View>(Id.vehicleDetails_container);
+            // A tap made while the first search is still loading is undone by its results; the user taps again.
+            for (var i = 0; i < 5 && details.Visibility != ViewStates.Visible; i++)
+            {
+                google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == "1" && (string)m.Tag == "vehicle")));
+                Looper.RunUntil(() => details.Visibility == ViewStates.Visible, 2000);
+            }
+            details.FindViewById<Button>(Id.reserve_button).PerformClick();
+        }
+
+        /// <summary>
+        /// Once the tabs have settled, the user taps the share map tab.
+        /// </summary>
+        private static MapFragment ShareMapTab(MainActivity activity)
+        {
+            var tabs = Host.WaitFor(() => Host.Find<TabsAppFragment>(activity)?.View);
+            Looper.RunUntil(() => false, 500);
+            tabs.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            return Host.WaitFor(() => Host.Find<MapFragment>(activity));
         }
 
         /// <summary>
