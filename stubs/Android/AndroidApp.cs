@@ -110,9 +110,11 @@ namespace Android.App
     public class Application : Context
     {
         /// <summary>
-        /// The application context, set when the first activity launches.
+        /// The application context: it exists as soon as the process does.
         /// </summary>
-        public static Context Context { get; internal set; }
+        private static Context _context;
+
+        public static Context Context { get => _context ??= new Application(); internal set => _context = value; }
 
         /// <summary>
         /// Posts to the stand-in's main loop.
