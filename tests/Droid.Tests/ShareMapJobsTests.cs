@@ -1,10 +1,13 @@
 using System.Linq;
+using Android.App;
+using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Google.Android.Material.BottomNavigation;
+using Google.Places;
 using QuaroLix.Droid.Map;
 using QuaroLix.Droid.TabsApp;
 using Xunit;
@@ -32,6 +35,30 @@ namespace Droid.Tests
 
             view.FindViewById<ImageButton>(R.Id.button_location_tabs).PerformClick();
             Host.WaitFor(() => map.CameraPosition.Target.Latitude == 37.9838 ? map : null);
+        }
+
+        [Fact]
+        public void Search_bar_reverses_the_address_and_a_picked_place_moves_the_map()
+        {
+            var (_, view, map) = OpenShareMap();
+
+            view.FindViewById<ImageButton>(R.Id.button_search_tabs).PerformClick();
+            var address = view.FindViewById<TextView>(R.Id.address);
+            Host.WaitFor(() => address.Text?.Trim() == "37.9838, 23.7275" ? address : null);
+            Assert.Equal(ViewStates.Visible, view.FindViewById<View>(R.Id.background).Visibility);
+
+            // Backing out of the picker once, then picking a place.
+            ActivityThread.StartedIntents.Clear();
+            view.FindViewById<View>(R.Id.background).PerformClick();
+            Host.WaitFor(() => ActivityThread.StartedIntents.FirstOrDefault());
+            ActivityThread.FinishStartedActivity(Result.Canceled, null);
+            Host.WaitFor(() => Core.Domain.App.ZALNODORApp.Store.GetState().SearchBarState.PlacesOpen == false ? address : null);
+            view.FindViewById<View>(R.Id.background).PerformClick();
+            Host.WaitFor(() => ActivityThread.StartedIntents.Count == 2 ? address : null);
+            var place = new Place("p1", "Piraeus port", "Akti Miaouli", new LatLng(37.942, 23.646));
+            ActivityThread.FinishStartedActivity(Result.Ok, new Intent().PutExtra(Autocomplete.ExtraPlace, place));
+
+            Host.WaitFor(() => map.CameraPosition.Target.Latitude == 37.942 && address.Text?.Trim() == "37.9420, 23.6460" ? address : null);
         }
 
         private static int VehicleMarkers(GoogleMap map) => map.Markers.Count(m => (string)m.Tag == "vehicle");
