@@ -585,10 +585,10 @@ namespace Android.Views
                         view.Enabled = value != "false";
                         break;
                     case "background":
-                        view.Background = new Drawable(value);
+                        view.Background = new Drawable(value.Substring(value.IndexOf('/') + 1));
                         break;
                     case "src" when view is Android.Widget.ImageView image:
-                        image.SetImageDrawable(new Drawable(value));
+                        image.SetImageDrawable(new Drawable(value.Substring(value.IndexOf('/') + 1)));
                         break;
                 }
             }
