@@ -584,6 +584,9 @@ namespace Android.Views
                     case "enabled":
                         view.Enabled = value != "false";
                         break;
+                    case "background":
+                        view.Background = new Drawable(value.Substring(value.IndexOf('/') + 1));
+                        break;
                 }
             }
         }
