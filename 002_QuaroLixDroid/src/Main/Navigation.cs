@@ -113,6 +113,10 @@ namespace QuaroLix.Droid.Main
         internal void ShowTabs(int id, bool isUserLogged)
         {
             var tabsApp = new TabsAppFragment();
+            // The login and profile sub-screens (FAQ, security, settings...) sit in containers over
+            // the main one, so the tabs come back without them.
+            _supportFragmentManager.Fragments.Where(f => f.Id == Resource.Id.profile_container || f.Id == Resource.Id.container).ToList()
+                .ForEach(screen => _supportFragmentManager.BeginTransaction().Remove(screen).CommitAllowingStateLoss());
 
             _supportFragmentManager
                 .BeginTransaction()
