@@ -693,6 +693,7 @@ namespace QuaroLix.Droid
             public const int web_view = 0x7f06021f;
             public const int webView = 0x7f060220;
             public const int zero = 0x7f060221;
+            public const int charges = 0x7f0602a0;
         }
 
         public partial class Layout

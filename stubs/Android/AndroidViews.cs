@@ -437,7 +437,7 @@ namespace Android.Views
     /// Builds view trees from Resources/layout/&lt;name&gt;.xml: framework views by short name
     /// (Android.Widget, Android.Views, Android.Webkit), any other view by its full C# type name,
     /// created with its (Context, IAttributeSet) constructor. Reads android:id, text, hint,
-    /// visibility, checked and enabled; supports &lt;include&gt;, &lt;merge&gt; and
+    /// visibility, checked, enabled, background and src; supports &lt;include&gt;, &lt;merge&gt; and
     /// &lt;fragment class=".."&gt; (added to the inflating fragment's child manager or the
     /// activity's manager). OnFinishInflate runs on each view once its children are in.
     /// </summary>
@@ -583,6 +583,12 @@ namespace Android.Views
                         break;
                     case "enabled":
                         view.Enabled = value != "false";
+                        break;
+                    case "background":
+                        view.Background = new Android.Graphics.Drawables.Drawable(value.Substring(value.IndexOf('/') + 1));
+                        break;
+                    case "src" when view is Android.Widget.ImageView image:
+                        image.SetImageDrawable(new Android.Graphics.Drawables.Drawable(value.Substring(value.IndexOf('/') + 1)));
                         break;
                 }
             }
