@@ -29,10 +29,48 @@ namespace QuaroLix.Droid.MapRental.Components
         }
 
         /// <summary>
-        /// Each held component renders its own states, so nothing is left to draw here.
+        /// Shows the panel of the current rental stage and hides the others; login, profile and
+        /// reservation details are screens of their own, so they go to the activity's navigation.
         /// </summary>
         internal void Render(Core.Presentation.Base.UiState state)
         {
+            switch (state)
+            {
+                case Core.Presentation.Map.Stations.States.NormalRentalState _:
+                case Core.Presentation.MapRental.States.RentalReservationsState _:
+                    _mapRentalComponent.SetZeroPadding();
+                    _searchVehicleGroupsComponent.Hide();
+                    _stationRentalComponent.Hide();
+                    _vehicleGroupComponent.Hide();
+                    if (state is Core.Presentation.MapRental.States.RentalReservationsState) _rentalReservationsComponent.Show();
+                    else _rentalReservationsComponent.Hide();
+                    break;
+                case Core.Presentation.Map.Stations.States.StationRentalSelectedState _:
+                    _rentalReservationsComponent.Hide();
+                    _stationRentalComponent.Hide();
+                    _vehicleGroupComponent.Hide();
+                    _searchVehicleGroupsComponent.Show();
+                    break;
+                case Core.Presentation.MapRental.States.VehicleGroupsInStationReceived _:
+                    _searchVehicleGroupsComponent.Hide();
+                    _vehicleGroupComponent.Hide();
+                    _stationRentalComponent.Show();
+                    break;
+                case Core.Presentation.MapRental.States.VehicleGroupSelectedState _:
+                    _stationRentalComponent.Hide();
+                    _vehicleGroupComponent.Show();
+                    break;
+                case Core.Presentation.Map.States.ShowLogin _:
+                    // With the tabs on screen, login is the user tab.
+                    _activity.HandleNavigationEvent(_activity.IsTabPresented()
+                        ? new Core.Presentation.Splash.States.NavigateToTabs(Resource.Id.click_user)
+                        : state);
+                    break;
+                case Core.Presentation.Map.States.ShowProfile _:
+                case Core.Presentation.MapRental.States.Reservations.ReservationDetailsState _:
+                    _activity.HandleNavigationEvent(state);
+                    break;
+            }
         }
     }
 }
