@@ -60,6 +60,42 @@ namespace Droid.Tests
                 Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(R.Id.StationName).Text));
         }
 
+        [Fact]
+        public void J19_group_detail_with_extras_protection_and_price_then_pay_now()
+        {
+            var activity = Host.LoggedIn();
+            AddVivaCard();
+            var view = Groups(activity, DateTime.Today.AddDays(3).AddHours(10));
+            view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).PerformClick();
+            var detail = Host.WaitFor(() => view.FindViewById<View>(R.Id.group_details) is var d && d.Visibility == ViewStates.Visible ? d : null);
+            Assert.Equal("Toyota Yaris or similar", detail.FindViewById<TextView>(R.Id.titleTextView).Text);
+            var rows = detail.FindViewById<RecyclerView>(R.Id.recyclerViewDetails);
+            string Total() => rows.ChildCount < 7 ? null : rows.GetChildAt(rows.ChildCount - 3).FindViewById<TextView>(R.Id.TextTotalPrice)?.Text;
+            Host.WaitFor(() => Total());
+            Assert.Equal("31.50€", Total());
+
+            // The additional driver (7 a day, toggled) and the full cover (12 a day, from the popup);
+            // the pay-now discount is on the group price only.
+            rows.GetChildAt(5).FindViewById<CheckBox>(R.Id.CheckedExtra).PerformClick();
+            Host.WaitFor(() => Total() == "38.50€" ? rows : null);
+            rows.GetChildAt(2).PerformClick();
+            var choices = Host.WaitFor(() => ActivityThread.Dialogs.LastOrDefault()?.FindViewById<RecyclerView>(R.Id.recyclerviewSingleChoiceItem));
+            choices.GetChildAt(1).PerformClick();
+            Host.WaitFor(() => Total() == "50.50€" ? rows : null);
+
+            rows.GetChildAt(rows.ChildCount - 3).PerformClick();
+            var prices = Host.WaitFor(() => detail.FindViewById<RecyclerView>(R.Id.priceDetailsList) is var p && p.IsShown && p.ChildCount > 0 ? p : null);
+            Assert.Equal("TOTAL 50.50€", prices.GetChildAt(prices.ChildCount - 1).FindViewById<TextView>(R.Id.txtPricesFinalVal).Text);
+
+            // Pay now: the billing stand-in accepts only after the test's own call.
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            var pay = rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay);
+            Assert.Equal("Pay now", pay.Text);
+            pay.PerformClick();
+            var paid = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation_payment) is var p && p.Visibility == ViewStates.Visible ? p : null);
+            Assert.Equal("Payment successful!", paid.FindViewById<TextView>(R.Id.rp_popup_title).Text);
+        }
+
         /// <summary>
         /// The rental tab: picks the first rental station on the map, sets the pickup date and time
         /// through the pickers and searches; gives the map's view with the groups listed.
