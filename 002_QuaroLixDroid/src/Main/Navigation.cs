@@ -448,7 +448,7 @@ namespace QuaroLix.Droid.Main
                 case RentalReservationDeselected reservationState:
                     if (reservationState.HasTabs)
                     {
-                        ShowTabs(Resource.Id.tabs_app_item_rental, true);
+                        ShowTabs(Resource.Id.click_list, true);
                     }
                     else
                     {

@@ -29,10 +29,22 @@ namespace QuaroLix.Droid.MapRental.Components
         }
 
         /// <summary>
-        /// Each held component renders its own states, so nothing is left to draw here.
+        /// Each held component renders its own states; the reservations list is shown while the
+        /// member has rental reservations, and a selected reservation opens its details screen
+        /// through the activity, as on the share map.
         /// </summary>
         internal void Render(Core.Presentation.Base.UiState state)
         {
+            switch (state)
+            {
+                case Core.Presentation.Map.States.ReservationStates.RentalReservations reservations:
+                    if (reservations.Reservations?.Count > 0) _rentalReservationsComponent.Show();
+                    else _rentalReservationsComponent.Hide();
+                    break;
+                case Core.Presentation.MapRental.States.Reservations.ReservationDetailsState _:
+                    _activity?.HandleNavigationEvent(state);
+                    break;
+            }
         }
     }
 }
