@@ -46,6 +46,32 @@ namespace Droid.Tests
             Assert.Contains("\"state\":\"cancelled\"", Member("GET", $"/member/reservations/{id}/report", ""));
         }
 
+        [Fact]
+        public void Paid_started_rental_is_unlocked_at_the_pickup_desk()
+        {
+            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
+            try
+            {
+                var activity = Host.LoggedIn();
+                Member("POST", "/test/payments/accept", "{\"accept\":true}");
+                string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
+                Member("POST", $"/member/reservations/{id}/pay/paypass", "");
+                Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
+
+                var details = OpenDetails(activity);
+                string unlock = activity.GetString(Resource.String.unlock_button_rental);
+                Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
+                Click(details, unlock);
+
+                Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
+                Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
+            }
+        }
+
         /// <summary>
         /// Back to the rental tab (its map fetches the member's state at once), open the
         /// reservations list and tap the first row.
