@@ -29,13 +29,18 @@ namespace QuaroLix.Droid.MapRental.Components
         }
 
         /// <summary>
-        /// Shows the panel of the current rental stage and hides the others; login, profile and
-        /// reservation details are screens of their own, so they go to the activity's navigation.
+        /// Shows the panel of the current rental stage and hides the others, and the reservations
+        /// list while the member has rental reservations; login, profile and reservation details
+        /// are screens of their own, so they go to the activity's navigation.
         /// </summary>
         internal void Render(Core.Presentation.Base.UiState state)
         {
             switch (state)
             {
+                case Core.Presentation.Map.States.ReservationStates.RentalReservations reservations:
+                    if (reservations.Reservations?.Count > 0) _rentalReservationsComponent.Show();
+                    else _rentalReservationsComponent.Hide();
+                    break;
                 case Core.Presentation.Map.Stations.States.NormalRentalState _:
                 case Core.Presentation.MapRental.States.RentalReservationsState _:
                     _mapRentalComponent.SetZeroPadding();
