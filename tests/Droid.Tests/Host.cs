@@ -54,6 +54,9 @@ namespace Droid.Tests
         /// </summary>
         public static MainActivity Launch()
         {
+            // The previous test's app ends first, so none of its work reaches this one.
+            ActivityThread.CurrentActivity?.Finish();
+            Looper.RunPending();
             Environment.SetEnvironmentVariable("QUAROLIX_DATA_DIR", Directory.CreateTempSubdirectory("quarolix").FullName);
             Ioc.Container = null;
             ActivityThread.Dialogs.Clear();
