@@ -67,6 +67,10 @@ namespace Droid.Tests
             Host.WaitFor(() => resend.IsShowing ? null : resend);
 
             login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
+            Assert.True(FingerprintManagerCompat.Touch(false));
+            ClickOk(Host.WaitFor(() => Showing(Android.Resource.Id.Title)));
+            Assert.Null(accounts.GetToken());
+            login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
             Assert.True(FingerprintManagerCompat.Touch(true));
             Host.WaitFor(() => accounts.GetToken());
         }
@@ -78,13 +82,16 @@ namespace Droid.Tests
             var login = UserTab(activity, () => Host.Find<LoginFragment>(activity)?.View);
             login.FindViewById<TextView>(Resource.Id.register).PerformClick();
             var register = Host.WaitFor(() => Host.Find<RegisterFragment>(activity)?.View);
-            Assert.Equal(ViewStates.Gone, register.FindViewById<TextView>(Resource.Id.takeSelfie).Visibility);
+            // The company asks for no documents, so the document and selfie steps hide.
+            Host.WaitFor(() => register.FindViewById<TextView>(Resource.Id.takeSelfie).Visibility == ViewStates.Gone ? register : null);
 
             register.FindViewById<EditText>(Resource.Id.username).Text = "new@example.com";
             register.FindViewById<EditText>(Resource.Id.password).Text = "Newpass1!";
             register.FindViewById<EditText>(Resource.Id.confirmPassword).Text = "Newpass1!";
             register.FindViewById<Button>(Resource.Id.registerButton).PerformClick();
-            ClickOk(Host.WaitFor(() => Showing(Android.Resource.Id.Title)));
+            var error = Host.WaitFor(() => Showing(Android.Resource.Id.Title));
+            Assert.Equal(activity.GetString(Resource.String.error_terms_not_checked), error.FindViewById<TextView>(Android.Resource.Id.Message).Text);
+            ClickOk(error);
 
             register.FindViewById<CheckBox>(Resource.Id.termsCheck).Checked = true;
             register.FindViewById<TextView>(Resource.Id.type).PerformClick();
@@ -123,7 +130,8 @@ namespace Droid.Tests
         [Fact]
         public void Login_sends_the_firebase_token_to_the_server()
         {
-            Host.LoggedIn();
+            var activity = Host.LoggedIn();
+            Assert.Null(Host.Find<UpdateFragment>(activity));
             string token = null;
             Firebase.Iid.FirebaseInstanceId.Instance.GetInstanceId().AddOnSuccessListener(new TokenListener(t => token = t));
             Host.WaitFor(() => token);
