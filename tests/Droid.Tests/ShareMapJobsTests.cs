@@ -8,6 +8,8 @@ using Android.Views;
 using Android.Widget;
 using Google.Android.Material.BottomNavigation;
 using Google.Places;
+using QuaroLix.Droid.Filter;
+using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Map;
 using QuaroLix.Droid.TabsApp;
 using Xunit;
@@ -61,12 +63,39 @@ namespace Droid.Tests
             Host.WaitFor(() => map.CameraPosition.Target.Latitude == 37.942 && address.Text?.Trim() == "37.9420, 23.6460" ? address : null);
         }
 
+        [Fact]
+        public void Filter_by_type_shows_the_matching_count_and_applies_to_the_map()
+        {
+            var (activity, view, map) = OpenShareMap();
+            map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
+            Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
+
+            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
+            var filter = Host.WaitFor(() => Host.Find<FilterFragment>(activity)?.View);
+            var types = filter.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.list_car_types);
+            var scooter = Host.WaitFor(() => types.FindViewHolderForAdapterPosition(1)?.ItemView);
+            Assert.Equal("scooter", scooter.FindViewById<TextView>(R.Id.textViewListItemValue).Text);
+            scooter.PerformClick();
+
+            var apply = filter.FindViewById<Button>(R.Id.apply_filter);
+            Host.WaitFor(() => apply.Text == "Apply 1 filter" ? apply : null);
+            Assert.Equal("( 1 )", filter.FindViewById<TextView>(R.Id.selection_types).Text);
+            apply.PerformClick();
+
+            // The map comes back in the tabs' overlay container, above the first one.
+            var back = Host.WaitFor(() => activity.SupportFragmentManager.Fragments.OfType<MapFragment>().FirstOrDefault(f => f.View != view));
+            map = Host.WaitFor(() => back.ChildFragmentManager.Fragments.OfType<SupportMapFragment>().FirstOrDefault()?.Map);
+            Host.WaitFor(() => VehicleMarkers(map) == 1 ? map : null);
+            Assert.Equal("3", map.Markers.Single(m => (string)m.Tag == "vehicle").Snippet);
+            Assert.Equal("1/4", back.View.FindViewById<TextView>(R.Id.countTv).Text);
+        }
+
         private static int VehicleMarkers(GoogleMap map) => map.Markers.Count(m => (string)m.Tag == "vehicle");
 
         /// <summary>
         /// The started app with the share tab chosen, once the vehicle near the user is on its map.
         /// </summary>
-        private static (MapFragment, View, GoogleMap) OpenShareMap()
+        private static (MainActivity, View, GoogleMap) OpenShareMap()
         {
             var activity = Host.Started();
             var tabs = Host.Find<TabsAppFragment>(activity);
@@ -74,7 +103,7 @@ namespace Droid.Tests
             var fragment = Host.WaitFor(() => Host.Find<MapFragment>(activity));
             var map = Host.WaitFor(() => Host.Find<SupportMapFragment>(activity)?.Map);
             Host.WaitFor(() => VehicleMarkers(map) == 1 && map.Markers.Count == 3 ? map : null);
-            return (fragment, fragment.View, map);
+            return (activity, fragment.View, map);
         }
     }
 }
