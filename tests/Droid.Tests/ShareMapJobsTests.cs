@@ -73,6 +73,10 @@ namespace Droid.Tests
             view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
             var filter = Host.WaitFor(() => Host.Find<FilterFragment>(activity)?.View);
             var types = filter.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.list_car_types);
+            // The screen asks for its lists twice as it starts; the user picks once they are in.
+            var loading = filter.FindViewById<ProgressBar>(R.Id.loading_types);
+            Host.WaitFor(() => loading.Visibility == ViewStates.Invisible ? loading : null);
+            Looper.RunUntil(() => false, 500);
             var scooter = Host.WaitFor(() => types.FindViewHolderForAdapterPosition(1)?.ItemView);
             Assert.Equal("scooter", scooter.FindViewById<TextView>(R.Id.textViewListItemValue).Text);
             scooter.PerformClick();
@@ -88,6 +92,48 @@ namespace Droid.Tests
             Host.WaitFor(() => VehicleMarkers(map) == 1 ? map : null);
             Assert.Equal("3", map.Markers.Single(m => (string)m.Tag == "vehicle").Snippet);
             Assert.Equal("1/4", back.View.FindViewById<TextView>(R.Id.countTv).Text);
+        }
+
+        [Fact]
+        public void Tapping_a_vehicle_shows_its_card_and_prices_and_a_station_lists_its_vehicles()
+        {
+            var (_, view, map) = OpenShareMap();
+            map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
+            Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
+
+            map.PerformMarkerClick(map.Markers.Single(m => (string)m.Tag == "vehicle" && m.Snippet == "1"));
+            var details = view.FindViewById<View>(R.Id.vehicleDetails_container);
+            Host.WaitFor(() => details.Visibility == ViewStates.Visible ? details : null);
+            var cards = view.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.vehicles_recyclerview);
+            var card = Host.WaitFor(() => cards.FindViewHolderForAdapterPosition(0)?.ItemView);
+            Assert.Equal("YHA-1001", card.FindViewById<TextView>(R.Id.plate).Text);
+
+            card.FindViewById<Button>(R.Id.price_button).PerformClick();
+            var pricing = view.FindViewById<View>(R.Id.pricing_view);
+            Host.WaitFor(() => pricing.Visibility == ViewStates.Visible ? pricing : null);
+            var prices = view.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.prices);
+            Assert.Equal(3, prices.GetAdapter().ItemCount);
+            view.FindViewById<ImageButton>(R.Id.icon_close_pricing).PerformClick();
+            Host.WaitFor(() => pricing.Visibility == ViewStates.Gone ? pricing : null);
+
+            // Tapping the map closes the card (the camera is on the car now); zoomed out again,
+            // a station shows its vehicles.
+            map.PerformMapClick(new LatLng(37.99, 23.72));
+            Host.WaitFor(() => details.Visibility == ViewStates.Gone && VehicleMarkers(map) == 1 ? details : null);
+            map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
+            Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
+            map.PerformMarkerClick(map.Markers.Single(m => (string)m.Tag == "station" && m.Snippet == "1"));
+            var station = view.FindViewById<View>(R.Id.stationDetails);
+            Host.WaitFor(() => station.Visibility == ViewStates.Visible ? station : null);
+            var list = station.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.stations_list);
+            var row = Host.WaitFor(() => list.FindViewHolderForAdapterPosition(0)?.ItemView);
+            Assert.Equal("Syntagma charging point", station.FindViewById<TextView>(R.Id.station_title).Text);
+            Assert.Equal(1, list.GetAdapter().ItemCount);
+            Assert.Equal("YHA-1002", row.FindViewById<TextView>(R.Id.plate).Text);
+
+            row.FindViewById<Button>(R.Id.vehicle_select_button).PerformClick();
+            Host.WaitFor(() => details.Visibility == ViewStates.Visible ? details : null);
+            Assert.Equal("GPS", view.FindViewById<TextView>(R.Id.equipment).Text);
         }
 
         private static int VehicleMarkers(GoogleMap map) => map.Markers.Count(m => (string)m.Tag == "vehicle");
