@@ -67,9 +67,16 @@ namespace Droid.Tests
         public void Filter_by_type_shows_the_matching_count_and_applies_to_the_map()
         {
             var (activity, view, map) = OpenShareMap();
+
+            // Where no vehicle is, the filter button does nothing.
+            map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(38.3, 23.3), 13));
+            Host.WaitFor(() => VehicleMarkers(map) == 0 ? map : null);
+            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
+            Looper.RunUntil(() => false, 300);
+            Assert.Null(Host.Find<FilterFragment>(activity));
+
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
             Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
-
             view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
             var filter = Host.WaitFor(() => Host.Find<FilterFragment>(activity)?.View);
             var types = filter.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.list_car_types);
