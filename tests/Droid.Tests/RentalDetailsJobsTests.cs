@@ -34,6 +34,14 @@ namespace Droid.Tests
             var details = OpenDetails(activity);
             string cancel = activity.GetString(Resource.String.cancel_button);
             Assert.Equal(new[] { activity.GetString(Resource.String.pay_rental), cancel }, Host.WaitFor(() => ButtonTexts(details) is { Length: > 0 } t ? t : null));
+            Android.App.ActivityThread.StartedIntents.Clear();
+            details.FindViewById<View>(Resource.Id.info_button).PerformClick();
+            details.FindViewById<View>(Resource.Id.call_button).PerformClick();
+            details.FindViewById<View>(Resource.Id.ButtonDirections).PerformClick();
+            Looper.RunUntil(() => false, 300);
+            Assert.Equal(new[] { "https://www.example.com/info", "tel:+302100000000" }, Android.App.ActivityThread.StartedIntents.Select(i => i.Data.ToString()));
+            // The stand-in phone has no Google Maps app: directions say so.
+            Assert.Equal(activity.GetString(Resource.String.error_install_google_maps_to_see_routes), Android.App.ActivityThread.Dialogs.Last().FindViewById<TextView>(Android.Resource.Id.Message).Text);
 
             Click(details, cancel);
             details.FindViewById<Button>(Resource.Id.cc_sheet_cancelation_discarded_button).PerformClick();
@@ -47,18 +55,25 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void Paid_started_rental_is_unlocked_at_the_pickup_desk()
+        public void Rental_is_paid_and_then_unlocked_at_the_pickup_desk()
         {
             Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
             try
             {
                 var activity = Host.LoggedIn();
                 Member("POST", "/test/payments/accept", "{\"accept\":true}");
+                Member("POST", "/member/paypal/register", "{\"nonce\":\"n\"}");
                 string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
-                Member("POST", $"/member/reservations/{id}/pay/paypass", "");
                 Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
 
                 var details = OpenDetails(activity);
+                string pay = activity.GetString(Resource.String.pay_rental);
+                Host.WaitFor(() => ButtonTexts(details).Contains(pay) ? details : null);
+                Click(details, pay);
+                Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
+                Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
+
+                details = OpenDetails(activity);
                 string unlock = activity.GetString(Resource.String.unlock_button_rental);
                 Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
                 Click(details, unlock);
