@@ -87,6 +87,30 @@ namespace Droid.Tests
             }
         }
 
+        [Fact]
+        public void Expired_rental_is_ended_from_the_expired_popup_and_asks_for_damage_photos()
+        {
+            var activity = Host.LoggedIn();
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            string id = Reserve(DateTime.UtcNow.AddHours(-2).AddMinutes(-1));
+            Member("POST", $"/member/reservations/{id}/pay/paypass", "");
+            Member("PUT", $"/member/reservations/{id}/vehicle/unlock", "");
+
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            var bar = tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment);
+            bar.SelectedItemId = Resource.Id.click_user;
+            Looper.RunUntil(() => false, 300);
+            bar.SelectedItemId = Resource.Id.click_list;
+            var map = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+            var expired = map.FindViewById<View>(Resource.Id.expired_rental);
+            Host.WaitFor(() => expired.Visibility == ViewStates.Visible ? expired : null);
+            expired.FindViewById<Button>(Resource.Id.expiredButton).PerformClick();
+
+            Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity));
+            Assert.Contains("\"state\":\"ended\"", Member("GET", $"/member/reservations/{id}/report", ""));
+        }
+
         /// <summary>
         /// Back to the rental tab (its map fetches the member's state at once), open the
         /// reservations list and tap the first row.
