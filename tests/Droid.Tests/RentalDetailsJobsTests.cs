@@ -52,10 +52,11 @@ namespace Droid.Tests
             Assert.Null(Host.Find<SelectedRentalReservationFragment>(activity));
             Host.WaitFor(() => map.FindViewById<View>(Resource.Id.rental_reservations_list).Visibility == ViewStates.Gone ? map : null);
             Assert.Contains("\"state\":\"cancelled\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
         }
 
         [Fact]
-        public void Rental_is_paid_and_then_unlocked_at_the_pickup_desk()
+        public void Rental_is_paid_after_one_declined_payment_and_then_unlocked_at_the_pickup_desk()
         {
             Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
             try
@@ -69,6 +70,10 @@ namespace Droid.Tests
                 var details = OpenDetails(activity);
                 string pay = activity.GetString(Resource.String.pay_rental);
                 Host.WaitFor(() => ButtonTexts(details).Contains(pay) ? details : null);
+                Member("POST", "/test/payments/accept", "{\"accept\":false}");
+                Click(details, pay);
+                Assert.Equal("Payment declined", Host.WaitFor(() => Android.App.ActivityThread.Dialogs.LastOrDefault()?.FindViewById<TextView>(Android.Resource.Id.Message)).Text);
+                Member("POST", "/test/payments/accept", "{\"accept\":true}");
                 Click(details, pay);
                 Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
                 Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
@@ -80,6 +85,7 @@ namespace Droid.Tests
 
                 Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
                 Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
+                Leave(activity);
             }
             finally
             {
@@ -109,6 +115,16 @@ namespace Droid.Tests
             Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity));
             Assert.Contains("\"state\":\"ended\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
+        }
+
+        /// <summary>
+        /// The user leaves the app, so its screens stop before the next test's app starts.
+        /// </summary>
+        private static void Leave(MainActivity activity)
+        {
+            activity.Finish();
+            Looper.RunUntil(() => false, 200);
         }
 
         /// <summary>
