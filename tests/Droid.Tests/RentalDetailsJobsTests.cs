@@ -56,41 +56,33 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void Rental_is_paid_after_one_declined_payment_and_then_unlocked_at_the_pickup_desk()
+        public void Rental_is_paid_after_one_declined_payment_and_then_unlocked()
         {
-            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
-            try
-            {
-                var activity = Host.LoggedIn();
-                Member("POST", "/test/payments/accept", "{\"accept\":true}");
-                Member("POST", "/member/paypal/register", "{\"nonce\":\"n\"}");
-                string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
-                Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
+            var activity = Host.LoggedIn();
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            Member("POST", "/member/paypal/register", "{\"nonce\":\"n\"}");
+            string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
+            Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
 
-                var details = OpenDetails(activity);
-                string pay = activity.GetString(Resource.String.pay_rental);
-                Host.WaitFor(() => ButtonTexts(details).Contains(pay) ? details : null);
-                Member("POST", "/test/payments/accept", "{\"accept\":false}");
-                Click(details, pay);
-                Assert.Equal("Payment declined", Host.WaitFor(() => Android.App.ActivityThread.Dialogs.LastOrDefault()?.FindViewById<TextView>(Android.Resource.Id.Message)).Text);
-                Member("POST", "/test/payments/accept", "{\"accept\":true}");
-                Click(details, pay);
-                Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
-                Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
+            var details = OpenDetails(activity);
+            string pay = activity.GetString(Resource.String.pay_rental);
+            Host.WaitFor(() => ButtonTexts(details).Contains(pay) ? details : null);
+            Member("POST", "/test/payments/accept", "{\"accept\":false}");
+            Click(details, pay);
+            Assert.Equal("Payment declined", Host.WaitFor(() => Android.App.ActivityThread.Dialogs.LastOrDefault()?.FindViewById<TextView>(Android.Resource.Id.Message)).Text);
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            Click(details, pay);
+            Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
+            Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
 
-                details = OpenDetails(activity);
-                string unlock = activity.GetString(Resource.String.unlock_button_rental);
-                Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
-                Click(details, unlock);
+            details = OpenDetails(activity);
+            string unlock = activity.GetString(Resource.String.unlock_button_rental);
+            Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
+            Click(details, unlock);
 
-                Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
-                Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
-                Leave(activity);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
-            }
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
+            Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
         }
 
         [Fact]
@@ -102,12 +94,7 @@ namespace Droid.Tests
             Member("POST", $"/member/reservations/{id}/pay/paypass", "");
             Member("PUT", $"/member/reservations/{id}/vehicle/unlock", "");
 
-            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
-            var bar = tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment);
-            bar.SelectedItemId = Resource.Id.click_user;
-            Looper.RunUntil(() => false, 300);
-            bar.SelectedItemId = Resource.Id.click_list;
-            var map = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+            var map = RentalTab(activity);
             var expired = map.FindViewById<View>(Resource.Id.expired_rental);
             Host.WaitFor(() => expired.Visibility == ViewStates.Visible ? expired : null);
             expired.FindViewById<Button>(Resource.Id.expiredButton).PerformClick();
@@ -128,17 +115,24 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// Back to the rental tab (its map fetches the member's state at once), open the
-        /// reservations list and tap the first row.
+        /// Through the user tab back to the rental tab, whose map fetches the member's state at once.
         /// </summary>
-        private static View OpenDetails(MainActivity activity)
+        private static View RentalTab(MainActivity activity)
         {
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             var bar = tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment);
             bar.SelectedItemId = Resource.Id.click_user;
             Looper.RunUntil(() => false, 300);
             bar.SelectedItemId = Resource.Id.click_list;
-            var map = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+            return Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+        }
+
+        /// <summary>
+        /// On the rental tab, open the reservations list and tap the first row.
+        /// </summary>
+        private static View OpenDetails(MainActivity activity)
+        {
+            var map = RentalTab(activity);
             var list = map.FindViewById<RecyclerView>(Resource.Id.rental_reservations_recycler_view);
             var title = map.FindViewById<TextView>(Resource.Id.reservations_title);
             Host.WaitFor(() => title.Text?.StartsWith("1 ") == true ? title : null).PerformClick();
