@@ -39,9 +39,7 @@ namespace Droid.Tests
             details.FindViewById<View>(Resource.Id.call_button).PerformClick();
             details.FindViewById<View>(Resource.Id.ButtonDirections).PerformClick();
             Looper.RunUntil(() => false, 300);
-            Assert.Equal(new[] { "https://www.example.com/info", "tel:+302100000000" }, Android.App.ActivityThread.StartedIntents.Select(i => i.Data.ToString()));
-            // The stand-in phone has no Google Maps app: directions say so.
-            Assert.Equal(activity.GetString(Resource.String.error_install_google_maps_to_see_routes), Android.App.ActivityThread.Dialogs.Last().FindViewById<TextView>(Android.Resource.Id.Message).Text);
+            Assert.Equal(new[] { "https://www.example.com/info", "tel:+302100000000", "geo:0,0?q=37.968, 23.729(Destination)" }, Android.App.ActivityThread.StartedIntents.Select(i => i.Data.ToString()));
 
             Click(details, cancel);
             details.FindViewById<Button>(Resource.Id.cc_sheet_cancelation_discarded_button).PerformClick();
