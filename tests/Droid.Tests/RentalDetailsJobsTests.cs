@@ -34,6 +34,12 @@ namespace Droid.Tests
             var details = OpenDetails(activity);
             string cancel = activity.GetString(Resource.String.cancel_button);
             Assert.Equal(new[] { activity.GetString(Resource.String.pay_rental), cancel }, Host.WaitFor(() => ButtonTexts(details) is { Length: > 0 } t ? t : null));
+            Android.App.ActivityThread.StartedIntents.Clear();
+            details.FindViewById<View>(Resource.Id.info_button).PerformClick();
+            details.FindViewById<View>(Resource.Id.call_button).PerformClick();
+            details.FindViewById<View>(Resource.Id.ButtonDirections).PerformClick();
+            Looper.RunUntil(() => false, 300);
+            Assert.Equal(new[] { "https://www.example.com/info", "tel:+302100000000", "geo:0,0?q=37.968, 23.729(Destination)" }, Android.App.ActivityThread.StartedIntents.Select(i => i.Data.ToString()));
 
             Click(details, cancel);
             details.FindViewById<Button>(Resource.Id.cc_sheet_cancelation_discarded_button).PerformClick();
@@ -44,46 +50,87 @@ namespace Droid.Tests
             Assert.Null(Host.Find<SelectedRentalReservationFragment>(activity));
             Host.WaitFor(() => map.FindViewById<View>(Resource.Id.rental_reservations_list).Visibility == ViewStates.Gone ? map : null);
             Assert.Contains("\"state\":\"cancelled\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
         }
 
         [Fact]
-        public void Paid_started_rental_is_unlocked_at_the_pickup_desk()
+        public void Rental_is_paid_after_one_declined_payment_and_then_unlocked()
         {
-            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
-            try
-            {
-                var activity = Host.LoggedIn();
-                Member("POST", "/test/payments/accept", "{\"accept\":true}");
-                string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
-                Member("POST", $"/member/reservations/{id}/pay/paypass", "");
-                Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
+            var activity = Host.LoggedIn();
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            Member("POST", "/member/paypal/register", "{\"nonce\":\"n\"}");
+            string id = Reserve(DateTime.UtcNow.AddMinutes(-1));
+            Member("POST", $"/member/reservations/{id}/damages", "{\"images\":[\"x\"],\"damages\":{}}");
 
-                var details = OpenDetails(activity);
-                string unlock = activity.GetString(Resource.String.unlock_button_rental);
-                Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
-                Click(details, unlock);
+            var details = OpenDetails(activity);
+            string pay = activity.GetString(Resource.String.pay_rental);
+            Host.WaitFor(() => ButtonTexts(details).Contains(pay) ? details : null);
+            Member("POST", "/test/payments/accept", "{\"accept\":false}");
+            Click(details, pay);
+            Assert.Equal("Payment declined", Host.WaitFor(() => Android.App.ActivityThread.Dialogs.LastOrDefault()?.FindViewById<TextView>(Android.Resource.Id.Message)).Text);
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            Click(details, pay);
+            Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
+            Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
 
-                Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
-                Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
-            }
+            details = OpenDetails(activity);
+            string unlock = activity.GetString(Resource.String.unlock_button_rental);
+            Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
+            Click(details, unlock);
+
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
+            Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
+        }
+
+        [Fact]
+        public void Expired_rental_is_ended_from_the_expired_popup_and_asks_for_damage_photos()
+        {
+            var activity = Host.LoggedIn();
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            string id = Reserve(DateTime.UtcNow.AddHours(-2).AddMinutes(-1));
+            Member("POST", $"/member/reservations/{id}/pay/paypass", "");
+            Member("PUT", $"/member/reservations/{id}/vehicle/unlock", "");
+
+            var map = RentalTab(activity);
+            var expired = map.FindViewById<View>(Resource.Id.expired_rental);
+            Host.WaitFor(() => expired.Visibility == ViewStates.Visible ? expired : null);
+            expired.FindViewById<Button>(Resource.Id.expiredButton).PerformClick();
+
+            Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity));
+            Assert.Contains("\"state\":\"ended\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Leave(activity);
         }
 
         /// <summary>
-        /// Back to the rental tab (its map fetches the member's state at once), open the
-        /// reservations list and tap the first row.
+        /// The user leaves the app, so its screens stop before the next test's app starts.
         /// </summary>
-        private static View OpenDetails(MainActivity activity)
+        private static void Leave(MainActivity activity)
+        {
+            activity.Finish();
+            Looper.RunUntil(() => false, 200);
+        }
+
+        /// <summary>
+        /// Through the user tab back to the rental tab, whose map fetches the member's state at once.
+        /// </summary>
+        private static View RentalTab(MainActivity activity)
         {
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             var bar = tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment);
             bar.SelectedItemId = Resource.Id.click_user;
             Looper.RunUntil(() => false, 300);
             bar.SelectedItemId = Resource.Id.click_list;
-            var map = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+            return Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
+        }
+
+        /// <summary>
+        /// On the rental tab, open the reservations list and tap the first row.
+        /// </summary>
+        private static View OpenDetails(MainActivity activity)
+        {
+            var map = RentalTab(activity);
             var list = map.FindViewById<RecyclerView>(Resource.Id.rental_reservations_recycler_view);
             var title = map.FindViewById<TextView>(Resource.Id.reservations_title);
             Host.WaitFor(() => title.Text?.StartsWith("1 ") == true ? title : null).PerformClick();
