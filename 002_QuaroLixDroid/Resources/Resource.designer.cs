@@ -607,7 +607,6 @@ namespace QuaroLix.Droid
             public const int tab_map_share = 0x7f0601c8;
             public const int tab_profile_login = 0x7f0601c9;
             public const int tabs_app_container = 0x7f0601ca;
-            public const int tabs_app_item_rental = 0x7f0601cb;
             public const int takePhoto = 0x7f0601cd;
             public const int takeSelfie = 0x7f0601ce;
             public const int tarif = 0x7f0601cf;
