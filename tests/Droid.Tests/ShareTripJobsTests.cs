@@ -50,20 +50,48 @@ namespace Droid.Tests
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>((MainActivity)ActivityThread.CurrentActivity), 20000);
         }
 
+        [Fact]
+        public void Damage_report_with_a_photo_after_the_paid_trip_goes_back_to_the_lock_screen()
+        {
+            var activity = OnTrip(paid: true);
+            Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            var unlock = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
+            Host.WaitFor(() => unlock.View.FindViewById<Button>(Id.lockUnlock).Text == "Lock" ? unlock.View : null).FindViewById<ImageButton>(Id.takePhoto).PerformClick();
+
+            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View);
+            Assert.Equal("After your trip", damages.FindViewById<TextView>(Id.title).Text);
+            damages.FindViewById<CheckBox>(Id.cb_front).Checked = true;
+            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<ImageView>(Id.img_photo1).PerformClick();
+            var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault());
+            photo.ListView.GetChildAt(0).PerformClick();
+            Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo1).Drawable);
+            damages.FindViewById<Button>(Id.next).PerformClick();
+
+            var lockScreen = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) is var f && f != unlock ? f : null);
+            Looper.RunUntil(() => false, 1000);
+            Assert.Same(lockScreen, Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
+            var report = Send(Member(), HttpMethod.Get, "/member/state", null)[0]["information"]["report"];
+            Assert.Equal("{\"damages\":1,\"images\":1}", report.ToJsonString());
+        }
+
         /// <summary>
         /// The driver's trip: reserved, PIN-verified and unlocked on the server; then the app
         /// starts and the driver logs in through the user tab.
         /// </summary>
-        private static MainActivity OnTrip()
+        private static MainActivity OnTrip(bool paid = false)
         {
             var activity = Host.Started();
-            using var http = new HttpClient();
-            http.DefaultRequestHeaders.Add("access_token", "quarolix-access-token");
-            var token = Send(http, HttpMethod.Post, "/member/authenticate", "{\"email\":\"driver@example.com\",\"password\":\"Driver123\"}")["token"].ToString();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            using var http = Member();
             var id = Send(http, HttpMethod.Post, "/member/reservations", "{\"vid\":1}")["id"].ToString();
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/verification", "{\"pin\":\"1234\"}");
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/vehicle/unlock", "{}");
+            if (paid)
+            {
+                Host.Post("/test/payments/accept", "{\"accept\":true}");
+                Send(http, HttpMethod.Put, $"/member/reservations/{id}/endtrip", "{}");
+                Send(http, HttpMethod.Post, $"/member/reservations/{id}/pay/paypass", "{}");
+            }
 
             var tabs = Host.Find<TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_user;
@@ -97,9 +125,21 @@ namespace Droid.Tests
 
         private static string Text(Dialog dialog, int id) => dialog.FindViewById<TextView>(id)?.Text;
 
+        /// <summary>
+        /// A client of the driver's own, logged in through the server's route.
+        /// </summary>
+        private static HttpClient Member()
+        {
+            var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("access_token", "quarolix-access-token");
+            var token = Send(http, HttpMethod.Post, "/member/authenticate", "{\"email\":\"driver@example.com\",\"password\":\"Driver123\"}")["token"].ToString();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return http;
+        }
+
         private static JsonNode Send(HttpClient http, HttpMethod method, string route, string json)
         {
-            var answer = http.SendAsync(new HttpRequestMessage(method, Host.Api + route) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
+            var answer = http.SendAsync(new HttpRequestMessage(method, Host.Api + route) { Content = json == null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
             Assert.True(answer.IsSuccessStatusCode, route);
             return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result)["results"];
         }

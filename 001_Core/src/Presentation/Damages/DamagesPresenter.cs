@@ -37,7 +37,7 @@ namespace Core.Presentation.Damages
 
         /// <summary>
         /// Skip(1) drops the report status current at subscription, so only a report sent from
-        /// this screen closes it.
+        /// this screen closes it; a status with the same values (ResetError copies it) is no change.
         /// </summary>
         public override void StartSubscriptions()
         {
@@ -50,6 +50,7 @@ namespace Core.Presentation.Damages
                 .DisposeWith(Disposables);
 
             ReservationInteractor.DamageReportSent
+                .DistinctUntilChanged(a => (a.Loading, a.Result, a.Error))
                 .Skip(1)
                 .Subscribe(OnDamageReportSent)
                 .DisposeWith(Disposables);
