@@ -36,7 +36,7 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void End_trip_fails_unpaid_then_pays_once_accepted_and_asks_for_photos()
+        public void End_trip_fails_unpaid_then_pays_once_accepted_then_photos_rating_and_lock()
         {
             var live = OpenLivePrice(OnTrip()).View;
             Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip).Alpha < 1 ? live : null);
@@ -47,7 +47,27 @@ namespace Droid.Tests
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
-            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>((MainActivity)ActivityThread.CurrentActivity), 20000);
+            var activity = (MainActivity)ActivityThread.CurrentActivity;
+            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
+            Assert.Equal("After your trip", damages.FindViewById<TextView>(Id.title).Text);
+            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).PerformClick();
+
+            // J17: the lock screen asks for a rating first
+            var rating = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity)?.View);
+            rating.FindViewById<RatingBar>(Id.rating).Rating = 4;
+            rating.FindViewById<EditText>(Id.comments).Text = "Clean car";
+            rating.FindViewById<Button>(Id.submit).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity) == null ? activity : null);
+
+            var unlock = Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity).View;
+            Assert.Equal("Lock", unlock.FindViewById<Button>(Id.lockUnlock).Text);
+            unlock.FindViewById<Button>(Id.lockUnlock).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) == null ? activity : null);
+            using var http = Member();
+            Assert.Empty(Send(http, HttpMethod.Get, "/member/state", null).AsArray());
+            var trip = Send(http, HttpMethod.Get, "/member/reservations", null)[0]["id"];
+            Assert.Equal("{\"stars\":4,\"feedback\":\"Clean car\"}", Send(http, HttpMethod.Get, $"/member/reservations/{trip}/report", null)["reservation"]["information"]["rating"].ToJsonString());
         }
 
         [Fact]
