@@ -6,8 +6,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Autofac;
-using Core.Data.Di;
 using Google.Android.Material.BottomNavigation;
 using AndroidX.Fragment.App;
 using QuaroLix.Droid.Main;
@@ -40,6 +38,13 @@ namespace Droid.Tests
         {
             var live = OpenLivePrice(OnTrip()).View;
             Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip).Alpha < 1 ? live : null);
+
+            // The server's conditions: with the engine running the dialog marks it and nothing is paid
+            Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":true}");
+            EndTrip(live);
+            var conditions = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => Text(d, Id.text_3) == "The engine is not off"));
+            Host.WaitFor(() => conditions.IsShowing ? null : conditions);
+            Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
             EndTrip(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
@@ -91,7 +96,8 @@ namespace Droid.Tests
             var lockScreen = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) is var f && f != unlock ? f : null);
             Looper.RunUntil(() => false, 1000);
             Assert.Same(lockScreen, Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
-            var report = Send(Member(), HttpMethod.Get, "/member/state", null)[0]["information"]["report"];
+            using var http = Member();
+            var report = Send(http, HttpMethod.Get, "/member/state", null)[0]["information"]["report"];
             Assert.Equal("{\"damages\":1,\"images\":1}", report.ToJsonString());
         }
 
