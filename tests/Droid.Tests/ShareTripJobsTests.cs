@@ -88,7 +88,7 @@ namespace Droid.Tests
             damages.FindViewById<CheckBox>(Id.cb_front).Checked = true;
             damages.FindViewById<Button>(Id.next).PerformClick();
             damages.FindViewById<ImageView>(Id.img_photo1).PerformClick();
-            var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault());
+            var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.ListView != null));
             photo.ListView.GetChildAt(0).PerformClick();
             Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo1).Drawable);
             damages.FindViewById<Button>(Id.next).PerformClick();
