@@ -54,8 +54,6 @@ namespace Android.App
         /// </summary>
         public static Activity Launch(Type activityType)
         {
-            // A launch from outside starts the app anew (a new process): the instance before it ends.
-            CurrentActivity?.Finish();
             Looper.PrepareMainLooper();
             Application.Context ??= new Application();
             return Launch((Activity)Activator.CreateInstance(activityType));
