@@ -54,7 +54,7 @@ namespace Droid.Tests
             EndTrip(live);
             var activity = (MainActivity)ActivityThread.CurrentActivity;
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
-            Assert.Equal("After your trip", damages.FindViewById<TextView>(Id.title).Text);
+            Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
             damages.FindViewById<Button>(Id.next).PerformClick();
             damages.FindViewById<Button>(Id.next).PerformClick();
 
@@ -84,7 +84,7 @@ namespace Droid.Tests
             Host.WaitFor(() => unlock.View.FindViewById<Button>(Id.lockUnlock).Text == "Lock" ? unlock.View : null).FindViewById<ImageButton>(Id.takePhoto).PerformClick();
 
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View);
-            Assert.Equal("After your trip", damages.FindViewById<TextView>(Id.title).Text);
+            Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
             damages.FindViewById<CheckBox>(Id.cb_front).Checked = true;
             damages.FindViewById<Button>(Id.next).PerformClick();
             damages.FindViewById<ImageView>(Id.img_photo1).PerformClick();
