@@ -6,8 +6,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Autofac;
-using Core.Data.Di;
 using Google.Android.Material.BottomNavigation;
 using AndroidX.Fragment.App;
 using QuaroLix.Droid.Main;
@@ -36,10 +34,17 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void End_trip_fails_unpaid_then_pays_once_accepted_and_asks_for_photos()
+        public void End_trip_fails_unpaid_then_pays_once_accepted_then_photos_rating_and_lock()
         {
             var live = OpenLivePrice(OnTrip()).View;
             Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip).Alpha < 1 ? live : null);
+
+            // The server's conditions: with the engine running the dialog marks it and nothing is paid
+            Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":true}");
+            EndTrip(live);
+            var conditions = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => Text(d, Id.text_3) == "The engine is not off"));
+            Host.WaitFor(() => conditions.IsShowing ? null : conditions);
+            Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
             EndTrip(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
@@ -47,23 +52,72 @@ namespace Droid.Tests
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
-            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>((MainActivity)ActivityThread.CurrentActivity), 20000);
+            var activity = (MainActivity)ActivityThread.CurrentActivity;
+            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
+            Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
+            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).PerformClick();
+
+            // J17: the lock screen asks for a rating first
+            var rating = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity)?.View);
+            rating.FindViewById<RatingBar>(Id.rating).Rating = 4;
+            rating.FindViewById<EditText>(Id.comments).Text = "Clean car";
+            rating.FindViewById<Button>(Id.submit).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity) == null ? activity : null);
+
+            var unlock = Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity).View;
+            Assert.Equal("Lock", unlock.FindViewById<Button>(Id.lockUnlock).Text);
+            unlock.FindViewById<Button>(Id.lockUnlock).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) == null ? activity : null);
+            using var http = Member();
+            Assert.Empty(Send(http, HttpMethod.Get, "/member/state", null).AsArray());
+            var trip = Send(http, HttpMethod.Get, "/member/reservations", null)[0]["id"];
+            Assert.Equal("{\"stars\":4,\"feedback\":\"Clean car\"}", Send(http, HttpMethod.Get, $"/member/reservations/{trip}/report", null)["reservation"]["information"]["rating"].ToJsonString());
+        }
+
+        [Fact]
+        public void Damage_report_with_a_photo_after_the_paid_trip_goes_back_to_the_lock_screen()
+        {
+            var activity = OnTrip(paid: true);
+            Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
+            var unlock = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
+            Host.WaitFor(() => unlock.View.FindViewById<Button>(Id.lockUnlock).Text == "Lock" ? unlock.View : null).FindViewById<ImageButton>(Id.takePhoto).PerformClick();
+
+            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View);
+            Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
+            damages.FindViewById<CheckBox>(Id.cb_front).Checked = true;
+            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<ImageView>(Id.img_photo1).PerformClick();
+            var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.ListView != null));
+            photo.ListView.GetChildAt(0).PerformClick();
+            Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo1).Drawable);
+            damages.FindViewById<Button>(Id.next).PerformClick();
+
+            var lockScreen = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) is var f && f != unlock ? f : null);
+            Looper.RunUntil(() => false, 1000);
+            Assert.Same(lockScreen, Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
+            using var http = Member();
+            var report = Send(http, HttpMethod.Get, "/member/state", null)[0]["information"]["report"];
+            Assert.Equal("{\"damages\":1,\"images\":1}", report.ToJsonString());
         }
 
         /// <summary>
         /// The driver's trip: reserved, PIN-verified and unlocked on the server; then the app
         /// starts and the driver logs in through the user tab.
         /// </summary>
-        private static MainActivity OnTrip()
+        private static MainActivity OnTrip(bool paid = false)
         {
             var activity = Host.Started();
-            using var http = new HttpClient();
-            http.DefaultRequestHeaders.Add("access_token", "quarolix-access-token");
-            var token = Send(http, HttpMethod.Post, "/member/authenticate", "{\"email\":\"driver@example.com\",\"password\":\"Driver123\"}")["token"].ToString();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            using var http = Member();
             var id = Send(http, HttpMethod.Post, "/member/reservations", "{\"vid\":1}")["id"].ToString();
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/verification", "{\"pin\":\"1234\"}");
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/vehicle/unlock", "{}");
+            if (paid)
+            {
+                Host.Post("/test/payments/accept", "{\"accept\":true}");
+                Send(http, HttpMethod.Put, $"/member/reservations/{id}/endtrip", "{}");
+                Send(http, HttpMethod.Post, $"/member/reservations/{id}/pay/paypass", "{}");
+            }
 
             var tabs = Host.Find<TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_user;
@@ -97,9 +151,21 @@ namespace Droid.Tests
 
         private static string Text(Dialog dialog, int id) => dialog.FindViewById<TextView>(id)?.Text;
 
+        /// <summary>
+        /// A client of the driver's own, logged in through the server's route.
+        /// </summary>
+        private static HttpClient Member()
+        {
+            var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("access_token", "quarolix-access-token");
+            var token = Send(http, HttpMethod.Post, "/member/authenticate", "{\"email\":\"driver@example.com\",\"password\":\"Driver123\"}")["token"].ToString();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            return http;
+        }
+
         private static JsonNode Send(HttpClient http, HttpMethod method, string route, string json)
         {
-            var answer = http.SendAsync(new HttpRequestMessage(method, Host.Api + route) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
+            var answer = http.SendAsync(new HttpRequestMessage(method, Host.Api + route) { Content = json == null ? null : new StringContent(json, System.Text.Encoding.UTF8, "application/json") }).Result;
             Assert.True(answer.IsSuccessStatusCode, route);
             return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result)["results"];
         }
