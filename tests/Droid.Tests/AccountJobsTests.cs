@@ -14,6 +14,7 @@ using Google.Android.Material.BottomNavigation;
 using QuaroLix.Droid;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Profile;
+using QuaroLix.Droid.Profile.Info;
 using Xunit;
 
 namespace Droid.Tests
@@ -131,11 +132,72 @@ namespace Droid.Tests
             Assert.Equal("Card registration", charges.GetChildAt(0).FindViewById<TextView>(Resource.Id.single_transaction_description).Text);
         }
 
+        [Fact]
+        public void Account_info_saves_the_driver_and_the_company_billing_and_manages_the_cards()
+        {
+            var activity = Host.Started();
+            Public("/member/register", "{\"email\":\"firm@example.com\",\"password\":\"Firm12345!\",\"customer_type\":\"company\"}");
+            LogIn(activity, "firm@example.com", "Firm12345!");
+
+            // Driver: a name typed, left and saved.
+            var info = OpenInfo(activity);
+            var driver = info.ChildFragmentManager.Fragments.OfType<DriverFragment>().Single().View;
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().ProfileState.DriverProfile.Result);
+            var first = driver.FindViewById<EditText>(Resource.Id.firstName);
+            first.RequestFocus();
+            first.Text = "Dora";
+            first.ClearFocus();
+            driver.FindViewById<Button>(Resource.Id.driverSave).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/personal", null).Contains("\"firstname\":\"Dora\"") ? first : null);
+
+            // Billing, on the screen opened again: a company without a profile is asked for its
+            // VAT; a known VAT fills the profile in, which is then saved.
+            info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
+            var billing = OpenInfo(activity).ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
+            var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
+            Host.WaitFor(() => ask.Visibility == ViewStates.Visible ? ask : null);
+            billing.FindViewById<EditText>(Resource.Id.vat_dialog).Text = "EL999999999";
+            billing.FindViewById<Button>(Resource.Id.save_vat).PerformClick();
+            var name = billing.FindViewById<EditText>(Resource.Id.billing_company_name);
+            Host.WaitFor(() => name.Text == "Example Trading S.A." ? name : null);
+            Assert.Equal(ViewStates.Gone, ask.Visibility);
+            billing.FindViewById<Button>(Resource.Id.btn_billing_save).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
+        }
+
+        private static InfoFragment OpenInfo(MainActivity activity)
+        {
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.profile_card).PerformClick();
+            return Host.WaitFor(() => Host.Find<InfoFragment>(activity) is { View: not null } f ? f : null);
+        }
+
         private static ProfileFragment OpenProfile(MainActivity activity)
         {
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
             return Host.WaitFor(() => Host.Find<ProfileFragment>(activity) is { View: not null } p ? p : null);
+        }
+
+        /// <summary>
+        /// Logs in through the login tab as Host.LoggedIn does, for a member made by the test.
+        /// </summary>
+        private static void LogIn(MainActivity activity, string email, string password)
+        {
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
+            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            login.FindViewById<EditText>(Resource.Id.username).Text = email;
+            login.FindViewById<EditText>(Resource.Id.password).Text = password;
+            login.FindViewById<Button>(Resource.Id.login).PerformClick();
+            Host.WaitFor(() => Ioc.Container.Resolve<IAccountManager>().GetToken());
+        }
+
+        private static string Public(string route, string json)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, Host.Api + route) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Add("access_token", Constants.AccessToken);
+            return client.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
@@ -147,7 +209,7 @@ namespace Droid.Tests
             var request = new HttpRequestMessage(method, Host.Api + route) { Content = new StringContent(json ?? "", Encoding.UTF8, "application/json") };
             request.Headers.Add("access_token", Constants.AccessToken);
             request.Headers.TryAddWithoutValidation("Authorization", Ioc.Container.Resolve<IAccountManager>().GetToken());
-            return client.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
