@@ -712,11 +712,13 @@ namespace Android.Webkit
 
     /// <summary>
     /// A WebView: LoadUrl and LoadData report the page to the client as started, then (on the
-    /// main loop) finished; nothing is fetched. Url is the last page asked for, and a test calls
-    /// LoadUrl itself to follow a link (a payment provider's redirect).
+    /// main loop, after the moment a page takes to load) finished; nothing is fetched. Url is the
+    /// last page asked for, and a test calls LoadUrl itself to follow a link (a payment
+    /// provider's redirect).
     /// </summary>
     public class WebView : ViewGroup
     {
+        private const long PageLoadMillis = 100;
         private WebViewClient _client;
 
         public WebView(Context context) : base(context)
@@ -746,7 +748,7 @@ namespace Android.Webkit
             Log.Info("WebView", "load " + url);
             _client?.OnPageStarted(this, url, null);
             var client = _client;
-            Looper.Post(() => client?.OnPageFinished(this, url));
+            Looper.PostDelayed(() => client?.OnPageFinished(this, url), PageLoadMillis);
         }
 
         public void LoadData(string data, string mimeType, string encoding)
@@ -756,7 +758,7 @@ namespace Android.Webkit
             Log.Info("WebView", "load data " + mimeType);
             _client?.OnPageStarted(this, Url, null);
             var client = _client;
-            Looper.Post(() => client?.OnPageFinished(this, Url));
+            Looper.PostDelayed(() => client?.OnPageFinished(this, Url), PageLoadMillis);
         }
     }
 }

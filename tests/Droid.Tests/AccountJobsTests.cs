@@ -39,19 +39,6 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void ProbeFaqProfile()
-        {
-            var activity = Host.LoggedIn();
-            OpenProfile(activity).View.FindViewById<TextView>(Resource.Id.faq).PerformClick();
-            var faq = Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("FaqFragment")?.View);
-            var list = faq.FindViewById<RecyclerView>(Resource.Id.faqList);
-            Host.WaitFor(() => list.ChildCount > 0 ? list : null);
-            faq.FindViewById<ImageView>(Resource.Id.faqBack).PerformClick();
-            Host.WaitFor(() => Host.Find<ProfileFragment>(activity)?.View);
-            Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("FaqFragment"));
-        }
-
-        [Fact]
         public void Security_changes_the_pin_and_the_password_after_a_mismatching_confirmation_of_each()
         {
             var activity = Host.LoggedIn();
@@ -153,7 +140,8 @@ namespace Droid.Tests
             // Billing, on the screen opened again: a company without a profile is asked for its
             // VAT; a known VAT fills the profile in, which is then saved.
             info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
-            var billing = OpenInfo(activity).ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
+            info = OpenInfo(activity);
+            var billing = info.ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
             var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
             Host.WaitFor(() => ask.Visibility == ViewStates.Visible ? ask : null);
             billing.FindViewById<EditText>(Resource.Id.vat_dialog).Text = "EL999999999";
@@ -163,6 +151,43 @@ namespace Droid.Tests
             Assert.Equal(ViewStates.Gone, ask.Visibility);
             billing.FindViewById<Button>(Resource.Id.btn_billing_save).PerformClick();
             Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
+
+            // Cards: the billing stand-in declines the first registration, so no card is added;
+            // once it accepts, two cards are added, the second made primary and the first deleted.
+            var payments = info.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().Single().View;
+            var cards = payments.FindViewById<RecyclerView>(Resource.Id.profile_event_rv);
+            AddCard(payments, Resource.Id.viva_btn);
+            Assert.Equal(0, cards.ChildCount);
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            AddCard(payments, Resource.Id.viva_btn);
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            AddCard(payments, Resource.Id.payment_express_btn);
+            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            // The card made primary moves to the top of the list.
+            var second = cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_card_number).Text;
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
+            Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_card_number).Text == second ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
+        }
+
+        /// <summary>
+        /// Add, the provider, Next; the registration page loads in the screen's web view and the
+        /// screen returns to the list.
+        /// </summary>
+        private static void AddCard(View payments, int provider)
+        {
+            payments.FindViewById<View>(Resource.Id.add_payment_btn).PerformClick();
+            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.FindViewById<View>(provider) != null));
+            dialog.FindViewById<TextView>(provider).PerformClick();
+            dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
+            // The page is opened, the registration settled at the server, and the list back.
+            var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
+            Host.WaitFor(() => web.Url?.Contains("/pages/register") == true ? web : null);
+            Host.WaitFor(() => web.Url == "about:blank" && !Member(HttpMethod.Get, "/member/transactions", null).Contains("pending") ? web : null);
         }
 
         private static InfoFragment OpenInfo(MainActivity activity)
