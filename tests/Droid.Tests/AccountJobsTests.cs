@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Android.App;
-using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -19,6 +18,10 @@ using Xunit;
 
 namespace Droid.Tests
 {
+    /// <summary>
+    /// The account jobs from the user tab: J22 personal info (driver, billing, cards), J24
+    /// history, J25 FAQ, J26 settings, J27 security.
+    /// </summary>
     public class AccountJobsTests
     {
         [Fact]
