@@ -100,6 +100,8 @@ namespace Droid.Tests
             var recreated = Host.WaitFor(() => ActivityThread.CurrentActivity != activity ? ActivityThread.CurrentActivity as MainActivity : null);
             var again = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Settings.SettingsFragment>(recreated)?.View);
             Assert.Equal("brazil", again.FindViewById<Button>(Resource.Id.settings_change_language).Text);
+            // The stand-in's resources live as long as the process: back to English for later tests.
+            QuaroLix.Droid.Base.Utils.ChangeLang("en", recreated);
         }
 
         [Fact]
