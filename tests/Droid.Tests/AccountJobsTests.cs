@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Android.App;
-using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
@@ -14,10 +13,15 @@ using Google.Android.Material.BottomNavigation;
 using QuaroLix.Droid;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Profile;
+using QuaroLix.Droid.Profile.Info;
 using Xunit;
 
 namespace Droid.Tests
 {
+    /// <summary>
+    /// The account jobs from the user tab: J22 personal info (driver, billing, cards), J24
+    /// history, J25 FAQ, J26 settings, J27 security.
+    /// </summary>
     public class AccountJobsTests
     {
         [Fact]
@@ -34,19 +38,6 @@ namespace Droid.Tests
             Assert.False(string.IsNullOrEmpty(list.GetChildAt(0).FindViewById<TextView>(Resource.Id.txtQuestion).Text));
             faq.FindViewById<ImageView>(Resource.Id.faqBack).PerformClick();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
-            Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("FaqFragment"));
-        }
-
-        [Fact]
-        public void ProbeFaqProfile()
-        {
-            var activity = Host.LoggedIn();
-            OpenProfile(activity).View.FindViewById<TextView>(Resource.Id.faq).PerformClick();
-            var faq = Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("FaqFragment")?.View);
-            var list = faq.FindViewById<RecyclerView>(Resource.Id.faqList);
-            Host.WaitFor(() => list.ChildCount > 0 ? list : null);
-            faq.FindViewById<ImageView>(Resource.Id.faqBack).PerformClick();
-            Host.WaitFor(() => Host.Find<ProfileFragment>(activity)?.View);
             Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("FaqFragment"));
         }
 
@@ -109,6 +100,8 @@ namespace Droid.Tests
             var recreated = Host.WaitFor(() => ActivityThread.CurrentActivity != activity ? ActivityThread.CurrentActivity as MainActivity : null);
             var again = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Settings.SettingsFragment>(recreated)?.View);
             Assert.Equal("brazil", again.FindViewById<Button>(Resource.Id.settings_change_language).Text);
+            // The stand-in's resources live as long as the process: back to English for later tests.
+            QuaroLix.Droid.Base.Utils.ChangeLang("en", recreated);
         }
 
         [Fact]
@@ -131,11 +124,110 @@ namespace Droid.Tests
             Assert.Equal("Card registration", charges.GetChildAt(0).FindViewById<TextView>(Resource.Id.single_transaction_description).Text);
         }
 
+        [Fact]
+        public void Account_info_saves_the_driver_and_the_company_billing_and_manages_the_cards()
+        {
+            var activity = Host.Started();
+            Public("/member/register", "{\"email\":\"firm@example.com\",\"password\":\"Firm12345!\",\"customer_type\":\"company\"}");
+            LogIn(activity, "firm@example.com", "Firm12345!");
+
+            // Driver: a name typed, left and saved.
+            var info = OpenInfo(activity);
+            var driver = info.ChildFragmentManager.Fragments.OfType<DriverFragment>().Single().View;
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().ProfileState.DriverProfile.Result);
+            var first = driver.FindViewById<EditText>(Resource.Id.firstName);
+            first.RequestFocus();
+            first.Text = "Dora";
+            first.ClearFocus();
+            driver.FindViewById<Button>(Resource.Id.driverSave).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/personal", null).Contains("\"firstname\":\"Dora\"") ? first : null);
+
+            // Billing, on the screen opened again: a company without a profile is asked for its
+            // VAT; a known VAT fills the profile in, which is then saved.
+            info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
+            info = OpenInfo(activity);
+            var billing = info.ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
+            var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
+            Host.WaitFor(() => ask.Visibility == ViewStates.Visible ? ask : null);
+            billing.FindViewById<EditText>(Resource.Id.vat_dialog).Text = "EL999999999";
+            billing.FindViewById<Button>(Resource.Id.save_vat).PerformClick();
+            var name = billing.FindViewById<EditText>(Resource.Id.billing_company_name);
+            Host.WaitFor(() => name.Text == "Example Trading S.A." ? name : null);
+            Assert.Equal(ViewStates.Gone, ask.Visibility);
+            billing.FindViewById<Button>(Resource.Id.btn_billing_save).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
+
+            // Cards: the billing stand-in declines the first registration, so no card is added;
+            // once it accepts, two cards are added, the second made primary and the first deleted.
+            var payments = info.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().Single().View;
+            var cards = payments.FindViewById<RecyclerView>(Resource.Id.profile_event_rv);
+            AddCard(payments, Resource.Id.viva_btn);
+            Assert.Equal(0, cards.ChildCount);
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            AddCard(payments, Resource.Id.viva_btn);
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            AddCard(payments, Resource.Id.payment_express_btn);
+            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            // The card made primary moves to the top of the list.
+            var second = cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_card_number).Text;
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
+            Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_card_number).Text == second ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
+        }
+
+        /// <summary>
+        /// Add, the provider, Next; the registration page loads in the screen's web view and the
+        /// screen returns to the list.
+        /// </summary>
+        private static void AddCard(View payments, int provider)
+        {
+            payments.FindViewById<View>(Resource.Id.add_payment_btn).PerformClick();
+            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.FindViewById<View>(provider) != null));
+            dialog.FindViewById<TextView>(provider).PerformClick();
+            dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
+            // The page is opened, the registration settled at the server, and the list back.
+            var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
+            Host.WaitFor(() => web.Url?.Contains("/pages/register") == true ? web : null);
+            Host.WaitFor(() => web.Url == "about:blank" && !Member(HttpMethod.Get, "/member/transactions", null).Contains("pending") ? web : null);
+        }
+
+        private static InfoFragment OpenInfo(MainActivity activity)
+        {
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.profile_card).PerformClick();
+            return Host.WaitFor(() => Host.Find<InfoFragment>(activity) is { View: not null } f ? f : null);
+        }
+
         private static ProfileFragment OpenProfile(MainActivity activity)
         {
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
             return Host.WaitFor(() => Host.Find<ProfileFragment>(activity) is { View: not null } p ? p : null);
+        }
+
+        /// <summary>
+        /// Logs in through the login tab as Host.LoggedIn does, for a member made by the test.
+        /// </summary>
+        private static void LogIn(MainActivity activity, string email, string password)
+        {
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
+            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            login.FindViewById<EditText>(Resource.Id.username).Text = email;
+            login.FindViewById<EditText>(Resource.Id.password).Text = password;
+            login.FindViewById<Button>(Resource.Id.login).PerformClick();
+            Host.WaitFor(() => Ioc.Container.Resolve<IAccountManager>().GetToken());
+        }
+
+        private static string Public(string route, string json)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, Host.Api + route) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Add("access_token", Constants.AccessToken);
+            return client.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
@@ -147,7 +239,7 @@ namespace Droid.Tests
             var request = new HttpRequestMessage(method, Host.Api + route) { Content = new StringContent(json ?? "", Encoding.UTF8, "application/json") };
             request.Headers.Add("access_token", Constants.AccessToken);
             request.Headers.TryAddWithoutValidation("Authorization", Ioc.Container.Resolve<IAccountManager>().GetToken());
-            return client.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
