@@ -26,27 +26,39 @@ namespace Droid.Tests
     /// </summary>
     public static class Host
     {
-        private static readonly int Port = FreePort();
+        private static int Port;
         private static WebApplication _server;
 
         static Host()
         {
-            Environment.SetEnvironmentVariable("QUAROLIX_SERVER_PORT", Port.ToString());
+            NewPort();
         }
 
         public static string Api => $"http://127.0.0.1:{Port}/api/v1";
 
         public static void StartServer()
         {
-            StopServer();
+            if (_server != null)
+                StopServer();
             _server = StandInServer.Create(Port);
             _server.StartAsync().Wait();
         }
 
+        /// <summary>
+        /// Stops the server; the next one, and the next app, use a new port, so requests that an
+        /// earlier test's app still has under way find no server instead of this test's one.
+        /// </summary>
         public static void StopServer()
         {
             _server?.StopAsync().Wait();
             _server = null;
+            NewPort();
+        }
+
+        private static void NewPort()
+        {
+            Port = FreePort();
+            Environment.SetEnvironmentVariable("QUAROLIX_SERVER_PORT", Port.ToString());
         }
 
         /// <summary>

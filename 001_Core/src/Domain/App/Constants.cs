@@ -14,8 +14,8 @@ namespace Core.Domain.App
         public const string CurrentApiVersion = "v1";
         public const string CurrentApiVersionV2 = "v2";
 
-        public static string ProdAddress { get; } = ServerAddress();
-        public static string DevAddress { get; } = ServerAddress();
+        public static string ProdAddress => ServerAddress();
+        public static string DevAddress => ServerAddress();
 
         /// <summary>
         /// The address in use; an environment change sets it.
