@@ -607,7 +607,6 @@ namespace QuaroLix.Droid
             public const int tab_map_share = 0x7f0601c8;
             public const int tab_profile_login = 0x7f0601c9;
             public const int tabs_app_container = 0x7f0601ca;
-            public const int tabs_app_item_rental = 0x7f0601cb;
             public const int takePhoto = 0x7f0601cd;
             public const int takeSelfie = 0x7f0601ce;
             public const int tarif = 0x7f0601cf;
@@ -693,6 +692,7 @@ namespace QuaroLix.Droid
             public const int web_view = 0x7f06021f;
             public const int webView = 0x7f060220;
             public const int zero = 0x7f060221;
+            public const int charges = 0x7f0602a0;
         }
 
         public partial class Layout

@@ -585,10 +585,10 @@ namespace Android.Views
                         view.Enabled = value != "false";
                         break;
                     case "background":
-                        view.Background = new Android.Graphics.Drawables.Drawable(value.Substring(value.IndexOf('/') + 1));
+                        view.Background = new Drawable(value.Substring(value.IndexOf('/') + 1));
                         break;
                     case "src" when view is Android.Widget.ImageView image:
-                        image.SetImageDrawable(new Android.Graphics.Drawables.Drawable(value.Substring(value.IndexOf('/') + 1)));
+                        image.SetImageDrawable(new Drawable(value.Substring(value.IndexOf('/') + 1)));
                         break;
                 }
             }

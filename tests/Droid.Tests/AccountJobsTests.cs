@@ -1,0 +1,256 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using Autofac;
+using Core.Data.Di;
+using Core.Domain.App;
+using Core.Domain.Auth;
+using Google.Android.Material.BottomNavigation;
+using QuaroLix.Droid;
+using QuaroLix.Droid.Main;
+using QuaroLix.Droid.Profile;
+using QuaroLix.Droid.Profile.Info;
+using Xunit;
+
+namespace Droid.Tests
+{
+    /// <summary>
+    /// The account jobs from the user tab: J22 personal info (driver, billing, cards), J24
+    /// history, J25 FAQ, J26 settings, J27 security.
+    /// </summary>
+    public class AccountJobsTests
+    {
+        [Fact]
+        public void Faq_from_the_login_lists_the_questions_and_back_returns_to_the_login()
+        {
+            var activity = Host.Started();
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
+            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            login.FindViewById<TextView>(Resource.Id.faq).PerformClick();
+            var faq = Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("FaqFragment")?.View);
+            var list = faq.FindViewById<RecyclerView>(Resource.Id.faqList);
+            Host.WaitFor(() => list.ChildCount > 0 ? list : null);
+            Assert.False(string.IsNullOrEmpty(list.GetChildAt(0).FindViewById<TextView>(Resource.Id.txtQuestion).Text));
+            faq.FindViewById<ImageView>(Resource.Id.faqBack).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("FaqFragment"));
+        }
+
+        [Fact]
+        public void Security_changes_the_pin_and_the_password_after_a_mismatching_confirmation_of_each()
+        {
+            var activity = Host.LoggedIn();
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.security_card).PerformClick();
+            var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Profile.Security.SecurityFragment>(activity)?.View);
+            view.FindViewById<EditText>(Resource.Id.current_pin_input).Text = "1234";
+            view.FindViewById<EditText>(Resource.Id.new_pin_input).Text = "4321";
+            view.FindViewById<EditText>(Resource.Id.confirm_pin_input).Text = "4322";
+            view.FindViewById<Button>(Resource.Id.save_pin).PerformClick();
+            Assert.Equal("The PINs do not match.", DialogMessage());
+            view.FindViewById<EditText>(Resource.Id.confirm_pin_input).Text = "4321";
+            view.FindViewById<Button>(Resource.Id.save_pin).PerformClick();
+            Assert.Equal("Your PIN has been changed.", DialogMessage());
+
+            view.FindViewById<EditText>(Resource.Id.current_password_input).Text = "Driver123";
+            view.FindViewById<EditText>(Resource.Id.new_password_input).Text = "Driver456";
+            view.FindViewById<EditText>(Resource.Id.confirm_password_input).Text = "Driver457";
+            view.FindViewById<Button>(Resource.Id.save_password).PerformClick();
+            Assert.Equal("The passwords do not match.", DialogMessage());
+            view.FindViewById<EditText>(Resource.Id.confirm_password_input).Text = "Driver456";
+            view.FindViewById<Button>(Resource.Id.save_password).PerformClick();
+            Assert.Equal("Your password has been changed.", DialogMessage());
+        }
+
+        [Fact]
+        public void Settings_turn_on_fingerprint_login_and_push_and_change_the_language()
+        {
+            var activity = Host.LoggedIn();
+            OpenProfile(activity).View.FindViewById<Button>(Resource.Id.settings).PerformClick();
+            var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Settings.SettingsFragment>(activity)?.View);
+            var finger = view.FindViewById<CheckBox>(Resource.Id.settings_check_finger);
+            Assert.Equal(ViewStates.Visible, finger.Visibility);
+            finger.PerformClick();
+            var prompt = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault());
+            var fields = prompt.Window.DecorView.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_password);
+            fields.FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver123";
+            prompt.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_confirm_password).FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver124";
+            prompt.FindViewById<Button>(Resource.Id.change_password_done).PerformClick();
+            Assert.Equal("The password is not correct.", DialogMessage());
+            prompt.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_confirm_password).FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver123";
+            prompt.FindViewById<Button>(Resource.Id.change_password_done).PerformClick();
+            Host.WaitFor(() => prompt.IsShowing ? null : prompt);
+            Assert.True(finger.Checked);
+
+            var push = view.FindViewById<CheckBox>(Resource.Id.settings_check_push);
+            var wasOn = push.Checked;
+            push.PerformClick();
+            Host.WaitFor(() => push.Checked != wasOn ? push : null);
+
+            view.FindViewById<Button>(Resource.Id.settings_change_language).PerformClick();
+            var picker = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault()?.FindViewById<RecyclerView>(Resource.Id.recyclerviewSingleChoiceItem));
+            Assert.Equal("Portuguese", picker.GetChildAt(0).FindViewById<TextView>(Resource.Id.textViewPickerListItemValue).Text);
+            picker.GetChildAt(0).PerformClick();
+
+            // The activity is recreated in the new language and comes back on the settings.
+            var recreated = Host.WaitFor(() => ActivityThread.CurrentActivity != activity ? ActivityThread.CurrentActivity as MainActivity : null);
+            var again = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Settings.SettingsFragment>(recreated)?.View);
+            Assert.Equal("brazil", again.FindViewById<Button>(Resource.Id.settings_change_language).Text);
+            // The stand-in's resources live as long as the process: back to English for later tests.
+            QuaroLix.Droid.Base.Utils.ChangeLang("en", recreated);
+        }
+
+        [Fact]
+        public void History_lists_the_reservations_and_the_charges()
+        {
+            var activity = Host.LoggedIn();
+            // The member's own past: a share reservation cancelled at once, and a card registration charge.
+            var reservation = Member(HttpMethod.Post, "/member/reservations", "{\"vid\":1,\"timezone\":\"Europe/Athens\"}");
+            var id = System.Text.Json.Nodes.JsonNode.Parse(reservation)["results"]["id"].ToString();
+            Member(HttpMethod.Put, $"/member/reservations/{id}/cancel/paymentexpress", null);
+            Member(HttpMethod.Post, "/member/viva/register", null);
+
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.history_card).PerformClick();
+            var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Profile.History.HistoryFragment>(activity)?.View);
+            var history = view.FindViewById<RecyclerView>(Resource.Id.history_recycler);
+            Host.WaitFor(() => history.ChildCount > 0 ? history : null);
+            Assert.Equal("Toyota Yaris", history.GetChildAt(0).FindViewById<TextView>(Resource.Id.history_row_vehicle).Text);
+            var charges = view.FindViewById<RecyclerView>(Resource.Id.charges_recycler);
+            Host.WaitFor(() => charges.ChildCount > 0 ? charges : null);
+            Assert.Equal("Card registration", charges.GetChildAt(0).FindViewById<TextView>(Resource.Id.single_transaction_description).Text);
+        }
+
+        [Fact]
+        public void Account_info_saves_the_driver_and_the_company_billing_and_manages_the_cards()
+        {
+            var activity = Host.Started();
+            Public("/member/register", "{\"email\":\"firm@example.com\",\"password\":\"Firm12345!\",\"customer_type\":\"company\"}");
+            LogIn(activity, "firm@example.com", "Firm12345!");
+
+            // Driver: a name typed, left and saved.
+            var info = OpenInfo(activity);
+            var driver = info.ChildFragmentManager.Fragments.OfType<DriverFragment>().Single().View;
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().ProfileState.DriverProfile.Result);
+            var first = driver.FindViewById<EditText>(Resource.Id.firstName);
+            first.RequestFocus();
+            first.Text = "Dora";
+            first.ClearFocus();
+            driver.FindViewById<Button>(Resource.Id.driverSave).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/personal", null).Contains("\"firstname\":\"Dora\"") ? first : null);
+
+            // Billing, on the screen opened again: a company without a profile is asked for its
+            // VAT; a known VAT fills the profile in, which is then saved.
+            info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
+            info = OpenInfo(activity);
+            var billing = info.ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
+            var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
+            Host.WaitFor(() => ask.Visibility == ViewStates.Visible ? ask : null);
+            billing.FindViewById<EditText>(Resource.Id.vat_dialog).Text = "EL999999999";
+            billing.FindViewById<Button>(Resource.Id.save_vat).PerformClick();
+            var name = billing.FindViewById<EditText>(Resource.Id.billing_company_name);
+            Host.WaitFor(() => name.Text == "Example Trading S.A." ? name : null);
+            Assert.Equal(ViewStates.Gone, ask.Visibility);
+            billing.FindViewById<Button>(Resource.Id.btn_billing_save).PerformClick();
+            Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
+
+            // Cards: the billing stand-in declines the first registration, so no card is added;
+            // once it accepts, two cards are added, the second made primary and the first deleted.
+            var payments = info.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().Single().View;
+            var cards = payments.FindViewById<RecyclerView>(Resource.Id.profile_event_rv);
+            AddCard(payments, Resource.Id.viva_btn);
+            Assert.Equal(0, cards.ChildCount);
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            AddCard(payments, Resource.Id.viva_btn);
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            AddCard(payments, Resource.Id.payment_express_btn);
+            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            // The card made primary moves to the top of the list.
+            var second = cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_card_number).Text;
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
+            Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_card_number).Text == second ? cards : null);
+            Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
+            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
+        }
+
+        /// <summary>
+        /// Add, the provider, Next; the registration page loads in the screen's web view and the
+        /// screen returns to the list.
+        /// </summary>
+        private static void AddCard(View payments, int provider)
+        {
+            payments.FindViewById<View>(Resource.Id.add_payment_btn).PerformClick();
+            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.FindViewById<View>(provider) != null));
+            dialog.FindViewById<TextView>(provider).PerformClick();
+            dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
+            // The page is opened, the registration settled at the server, and the list back.
+            var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
+            Host.WaitFor(() => web.Url?.Contains("/pages/register") == true ? web : null);
+            Host.WaitFor(() => web.Url == "about:blank" && !Member(HttpMethod.Get, "/member/transactions", null).Contains("pending") ? web : null);
+        }
+
+        private static InfoFragment OpenInfo(MainActivity activity)
+        {
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.profile_card).PerformClick();
+            return Host.WaitFor(() => Host.Find<InfoFragment>(activity) is { View: not null } f ? f : null);
+        }
+
+        private static ProfileFragment OpenProfile(MainActivity activity)
+        {
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
+            return Host.WaitFor(() => Host.Find<ProfileFragment>(activity) is { View: not null } p ? p : null);
+        }
+
+        /// <summary>
+        /// Logs in through the login tab as Host.LoggedIn does, for a member made by the test.
+        /// </summary>
+        private static void LogIn(MainActivity activity, string email, string password)
+        {
+            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
+            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
+            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
+            login.FindViewById<EditText>(Resource.Id.username).Text = email;
+            login.FindViewById<EditText>(Resource.Id.password).Text = password;
+            login.FindViewById<Button>(Resource.Id.login).PerformClick();
+            Host.WaitFor(() => Ioc.Container.Resolve<IAccountManager>().GetToken());
+        }
+
+        private static string Public(string route, string json)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, Host.Api + route) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Add("access_token", Constants.AccessToken);
+            return client.SendAsync(request).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>
+        /// A test's own call to the server as the logged-in member.
+        /// </summary>
+        private static string Member(HttpMethod method, string route, string json)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(method, Host.Api + route) { Content = new StringContent(json ?? "", Encoding.UTF8, "application/json") };
+            request.Headers.Add("access_token", Constants.AccessToken);
+            request.Headers.TryAddWithoutValidation("Authorization", Ioc.Container.Resolve<IAccountManager>().GetToken());
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>
+        /// The message of the newest dialog on screen, once one appears; the dialog is closed with OK.
+        /// </summary>
+        private static string DialogMessage()
+        {
+            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault());
+            var message = dialog.FindViewById<TextView>(Android.Resource.Id.Message).Text;
+            dialog.GetButton(-1).PerformClick();
+            return message;
+        }
+    }
+}
