@@ -4,19 +4,24 @@ using Newtonsoft.Json;
 namespace Core.Data.DTO.Cards
 {
     /// <summary>
-    /// A saved Viva card. The four saved-card classes share their shape but not a base class, so
-    /// a switch over them reaches every case.
+    /// What every saved payment method holds. The four saved-card classes derive from it and not
+    /// from one another, so a switch over them reaches every case.
     /// </summary>
-    public class VivaCard : IPaymentMethod
+    public abstract class SavedCard : IPaymentMethod
     {
+        protected SavedCard(CardProviders provider)
+        {
+            Provider = provider;
+        }
+
         [JsonProperty("id")] public int? Id { get; set; }
         [JsonProperty("active")] public bool? Active { get; set; }
         /// <summary>
-        /// Last four digits.
+        /// Last four digits of a card, or the PayPal account.
         /// </summary>
         [JsonProperty("number")] public string Number { get; set; }
         [JsonProperty("type")] public string Type { get; set; }
-        [JsonProperty("provider")] public CardProviders Provider { get; set; } = CardProviders.Viva;
+        [JsonProperty("provider")] public CardProviders Provider { get; set; }
 
         public int? GetId() => Id;
         public bool? IsActive() => Active;
@@ -27,57 +32,23 @@ namespace Core.Data.DTO.Cards
         public CardProviders GetProvider() => Provider;
     }
 
-    public class CardlinkCard : IPaymentMethod
+    public class VivaCard : SavedCard
     {
-        [JsonProperty("id")] public int? Id { get; set; }
-        [JsonProperty("active")] public bool? Active { get; set; }
-        [JsonProperty("number")] public string Number { get; set; }
-        [JsonProperty("type")] public string Type { get; set; }
-        [JsonProperty("provider")] public CardProviders Provider { get; set; } = CardProviders.Cardlink;
-
-        public int? GetId() => Id;
-        public bool? IsActive() => Active;
-        public string GetTypeCard() => Type;
-        public string GetNumber() => Number;
-        public string GetValidate() => null;
-        public void SetActive(bool active) => Active = active;
-        public CardProviders GetProvider() => Provider;
+        public VivaCard() : base(CardProviders.Viva) { }
     }
 
-    public class Paypal : IPaymentMethod
+    public class CardlinkCard : SavedCard
     {
-        [JsonProperty("id")] public int? Id { get; set; }
-        [JsonProperty("active")] public bool? Active { get; set; }
-        /// <summary>
-        /// The PayPal account, shown instead of a card number.
-        /// </summary>
-        [JsonProperty("number")] public string Number { get; set; }
-        [JsonProperty("type")] public string Type { get; set; }
-        [JsonProperty("provider")] public CardProviders Provider { get; set; } = CardProviders.Paypal;
-
-        public int? GetId() => Id;
-        public bool? IsActive() => Active;
-        public string GetTypeCard() => Type;
-        public string GetNumber() => Number;
-        public string GetValidate() => null;
-        public void SetActive(bool active) => Active = active;
-        public CardProviders GetProvider() => Provider;
+        public CardlinkCard() : base(CardProviders.Cardlink) { }
     }
 
-    public class PaymentExpressCard : IPaymentMethod
+    public class Paypal : SavedCard
     {
-        [JsonProperty("id")] public int? Id { get; set; }
-        [JsonProperty("active")] public bool? Active { get; set; }
-        [JsonProperty("number")] public string Number { get; set; }
-        [JsonProperty("type")] public string Type { get; set; }
-        [JsonProperty("provider")] public CardProviders Provider { get; set; } = CardProviders.PaymentExpress;
+        public Paypal() : base(CardProviders.Paypal) { }
+    }
 
-        public int? GetId() => Id;
-        public bool? IsActive() => Active;
-        public string GetTypeCard() => Type;
-        public string GetNumber() => Number;
-        public string GetValidate() => null;
-        public void SetActive(bool active) => Active = active;
-        public CardProviders GetProvider() => Provider;
+    public class PaymentExpressCard : SavedCard
+    {
+        public PaymentExpressCard() : base(CardProviders.PaymentExpress) { }
     }
 }
