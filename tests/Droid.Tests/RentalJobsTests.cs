@@ -2,33 +2,32 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using Autofac;
-using Core.Data.Di;
-using Core.Domain.Auth;
-using Newtonsoft.Json.Linq;
 using Android.App;
+using Android.Content;
 using Android.Gms.Maps;
 using Android.OS;
-using Android.Content;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using Core.Domain.App;
+using Autofac;
+using Core.Data.Di;
+using Core.Domain.Auth;
 using Google.Android.Material.BottomNavigation;
+using Newtonsoft.Json.Linq;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.MapRental;
 using QuaroLix.Droid.TabsApp;
 using Xunit;
-using Xunit.Abstractions;
 using R = QuaroLix.Droid.Resource;
 
 namespace Droid.Tests
 {
+    /// <summary>
+    /// J18-J20: the rental map's station search, a vehicle group's detail up to paying, and the
+    /// reservations list with its popups.
+    /// </summary>
     public class RentalJobsTests
     {
-        private readonly ITestOutputHelper _out;
-        public RentalJobsTests(ITestOutputHelper o) { _out = o; }
-
         [Fact]
         public void J18_station_dates_and_search_list_the_groups_of_the_pickup_station()
         {
@@ -96,6 +95,35 @@ namespace Droid.Tests
             Assert.Equal("Payment successful!", paid.FindViewById<TextView>(R.Id.rp_popup_title).Text);
         }
 
+        [Fact]
+        public void J20_reservations_list_with_the_active_popup_then_the_expired_one_leads_to_details()
+        {
+            var activity = Host.LoggedIn();
+            AddVivaCard();
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            // The driver's own paid rental (booked elsewhere): pick-up in 2 s, return 4 s later.
+            string Utc(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ss.000Z");
+            var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(2)), ["stop_time"] = Utc(DateTime.UtcNow.AddSeconds(6)),
+                ["start_station_id"] = 3, ["stop_station_id"] = 3, ["rental"] = new JObject { ["pay_now"] = true } };
+            var id = Member(HttpMethod.Post, "/member/reservations?calculate_cost_only=false", booking)["id"];
+            Member(HttpMethod.Post, $"/member/reservations/{id}/pay/viva");
+
+            // Back on the rental map after the pick-up time: the rental has just become active.
+            var view = BackToRentalMap(activity);
+            var popup = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation) is var p && p.Visibility == ViewStates.Visible ? p : null);
+            Assert.Equal("Active!", popup.FindViewById<TextView>(R.Id.popupTitleText).Text);
+            var title = view.FindViewById<TextView>(R.Id.reservations_title);
+            Assert.Equal("1 reservation (1 Active)", title.Text);
+            title.PerformClick();
+            Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1 ? r : null);
+
+            // After the return time the expired popup offers to end it, which opens its details.
+            view = BackToRentalMap(activity);
+            var expired = Host.WaitFor(() => view.FindViewById<View>(R.Id.expired_rental) is var e && e.Visibility == ViewStates.Visible ? e : null);
+            expired.FindViewById<Button>(R.Id.expiredButton).PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.SelectedRentalReservation.SelectedRentalReservationFragment>(activity));
+        }
+
         /// <summary>
         /// The rental tab: picks the first rental station on the map, sets the pickup date and time
         /// through the pickers and searches; gives the map's view with the groups listed.
@@ -112,6 +140,18 @@ namespace Droid.Tests
             view.FindViewById<Button>(R.Id.searchVehicles).PerformClick();
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).ChildCount > 0 ? view : null);
             return view;
+        }
+
+        /// <summary>
+        /// The user tab for 3 s, then the rental tab again; gives the rental map's view.
+        /// </summary>
+        private static View BackToRentalMap(MainActivity activity)
+        {
+            var bar = Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(R.Id.nav_host_fragment);
+            bar.SelectedItemId = R.Id.click_user;
+            Looper.RunUntil(() => false, 3000);
+            bar.SelectedItemId = R.Id.click_list;
+            return Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
         }
 
         /// <summary>
@@ -135,19 +175,22 @@ namespace Droid.Tests
         /// </summary>
         private static void AddVivaCard()
         {
-            var token = Ioc.Container.Resolve<IAccountManager>().GetToken();
-            using var client = new HttpClient();
-            client.DefaultRequestHeaders.Add("access_token", Environment.GetEnvironmentVariable("QUAROLIX_ACCESS_TOKEN") ?? "quarolix-access-token");
-            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", token);
-            var charge = JObject.Parse(client.GetStringAsync(Host.Api + "/member/viva/tokens/charge").Result)["results"]["charge_token"].ToString();
-            var card = new JObject { ["ChargeToken"] = charge, ["CardNumber"] = "4111", ["CardType"] = "visa", ["ExpirationDate"] = "12/30" };
-            client.PostAsync(Host.Api + "/member/viva/tokens/card", new StringContent(card.ToString(), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            var charge = Member(HttpMethod.Get, "/member/viva/tokens/charge")["charge_token"].ToString();
+            Member(HttpMethod.Post, "/member/viva/tokens/card", new JObject { ["ChargeToken"] = charge, ["CardNumber"] = "4111", ["CardType"] = "visa", ["ExpirationDate"] = "12/30" });
         }
 
-        private void Dump(View view, string indent)
+        /// <summary>
+        /// A test's own call to a member route, with the logged-in driver's token; gives the results.
+        /// </summary>
+        private static JToken Member(HttpMethod method, string route, JObject body = null)
         {
-            _out.WriteLine(indent + view.GetType().Name + " " + view.Id + " " + view.Visibility + " " + (view as TextView)?.Text);
-            if (view is ViewGroup g) for (var i = 0; i < g.ChildCount; i++) Dump(g.GetChildAt(i), indent + "  ");
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(method, Host.Api + route);
+            request.Headers.Add("access_token", Environment.GetEnvironmentVariable("QUAROLIX_ACCESS_TOKEN") ?? "quarolix-access-token");
+            request.Headers.TryAddWithoutValidation("Authorization", Ioc.Container.Resolve<IAccountManager>().GetToken());
+            if (body != null) request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+            var response = client.SendAsync(request).Result;
+            return JObject.Parse(response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result)["results"];
         }
     }
 }
