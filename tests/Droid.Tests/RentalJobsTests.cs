@@ -57,10 +57,18 @@ namespace Droid.Tests
             Assert.Equal(ViewStates.Gone, view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility);
             Assert.Equal(new[] { "Toyota Yaris or similar", "Renault Zoe or similar" },
                 Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(R.Id.StationName).Text));
+
+            // A group can be reserved only after logging in: its button leads to the login tab.
+            list.GetChildAt(0).PerformClick();
+            var rows = view.FindViewById<RecyclerView>(R.Id.recyclerViewDetails);
+            var register = Host.WaitFor(() => rows.ChildCount < 7 ? null : rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay));
+            Assert.Equal("Register", register.Text);
+            register.PerformClick();
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity));
         }
 
         [Fact]
-        public void J19_group_detail_with_extras_protection_and_price_then_pay_now()
+        public void J19_group_detail_extras_protection_price_then_pay_now_declined_then_accepted()
         {
             var activity = Host.LoggedIn();
             AddVivaCard();
@@ -86,11 +94,20 @@ namespace Droid.Tests
             var prices = Host.WaitFor(() => detail.FindViewById<RecyclerView>(R.Id.priceDetailsList) is var p && p.IsShown && p.ChildCount > 0 ? p : null);
             Assert.Equal("TOTAL 50.50€", prices.GetChildAt(prices.ChildCount - 1).FindViewById<TextView>(R.Id.txtPricesFinalVal).Text);
 
-            // Pay now: the billing stand-in accepts only after the test's own call.
+            // Pay now: the billing stand-in declines; the booking stays unpaid, listed on the map.
+            Button Pay() => rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay);
+            Assert.Equal("Pay now", Pay().Text);
+            Pay().PerformClick();
+            var error = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => d.Title == "Error"));
+            Assert.Equal("Payment declined", error.FindViewById<TextView>(Android.Resource.Id.Message).Text);
+            error.Dismiss();
+            Host.WaitFor(() => view.FindViewById<TextView>(R.Id.reservations_title).Text == "1 reservation (0 Active)" ? view : null);
+
+            // A new booking, once the test's own call makes the billing stand-in accept.
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            var pay = rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay);
-            Assert.Equal("Pay now", pay.Text);
-            pay.PerformClick();
+            Groups(activity, DateTime.Today.AddDays(3).AddHours(10)).FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).PerformClick();
+            Host.WaitFor(() => Total() == "31.50€" ? rows : null);
+            Pay().PerformClick();
             var paid = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation_payment) is var p && p.Visibility == ViewStates.Visible ? p : null);
             Assert.Equal("Payment successful!", paid.FindViewById<TextView>(R.Id.rp_popup_title).Text);
         }
@@ -138,7 +155,7 @@ namespace Droid.Tests
             Host.WaitFor(() => view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility == ViewStates.Visible ? view : null);
             PickDateTime(view, pickup);
             view.FindViewById<Button>(R.Id.searchVehicles).PerformClick();
-            Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).ChildCount > 0 ? view : null);
+            Host.WaitFor(() => view.FindViewById<View>(R.Id.stationsRental_stationRental).IsShown && view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).ChildCount > 0 ? view : null);
             return view;
         }
 
