@@ -99,13 +99,12 @@ namespace AndroidX.RecyclerView.Widget
         internal int ItemCount => _adapter?.ItemCount ?? 0;
 
         /// <summary>
-        /// Lays out the waiting lists in a view's tree once it is shown, in the next layout pass
-        /// (a posted task, as on a device), so data set right after showing is what gets bound.
+        /// Lays out the waiting lists in a view's tree once it is shown.
         /// </summary>
         internal static void LayoutPending(View view)
         {
             if (view is RecyclerView recycler && recycler._pending)
-                Looper.Post(() => { if (recycler._pending) recycler.Rebind(); });
+                recycler.Rebind();
             if (view is ViewGroup group)
                 for (var i = 0; i < group.ChildCount; i++)
                     LayoutPending(group.GetChildAt(i));

@@ -145,6 +145,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.PriceDetails.Adapter
                 Title = _context.GetString(Resource.String.double_booking_price_total).ToUpper(),
                 Cost = currency.Item2 ? $"{cost.Total.Gross:0.00}{currency.Item1}" : $"{currency.Item1}{cost.Total.Gross:0.00}"
             };
+            NotifyDataSetChanged();
         }
     }
 }
