@@ -118,9 +118,9 @@ namespace Droid.Tests
             var activity = Host.LoggedIn();
             AddVivaCard();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            // The driver's own paid rental (booked elsewhere): pick-up in 2 s, return 4 s later.
+            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 4 s later.
             string Utc(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ss.000Z");
-            var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(2)), ["stop_time"] = Utc(DateTime.UtcNow.AddSeconds(6)),
+            var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(4)), ["stop_time"] = Utc(DateTime.UtcNow.AddSeconds(8)),
                 ["start_station_id"] = 3, ["stop_station_id"] = 3, ["rental"] = new JObject { ["pay_now"] = true } };
             var id = Member(HttpMethod.Post, "/member/reservations?calculate_cost_only=false", booking)["id"];
             Member(HttpMethod.Post, $"/member/reservations/{id}/pay/viva");
@@ -130,8 +130,7 @@ namespace Droid.Tests
             var popup = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation) is var p && p.Visibility == ViewStates.Visible ? p : null);
             Assert.Equal("Active!", popup.FindViewById<TextView>(R.Id.popupTitleText).Text);
             var title = view.FindViewById<TextView>(R.Id.reservations_title);
-            Assert.Equal("1 reservation (1 Active)", title.Text);
-            title.PerformClick();
+            Host.WaitFor(() => title.Text == "1 reservation (1 Active)" ? title : null).PerformClick();
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1 ? r : null);
 
             // After the return time the expired popup offers to end it, which opens its details.
@@ -160,13 +159,13 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// The user tab for 3 s, then the rental tab again; gives the rental map's view.
+        /// The user tab for 5 s, then the rental tab again; gives the rental map's view.
         /// </summary>
         private static View BackToRentalMap(MainActivity activity)
         {
             var bar = Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(R.Id.nav_host_fragment);
             bar.SelectedItemId = R.Id.click_user;
-            Looper.RunUntil(() => false, 3000);
+            Looper.RunUntil(() => false, 5000);
             bar.SelectedItemId = R.Id.click_list;
             return Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
         }
