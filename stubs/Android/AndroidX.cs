@@ -99,12 +99,13 @@ namespace AndroidX.RecyclerView.Widget
         internal int ItemCount => _adapter?.ItemCount ?? 0;
 
         /// <summary>
-        /// Lays out the waiting lists in a view's tree once it is shown.
+        /// Lays out the waiting lists in a view's tree on the main loop's next pass after it is
+        /// shown, as a device does on its next frame.
         /// </summary>
         internal static void LayoutPending(View view)
         {
             if (view is RecyclerView recycler && recycler._pending)
-                recycler.Rebind();
+                Looper.Post(recycler.Rebind);
             if (view is ViewGroup group)
                 for (var i = 0; i < group.ChildCount; i++)
                     LayoutPending(group.GetChildAt(i));

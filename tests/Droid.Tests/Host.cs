@@ -66,9 +66,10 @@ namespace Droid.Tests
         /// </summary>
         public static MainActivity Launch()
         {
-            // The previous test's app ends first, so none of its work reaches this one.
+            // The previous test's app ends first, and the answers it still waits for arrive while
+            // its container is in place, so none of its work reaches this one.
             ActivityThread.CurrentActivity?.Finish();
-            Looper.RunPending();
+            Looper.RunUntil(() => false, 500);
             Environment.SetEnvironmentVariable("QUAROLIX_DATA_DIR", Directory.CreateTempSubdirectory("quarolix").FullName);
             Ioc.Container = null;
             ActivityThread.Dialogs.Clear();
