@@ -23,17 +23,8 @@ namespace Droid.Tests
     /// J2 push token, J3 update dialog, J4 login, J5 register, J23 account home: each from the
     /// app's start through the login/profile tab.
     /// </summary>
-    public class AuthJobsTests : IDisposable
+    public class AuthJobsTests
     {
-        /// <summary>
-        /// Ends the test's app, so its presenters stop before the next test's app starts.
-        /// </summary>
-        public void Dispose()
-        {
-            ActivityThread.CurrentActivity?.Finish();
-            Android.OS.Looper.RunUntil(() => ActivityThread.CurrentActivity == null, 2000);
-        }
-
         [Fact]
         public void Login_shows_errors_resets_password_resends_verification_and_logs_in_by_fingerprint()
         {
