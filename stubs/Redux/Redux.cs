@@ -1,6 +1,7 @@
 // Stand-in for the Redux.NET library: actions, reducers, middlewares and the store, written from
 // the calls in 001_Core.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Redux
@@ -39,8 +40,11 @@ namespace Redux
     /// <summary>
     /// Holds one state. A dispatch runs the middlewares (the first given sees the action first),
     /// then the reducer under a lock, then tells every subscriber the new state outside the lock,
-    /// so middlewares and subscribers may dispatch again. A new subscriber gets the current state
-    /// at once.
+    /// so middlewares and subscribers may dispatch again. The states reach the subscribers one at
+    /// a time and in order: a dispatch made while the subscribers are being told (by a subscriber,
+    /// or on another thread) queues its state for the thread that is telling them, and returns,
+    /// so two threads never wait on each other's subscribers. A new subscriber gets the current
+    /// state at once.
     /// </summary>
     public class Store<TState> : IStore<TState>
     {
@@ -49,6 +53,8 @@ namespace Redux
         private readonly Dispatcher _dispatcher;
         private TState _state;
         private IObserver<TState>[] _observers = new IObserver<TState>[0];
+        private readonly Queue<TState> _pending = new Queue<TState>();
+        private bool _notifying;
 
         public Store(Reducer<TState> reducer, TState initialState, params Middleware<TState>[] middlewares)
         {
@@ -83,17 +89,44 @@ namespace Redux
 
         private IAction InnerDispatch(IAction action)
         {
-            TState state;
-            IObserver<TState>[] observers;
             lock (_sync)
             {
                 _state = _reducer(_state, action);
-                state = _state;
-                observers = _observers;
+                _pending.Enqueue(_state);
+                if (_notifying)
+                {
+                    return action;
+                }
+                _notifying = true;
             }
-            foreach (var observer in observers)
-                observer.OnNext(state);
-            return action;
+            try
+            {
+                while (true)
+                {
+                    TState state;
+                    IObserver<TState>[] observers;
+                    lock (_sync)
+                    {
+                        if (_pending.Count == 0)
+                        {
+                            _notifying = false;
+                            return action;
+                        }
+                        state = _pending.Dequeue();
+                        observers = _observers;
+                    }
+                    foreach (var observer in observers)
+                        observer.OnNext(state);
+                }
+            }
+            catch
+            {
+                lock (_sync)
+                {
+                    _notifying = false;
+                }
+                throw;
+            }
         }
 
         private void Unsubscribe(IObserver<TState> observer)
