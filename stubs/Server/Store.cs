@@ -412,13 +412,17 @@ namespace QuaroLix.Server
 
         private JsonObject Group(double id) => List("vehicle_groups").FirstOrDefault(g => Num(g, "id") == id) ?? throw new ApiError(404, "Vehicle group not found");
 
+        /// <summary>
+        /// The rental groups that the pick-up station holds, each with its cost for the chosen dates.
+        /// </summary>
         public JsonNode Groups(Call c)
         {
-            DateTime start = Time(c.Query("start_date")) ?? Now, stop = Time(c.Query("stop_date")) ?? start.AddDays(1);
-            return Array(List("vehicle_groups").Select(g =>
+            DateTime start = Time(c.Query("pickupDateTime")) ?? Now, stop = Time(c.Query("returnDateTime")) ?? start.AddDays(1);
+            JsonArray held = At(List("stations").FirstOrDefault(s => Str(s, "id") == c.Query("stationRentalPickupId")), "vehiclegroup_ids") as JsonArray;
+            return Array(List("vehicle_groups").Where(g => held?.Any(id => Val(id) == Num(g, "id")) == true).Select(g =>
             {
                 var group = g.DeepClone().AsObject();
-                group["total_cost"] = Price(Num(g["pricing_model"]["day_price"], "gross") * Days(start, stop));
+                group["total_cost"] = C(Cost(g, start, stop, null, false)["total"]);
                 return group;
             }));
         }

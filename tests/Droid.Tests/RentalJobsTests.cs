@@ -51,12 +51,14 @@ namespace Droid.Tests
             Assert.StartsWith(pickup.ToString("dd MMM yyyy | hh:mm tt"), view.FindViewById<TextView>(R.Id.pickupDateTime).Text);
             // The return was before the new pick-up, so it moves to one day after it.
             Host.WaitFor(() => view.FindViewById<TextView>(R.Id.returnDateTime).Text.StartsWith(pickup.AddDays(1).ToString("dd MMM yyyy | hh:mm tt")) ? view : null);
+            PickDateTime(view, pickup.AddDays(3), R.Id.returnDateTime);
 
+            // The groups the station holds, each priced for the three days chosen.
             view.FindViewById<Button>(R.Id.searchVehicles).PerformClick();
             var list = Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList) is var l && l.ChildCount > 0 ? l : null);
             Assert.Equal(ViewStates.Gone, view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility);
-            Assert.Equal(new[] { "Toyota Yaris or similar", "Renault Zoe or similar" },
-                Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(R.Id.StationName).Text));
+            Assert.Equal(new[] { "Toyota Yaris or similar 105.00€ total", "Renault Zoe or similar 135.00€ total" }, Enumerable.Range(0, list.ChildCount)
+                .Select(i => list.GetChildAt(i).FindViewById<TextView>(R.Id.StationName).Text + " " + list.GetChildAt(i).FindViewById<TextView>(R.Id.Pricing).Text));
 
             // A group can be reserved only after logging in: its button leads to the login tab.
             list.GetChildAt(0).PerformClick();
@@ -171,11 +173,11 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// Taps the pick-up date and sets it in the date, then the time picker.
+        /// Taps the pick-up (or the given) date and sets it in the date, then the time picker.
         /// </summary>
-        private static void PickDateTime(View view, DateTime pickup)
+        private static void PickDateTime(View view, DateTime pickup, int field = R.Id.pickupDateTime)
         {
-            view.FindViewById<TextView>(R.Id.pickupDateTime).PerformClick();
+            view.FindViewById<TextView>(field).PerformClick();
             var date = Host.WaitFor(() => ActivityThread.Dialogs.OfType<DatePickerDialog>().FirstOrDefault());
             date.DatePicker.UpdateDate(pickup.Year, pickup.Month - 1, pickup.Day);
             date.GetButton((int)DialogButtonType.Positive).PerformClick();

@@ -271,16 +271,17 @@ namespace Core.Presentation.MapRental
                     break;
 
                 case SearchVehicleGroupsClicked _:
-                    // Request body for the group search. Both times are converted to UTC and
+                    // Query terms for the group search. Both times are converted to UTC and
                     // written in ISO form with fixed milliseconds. For example, a local pickup of
                     // 10:30 at UTC+2 becomes 08:30:00.000Z on the same date.
-                    var vehicleBody = (
-                        vehicleGroup: "rental",
-                        stationRentalPickupId: ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.StationRentalPickupId,
-                        stationRentalReturnId: ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.StationRentalReturnId,
-                        pickupDateTime: ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.PickupDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ss.000Z"),
-                        returnDateTime: ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.ReturnDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ss.000Z")
-                        );
+                    var vehicleBody = new
+                    {
+                        vehicleGroup = "rental",
+                        stationRentalPickupId = ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.StationRentalPickupId,
+                        stationRentalReturnId = ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.StationRentalReturnId,
+                        pickupDateTime = ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.PickupDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ss.000Z"),
+                        returnDateTime = ZALNODORApp.Store.GetState().SearchState.StationRentalSearchModel.ReturnDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH\\:mm\\:ss.000Z")
+                    };
                     ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.GetVehicleGroups(vehicleBody, Disposables, true));
                     break;
 
