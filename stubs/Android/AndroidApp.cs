@@ -69,20 +69,43 @@ namespace Android.App
             return activity;
         }
 
+        /// <summary>
+        /// A screen started over another hands its result to it, and that one is resumed.
+        /// </summary>
         internal static void Finished(Activity activity)
         {
             Log.Info("ActivityManager", "Finished " + activity.GetType().FullName);
             if (CurrentActivity == activity)
             {
-                CurrentActivity = null;
+                CurrentActivity = activity.Caller;
+            }
+            if (activity.Caller is { } caller)
+            {
+                FinishStartedActivity(activity.ResultCode, activity.ResultData);
+                Looper.Post(() => caller.MoveTo(Activity.Resumed));
             }
         }
 
+        /// <summary>
+        /// A screen of this process (a library's activity) is launched over the current one, which
+        /// is paused meanwhile; any other intent is for another app.
+        /// </summary>
         internal static void StartExternal(Intent intent, Action<int, Result, Intent> deliver, int requestCode)
         {
+            _pendingResult = deliver == null ? null : (deliver, requestCode);
+            if (intent.ActivityType != null)
+            {
+                var started = (Activity)Activator.CreateInstance(intent.ActivityType);
+                started.Caller = CurrentActivity;
+                Looper.Post(() =>
+                {
+                    started.Caller?.MoveTo(Activity.Started);
+                    Launch(started);
+                });
+                return;
+            }
             Log.Info("ActivityManager", "START u0 {" + intent + "}" + (deliver != null ? " for result " + requestCode : ""));
             StartedIntents.Add(intent);
-            _pendingResult = deliver == null ? null : (deliver, requestCode);
         }
 
         /// <summary>
@@ -141,6 +164,15 @@ namespace Android.App
         /// </summary>
         internal Bundle SavedState;
 
+        /// <summary>
+        /// The activity this one was started over; it gets the result when this one finishes.
+        /// </summary>
+        internal Activity Caller;
+
+        internal Result ResultCode = Result.Canceled;
+
+        internal Intent ResultData;
+
         public Activity()
         {
             Window = new Window(this);
@@ -179,6 +211,12 @@ namespace Android.App
 
         public void StartActivityForResult(Intent intent, int requestCode) =>
             ActivityThread.StartExternal(intent, (code, result, data) => OnActivityResult(code, result, data), requestCode);
+
+        public void SetResult(Result resultCode, Intent data)
+        {
+            ResultCode = resultCode;
+            ResultData = data;
+        }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

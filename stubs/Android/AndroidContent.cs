@@ -146,7 +146,17 @@ namespace Android.Content
             Data = uri;
         }
 
+        /// <summary>
+        /// A screen of this process (a library's activity), launched by the stand-in host.
+        /// </summary>
+        public Intent(Context packageContext, Type type)
+        {
+            ActivityType = type;
+        }
+
         public string Action { get; set; }
+
+        internal Type ActivityType { get; }
 
         public Android.Net.Uri Data { get; set; }
 
@@ -170,7 +180,15 @@ namespace Android.Content
             return this;
         }
 
+        public Intent PutExtra(string name, string value)
+        {
+            _extras[name] = value;
+            return this;
+        }
+
         internal object GetExtra(string name) => _extras.TryGetValue(name, out var value) ? value : null;
+
+        public string GetStringExtra(string name) => GetExtra(name) as string;
 
         public override string ToString() => $"act={Action} dat={Data} flg=0x{(int)Flags:x}";
     }

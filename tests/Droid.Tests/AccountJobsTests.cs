@@ -10,6 +10,7 @@ using Core.Data.Di;
 using Core.Domain.App;
 using Core.Domain.Auth;
 using Google.Android.Material.BottomNavigation;
+using PayPal;
 using QuaroLix.Droid;
 using QuaroLix.Droid.Main;
 using QuaroLix.Droid.Profile;
@@ -158,7 +159,9 @@ namespace Droid.Tests
             Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
 
             // Cards: the billing stand-in declines the first registration, so no card is added;
-            // once it accepts, two cards are added, the second made primary and the first deleted.
+            // once it accepts, two cards are added. PayPal's sign-in answers cancelled, which
+            // adds nothing; approved by the test, the PayPal account is added and made primary,
+            // and the first card deleted.
             var payments = info.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().Single().View;
             var cards = payments.FindViewById<RecyclerView>(Resource.Id.profile_event_rv);
             AddCard(payments, Resource.Id.viva_btn);
@@ -168,27 +171,43 @@ namespace Droid.Tests
             Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
             AddCard(payments, Resource.Id.payment_express_btn);
             Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            PickProvider(payments, Resource.Id.paypal_btn);
+            Assert.Equal("The PayPal payment failed.", DialogMessage());
+            Assert.Equal(ViewStates.Visible, cards.Visibility);
+            Assert.Equal(2, cards.ChildCount);
+            PayPalSignInActivity.Approve = true;
+            PickProvider(payments, Resource.Id.paypal_btn);
+            Host.WaitFor(() => cards.ChildCount == 3 ? cards : null);
+            PayPalSignInActivity.Approve = false;
             Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
-            // The card made primary moves to the top of the list.
-            var second = cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_card_number).Text;
-            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
-            Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_card_number).Text == second ? cards : null);
+            // The account made primary moves to the top of the list.
+            Enumerable.Range(0, 3).Select(cards.GetChildAt).Single(row => row.FindViewById<TextView>(Resource.Id.cp_type).Text == "paypal")
+                .FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
+            Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_type).Text == "paypal" ? cards : null);
             Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
             cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
-            Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
+            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
             Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
         }
 
         /// <summary>
-        /// Add, the provider, Next; the registration page loads in the screen's web view and the
-        /// screen returns to the list.
+        /// Add, the provider, Next.
         /// </summary>
-        private static void AddCard(View payments, int provider)
+        private static void PickProvider(View payments, int provider)
         {
             payments.FindViewById<View>(Resource.Id.add_payment_btn).PerformClick();
             var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.FindViewById<View>(provider) != null));
             dialog.FindViewById<TextView>(provider).PerformClick();
             dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
+        }
+
+        /// <summary>
+        /// The provider picked; the registration page loads in the screen's web view and the
+        /// screen returns to the list.
+        /// </summary>
+        private static void AddCard(View payments, int provider)
+        {
+            PickProvider(payments, provider);
             // The page is opened, the registration settled at the server, and the list back.
             var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
             Host.WaitFor(() => web.Url?.Contains("/pages/register") == true ? web : null);

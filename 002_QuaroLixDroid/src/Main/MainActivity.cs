@@ -4,11 +4,13 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Webkit;
 using AndroidX.AppCompat.App;
+using PayPal;
 using Autofac;
 using Core.Data.Di;
 using Core.Domain.App;
@@ -16,6 +18,7 @@ using Core.Domain.Errors;
 using Core.Presentation.Base;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.Interactors;
+using QuaroLix.Droid.Profile.Info;
 using QuaroLix.Droid.TabsApp;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
@@ -77,6 +80,30 @@ namespace QuaroLix.Droid.Main
             else
             {
                 base.OnBackPressed();
+            }
+        }
+
+        /// <summary>
+        /// The PayPal sign-in answers the payments screen: a nonce registers the account, anything
+        /// else is a failed registration.
+        /// </summary>
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            var payments = SupportFragmentManager.FindFragmentByTag("InfoFragment")?.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().FirstOrDefault();
+            if (requestCode != PaymentsFragment.PayPalRequestCode || payments == null)
+            {
+                return;
+            }
+
+            var nonce = data?.GetStringExtra(PayPalSignInActivity.ExtraNonce);
+            if (resultCode == Result.Ok && !string.IsNullOrEmpty(nonce))
+            {
+                payments.NonceReceived(nonce);
+            }
+            else
+            {
+                payments.NonceErrored();
             }
         }
 

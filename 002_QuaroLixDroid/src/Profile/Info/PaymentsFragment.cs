@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Views;
@@ -16,6 +17,7 @@ using Core.Domain.App;
 using Core.Extensions;
 using Core.Presentation.Profile.Payment;
 using Google.Android.Material.FloatingActionButton;
+using PayPal;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.Managers;
 using System;
@@ -378,6 +380,11 @@ namespace QuaroLix.Droid.Profile.Info
             _paymentsPresenter.PaypalRegisterFailed();
         }
 
+        internal void NonceReceived(string nonce)
+        {
+            _paymentsPresenter.PaypalRegisterSucceeded(nonce);
+        }
+
         /// <summary>
         /// Opens the Viva registration URL. The client's state stream drives the rest of the flow
         /// through OnVivaTransactionState.
@@ -453,8 +460,9 @@ namespace QuaroLix.Droid.Profile.Info
         }
 
         /// <summary>
-        /// PayPal registration does not use the WebView. This only shows the spinner and asks the
-        /// presenter to reset its PayPal state.
+        /// PayPal registration does not use the WebView. This shows the spinner, asks the presenter
+        /// to reset its PayPal state and opens the PayPal sign-in, whose result MainActivity hands
+        /// back (NonceReceived or NonceErrored).
         /// </summary>
         public void ShowPaypalFrame()
         {
@@ -464,6 +472,7 @@ namespace QuaroLix.Droid.Profile.Info
             _webView.Visibility = ViewStates.Gone;
             _paymentsLoading.Visibility = ViewStates.Visible;
             _paymentsPresenter?.ResetPaypal();
+            MainActivity.StartActivityForResult(new Intent(MainActivity, typeof(PayPalSignInActivity)), PayPalRequestCode);
         }
 
         /// <summary>
