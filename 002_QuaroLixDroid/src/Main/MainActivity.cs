@@ -10,12 +10,12 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Webkit;
 using AndroidX.AppCompat.App;
-using PayPal;
 using Autofac;
 using Core.Data.Di;
 using Core.Domain.App;
 using Core.Domain.Errors;
 using Core.Presentation.Base;
+using PayPal;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.Interactors;
 using QuaroLix.Droid.Profile.Info;
@@ -90,20 +90,20 @@ namespace QuaroLix.Droid.Main
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            var payments = SupportFragmentManager.FindFragmentByTag("InfoFragment")?.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().FirstOrDefault();
-            if (requestCode != PaymentsFragment.PayPalRequestCode || payments == null)
+            if (requestCode != PaymentsFragment.PayPalRequestCode)
             {
                 return;
             }
 
+            var payments = SupportFragmentManager.FindFragmentByTag("InfoFragment")?.ChildFragmentManager.Fragments.OfType<PaymentsFragment>().FirstOrDefault();
             var nonce = data?.GetStringExtra(PayPalSignInActivity.ExtraNonce);
             if (resultCode == Result.Ok && !string.IsNullOrEmpty(nonce))
             {
-                payments.NonceReceived(nonce);
+                payments?.NonceReceived(nonce);
             }
             else
             {
-                payments.NonceErrored();
+                payments?.NonceErrored();
             }
         }
 
