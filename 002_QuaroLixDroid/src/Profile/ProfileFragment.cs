@@ -408,11 +408,15 @@ namespace QuaroLix.Droid.Profile
 
         private void ImageOptionSelected(int option)
         {
-            // Only the first item (index 0) reaches the presenter. Choosing any other item just
-            // closes the dialog.
+            // Item 0 takes a photo and item 1 picks one from the gallery; either way the dialog
+            // closes.
             if (option == 0)
             {
                 _presenter.TakePhotoClicked();
+            }
+            else if (option == 1)
+            {
+                _presenter.PickPhotoClicked();
             }
 
             _photoDialog.Dismiss();

@@ -218,7 +218,7 @@ namespace QuaroLix.Droid.Register
         {
             if (MainActivity?.IsTabPresented() == true)
             {
-                MainActivity?.HandleNavigationEvent(new NavigateToTabs());
+                MainActivity?.HandleNavigationEvent(new NavigateToTabs(Resource.Id.click_user));
                 return;
             }
 
