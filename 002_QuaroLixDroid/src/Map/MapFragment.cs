@@ -285,6 +285,10 @@ namespace QuaroLix.Droid.Map
             .DisposeWith(_presenter.Disposables);
 
             connectableState
+            .Subscribe(_updateComponent.Render)
+            .DisposeWith(_presenter.Disposables);
+
+            connectableState
             .Subscribe(HandleNavigationEvents)
             .DisposeWith(_presenter.Disposables);
 

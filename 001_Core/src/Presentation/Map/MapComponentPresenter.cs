@@ -143,6 +143,7 @@ namespace Core.Presentation.Map
             return Observable.Merge(
                     AppInteractor.HasRentalState,
                     AppInteractor.IsUserLogged(accountManager),
+                    InitInteractor.NeedsUpdate(accountManager),
                     AppInteractor.CurrentAppShareState,
                     UserLocationInteractor.PermissionsState.Do(StartLocationUpdates),
                     UserLocationInteractor.LocationUpdated.Take(1).Do(state =>
