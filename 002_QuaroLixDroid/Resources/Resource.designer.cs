@@ -819,6 +819,7 @@ namespace QuaroLix.Droid
             public const int apply_filter_count = 0x7f09000d;
             public const int apply_filter_short = 0x7f09000e;
             public const int assigned = 0x7f09000f;
+            public const int authentication_error = 0x7f0900f5;
             public const int BEFORE_TRIP = 0x7f090010;
             public const int billing = 0x7f090011;
             public const int booked = 0x7f090012;
