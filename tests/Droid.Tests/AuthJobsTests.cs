@@ -11,6 +11,7 @@ using Core.Domain.Auth;
 using Google.Android.Material.BottomNavigation;
 using QuaroLix.Droid;
 using QuaroLix.Droid.Login;
+using QuaroLix.Droid.Map;
 using QuaroLix.Droid.Map.Update;
 using QuaroLix.Droid.Profile;
 using QuaroLix.Droid.Register;
@@ -59,7 +60,9 @@ namespace Droid.Tests
 
             login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
             Assert.True(FingerprintManagerCompat.Touch(false));
-            ClickOk(Host.WaitFor(() => Showing(Android.Resource.Id.Title)));
+            var failed = Host.WaitFor(() => Showing(Android.Resource.Id.Title));
+            Assert.Equal(activity.GetString(Resource.String.authentication_error), failed.FindViewById<TextView>(Android.Resource.Id.Message).Text);
+            ClickOk(failed);
             Assert.Null(accounts.GetToken());
             login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
             Assert.True(FingerprintManagerCompat.Touch(true));
@@ -93,7 +96,9 @@ namespace Droid.Tests
             Assert.Equal(activity.GetString(Resource.String.verify_account_email), verify.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             ClickOk(verify);
 
-            login = UserTab(activity, () => Host.Find<LoginFragment>(activity)?.View);
+            // The screen behind the message is the login, not an empty profile.
+            login = Host.WaitFor(() => Host.Find<LoginFragment>(activity)?.View);
+            Assert.Null(Host.Find<ProfileFragment>(activity));
             LogIn(login, "new@example.com", "Newpass1!");
             Host.WaitFor(() => Accounts().GetToken());
         }
@@ -108,10 +113,14 @@ namespace Droid.Tests
             profile.FindViewById<TextView>(Resource.Id.terms).PerformClick();
             Assert.Contains(ActivityThread.StartedIntents, i => i.Data?.ToString() == "https://webapp.example/privacy");
 
-            var avatar = Accounts().GetAvatar();
-            profile.FindViewById<ImageView>(Resource.Id.profile_image).PerformClick();
-            ((AlertDialog)Host.WaitFor(() => Showing(Android.Resource.Id.List))).ListView.GetChildAt(0).PerformClick();
-            Host.WaitFor(() => Accounts().GetAvatar() != avatar ? Accounts() : null);
+            // A photo taken, then one chosen from the gallery; the avatar is saved once the server takes it.
+            foreach (var option in new[] { 0, 1 })
+            {
+                Accounts().SaveAvatar("");
+                profile.FindViewById<ImageView>(Resource.Id.profile_image).PerformClick();
+                ((AlertDialog)Host.WaitFor(() => Showing(Android.Resource.Id.List))).ListView.GetChildAt(option).PerformClick();
+                Host.WaitFor(() => string.IsNullOrEmpty(Accounts().GetAvatar()) ? null : Accounts());
+            }
 
             profile.FindViewById<Button>(Resource.Id.logout).PerformClick();
             Host.WaitFor(() => Host.Find<LoginFragment>(activity));
@@ -133,7 +142,8 @@ namespace Droid.Tests
         public void A_newer_version_on_the_server_shows_the_update_dialog_that_opens_the_store()
         {
             var seed = Path.Combine(Directory.CreateTempSubdirectory("seed").FullName, "seed.json");
-            File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace("\"android_version\": \"1.0\"", "\"android_version\": \"9.0\""));
+            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace("\"android_version\": \"1.0\"", "\"android_version\": \"9.0\"");
+            File.WriteAllText(seed, text);
             Environment.SetEnvironmentVariable("QUAROLIX_SEED", seed);
             try
             {
@@ -141,6 +151,14 @@ namespace Droid.Tests
                 var update = Host.WaitFor(() => Host.Find<UpdateFragment>(activity)?.View);
                 update.FindViewById<Button>(Resource.Id.updatefragment_okbtn).PerformClick();
                 Host.WaitFor(() => ActivityThread.StartedIntents.LastOrDefault(i => i.Data?.ToString().StartsWith("market://details?id=") == true));
+
+                // A company with only sharing opens its map without the tabs; the map shows the dialog.
+                File.WriteAllText(seed, text.Replace("\"rental_support\": true", "\"rental_support\": false"));
+                Host.StartServer();
+                activity = Host.Launch();
+                Host.WaitFor(() => Host.Find<MapFragment>(activity));
+                Host.WaitFor(() => Host.Find<UpdateFragment>(activity));
+                Assert.Null(Host.Find<TabsAppFragment>(activity));
             }
             finally
             {
