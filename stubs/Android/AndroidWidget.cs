@@ -1,11 +1,15 @@
 // Stand-in for the Android host: Android.Widget (the framework views and layouts, adapters for
 // spinners, pickers, Toast), Android.Text (text watcher event args, Html) and Android.Webkit
-// (WebView, which reports page loads to its WebViewClient; no page is fetched or drawn).
+// (WebView, which loads its pages, reports them to its WebViewClient and answers their text to a
+// script; nothing is drawn).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -711,15 +715,27 @@ namespace Android.Webkit
     }
 
     /// <summary>
-    /// A WebView: LoadUrl and LoadData report the page to the client as started, then (on the
-    /// main loop, after the moment a page takes to load) finished; nothing is fetched. Url is the
-    /// last page asked for, and a test calls LoadUrl itself to follow a link (a payment
-    /// provider's redirect).
+    /// Hears the value of a script a WebView ran: the value as JSON text (a Java string).
+    /// </summary>
+    public interface IValueCallback : Android.Runtime.IJavaObject
+    {
+        void OnReceiveValue(Java.Lang.Object value);
+    }
+
+    /// <summary>
+    /// A WebView: LoadUrl requests the page as a WebView does (a plain GET, the body shown whatever
+    /// the status, an empty page when the server cannot be reached; about:blank is not requested)
+    /// and LoadData takes the data as the page; each reports the page to the client as started,
+    /// then, once loaded, as finished on the main loop, and keeps the page's text. Url is the last
+    /// page asked for, and a test calls LoadUrl itself to follow a link (a payment provider's
+    /// redirect). EvaluateJavascript runs no script but the one that reads the page's text.
     /// </summary>
     public class WebView : ViewGroup
     {
-        private const long PageLoadMillis = 100;
+        private const string PageTextScript = "document.body.innerText";
+        private static readonly HttpClient Http = new HttpClient();
         private WebViewClient _client;
+        private string _text;
 
         public WebView(Context context) : base(context)
         {
@@ -747,8 +763,7 @@ namespace Android.Webkit
             Data = null;
             Log.Info("WebView", "load " + url);
             _client?.OnPageStarted(this, url, null);
-            var client = _client;
-            Looper.PostDelayed(() => client?.OnPageFinished(this, url), PageLoadMillis);
+            Finish(url, url.StartsWith("http") ? Fetch(url) : Task.FromResult(""));
         }
 
         public void LoadData(string data, string mimeType, string encoding)
@@ -757,8 +772,49 @@ namespace Android.Webkit
             Data = data;
             Log.Info("WebView", "load data " + mimeType);
             _client?.OnPageStarted(this, Url, null);
-            var client = _client;
-            Looper.PostDelayed(() => client?.OnPageFinished(this, Url), PageLoadMillis);
+            Finish(Url, Task.FromResult(TextOf(data, mimeType)));
         }
+
+        /// <summary>
+        /// Answers the page's text, JSON-quoted, on the main loop, as a phone answers the script
+        /// document.body.innerText.
+        /// </summary>
+        public void EvaluateJavascript(string script, IValueCallback resultCallback)
+        {
+            if (script != PageTextScript)
+                throw new NotSupportedException("The stand-in WebView runs no script but " + PageTextScript);
+            var value = JsonSerializer.Serialize(_text);
+            Looper.Post(() => resultCallback?.OnReceiveValue(new Java.Lang.String(value)));
+        }
+
+        private static async Task<string> Fetch(string url)
+        {
+            try
+            {
+                using var answer = await Http.GetAsync(url);
+                return TextOf(await answer.Content.ReadAsStringAsync(), answer.Content.Headers.ContentType?.MediaType);
+            }
+            catch (HttpRequestException)
+            {
+                return "";
+            }
+        }
+
+        private async void Finish(string url, Task<string> page)
+        {
+            var client = _client;
+            var text = await page.ConfigureAwait(false);
+            Looper.Post(() =>
+            {
+                _text = text;
+                client?.OnPageFinished(this, url);
+            });
+        }
+
+        /// <summary>
+        /// The text a page shows: an HTML page's text without its markup, any other page as it is.
+        /// </summary>
+        private static string TextOf(string body, string mediaType) =>
+            mediaType?.StartsWith("text/html") == true ? Html.FromHtml(body, FromHtmlOptions.ModeLegacy).ToString() : body;
     }
 }

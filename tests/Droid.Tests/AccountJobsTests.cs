@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Views;
 using Android.Widget;
@@ -177,6 +178,10 @@ namespace Droid.Tests
             cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
             Host.WaitFor(() => cards.ChildCount == 1 ? cards : null);
             Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
+            // A Cardlink card: its page is requested once, by the web view, so one registration.
+            AddCard(payments, Resource.Id.cardlink_btn);
+            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            Assert.Single(Regex.Matches(Member(HttpMethod.Get, "/member/transactions", null), "\"payment_provider\":\"cardlink\""));
         }
 
         /// <summary>
@@ -191,7 +196,7 @@ namespace Droid.Tests
             dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
             // The page is opened, the registration settled at the server, and the list back.
             var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
-            Host.WaitFor(() => web.Url?.Contains("/pages/register") == true ? web : null);
+            Host.WaitFor(() => web.Url?.Contains("register") == true ? web : null);
             Host.WaitFor(() => web.Url == "about:blank" && !Member(HttpMethod.Get, "/member/transactions", null).Contains("pending") ? web : null);
         }
 

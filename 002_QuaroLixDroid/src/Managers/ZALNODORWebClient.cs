@@ -1,10 +1,10 @@
 using System;
-using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Android.Graphics;
 using Android.Webkit;
 using Core.Domain.App;
+using Newtonsoft.Json;
 using QuaroLix.Droid.Profile.Info;
 
 namespace QuaroLix.Droid.Managers
@@ -12,14 +12,15 @@ namespace QuaroLix.Droid.Managers
     /// <summary>
     /// Watches the pages of a payment WebView. Every page start is Loading. For the Viva and
     /// Payment Express registrations every finished page is Loaded. For the other flows a finished
-    /// page is read: the Viva return page (Constants.VivaResponse) ends the flow as
+    /// page is read from the WebView that loaded it (its text, through a script), so no page is
+    /// requested twice: the Viva return page (Constants.VivaResponse) ends the flow as
     /// VivaNativeSuccess, a JSON answer from the app's server (the Cardlink result) as
     /// CardlinkSuccess, any other page is Loaded; a page that cannot be read is Errored. Whether
     /// the payment succeeded is left to the presenters, which parse the Response.
     /// </summary>
     public class ZALNODORWebClient : WebViewClient
     {
-        private static readonly HttpClient Http = new HttpClient();
+        private const string PageTextScript = "document.body.innerText";
 
         private readonly Subject<WebClientState> _transactionEnded = new Subject<WebClientState>();
         private readonly bool _isRegistration;
@@ -48,18 +49,33 @@ namespace QuaroLix.Droid.Managers
                 return;
             }
 
-            Observable.FromAsync(() => Http.GetStringAsync(url))
-                .Select(text => isVivaReturn ? new WebClientState.VivaNativeSuccess(text)
+            view.EvaluateJavascript(PageTextScript, new ValueCallback(value =>
+            {
+                // The script's value comes JSON-quoted; "null" when the page has no text to read.
+                var text = JsonConvert.DeserializeObject<string>(value.ToString());
+                _transactionEnded.OnNext(text == null ? new WebClientState.Errored(value.ToString())
+                    : isVivaReturn ? new WebClientState.VivaNativeSuccess(text)
                     : text.TrimStart().StartsWith("{") ? new WebClientState.CardlinkSuccess(text)
-                    : (WebClientState)new WebClientState.Loaded())
-                .Catch<WebClientState, Exception>(e => Observable.Return(new WebClientState.Errored(e.Message)))
-                .Subscribe(_transactionEnded.OnNext);
+                    : (WebClientState)new WebClientState.Loaded());
+            }));
         }
 
         private static bool IsOwnServer(string url)
         {
             return Uri.TryCreate(url, UriKind.Absolute, out var uri)
                 && uri.Authority == new Uri(Constants.CurrentAddress).Authority;
+        }
+
+        private sealed class ValueCallback : Java.Lang.Object, IValueCallback
+        {
+            private readonly Action<Java.Lang.Object> _onValue;
+
+            public ValueCallback(Action<Java.Lang.Object> onValue)
+            {
+                _onValue = onValue;
+            }
+
+            public void OnReceiveValue(Java.Lang.Object value) => _onValue(value);
         }
     }
 }
