@@ -73,7 +73,7 @@ namespace Droid.Tests
         public void J19_group_detail_extras_protection_price_then_pay_now_declined_then_accepted()
         {
             var activity = Host.LoggedIn();
-            AddVivaCard();
+            AddCardlinkCard();
             var view = Groups(activity, DateTime.Today.AddDays(3).AddHours(10));
             view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).PerformClick();
             var detail = Host.WaitFor(() => view.FindViewById<View>(R.Id.group_details) is var d && d.Visibility == ViewStates.Visible ? d : null);
@@ -96,22 +96,26 @@ namespace Droid.Tests
             var prices = Host.WaitFor(() => detail.FindViewById<RecyclerView>(R.Id.priceDetailsList) is var p && p.IsShown && p.ChildCount > 0 ? p : null);
             Assert.Equal("TOTAL 50.50€", prices.GetChildAt(prices.ChildCount - 1).FindViewById<TextView>(R.Id.txtPricesFinalVal).Text);
 
-            // Pay now: the billing stand-in declines; the booking stays unpaid, listed on the map.
+            // Pay now through the Cardlink page: the billing stand-in declines; its message and the
+            // payment choices follow.
             Button Pay() => rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay);
             Assert.Equal("Pay now", Pay().Text);
             Pay().PerformClick();
+            Host.WaitFor(() => activity.WebView.Url?.Contains("/pay/cardlink?token=") == true ? activity.WebView : null);
+            var again = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.Title == "Payment error" && d.IsShowing));
             var error = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => d.Title == "Error"));
             Assert.Equal("Payment declined", error.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             error.Dismiss();
-            Host.WaitFor(() => view.FindViewById<TextView>(R.Id.reservations_title).Text == "1 reservation (0 Active)" ? view : null);
+            Assert.Equal(ViewStates.Gone, activity.WebView.Visibility);
 
-            // A new booking, once the test's own call makes the billing stand-in accept.
+            // Once the test's own call makes the billing stand-in accept, Try again pays the booking.
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            Groups(activity, DateTime.Today.AddDays(3).AddHours(10)).FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).PerformClick();
-            Host.WaitFor(() => Total() == "31.50€" ? rows : null);
-            Pay().PerformClick();
-            var paid = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation_payment) is var p && p.Visibility == ViewStates.Visible ? p : null);
-            Assert.Equal("Payment successful!", paid.FindViewById<TextView>(R.Id.rp_popup_title).Text);
+            again.ListView.GetChildAt(0).PerformClick();
+            var title = Host.WaitFor(() => view.FindViewById<TextView>(R.Id.reservations_title) is var t && t.Text == "1 reservation (0 Active)" ? t : null);
+            title.PerformClick();
+            Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1
+                && r.GetChildAt(0).FindViewById<TextView>(R.Id.reservation_state).Text == "PAID" ? r : null);
+            Assert.Equal(ViewStates.Gone, activity.WebView.Visibility);
         }
 
         [Fact]
@@ -195,6 +199,17 @@ namespace Droid.Tests
         {
             var charge = Member(HttpMethod.Get, "/member/viva/tokens/charge")["charge_token"].ToString();
             Member(HttpMethod.Post, "/member/viva/tokens/card", new JObject { ["ChargeToken"] = charge, ["CardNumber"] = "4111", ["CardType"] = "visa", ["ExpirationDate"] = "12/30" });
+        }
+
+        /// <summary>
+        /// The driver's Cardlink card, registered by the test's own call to the card page while
+        /// the billing stand-in accepts.
+        /// </summary>
+        private static void AddCardlinkCard()
+        {
+            Host.Post("/test/payments/accept", "{\"accept\":true}");
+            Member(HttpMethod.Get, "/member/cardlink/register?token=" + Ioc.Container.Resolve<IAccountManager>().GetTokenOnly());
+            Host.Post("/test/payments/accept", "{\"accept\":false}");
         }
 
         /// <summary>

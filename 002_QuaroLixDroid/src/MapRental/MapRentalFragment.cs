@@ -18,6 +18,7 @@ using Core.Extensions;
 using Core.Presentation;
 using Core.Presentation.Map.UiEvents;
 using Core.Presentation.MapRental;
+using Core.Presentation.PaymentPresenter;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using QuaroLix.Droid.Camera;
 using QuaroLix.Droid.MapRental.Components;
@@ -48,12 +49,14 @@ namespace QuaroLix.Droid.MapRental
         private RentalReservationPopupComponent _rentalReservationPopupComponent;
         private ErrorComponent _errorComponent;
         private ExpiredReservationComponent _expiredReservationComponent;
+        private PaymentsComponent _paymentsComponent;
 
         private SuperRentalComponent _superRentalComponent;
 
         private View _mapView;
 
         private MapRentalPresenter _presenter;
+        private PaymentsPresenter _paymentsPresenter;
         private Subject<UiEvent> _emitter;
 
         protected int LayoutResource => Resource.Layout.map_rental_fragment;
@@ -77,6 +80,7 @@ namespace QuaroLix.Droid.MapRental
             _rentalReservationPopupComponent = new RentalReservationPopupComponent(view);
             _errorComponent = new ErrorComponent((MainActivity)Context, true);
             _expiredReservationComponent = new ExpiredReservationComponent(view);
+            _paymentsComponent = new PaymentsComponent((MainActivity)Context);
             
             _telephoneComponent = new TelephoneComponent(view, this);
 
@@ -103,6 +107,7 @@ namespace QuaroLix.Droid.MapRental
          
 
             _presenter = Ioc.Container.Resolve<MapRentalPresenter>();
+            _paymentsPresenter = Ioc.Container.Resolve<PaymentsPresenter>();
 
             return view;
         }
@@ -147,6 +152,7 @@ namespace QuaroLix.Droid.MapRental
         public void Stop()
         {
             _presenter?.Stop();
+            _paymentsPresenter?.Stop();
         }
 
         private void SetupSubscriptions()
@@ -190,6 +196,12 @@ namespace QuaroLix.Droid.MapRental
             // Connect comes last so no early state is missed. Its subscription sits in the same
             // disposables and is cleared with the rest on the next setup.
             states.Connect().DisposeWith(_presenter.Disposables);
+
+            // The Cardlink page of a rental payment: started after the screen's presenter, whose
+            // start clears an earlier payment, so no old page is loaded again.
+            if (_paymentsPresenter?.Disposables?.Count > 0) _paymentsPresenter?.Disposables?.Clear();
+            _paymentsPresenter.Start(_paymentsComponent.UiEvents)
+                .Subscribe(_paymentsComponent.Render).DisposeWith(_paymentsPresenter.Disposables);
 
         }
 

@@ -12,6 +12,7 @@ using QuaroLix.Droid.MapRental.Components;
 using QuaroLix.Droid.SelectedRentalReservation.Components;
 using Core.Data.Di;
 using Core.Presentation.RentalReservationDetails;
+using Core.Presentation.PaymentPresenter;
 using Core.Presentation.Base;
 using Core.Extensions;
 using AndroidX.AppCompat.App;
@@ -32,6 +33,8 @@ namespace QuaroLix.Droid.SelectedRentalReservation
         private ExtendStep1ReservationComponent _extendStep1ReservationComponent;
         private ExtendStep2ReservationComponent _extendStep2ReservationComponent;
         private ErrorComponent _errorComponent;
+        private PaymentsPresenter _paymentsPresenter;
+        private PaymentsComponent _paymentsComponent;
         protected int LayoutResource => Resource.Layout.selected_rental_reservation_layout;
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -54,9 +57,11 @@ namespace QuaroLix.Droid.SelectedRentalReservation
             // The cast assumes this fragment is always hosted by MainActivity; any other host
             // throws InvalidCastException.
             _errorComponent = new ErrorComponent((MainActivity)Context, true);
+            _paymentsComponent = new PaymentsComponent((MainActivity)Context);
 
             _presenter =
                 Ioc.Container.Resolve<RentalReservationDetailsPresenter>();
+            _paymentsPresenter = Ioc.Container.Resolve<PaymentsPresenter>();
 
             return view;
         }
@@ -81,6 +86,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation
         public void Stop()
         {
             _presenter?.Stop();
+            _paymentsPresenter?.Stop();
         }
 
         private void SetupSubscriptions()
@@ -116,6 +122,15 @@ namespace QuaroLix.Droid.SelectedRentalReservation
             // Disposing this connection with the presenter's disposables ends the shared pipeline
             // when they are cleared.
             observable.Connect().DisposeWith(_presenter.Disposables);
+
+            // The Cardlink page of the pay and cancel buttons, started after the screen's
+            // presenter has cleared an earlier payment.
+            if (_paymentsPresenter?.Disposables?.Count > 0)
+            {
+                _paymentsPresenter?.Disposables?.Clear();
+            }
+            _paymentsPresenter.Start(_paymentsComponent.UiEvents)
+                .Subscribe(_paymentsComponent.Render).DisposeWith(_paymentsPresenter.Disposables);
         }
 
         internal bool WillConsumeBackPress()
