@@ -84,7 +84,14 @@ namespace QuaroLix.Server
             Company["info"]["bank_setup"]["details"]["viva"]["tokenization"] = baseUrl + "/viva";
             foreach (JsonNode m in _seed["members"].AsArray())
             {
-                _members.Add(new Member { Id = ++_nextId, Email = Str(m, "email"), Password = Str(m, "password"), Name = Str(m, "name"), Verified = Bool(m, "verified"), Paypass = Bool(m, "paypass"), Pin = Str(_seed, "default_pin") });
+                var member = new Member { Id = ++_nextId, Email = Str(m, "email"), Password = Str(m, "password"), Name = Str(m, "name"), Verified = Bool(m, "verified"), Paypass = Bool(m, "paypass"), Pin = Str(_seed, "default_pin") };
+                _members.Add(member);
+                foreach (JsonNode c in m["cards"]?.AsArray() ?? new JsonArray())
+                {
+                    JsonObject card = C(c).AsObject();
+                    card["id"] = ++_nextId;
+                    member.Cards.Add(card);
+                }
             }
         }
 
@@ -923,7 +930,27 @@ namespace QuaroLix.Server
             return new JsonObject { ["charge_token"] = token, ["chargeToken"] = token, ["html_redirect"] = "", ["htmlRedirect"] = "" };
         }
 
-        public JsonNode IssueChargeToken(Member m) => ChargeToken(m);
+        /// <summary>
+        /// A charge of the member's primary Viva card. A card marked three_d_secure first needs the
+        /// cardholder's 3-D Secure page, whose confirmation goes to the Viva return address.
+        /// </summary>
+        public JsonNode IssueChargeToken(Member m)
+        {
+            JsonNode token = ChargeToken(m);
+            if (Bool(m.Cards.FirstOrDefault(c => Str(c, "provider") == "viva" && Bool(c, "active")), "three_d_secure"))
+            {
+                string page = $"<html><body><p>3-D Secure: confirm the charge to your card.</p><a href=\"{BaseUrl}/public/viva/response?token={Str(token, "charge_token")}\">Confirm</a></body></html>";
+                token["html_redirect"] = page;
+                token["htmlRedirect"] = page;
+            }
+            return token;
+        }
+
+        /// <summary>
+        /// The Viva return address the 3-D Secure page lands on: "true" once for a charge token the
+        /// provider issued; the charge itself is then made (and declined) as any other.
+        /// </summary>
+        public string VivaReturn(string token) => token != null && _chargeTokens.Remove(token) ? "true" : "false";
 
         /// <summary>
         /// The card provider's tokenization call (raw answer, no envelope): checks the card, then

@@ -2,9 +2,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.OS;
 using Android.Views;
+using Android.Webkit;
 using Android.Widget;
 using Google.Android.Material.BottomNavigation;
 using AndroidX.Fragment.App;
@@ -34,9 +36,9 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void End_trip_fails_unpaid_then_pays_once_accepted_then_photos_rating_and_lock()
+        public void End_trip_by_3d_secure_viva_fails_unpaid_then_pays_once_accepted_then_photos_rating_and_lock()
         {
-            var live = OpenLivePrice(OnTrip()).View;
+            var live = OpenLivePrice(OnTrip(email: Secure)).View;
             Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip).Alpha < 1 ? live : null);
 
             // The server's conditions: with the engine running the dialog marks it and nothing is paid
@@ -46,12 +48,15 @@ namespace Droid.Tests
             Host.WaitFor(() => conditions.IsShowing ? null : conditions);
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
+            // The member's Viva card needs its 3-D Secure page; confirming it lands on the return address.
             EndTrip(live);
+            Confirm3DSecure(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
             error.GetButton(-1).PerformClick();
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
+            Confirm3DSecure(live);
             var activity = (MainActivity)ActivityThread.CurrentActivity;
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
             Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
@@ -69,7 +74,7 @@ namespace Droid.Tests
             Assert.Equal("Lock", unlock.FindViewById<Button>(Id.lockUnlock).Text);
             unlock.FindViewById<Button>(Id.lockUnlock).PerformClick();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) == null ? activity : null);
-            using var http = Member();
+            using var http = Member(Secure);
             Assert.Empty(Send(http, HttpMethod.Get, "/member/state", null).AsArray());
             var trip = Send(http, HttpMethod.Get, "/member/reservations", null)[0]["id"];
             Assert.Equal("{\"stars\":4,\"feedback\":\"Clean car\"}", Send(http, HttpMethod.Get, $"/member/reservations/{trip}/report", null)["reservation"]["information"]["rating"].ToJsonString());
@@ -102,13 +107,13 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// The driver's trip: reserved, PIN-verified and unlocked on the server; then the app
-        /// starts and the driver logs in through the user tab.
+        /// The member's trip (the driver's unless given): reserved, PIN-verified and unlocked on the
+        /// server; then the app starts and the member logs in through the user tab.
         /// </summary>
-        private static MainActivity OnTrip(bool paid = false)
+        private static MainActivity OnTrip(bool paid = false, string email = "driver@example.com")
         {
             var activity = Host.Started();
-            using var http = Member();
+            using var http = Member(email);
             var id = Send(http, HttpMethod.Post, "/member/reservations", "{\"vid\":1}")["id"].ToString();
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/verification", "{\"pin\":\"1234\"}");
             Send(http, HttpMethod.Put, $"/member/reservations/{id}/vehicle/unlock", "{}");
@@ -122,8 +127,8 @@ namespace Droid.Tests
             var tabs = Host.Find<TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_user;
             var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
-            login.FindViewById<EditText>(Id.username).Text = "driver@example.com";
-            login.FindViewById<EditText>(Id.password).Text = "Driver123";
+            login.FindViewById<EditText>(Id.username).Text = email;
+            login.FindViewById<EditText>(Id.password).Text = Password(email);
             login.FindViewById<Button>(Id.login).PerformClick();
             Looper.RunUntil(() => false, 1000);
             return activity;
@@ -149,16 +154,34 @@ namespace Droid.Tests
             confirm.GetButton(-3).PerformClick();
         }
 
+        /// <summary>
+        /// The cardholder confirms the 3-D Secure page shown in the live price's web view (follows
+        /// its link, as a tap would).
+        /// </summary>
+        private static void Confirm3DSecure(View live)
+        {
+            var web = Host.WaitFor(() => live.FindViewById<WebView>(Id.web_view) is var w && w.Visibility == ViewStates.Visible && w.Data?.Contains("3-D Secure") == true ? w : null, 20000);
+            web.LoadUrl(Regex.Match(web.Data, "href=\"([^\"]+)\"").Groups[1].Value);
+        }
+
         private static string Text(Dialog dialog, int id) => dialog.FindViewById<TextView>(id)?.Text;
 
         /// <summary>
-        /// A client of the driver's own, logged in through the server's route.
+        /// The seeded member whose Viva card needs 3-D Secure.
         /// </summary>
-        private static HttpClient Member()
+        private const string Secure = "secure@example.com";
+
+        private static string Password(string email) => email == Secure ? "Secure123" : "Driver123";
+
+        /// <summary>
+        /// A client of the member's own (the driver unless given), logged in through the server's
+        /// route.
+        /// </summary>
+        private static HttpClient Member(string email = "driver@example.com")
         {
             var http = new HttpClient();
             http.DefaultRequestHeaders.Add("access_token", "quarolix-access-token");
-            var token = Send(http, HttpMethod.Post, "/member/authenticate", "{\"email\":\"driver@example.com\",\"password\":\"Driver123\"}")["token"].ToString();
+            var token = Send(http, HttpMethod.Post, "/member/authenticate", $"{{\"email\":\"{email}\",\"password\":\"{Password(email)}\"}}")["token"].ToString();
             http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
             return http;
         }
