@@ -32,6 +32,10 @@ namespace Droid.Tests
             Assert.True(map.MyLocationEnabled);
             Assert.Equal("1/1", view.FindViewById<TextView>(R.Id.countTv).Text);
 
+            // Dragged to beside vehicle 4, the one vehicle there replaces the one near the user.
+            map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.9908, 23.7383), 15));
+            Host.WaitFor(() => map.Markers.SingleOrDefault(m => (string)m.Tag == "vehicle")?.Snippet == "4" ? map : null);
+
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
             Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
 

@@ -75,7 +75,7 @@ namespace Core.Presentation.Map
                           Total = state.SearchState.Total.Result
                       })
                   .Where(async => async.Vehicles != null)
-                  .DistinctUntilChanged(s => s.Vehicles.Count)
+                  .DistinctUntilChanged(s => s.Vehicles)
                   .Select(result => (ZALNODORApp.Store?.GetState()?.SearchState?.Filter, result.Vehicles, result.Total))
                   .Select(Filter)
                   .Select(vehicles => new VehiclesReceived(vehicles,
