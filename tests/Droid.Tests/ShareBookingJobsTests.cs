@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Text.Json.Nodes;
 using Android.App;
 using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -41,16 +42,20 @@ namespace Droid.Tests
         [Fact]
         public void Reserve_then_directions_and_cancel_within_the_free_time()
         {
-            var activity = Reserve();
+            // The scooter's pricing model has no day price.
+            var activity = Reserve("3", "SCO-103", "0.2 € /min, 8 € /hour,  € /day");
             var map = Host.Find<MapFragment>(activity);
 
             var directions = map.View.FindViewById<View>(Id.directions_cardview);
             Assert.Equal(ViewStates.Visible, directions.Visibility);
             directions.FindViewById<Button>(Id.directions_progress_directions).PerformClick();
-            Assert.StartsWith("geo:0,0?q=37.9838", ActivityThread.StartedIntents.Last().Data.ToString());
+            Assert.StartsWith("geo:0,0?q=37.9795", ActivityThread.StartedIntents.Last().Data.ToString());
 
             map.View.FindViewById<Button>(Id.button_cancel_reservation).PerformClick();
             Host.WaitFor(() => directions.Visibility == ViewStates.Gone ? directions : null);
+            // The reserved vehicle's placeholder gives way to the free vehicles again.
+            var google = Host.Find<SupportMapFragment>(activity).Map;
+            Host.WaitFor(() => google.Markers.Any(m => m.Snippet == "3") && google.Markers.All(m => m.Snippet != "0") ? google : null);
             Assert.Empty(Call(HttpMethod.Get, "/member/state")["results"].AsArray());
             Assert.DoesNotContain(Call(HttpMethod.Get, "/member/transactions")["results"].AsArray(), t => t["description"].ToString().StartsWith("Cancellation"));
         }
@@ -141,20 +146,22 @@ namespace Droid.Tests
 
         /// <summary>
         /// The driver logged in with a PayPal account on file (added by the test's own calls),
-        /// reserves vehicle 1 on the share map tab and closes the confirmation.
+        /// reserves a vehicle (1 unless told) on the share map tab, sees its code, plate and prices
+        /// and closes the confirmation.
         /// </summary>
-        private static MainActivity Reserve()
+        private static MainActivity Reserve(string vehicle = "1", string plate = "YHA-1001", string tarif = "0.3 € /min, 12 € /hour, 45 € /day")
         {
             var activity = Host.LoggedIn();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             Call(HttpMethod.Post, "/member/paypal/register", "{\"nonce\":\"test\"}");
             Host.Post("/test/payments/accept", "{\"accept\":false}");
 
-            TapReserve(activity);
+            TapReserve(activity, vehicle);
 
             var confirm = Host.WaitFor(() => Host.Find<ConfirmReservationFragment>(activity)?.View);
             var code = Host.WaitFor(() => confirm.FindViewById<TextView>(Id.reservation_code).Text is { Length: > 0 } c ? c : null);
-            Assert.Equal("YHA-1001", confirm.FindViewById<TextView>(Id.plate).Text);
+            Assert.Equal(plate, confirm.FindViewById<TextView>(Id.plate).Text);
+            Assert.Equal(tarif, confirm.FindViewById<TextView>(Id.tarif).Text);
             var booking = Call(HttpMethod.Get, "/member/state")["results"][0];
             Assert.Equal(code, booking["information"]["code"].ToString());
             confirm.FindViewById<Button>(Id.ok).PerformClick();
@@ -163,17 +170,19 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// On the share map tab the user taps vehicle 1 and its reserve button.
+        /// On the share map tab the user zooms out, taps the vehicle (1 unless told) and its reserve button.
         /// </summary>
-        private static void TapReserve(MainActivity activity)
+        private static void TapReserve(MainActivity activity, string vehicle = "1")
         {
             var map = ShareMapTab(activity);
             var google = Host.WaitFor(() => Host.Find<SupportMapFragment>(activity)?.Map);
+            Host.WaitFor(() => google.Markers.FirstOrDefault(m => (string)m.Tag == "vehicle"));
+            google.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
             var details = map.View.FindViewById<View>(Id.vehicleDetails_container);
             // A tap made while the first search is still loading is undone by its results; the user taps again.
             for (var i = 0; i < 5 && details.Visibility != ViewStates.Visible; i++)
             {
-                google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == "1" && (string)m.Tag == "vehicle")));
+                google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == vehicle && (string)m.Tag == "vehicle")));
                 Looper.RunUntil(() => details.Visibility == ViewStates.Visible, 2000);
             }
             details.FindViewById<Button>(Id.reserve_button).PerformClick();
