@@ -584,6 +584,9 @@ namespace Android.Views
                     case "enabled":
                         view.Enabled = value != "false";
                         break;
+                    case "alpha":
+                        view.Alpha = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+                        break;
                     case "background":
                         view.Background = new Drawable(value.Substring(value.IndexOf('/') + 1));
                         break;

@@ -37,12 +37,14 @@ namespace Droid.Tests
         public void End_trip_fails_unpaid_then_pays_once_accepted_then_photos_rating_and_lock()
         {
             var live = OpenLivePrice(OnTrip()).View;
-            Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip).Alpha < 1 ? live : null);
+            // End trip is dimmed from the start: it does nothing before the trip is a minute old.
+            Assert.Equal(0.5f, live.FindViewById<Button>(Id.end_trip).Alpha);
 
             // The server's conditions: with the engine running the dialog marks it and nothing is paid
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":true}");
             EndTrip(live);
-            var conditions = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => Text(d, Id.text_3) == "The engine is not off"));
+            var conditions = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => d.FindViewById<ImageView>(Id.precondition_3_done)?.Drawable?.Name == "x_mark"));
+            Assert.Equal(new[] { "The vehicle is outside the allowed area", "The key is not in its place", "The engine is not off" }, new[] { Id.text_1, Id.text_2, Id.text_3 }.Select(id => Text(conditions, id)));
             Host.WaitFor(() => conditions.IsShowing ? null : conditions);
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
