@@ -191,7 +191,7 @@ namespace Droid.Tests
             Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
             // A Cardlink card: its page is requested once, by the web view, so one registration.
             AddCard(payments, Resource.Id.cardlink_btn);
-            Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
+            Host.WaitFor(() => cards.ChildCount == 3 ? cards : null);
             Assert.Single(Regex.Matches(Member(HttpMethod.Get, "/member/transactions", null), "\"payment_provider\":\"cardlink\""));
         }
 
