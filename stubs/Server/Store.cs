@@ -47,7 +47,7 @@ namespace QuaroLix.Server
         public DateTime Created, Start, Stop;
         public DateTime? Unlock, Lock, End, Cancel;
         public double? Price;
-        public double ExtraCost;
+        public double ExtraCost, PaidCost;
         public bool Paid, DamagesBefore, DamagesAfter, Locked = true;
         public int Damages, Images;
         public List<int> Transactions = new List<int>();
@@ -800,14 +800,18 @@ namespace QuaroLix.Server
             if (!AcceptPayments) throw new ApiError(402, "Payment declined");
         }
 
+        /// <summary>
+        /// Charges a finished share trip, or what a rental owes: its price with its extensions, less what was paid.
+        /// </summary>
         public object Pay(Member m, string id, string provider)
         {
             Booking b = Own(m, id);
             if (b.Scope == "sharing" && (b.End == null || !(b.State is "ontrip" or "payment_failed"))) throw new ApiError(400, "There is nothing to pay for this reservation");
-            if (b.Scope == "rental" && (b.Paid || b.State != "booked")) throw new ApiError(400, "The reservation is already paid");
+            double owed = Math.Round(CurrentPrice(b) - b.PaidCost, 2);
+            if (b.Scope == "rental" && (owed <= 0 || !b.Active)) throw new ApiError(400, "The reservation is already paid");
             try
             {
-                Charge(m, b, provider, CurrentPrice(b), $"Reservation {b.Code}");
+                Charge(m, b, provider, owed, $"Reservation {b.Code}");
             }
             catch (ApiError)
             {
@@ -816,7 +820,8 @@ namespace QuaroLix.Server
             }
             b.Provider = provider;
             b.Paid = true;
-            b.State = "paid";
+            b.PaidCost += owed;
+            if (b.Scope == "sharing" || b.State == "booked") b.State = "paid";
             return provider == "paypal" ? "paid" : true;
         }
 

@@ -54,7 +54,7 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void Rental_is_paid_after_one_declined_payment_and_then_unlocked()
+        public void Rental_is_paid_after_one_declined_payment_unlocked_at_the_car_extended_ended_and_locked()
         {
             var activity = Host.LoggedIn();
             Member("POST", "/test/payments/accept", "{\"accept\":true}");
@@ -73,24 +73,56 @@ namespace Droid.Tests
             Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
             Assert.Contains("\"paid\":true", Member("GET", $"/member/reservations/{id}/report", ""));
 
+            // Far from the car (the default position) Unlock is dimmed; at the car it is not
             details = OpenDetails(activity);
             string unlock = activity.GetString(Resource.String.unlock_button_rental);
-            Host.WaitFor(() => ButtonTexts(details).Contains(unlock) ? details : null);
+            Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha < 1));
+            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
+            details.FindViewById<View>(Resource.Id.reset_button).PerformClick();
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().UserLocationState.UserLocation?.Latitude == 37.968 ? activity : null);
+            details = OpenDetails(activity);
+            Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha == 1));
             Click(details, unlock);
 
-            Host.WaitFor(() => ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.State == Constants.States.OnTrip ? details : null);
+            string end = activity.GetString(Resource.String.end_rental), extend = activity.GetString(Resource.String.extend_button);
+            Assert.Equal(new[] { extend, end }, Host.WaitFor(() => ButtonTexts(details) is { Length: 2 } t && t[1] == end ? t : null));
             Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
+
+            // +10 minutes: the extension's payment is declined, the next one is priced from the new
+            // return time and pays what both extensions owe
+            Member("POST", "/test/payments/accept", "{\"accept\":false}");
+            int dialogs = Android.App.ActivityThread.Dialogs.Count;
+            ExtendBy10Minutes(details);
+            Host.WaitFor(() => Android.App.ActivityThread.Dialogs.Skip(dialogs).Select(d => d.FindViewById<TextView>(Android.Resource.Id.Message)?.Text).FirstOrDefault(t => t == "Payment declined"));
+            Member("POST", "/test/payments/accept", "{\"accept\":true}");
+            ExtendBy10Minutes(details);
+            var popup = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View.FindViewById<View>(Resource.Id.rental_reservation_payment) is { Visibility: ViewStates.Visible } p ? p : null);
+            popup.FindViewById<Button>(Resource.Id.okPaymentButton).PerformClick();
+            var paid = System.Text.Json.JsonDocument.Parse(Member("GET", "/member/transactions", "")).RootElement.GetProperty("results")[0];
+            Assert.Equal(("success", 70.0), (paid.GetProperty("status").GetString(), paid.GetProperty("price").GetProperty("gross").GetDouble()));
+
+            // End: the return conditions, the photos after the trip, then Confirm locks the car
+            details = OpenDetails(activity);
+            Host.WaitFor(() => ButtonTexts(details).Contains(end) ? details : null);
+            Click(details, end);
+            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
+            damages.FindViewById<Button>(Resource.Id.next).PerformClick();
+            damages.FindViewById<Button>(Resource.Id.next).PerformClick();
+            string confirm = activity.GetString(Resource.String.confirm_text);
+            details = Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View is { } v && ButtonTexts(v).Contains(confirm) ? v : null);
+            Click(details, confirm);
+            Host.WaitFor(() => Member("GET", $"/member/reservations/{id}/report", "").Contains("\"state\":\"completed\"") ? details : null);
+            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
             Leave(activity);
         }
 
         [Fact]
-        public void Expired_rental_is_ended_from_the_expired_popup_and_asks_for_damage_photos()
+        public void Expired_rental_that_never_started_is_unlocked_and_ended_from_the_expired_popup_and_asks_for_damage_photos()
         {
             var activity = Host.LoggedIn();
             Member("POST", "/test/payments/accept", "{\"accept\":true}");
             string id = Reserve(DateTime.UtcNow.AddHours(-2).AddMinutes(-1));
             Member("POST", $"/member/reservations/{id}/pay/paypass", "");
-            Member("PUT", $"/member/reservations/{id}/vehicle/unlock", "");
 
             var map = RentalTab(activity);
             var expired = map.FindViewById<View>(Resource.Id.expired_rental);
@@ -136,6 +168,16 @@ namespace Droid.Tests
             Host.WaitFor(() => title.Text?.StartsWith("1 ") == true ? title : null).PerformClick();
             Host.WaitFor(() => list.FindViewHolderForAdapterPosition(0)?.ItemView).PerformClick();
             return Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
+        }
+
+        /// <summary>
+        /// Extend, then the step-1 button that offers 10 more minutes at its quoted price.
+        /// </summary>
+        private static void ExtendBy10Minutes(View details)
+        {
+            Click(details, details.Context.GetString(Resource.String.extend_button));
+            var small = details.FindViewById<Button>(Resource.Id.re_details_extend_step_1_small_time_extend);
+            Host.WaitFor(() => small.Visibility == ViewStates.Visible && small.Text?.StartsWith("Extend by 10 minutes (") == true ? small : null).PerformClick();
         }
 
         private static string[] ButtonTexts(View details) => Buttons(details).Select(b => b.Text).ToArray();

@@ -92,8 +92,8 @@ namespace Core.Domain.App
         }
 
         /// <summary>
-        /// Reservation states; ToState maps the server's names. Closed, Active,
-        /// VehicleToReservationConfirm and RentalAccepted have no server name.
+        /// Reservation states; ToState maps the server's names. Closed and Active have no server
+        /// name; RentalAccepted and VehicleToReservationConfirm are the same values as OnTrip and Ended.
         /// </summary>
         public enum States
         {
@@ -109,8 +109,8 @@ namespace Core.Domain.App
             Ended,
             Closed,
             Active,
-            VehicleToReservationConfirm,
-            RentalAccepted
+            VehicleToReservationConfirm = Ended,
+            RentalAccepted = OnTrip
         }
 
         /// <summary>

@@ -790,8 +790,10 @@ namespace Core.Domain.Reservation
                         .Subscribe(response =>
                         {
                             // On success the disposables are not cleared, unlike in the other
-                            // creators.
+                            // creators. The reservations are fetched again so the selected one
+                            // carries its new stop time, from which the next quotes are priced.
                             dispatch(ExtendReservationRequestSucceeded(response.Results));
+                            ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, disposables, fromPresenter));
                         }, error =>
                         {
                             dispatch(ExtendReservationRequestFailed(ErrorFactory.CreateError(error)));

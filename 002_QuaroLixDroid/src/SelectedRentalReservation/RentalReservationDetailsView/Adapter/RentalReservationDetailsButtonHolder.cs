@@ -55,10 +55,10 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                 _button.SetTextColor(new Color(_button.Context.GetColor(Resource.Color.card_color)));
             }
             _button.Text = title;
-            if (_button.Text == _button.Context.GetString(Resource.String.ConfirmReservation) || _button.Text == _button.Context.GetString(Resource.String.PickUpTime))
+            if (_button.Text == _button.Context.GetString(Resource.String.confirm_text) || _button.Text == _button.Context.GetString(Resource.String.unlock_button_rental))
             {
                 // Alpha also serves as the disabled flag: 1 means active, 0.5 means dimmed and not
-                // clickable. Only confirm and pick-up titles change it, and other titles keep the
+                // clickable. Only confirm and unlock titles change it, and other titles keep the
                 // previous values.
                 if (_button.Alpha == 1 & disableButton)
                 {
