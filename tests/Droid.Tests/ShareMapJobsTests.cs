@@ -51,7 +51,7 @@ namespace Droid.Tests
             view.FindViewById<ImageButton>(R.Id.button_search_tabs).PerformClick();
             var address = view.FindViewById<TextView>(R.Id.address);
             Host.WaitFor(() => address.Text?.Trim() == "37.9838, 23.7275" ? address : null);
-            Assert.Equal(ViewStates.Visible, view.FindViewById<View>(R.Id.background).Visibility);
+            Host.WaitFor(() => view.FindViewById<View>(R.Id.background) is { Visibility: ViewStates.Visible } b ? b : null);
 
             // Backing out of the picker once, then picking a place.
             ActivityThread.StartedIntents.Clear();
