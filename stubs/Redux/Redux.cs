@@ -44,7 +44,9 @@ namespace Redux
     /// a time and in order: a dispatch made while the subscribers are being told (by a subscriber,
     /// or on another thread) queues its state for the thread that is telling them, and returns,
     /// so two threads never wait on each other's subscribers. A new subscriber gets the current
-    /// state at once.
+    /// state in the same way: at once, unless another thread is telling the subscribers, which
+    /// then tells it first, so one subscriber never gets two states at the same time or an older
+    /// state after a newer one.
     /// </summary>
     public class Store<TState> : IStore<TState>
     {
@@ -53,7 +55,8 @@ namespace Redux
         private readonly Dispatcher _dispatcher;
         private TState _state;
         private IObserver<TState>[] _observers = new IObserver<TState>[0];
-        private readonly Queue<TState> _pending = new Queue<TState>();
+        // Each state waiting to be told, with the one new subscriber it is for (null: all of them).
+        private readonly Queue<(TState State, IObserver<TState> Only)> _pending = new Queue<(TState, IObserver<TState>)>();
         private bool _notifying;
 
         public Store(Reducer<TState> reducer, TState initialState, params Middleware<TState>[] middlewares)
@@ -82,8 +85,9 @@ namespace Redux
             lock (_sync)
             {
                 _observers = _observers.Append(observer).ToArray();
+                _pending.Enqueue((_state, observer));
             }
-            observer.OnNext(GetState());
+            TellPending();
             return new Subscription(this, observer);
         }
 
@@ -92,10 +96,22 @@ namespace Redux
             lock (_sync)
             {
                 _state = _reducer(_state, action);
-                _pending.Enqueue(_state);
+                _pending.Enqueue((_state, null));
+            }
+            TellPending();
+            return action;
+        }
+
+        /// <summary>
+        /// Tells the queued states, unless another thread is already telling them.
+        /// </summary>
+        private void TellPending()
+        {
+            lock (_sync)
+            {
                 if (_notifying)
                 {
-                    return action;
+                    return;
                 }
                 _notifying = true;
             }
@@ -103,20 +119,20 @@ namespace Redux
             {
                 while (true)
                 {
-                    TState state;
+                    (TState State, IObserver<TState> Only) next;
                     IObserver<TState>[] observers;
                     lock (_sync)
                     {
                         if (_pending.Count == 0)
                         {
                             _notifying = false;
-                            return action;
+                            return;
                         }
-                        state = _pending.Dequeue();
-                        observers = _observers;
+                        next = _pending.Dequeue();
+                        observers = next.Only != null ? new[] { next.Only } : _observers.Where(o => !_pending.Any(p => p.Only == o)).ToArray();
                     }
                     foreach (var observer in observers)
-                        observer.OnNext(state);
+                        observer.OnNext(next.State);
                 }
             }
             catch

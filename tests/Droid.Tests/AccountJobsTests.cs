@@ -131,7 +131,7 @@ namespace Droid.Tests
         {
             var activity = Host.Started();
             Public("/member/register", "{\"email\":\"firm@example.com\",\"password\":\"Firm12345!\",\"customer_type\":\"company\"}");
-            LogIn(activity, "firm@example.com", "Firm12345!");
+            Host.LogIn(activity, "firm@example.com", "Firm12345!");
 
             // Driver: a name typed, left and saved.
             var info = OpenInfo(activity);
@@ -147,6 +147,7 @@ namespace Droid.Tests
             // Billing, on the screen opened again: a company without a profile is asked for its
             // VAT; a known VAT fills the profile in, which is then saved.
             info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
+            Host.WaitFor(() => Host.Find<InfoFragment>(activity) == null ? activity : null);
             info = OpenInfo(activity);
             var billing = info.ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
             var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
@@ -230,20 +231,6 @@ namespace Droid.Tests
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
             return Host.WaitFor(() => Host.Find<ProfileFragment>(activity) is { View: not null } p ? p : null);
-        }
-
-        /// <summary>
-        /// Logs in through the login tab as Host.LoggedIn does, for a member made by the test.
-        /// </summary>
-        private static void LogIn(MainActivity activity, string email, string password)
-        {
-            var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
-            tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
-            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
-            login.FindViewById<EditText>(Resource.Id.username).Text = email;
-            login.FindViewById<EditText>(Resource.Id.password).Text = password;
-            login.FindViewById<Button>(Resource.Id.login).PerformClick();
-            Host.WaitFor(() => Ioc.Container.Resolve<IAccountManager>().GetToken());
         }
 
         private static string Public(string route, string json)

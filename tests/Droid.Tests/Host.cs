@@ -51,6 +51,7 @@ namespace Droid.Tests
         public static void StopServer()
         {
             _server?.StopAsync().Wait();
+            _server?.DisposeAsync().AsTask().Wait();
             _server = null;
             NewPort();
         }
@@ -83,16 +84,20 @@ namespace Droid.Tests
         {
             StartServer();
             var activity = Launch();
-            WaitFor(() => Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity));
+            WaitFor(() => Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity), 30000);
             return activity;
         }
 
         /// <summary>
         /// The app started and the seeded driver logged in through the login tab.
         /// </summary>
-        public static MainActivity LoggedIn(string email = "driver@example.com", string password = "Driver123")
+        public static MainActivity LoggedIn(string email = "driver@example.com", string password = "Driver123") => LogIn(Started(), email, password);
+
+        /// <summary>
+        /// Logs the member in through the login tab and waits until the app has left the login screen.
+        /// </summary>
+        public static MainActivity LogIn(MainActivity activity, string email, string password)
         {
-            var activity = Started();
             var tabs = Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             tabs.View.FindViewById<Google.Android.Material.BottomNavigation.BottomNavigationView>(QuaroLix.Droid.Resource.Id.nav_host_fragment).SelectedItemId = QuaroLix.Droid.Resource.Id.click_user;
             var login = WaitFor(() => Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
@@ -100,7 +105,7 @@ namespace Droid.Tests
             login.FindViewById<Android.Widget.EditText>(QuaroLix.Droid.Resource.Id.password).Text = password;
             login.FindViewById<Android.Widget.Button>(QuaroLix.Droid.Resource.Id.login).PerformClick();
             var accounts = Ioc.Container.Resolve<Core.Domain.Auth.IAccountManager>();
-            WaitFor(() => string.IsNullOrEmpty(accounts.GetToken()) ? null : accounts);
+            WaitFor(() => string.IsNullOrEmpty(accounts.GetToken()) || Find<QuaroLix.Droid.Login.LoginFragment>(activity) != null ? null : accounts);
             Looper.RunUntil(() => false, 500);
             return activity;
         }

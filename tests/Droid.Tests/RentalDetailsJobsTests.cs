@@ -79,7 +79,7 @@ namespace Droid.Tests
             Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha < 1));
             Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
             details.FindViewById<View>(Resource.Id.reset_button).PerformClick();
-            Host.WaitFor(() => ZALNODORApp.Store.GetState().UserLocationState.UserLocation?.Latitude == 37.968 ? activity : null);
+            Host.WaitFor(() => ZALNODORApp.Store.GetState().UserLocationState.UserLocation?.Latitude == 37.968 && Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
             details = OpenDetails(activity);
             Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha == 1));
             Click(details, unlock);

@@ -124,9 +124,10 @@ namespace Droid.Tests
             var activity = Host.LoggedIn();
             AddVivaCard();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 4 s later.
+            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 8 s later.
             string Utc(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ss.000Z");
-            var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(4)), ["stop_time"] = Utc(DateTime.UtcNow.AddSeconds(8)),
+            var stop = DateTime.UtcNow.AddSeconds(12);
+            var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(4)), ["stop_time"] = Utc(stop),
                 ["start_station_id"] = 3, ["stop_station_id"] = 3, ["rental"] = new JObject { ["pay_now"] = true } };
             var id = Member(HttpMethod.Post, "/member/reservations?calculate_cost_only=false", booking)["id"];
             Member(HttpMethod.Post, $"/member/reservations/{id}/pay/viva");
@@ -140,6 +141,7 @@ namespace Droid.Tests
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1 ? r : null);
 
             // After the return time the expired popup offers to end it, which opens its details.
+            Looper.RunUntil(() => DateTime.UtcNow > stop, 15000);
             view = BackToRentalMap(activity);
             var expired = Host.WaitFor(() => view.FindViewById<View>(R.Id.expired_rental) is var e && e.Visibility == ViewStates.Visible ? e : null);
             expired.FindViewById<Button>(R.Id.expiredButton).PerformClick();

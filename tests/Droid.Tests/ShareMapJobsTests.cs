@@ -28,9 +28,7 @@ namespace Droid.Tests
             var (_, view, map) = OpenShareMap();
 
             Assert.Equal(2, map.Markers.Count(m => (string)m.Tag == "station"));
-            Assert.Single(map.Polygons);
-            Assert.True(map.MyLocationEnabled);
-            Assert.Equal("1/1", view.FindViewById<TextView>(R.Id.countTv).Text);
+            Host.WaitFor(() => map.Polygons.Count == 1 && map.MyLocationEnabled && view.FindViewById<TextView>(R.Id.countTv).Text == "1/1" ? map : null);
 
             // Dragged to beside vehicle 4, the one vehicle there replaces the one near the user.
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.9908, 23.7383), 15));

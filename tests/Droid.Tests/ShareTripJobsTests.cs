@@ -126,14 +126,7 @@ namespace Droid.Tests
                 Send(http, HttpMethod.Post, $"/member/reservations/{id}/pay/paypass", "{}");
             }
 
-            var tabs = Host.Find<TabsAppFragment>(activity);
-            tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_user;
-            var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
-            login.FindViewById<EditText>(Id.username).Text = email;
-            login.FindViewById<EditText>(Id.password).Text = Password(email);
-            login.FindViewById<Button>(Id.login).PerformClick();
-            Looper.RunUntil(() => false, 1000);
-            return activity;
+            return Host.LogIn(activity, email, Password(email));
         }
 
         private static Fragment OpenLivePrice(MainActivity activity)
