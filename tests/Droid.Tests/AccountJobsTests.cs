@@ -258,7 +258,7 @@ namespace Droid.Tests
         /// </summary>
         private static string DialogMessage()
         {
-            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault());
+            var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.IsShowing && d.FindViewById<TextView>(Android.Resource.Id.Message) != null));
             var message = dialog.FindViewById<TextView>(Android.Resource.Id.Message).Text;
             dialog.GetButton(-1).PerformClick();
             return message;

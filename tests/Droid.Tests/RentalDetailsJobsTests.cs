@@ -131,7 +131,7 @@ namespace Droid.Tests
 
             Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity));
-            Assert.Contains("\"state\":\"ended\"", Member("GET", $"/member/reservations/{id}/report", ""));
+            Host.WaitFor(() => Member("GET", $"/member/reservations/{id}/report", "").Contains("\"state\":\"ended\"") ? activity : null);
             Leave(activity);
         }
 

@@ -124,9 +124,9 @@ namespace Droid.Tests
             var activity = Host.LoggedIn();
             AddVivaCard();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 8 s later.
+            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 12 s later.
             string Utc(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ss.000Z");
-            var stop = DateTime.UtcNow.AddSeconds(12);
+            var stop = DateTime.UtcNow.AddSeconds(16);
             var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(4)), ["stop_time"] = Utc(stop),
                 ["start_station_id"] = 3, ["stop_station_id"] = 3, ["rental"] = new JObject { ["pay_now"] = true } };
             var id = Member(HttpMethod.Post, "/member/reservations?calculate_cost_only=false", booking)["id"];

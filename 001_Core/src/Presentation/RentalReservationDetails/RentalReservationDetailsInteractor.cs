@@ -293,7 +293,7 @@ namespace Core.Presentation.RentalReservationDetails
                   .DistinctUntilChanged()
                   .Zip(Observable.Return(ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation), 
                        (days, reservation) => new { MaxAllowedDays = days, Reservation = reservation})
-                  .Where(zip => zip.Reservation != null)
+                  .Where(zip => zip.Reservation != null && zip.Reservation.Id != -1)
                   .DistinctUntilChanged()
                   .Select(result =>
                   {
