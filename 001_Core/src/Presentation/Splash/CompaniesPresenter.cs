@@ -35,7 +35,7 @@ namespace Core.Presentation.Splash
 
         /// <summary>
         /// Skip(1) drops the init status current at subscription, so only a load started from here
-        /// navigates. Without a chosen environment the view gets the list and calls back
+        /// navigates; the subscription is made on this thread, before that load starts. Without a chosen environment the view gets the list and calls back
         /// SetEnvironment.
         /// </summary>
         public override void StartSubscriptions()
@@ -43,7 +43,7 @@ namespace Core.Presentation.Splash
             ZALNODORApp.Store.Select(state => state.InitState.Init)
                 .DistinctUntilChanged()
                 .Skip(1)
-                .ManageThreading()
+                .ObserveOn(ZALNODORApp.MainThreadPolicy.Scheduler)
                 .Subscribe(OnInit)
                 .DisposeWith(Disposables);
 
