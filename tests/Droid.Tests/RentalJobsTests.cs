@@ -122,26 +122,28 @@ namespace Droid.Tests
         public void J20_reservations_list_with_the_active_popup_then_the_expired_one_leads_to_details()
         {
             var activity = Host.LoggedIn();
+            Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(R.Id.nav_host_fragment).SelectedItemId = R.Id.click_list;
+            var view = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
             AddVivaCard();
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return 12 s later.
+            // The driver's own paid rental (booked elsewhere): pick-up in 4 s, return after the
+            // map's next 30 s poll.
             string Utc(DateTime t) => t.ToString("yyyy-MM-ddTHH:mm:ss.000Z");
-            var stop = DateTime.UtcNow.AddSeconds(16);
+            var stop = DateTime.UtcNow.AddSeconds(40);
             var booking = new JObject { ["vgid"] = 1, ["scope"] = "rental", ["start_time"] = Utc(DateTime.UtcNow.AddSeconds(4)), ["stop_time"] = Utc(stop),
                 ["start_station_id"] = 3, ["stop_station_id"] = 3, ["rental"] = new JObject { ["pay_now"] = true } };
             var id = Member(HttpMethod.Post, "/member/reservations?calculate_cost_only=false", booking)["id"];
             Member(HttpMethod.Post, $"/member/reservations/{id}/pay/viva");
 
-            // Back on the rental map after the pick-up time: the rental has just become active.
-            var view = BackToRentalMap(activity);
-            var popup = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation) is var p && p.Visibility == ViewStates.Visible ? p : null);
+            // The rental map, shown since before the booking, sees it become active at its next poll.
+            var popup = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation) is var p && p.Visibility == ViewStates.Visible ? p : null, 35000);
             Assert.Equal("Active!", popup.FindViewById<TextView>(R.Id.popupTitleText).Text);
             var title = view.FindViewById<TextView>(R.Id.reservations_title);
             Host.WaitFor(() => title.Text == "1 reservation (1 Active)" ? title : null).PerformClick();
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1 ? r : null);
 
             // After the return time the expired popup offers to end it, which opens its details.
-            Looper.RunUntil(() => DateTime.UtcNow > stop, 15000);
+            Looper.RunUntil(() => DateTime.UtcNow > stop, 40000);
             view = BackToRentalMap(activity);
             var expired = Host.WaitFor(() => view.FindViewById<View>(R.Id.expired_rental) is var e && e.Visibility == ViewStates.Visible ? e : null);
             expired.FindViewById<Button>(R.Id.expiredButton).PerformClick();
