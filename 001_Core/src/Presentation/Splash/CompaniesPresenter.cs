@@ -35,8 +35,8 @@ namespace Core.Presentation.Splash
 
         /// <summary>
         /// Skip(1) drops the init status current at subscription, so only a load started from here
-        /// navigates; the subscription is made on this thread, before that load starts. Without a chosen environment the view gets the list and calls back
-        /// SetEnvironment.
+        /// navigates; the subscription is made on this thread, before that load starts. Without a
+        /// chosen environment the view gets the list and calls back SetEnvironment.
         /// </summary>
         public override void StartSubscriptions()
         {
