@@ -33,12 +33,12 @@ namespace Droid.Tests
             var tabs = Host.Find<QuaroLix.Droid.TabsApp.TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Resource.Id.nav_host_fragment).SelectedItemId = Resource.Id.click_user;
             var login = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
-            login.FindViewById<TextView>(Resource.Id.faq).PerformClick();
+            login.FindViewById<TextView>(Resource.Id.faq).Tap();
             var faq = Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("FaqFragment")?.View);
             var list = faq.FindViewById<RecyclerView>(Resource.Id.faqList);
             Host.WaitFor(() => list.ChildCount > 0 ? list : null);
             Assert.False(string.IsNullOrEmpty(list.GetChildAt(0).FindViewById<TextView>(Resource.Id.txtQuestion).Text));
-            faq.FindViewById<ImageView>(Resource.Id.faqBack).PerformClick();
+            faq.FindViewById<ImageView>(Resource.Id.faqBack).Tap();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
             Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("FaqFragment"));
         }
@@ -47,24 +47,24 @@ namespace Droid.Tests
         public void Security_changes_the_pin_and_the_password_after_a_mismatching_confirmation_of_each()
         {
             var activity = Host.LoggedIn();
-            OpenProfile(activity).View.FindViewById<View>(Resource.Id.security_card).PerformClick();
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.security_card).Tap();
             var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Profile.Security.SecurityFragment>(activity)?.View);
             view.FindViewById<EditText>(Resource.Id.current_pin_input).Text = "1234";
             view.FindViewById<EditText>(Resource.Id.new_pin_input).Text = "4321";
             view.FindViewById<EditText>(Resource.Id.confirm_pin_input).Text = "4322";
-            view.FindViewById<Button>(Resource.Id.save_pin).PerformClick();
+            view.FindViewById<Button>(Resource.Id.save_pin).Tap();
             Assert.Equal("The PINs do not match.", DialogMessage());
             view.FindViewById<EditText>(Resource.Id.confirm_pin_input).Text = "4321";
-            view.FindViewById<Button>(Resource.Id.save_pin).PerformClick();
+            view.FindViewById<Button>(Resource.Id.save_pin).Tap();
             Assert.Equal("Your PIN has been changed.", DialogMessage());
 
             view.FindViewById<EditText>(Resource.Id.current_password_input).Text = "Driver123";
             view.FindViewById<EditText>(Resource.Id.new_password_input).Text = "Driver456";
             view.FindViewById<EditText>(Resource.Id.confirm_password_input).Text = "Driver457";
-            view.FindViewById<Button>(Resource.Id.save_password).PerformClick();
+            view.FindViewById<Button>(Resource.Id.save_password).Tap();
             Assert.Equal("The passwords do not match.", DialogMessage());
             view.FindViewById<EditText>(Resource.Id.confirm_password_input).Text = "Driver456";
-            view.FindViewById<Button>(Resource.Id.save_password).PerformClick();
+            view.FindViewById<Button>(Resource.Id.save_password).Tap();
             Assert.Equal("Your password has been changed.", DialogMessage());
         }
 
@@ -72,31 +72,31 @@ namespace Droid.Tests
         public void Settings_turn_on_fingerprint_login_and_push_and_change_the_language()
         {
             var activity = Host.LoggedIn();
-            OpenProfile(activity).View.FindViewById<Button>(Resource.Id.settings).PerformClick();
+            OpenProfile(activity).View.FindViewById<Button>(Resource.Id.settings).Tap();
             var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Settings.SettingsFragment>(activity)?.View);
             var finger = view.FindViewById<CheckBox>(Resource.Id.settings_check_finger);
             Assert.Equal(ViewStates.Visible, finger.Visibility);
-            finger.PerformClick();
+            finger.Tap();
             var prompt = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault());
             var fields = prompt.Window.DecorView.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_password);
             fields.FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver123";
             prompt.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_confirm_password).FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver124";
-            prompt.FindViewById<Button>(Resource.Id.change_password_done).PerformClick();
+            prompt.FindViewById<Button>(Resource.Id.change_password_done).Tap();
             Assert.Equal("The password is not correct.", DialogMessage());
             prompt.FindViewById<ViewGroup>(Resource.Id.dialog_password_auth_confirm_password).FindViewById<EditText>(Resource.Id.dialog_password_auth_edit_text).Text = "Driver123";
-            prompt.FindViewById<Button>(Resource.Id.change_password_done).PerformClick();
+            prompt.FindViewById<Button>(Resource.Id.change_password_done).Tap();
             Host.WaitFor(() => prompt.IsShowing ? null : prompt);
             Assert.True(finger.Checked);
 
             var push = view.FindViewById<CheckBox>(Resource.Id.settings_check_push);
             var wasOn = push.Checked;
-            push.PerformClick();
+            push.Tap();
             Host.WaitFor(() => push.Checked != wasOn ? push : null);
 
-            view.FindViewById<Button>(Resource.Id.settings_change_language).PerformClick();
+            view.FindViewById<Button>(Resource.Id.settings_change_language).Tap();
             var picker = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault()?.FindViewById<RecyclerView>(Resource.Id.recyclerviewSingleChoiceItem));
             Assert.Equal("Portuguese", picker.GetChildAt(0).FindViewById<TextView>(Resource.Id.textViewPickerListItemValue).Text);
-            picker.GetChildAt(0).PerformClick();
+            picker.GetChildAt(0).Tap();
 
             // The activity is recreated in the new language and comes back on the settings.
             var recreated = Host.WaitFor(() => ActivityThread.CurrentActivity != activity ? ActivityThread.CurrentActivity as MainActivity : null);
@@ -116,7 +116,7 @@ namespace Droid.Tests
             Member(HttpMethod.Put, $"/member/reservations/{id}/cancel/paymentexpress", null);
             Member(HttpMethod.Post, "/member/viva/register", null);
 
-            OpenProfile(activity).View.FindViewById<View>(Resource.Id.history_card).PerformClick();
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.history_card).Tap();
             var view = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Profile.History.HistoryFragment>(activity)?.View);
             var history = view.FindViewById<RecyclerView>(Resource.Id.history_recycler);
             Host.WaitFor(() => history.ChildCount > 0 ? history : null);
@@ -141,23 +141,23 @@ namespace Droid.Tests
             first.RequestFocus();
             first.Text = "Dora";
             first.ClearFocus();
-            driver.FindViewById<Button>(Resource.Id.driverSave).PerformClick();
+            driver.FindViewById<Button>(Resource.Id.driverSave).Tap();
             Host.WaitFor(() => Member(HttpMethod.Get, "/member/personal", null).Contains("\"firstname\":\"Dora\"") ? first : null);
 
             // Billing, on the screen opened again: a company without a profile is asked for its
             // VAT; a known VAT fills the profile in, which is then saved.
-            info.View.FindViewById<ImageButton>(Resource.Id.back_button).PerformClick();
+            info.View.FindViewById<ImageButton>(Resource.Id.back_button).Tap();
             Host.WaitFor(() => Host.Find<InfoFragment>(activity) == null ? activity : null);
             info = OpenInfo(activity);
             var billing = info.ChildFragmentManager.Fragments.OfType<BillingFragment>().Single().View;
             var ask = billing.FindViewById<View>(Resource.Id.ask_for_vat);
             Host.WaitFor(() => ask.Visibility == ViewStates.Visible ? ask : null);
             billing.FindViewById<EditText>(Resource.Id.vat_dialog).Text = "EL999999999";
-            billing.FindViewById<Button>(Resource.Id.save_vat).PerformClick();
+            billing.FindViewById<Button>(Resource.Id.save_vat).Tap();
             var name = billing.FindViewById<EditText>(Resource.Id.billing_company_name);
             Host.WaitFor(() => name.Text == "Example Trading S.A." ? name : null);
             Assert.Equal(ViewStates.Gone, ask.Visibility);
-            billing.FindViewById<Button>(Resource.Id.btn_billing_save).PerformClick();
+            billing.FindViewById<Button>(Resource.Id.btn_billing_save).Tap();
             Host.WaitFor(() => Member(HttpMethod.Get, "/member/billing", null).Contains("Example Trading S.A.") ? name : null);
 
             // Cards: the billing stand-in declines the first registration, so no card is added;
@@ -184,10 +184,10 @@ namespace Droid.Tests
             Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
             // The account made primary moves to the top of the list.
             Enumerable.Range(0, 3).Select(cards.GetChildAt).Single(row => row.FindViewById<TextView>(Resource.Id.cp_type).Text == "paypal")
-                .FindViewById<TextView>(Resource.Id.cp_active_payment).PerformClick();
+                .FindViewById<TextView>(Resource.Id.cp_active_payment).Tap();
             Host.WaitFor(() => cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_type).Text == "paypal" ? cards : null);
             Assert.Equal("Primary", cards.GetChildAt(0).FindViewById<TextView>(Resource.Id.cp_active_payment).Text);
-            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).PerformClick();
+            cards.GetChildAt(1).FindViewById<TextView>(Resource.Id.cp_delete).Tap();
             Host.WaitFor(() => cards.ChildCount == 2 ? cards : null);
             Assert.Contains("\"viva\":[]", Member(HttpMethod.Get, "/member/cards", null));
             // A Cardlink card: its page is requested once, by the web view, so one registration.
@@ -201,10 +201,10 @@ namespace Droid.Tests
         /// </summary>
         private static void PickProvider(View payments, int provider)
         {
-            payments.FindViewById<View>(Resource.Id.add_payment_btn).PerformClick();
+            payments.FindViewById<View>(Resource.Id.add_payment_btn).Tap();
             var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.FindViewById<View>(provider) != null));
-            dialog.FindViewById<TextView>(provider).PerformClick();
-            dialog.FindViewById<Button>(Resource.Id.next).PerformClick();
+            dialog.FindViewById<TextView>(provider).Tap();
+            dialog.FindViewById<Button>(Resource.Id.next).Tap();
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace Droid.Tests
 
         private static InfoFragment OpenInfo(MainActivity activity)
         {
-            OpenProfile(activity).View.FindViewById<View>(Resource.Id.profile_card).PerformClick();
+            OpenProfile(activity).View.FindViewById<View>(Resource.Id.profile_card).Tap();
             return Host.WaitFor(() => Host.Find<InfoFragment>(activity) is { View: not null } f ? f : null);
         }
 
@@ -260,7 +260,7 @@ namespace Droid.Tests
         {
             var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.IsShowing && d.FindViewById<TextView>(Android.Resource.Id.Message) != null));
             var message = dialog.FindViewById<TextView>(Android.Resource.Id.Message).Text;
-            dialog.GetButton(-1).PerformClick();
+            dialog.GetButton(-1).Tap();
             return message;
         }
     }

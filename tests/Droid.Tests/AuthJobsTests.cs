@@ -44,27 +44,27 @@ namespace Droid.Tests
             Assert.Contains("Wrong email or password", error.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             ClickOk(error);
 
-            login.FindViewById<TextView>(Resource.Id.forgotPassword).PerformClick();
+            login.FindViewById<TextView>(Resource.Id.forgotPassword).Tap();
             var forgot = Host.WaitFor(() => Showing(Resource.Id.send));
-            forgot.FindViewById<Button>(Resource.Id.send).PerformClick();
+            forgot.FindViewById<Button>(Resource.Id.send).Tap();
             Assert.True(forgot.IsShowing);
             forgot.FindViewById<EditText>(Resource.Id.value).Text = "driver@example.com";
-            forgot.FindViewById<Button>(Resource.Id.send).PerformClick();
+            forgot.FindViewById<Button>(Resource.Id.send).Tap();
             Host.WaitFor(() => forgot.IsShowing ? null : forgot);
 
             LogIn(login, "pending@example.com", "Pending123");
             var resend = Host.WaitFor(() => Showing(Resource.Id.send));
             Assert.Equal("pending@example.com", resend.FindViewById<EditText>(Resource.Id.value).Text);
-            resend.FindViewById<Button>(Resource.Id.send).PerformClick();
+            resend.FindViewById<Button>(Resource.Id.send).Tap();
             Host.WaitFor(() => resend.IsShowing ? null : resend);
 
-            login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
+            login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).Tap();
             Assert.True(FingerprintManagerCompat.Touch(false));
             var failed = Host.WaitFor(() => Showing(Android.Resource.Id.Title));
             Assert.Equal(activity.GetString(Resource.String.authentication_error), failed.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             ClickOk(failed);
             Assert.Null(accounts.GetToken());
-            login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).PerformClick();
+            login.FindViewById<ImageButton>(Resource.Id.loginFingerButton).Tap();
             Assert.True(FingerprintManagerCompat.Touch(true));
             Host.WaitFor(() => accounts.GetToken());
         }
@@ -74,7 +74,7 @@ namespace Droid.Tests
         {
             var activity = Host.Started();
             var login = UserTab(activity, () => Host.Find<LoginFragment>(activity)?.View);
-            login.FindViewById<TextView>(Resource.Id.register).PerformClick();
+            login.FindViewById<TextView>(Resource.Id.register).Tap();
             var register = Host.WaitFor(() => Host.Find<RegisterFragment>(activity)?.View);
             // The company asks for no documents, so the document and selfie steps hide.
             Host.WaitFor(() => register.FindViewById<TextView>(Resource.Id.takeSelfie).Visibility == ViewStates.Gone ? register : null);
@@ -82,16 +82,16 @@ namespace Droid.Tests
             register.FindViewById<EditText>(Resource.Id.username).Text = "new@example.com";
             register.FindViewById<EditText>(Resource.Id.password).Text = "Newpass1!";
             register.FindViewById<EditText>(Resource.Id.confirmPassword).Text = "Newpass1!";
-            register.FindViewById<Button>(Resource.Id.registerButton).PerformClick();
+            register.FindViewById<Button>(Resource.Id.registerButton).Tap();
             var error = Host.WaitFor(() => Showing(Android.Resource.Id.Title));
             Assert.Equal(activity.GetString(Resource.String.error_terms_not_checked), error.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             ClickOk(error);
 
             register.FindViewById<CheckBox>(Resource.Id.termsCheck).Checked = true;
-            register.FindViewById<TextView>(Resource.Id.type).PerformClick();
+            register.FindViewById<TextView>(Resource.Id.type).Tap();
             var types = Host.WaitFor(() => Showing(Resource.Id.recyclerviewSingleChoiceItem));
-            types.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.recyclerviewSingleChoiceItem).GetChildAt(0).PerformClick();
-            register.FindViewById<Button>(Resource.Id.registerButton).PerformClick();
+            types.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.recyclerviewSingleChoiceItem).GetChildAt(0).Tap();
+            register.FindViewById<Button>(Resource.Id.registerButton).Tap();
             var verify = Host.WaitFor(() => Showing(Android.Resource.Id.Message));
             Assert.Equal(activity.GetString(Resource.String.verify_account_email), verify.FindViewById<TextView>(Android.Resource.Id.Message).Text);
             ClickOk(verify);
@@ -110,19 +110,19 @@ namespace Droid.Tests
             var profile = UserTab(activity, () => Host.Find<ProfileFragment>(activity)?.View);
             Assert.Equal("driver@example.com", profile.FindViewById<TextView>(Resource.Id.username).Text);
 
-            profile.FindViewById<TextView>(Resource.Id.terms).PerformClick();
+            profile.FindViewById<TextView>(Resource.Id.terms).Tap();
             Assert.Contains(ActivityThread.StartedIntents, i => i.Data?.ToString() == "https://webapp.example/privacy");
 
             // A photo taken, then one chosen from the gallery; the avatar is saved once the server takes it.
             foreach (var option in new[] { 0, 1 })
             {
                 Accounts().SaveAvatar("");
-                profile.FindViewById<ImageView>(Resource.Id.profile_image).PerformClick();
-                ((AlertDialog)Host.WaitFor(() => Showing(Android.Resource.Id.List))).ListView.GetChildAt(option).PerformClick();
+                profile.FindViewById<ImageView>(Resource.Id.profile_image).Tap();
+                ((AlertDialog)Host.WaitFor(() => Showing(Android.Resource.Id.List))).ListView.GetChildAt(option).Tap();
                 Host.WaitFor(() => string.IsNullOrEmpty(Accounts().GetAvatar()) ? null : Accounts());
             }
 
-            profile.FindViewById<Button>(Resource.Id.logout).PerformClick();
+            profile.FindViewById<Button>(Resource.Id.logout).Tap();
             Host.WaitFor(() => Host.Find<LoginFragment>(activity));
             Assert.Null(Accounts().GetToken());
         }
@@ -149,7 +149,7 @@ namespace Droid.Tests
             {
                 var activity = Host.Started();
                 var update = Host.WaitFor(() => Host.Find<UpdateFragment>(activity)?.View);
-                update.FindViewById<Button>(Resource.Id.updatefragment_okbtn).PerformClick();
+                update.FindViewById<Button>(Resource.Id.updatefragment_okbtn).Tap();
                 Host.WaitFor(() => ActivityThread.StartedIntents.LastOrDefault(i => i.Data?.ToString().StartsWith("market://details?id=") == true));
 
                 // A company with only sharing opens its map without the tabs; the map shows the dialog.
@@ -179,7 +179,7 @@ namespace Droid.Tests
         {
             login.FindViewById<EditText>(Resource.Id.username).Text = email;
             login.FindViewById<EditText>(Resource.Id.password).Text = password;
-            login.FindViewById<Button>(Resource.Id.login).PerformClick();
+            login.FindViewById<Button>(Resource.Id.login).Tap();
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace Droid.Tests
 
         private static void ClickOk(Dialog dialog)
         {
-            dialog.FindViewById<Button>(Android.Resource.Id.Button1).PerformClick();
+            dialog.FindViewById<Button>(Android.Resource.Id.Button1).Tap();
             Host.WaitFor(() => dialog.IsShowing ? null : dialog);
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading;
 using Android.App;
 using Autofac;
 using Android.OS;
@@ -70,7 +71,11 @@ namespace Droid.Tests
             // The previous test's app ends first, and the answers it still waits for arrive while
             // its container is in place, so none of its work reaches this one.
             ActivityThread.CurrentActivity?.Finish();
-            Looper.RunUntil(() => false, 500);
+            Looper.RunUntil(() =>
+            {
+                _idleBusyThreads = Math.Min(_idleBusyThreads, BusyThreads());
+                return false;
+            }, 500);
             Environment.SetEnvironmentVariable("QUAROLIX_DATA_DIR", Directory.CreateTempSubdirectory("quarolix").FullName);
             Ioc.Container = null;
             ActivityThread.Dialogs.Clear();
@@ -103,7 +108,7 @@ namespace Droid.Tests
             var login = WaitFor(() => Find<QuaroLix.Droid.Login.LoginFragment>(activity)?.View);
             login.FindViewById<Android.Widget.EditText>(QuaroLix.Droid.Resource.Id.username).Text = email;
             login.FindViewById<Android.Widget.EditText>(QuaroLix.Droid.Resource.Id.password).Text = password;
-            login.FindViewById<Android.Widget.Button>(QuaroLix.Droid.Resource.Id.login).PerformClick();
+            login.FindViewById<Android.Widget.Button>(QuaroLix.Droid.Resource.Id.login).Tap();
             var accounts = Ioc.Container.Resolve<Core.Domain.Auth.IAccountManager>();
             WaitFor(() => string.IsNullOrEmpty(accounts.GetToken()) || Find<QuaroLix.Droid.Login.LoginFragment>(activity) != null ? null : accounts);
             Looper.RunUntil(() => false, 500);
@@ -118,6 +123,30 @@ namespace Droid.Tests
             T found = null;
             Assert.True(Looper.RunUntil(() => (found = find()) != null, timeoutMillis), $"{typeof(T).Name} did not appear");
             return found;
+        }
+
+        /// <summary>
+        /// The user taps the view once the screen has settled: the main loop runs until the app's
+        /// background work is done (presenters subscribe on the task pool, so a screen that shows
+        /// its first state may not yet take a tap), for at most two seconds.
+        /// </summary>
+        public static bool Tap(this View view)
+        {
+            Looper.RunUntil(() => ThreadPool.PendingWorkItemCount == 0 && BusyThreads() <= _idleBusyThreads, 2000);
+            return view.PerformClick();
+        }
+
+        /// <summary>
+        /// Pool threads busy while no app works (the test's own, the runner's): the fewest seen
+        /// while the previous app ends.
+        /// </summary>
+        private static int _idleBusyThreads = int.MaxValue;
+
+        private static int BusyThreads()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available;
         }
 
         /// <summary>

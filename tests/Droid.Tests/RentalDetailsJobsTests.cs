@@ -35,16 +35,16 @@ namespace Droid.Tests
             string cancel = activity.GetString(Resource.String.cancel_button);
             Assert.Equal(new[] { activity.GetString(Resource.String.pay_rental), cancel }, Host.WaitFor(() => ButtonTexts(details) is { Length: > 0 } t ? t : null));
             Android.App.ActivityThread.StartedIntents.Clear();
-            details.FindViewById<View>(Resource.Id.info_button).PerformClick();
-            details.FindViewById<View>(Resource.Id.call_button).PerformClick();
-            details.FindViewById<View>(Resource.Id.ButtonDirections).PerformClick();
+            details.FindViewById<View>(Resource.Id.info_button).Tap();
+            details.FindViewById<View>(Resource.Id.call_button).Tap();
+            details.FindViewById<View>(Resource.Id.ButtonDirections).Tap();
             Looper.RunUntil(() => false, 300);
             Assert.Equal(new[] { "https://www.example.com/info", "tel:+302100000000", "geo:0,0?q=37.968, 23.729(Destination)" }, Android.App.ActivityThread.StartedIntents.Select(i => i.Data.ToString()));
 
             Click(details, cancel);
-            details.FindViewById<Button>(Resource.Id.cc_sheet_cancelation_discarded_button).PerformClick();
+            details.FindViewById<Button>(Resource.Id.cc_sheet_cancelation_discarded_button).Tap();
             Click(details, cancel);
-            details.FindViewById<Button>(Resource.Id.cc_sheet_cancel_button).PerformClick();
+            details.FindViewById<Button>(Resource.Id.cc_sheet_cancel_button).Tap();
 
             var map = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
             Assert.Null(Host.Find<SelectedRentalReservationFragment>(activity));
@@ -78,7 +78,7 @@ namespace Droid.Tests
             string unlock = activity.GetString(Resource.String.unlock_button_rental);
             Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha < 1));
             Environment.SetEnvironmentVariable("QUAROLIX_POSITION", "37.968,23.729");
-            details.FindViewById<View>(Resource.Id.reset_button).PerformClick();
+            details.FindViewById<View>(Resource.Id.reset_button).Tap();
             Host.WaitFor(() => ZALNODORApp.Store.GetState().UserLocationState.UserLocation?.Latitude == 37.968 && Host.Find<SelectedRentalReservationFragment>(activity) == null ? activity : null);
             details = OpenDetails(activity);
             Host.WaitFor(() => Buttons(details).FirstOrDefault(b => b.Text == unlock && b.Alpha == 1));
@@ -97,7 +97,7 @@ namespace Droid.Tests
             Member("POST", "/test/payments/accept", "{\"accept\":true}");
             ExtendBy10Minutes(details);
             var popup = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View.FindViewById<View>(Resource.Id.rental_reservation_payment) is { Visibility: ViewStates.Visible } p ? p : null);
-            popup.FindViewById<Button>(Resource.Id.okPaymentButton).PerformClick();
+            popup.FindViewById<Button>(Resource.Id.okPaymentButton).Tap();
             var paid = System.Text.Json.JsonDocument.Parse(Member("GET", "/member/transactions", "")).RootElement.GetProperty("results")[0];
             Assert.Equal(("success", 70.0), (paid.GetProperty("status").GetString(), paid.GetProperty("price").GetProperty("gross").GetDouble()));
 
@@ -106,10 +106,12 @@ namespace Droid.Tests
             Host.WaitFor(() => ButtonTexts(details).Contains(end) ? details : null);
             Click(details, end);
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
-            damages.FindViewById<Button>(Resource.Id.next).PerformClick();
-            damages.FindViewById<Button>(Resource.Id.next).PerformClick();
+            var ended = Host.Find<SelectedRentalReservationFragment>(activity);
+            damages.FindViewById<Button>(Resource.Id.next).Tap();
+            damages.FindViewById<Button>(Resource.Id.next).Tap();
+            // Once the photos are sent the details screen shows anew, with Confirm
             string confirm = activity.GetString(Resource.String.confirm_text);
-            details = Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View is { } v && ButtonTexts(v).Contains(confirm) ? v : null);
+            details = Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) is { } f && f != ended && ButtonTexts(f.View).Contains(confirm) ? f.View : null);
             Click(details, confirm);
             Host.WaitFor(() => Member("GET", $"/member/reservations/{id}/report", "").Contains("\"state\":\"completed\"") ? details : null);
             Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
@@ -127,7 +129,7 @@ namespace Droid.Tests
             var map = RentalTab(activity);
             var expired = map.FindViewById<View>(Resource.Id.expired_rental);
             Host.WaitFor(() => expired.Visibility == ViewStates.Visible ? expired : null);
-            expired.FindViewById<Button>(Resource.Id.expiredButton).PerformClick();
+            expired.FindViewById<Button>(Resource.Id.expiredButton).Tap();
 
             Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity));
@@ -165,8 +167,8 @@ namespace Droid.Tests
             var map = RentalTab(activity);
             var list = map.FindViewById<RecyclerView>(Resource.Id.rental_reservations_recycler_view);
             var title = map.FindViewById<TextView>(Resource.Id.reservations_title);
-            Host.WaitFor(() => title.Text?.StartsWith("1 ") == true ? title : null).PerformClick();
-            Host.WaitFor(() => list.FindViewHolderForAdapterPosition(0)?.ItemView).PerformClick();
+            Host.WaitFor(() => title.Text?.StartsWith("1 ") == true ? title : null).Tap();
+            Host.WaitFor(() => list.FindViewHolderForAdapterPosition(0)?.ItemView).Tap();
             return Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity)?.View);
         }
 
@@ -177,7 +179,7 @@ namespace Droid.Tests
         {
             Click(details, details.Context.GetString(Resource.String.extend_button));
             var small = details.FindViewById<Button>(Resource.Id.re_details_extend_step_1_small_time_extend);
-            Host.WaitFor(() => small.Visibility == ViewStates.Visible && small.Text?.StartsWith("Extend by 10 minutes (") == true ? small : null).PerformClick();
+            Host.WaitFor(() => small.Visibility == ViewStates.Visible && small.Text?.StartsWith("Extend by 10 minutes (") == true ? small : null).Tap();
         }
 
         private static string[] ButtonTexts(View details) => Buttons(details).Select(b => b.Text).ToArray();
@@ -191,7 +193,7 @@ namespace Droid.Tests
 
         private static void Click(View details, string text)
         {
-            Buttons(details).First(b => b.Text == text).PerformClick();
+            Buttons(details).First(b => b.Text == text).Tap();
             Looper.RunUntil(() => false, 300);
         }
 

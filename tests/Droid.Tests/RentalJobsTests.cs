@@ -39,7 +39,7 @@ namespace Droid.Tests
 
             map.PerformMarkerClick(map.Markers.First(m => m.Snippet == "3"));
             Host.WaitFor(() => view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility == ViewStates.Visible ? view : null);
-            Assert.Equal("Syngrou rental desk", view.FindViewById<TextView>(R.Id.pickupPoint).Text);
+            Host.WaitFor(() => view.FindViewById<TextView>(R.Id.pickupPoint) is { Text: "Syngrou rental desk" } point ? point : null);
 
             // A pick-up earlier than now is refused.
             PickDateTime(view, DateTime.Today);
@@ -54,18 +54,18 @@ namespace Droid.Tests
             PickDateTime(view, pickup.AddDays(3), R.Id.returnDateTime);
 
             // The groups the station holds, each priced for the three days chosen.
-            view.FindViewById<Button>(R.Id.searchVehicles).PerformClick();
+            view.FindViewById<Button>(R.Id.searchVehicles).Tap();
             var list = Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList) is var l && l.ChildCount > 0 ? l : null);
             Assert.Equal(ViewStates.Gone, view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility);
             Assert.Equal(new[] { "Toyota Yaris or similar 105.00€ total", "Renault Zoe or similar 135.00€ total" }, Enumerable.Range(0, list.ChildCount)
                 .Select(i => list.GetChildAt(i).FindViewById<TextView>(R.Id.StationName).Text + " " + list.GetChildAt(i).FindViewById<TextView>(R.Id.Pricing).Text));
 
             // A group can be reserved only after logging in: its button leads to the login tab.
-            list.GetChildAt(0).PerformClick();
+            list.GetChildAt(0).Tap();
             var rows = view.FindViewById<RecyclerView>(R.Id.recyclerViewDetails);
             var register = Host.WaitFor(() => rows.ChildCount < 7 ? null : rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay));
             Assert.Equal("Register", register.Text);
-            register.PerformClick();
+            register.Tap();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Login.LoginFragment>(activity));
         }
 
@@ -75,7 +75,7 @@ namespace Droid.Tests
             var activity = Host.LoggedIn();
             AddCardlinkCard();
             var view = Groups(activity, DateTime.Today.AddDays(3).AddHours(10));
-            view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).PerformClick();
+            view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).Tap();
             var detail = Host.WaitFor(() => view.FindViewById<View>(R.Id.group_details) is var d && d.Visibility == ViewStates.Visible ? d : null);
             Assert.Equal("Toyota Yaris or similar", detail.FindViewById<TextView>(R.Id.titleTextView).Text);
             var rows = detail.FindViewById<RecyclerView>(R.Id.recyclerViewDetails);
@@ -85,14 +85,14 @@ namespace Droid.Tests
 
             // The additional driver (7 a day, toggled) and the full cover (12 a day, from the popup);
             // the pay-now discount is on the group price only.
-            rows.GetChildAt(5).FindViewById<CheckBox>(R.Id.CheckedExtra).PerformClick();
+            rows.GetChildAt(5).FindViewById<CheckBox>(R.Id.CheckedExtra).Tap();
             Host.WaitFor(() => Total() == "38.50€" ? rows : null);
-            rows.GetChildAt(2).PerformClick();
+            rows.GetChildAt(2).Tap();
             var choices = Host.WaitFor(() => ActivityThread.Dialogs.LastOrDefault()?.FindViewById<RecyclerView>(R.Id.recyclerviewSingleChoiceItem));
-            choices.GetChildAt(1).PerformClick();
+            choices.GetChildAt(1).Tap();
             Host.WaitFor(() => Total() == "50.50€" ? rows : null);
 
-            rows.GetChildAt(rows.ChildCount - 3).PerformClick();
+            rows.GetChildAt(rows.ChildCount - 3).Tap();
             var prices = Host.WaitFor(() => detail.FindViewById<RecyclerView>(R.Id.priceDetailsList) is var p && p.IsShown && p.ChildCount > 0 ? p : null);
             Assert.Equal("TOTAL 50.50€", prices.GetChildAt(prices.ChildCount - 1).FindViewById<TextView>(R.Id.txtPricesFinalVal).Text);
 
@@ -100,7 +100,7 @@ namespace Droid.Tests
             // payment choices follow.
             Button Pay() => rows.GetChildAt(rows.ChildCount - 1).FindViewById<Button>(R.Id.ButtonPay);
             Assert.Equal("Pay now", Pay().Text);
-            Pay().PerformClick();
+            Pay().Tap();
             Host.WaitFor(() => activity.WebView.Url?.Contains("/pay/cardlink?token=") == true ? activity.WebView : null);
             var again = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.Title == "Payment error" && d.IsShowing));
             var error = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => d.Title == "Error"));
@@ -110,9 +110,9 @@ namespace Droid.Tests
 
             // Once the test's own call makes the billing stand-in accept, Try again pays the booking.
             Host.Post("/test/payments/accept", "{\"accept\":true}");
-            again.ListView.GetChildAt(0).PerformClick();
+            again.ListView.GetChildAt(0).Tap();
             var title = Host.WaitFor(() => view.FindViewById<TextView>(R.Id.reservations_title) is var t && t.Text == "1 reservation (0 Active)" ? t : null);
-            title.PerformClick();
+            title.Tap();
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1
                 && r.GetChildAt(0).FindViewById<TextView>(R.Id.reservation_state).Text == "PAID" ? r : null);
             Assert.Equal(ViewStates.Gone, activity.WebView.Visibility);
@@ -139,14 +139,14 @@ namespace Droid.Tests
             var popup = Host.WaitFor(() => view.FindViewById<View>(R.Id.rental_reservation) is var p && p.Visibility == ViewStates.Visible ? p : null, 35000);
             Assert.Equal("Active!", popup.FindViewById<TextView>(R.Id.popupTitleText).Text);
             var title = view.FindViewById<TextView>(R.Id.reservations_title);
-            Host.WaitFor(() => title.Text == "1 reservation (1 Active)" ? title : null).PerformClick();
+            Host.WaitFor(() => title.Text == "1 reservation (1 Active)" ? title : null).Tap();
             Host.WaitFor(() => view.FindViewById<RecyclerView>(R.Id.rental_reservations_recycler_view) is var r && r.IsShown && r.ChildCount == 1 ? r : null);
 
             // After the return time the expired popup offers to end it, which opens its details.
             Looper.RunUntil(() => DateTime.UtcNow > stop, 40000);
             view = BackToRentalMap(activity);
             var expired = Host.WaitFor(() => view.FindViewById<View>(R.Id.expired_rental) is var e && e.Visibility == ViewStates.Visible ? e : null);
-            expired.FindViewById<Button>(R.Id.expiredButton).PerformClick();
+            expired.FindViewById<Button>(R.Id.expiredButton).Tap();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.SelectedRentalReservation.SelectedRentalReservationFragment>(activity));
         }
 
@@ -163,7 +163,7 @@ namespace Droid.Tests
             map.PerformMarkerClick(Host.WaitFor(() => map.Markers.FirstOrDefault(m => m.Snippet == "3")));
             Host.WaitFor(() => view.FindViewById<View>(R.Id.searchVehicleGroups).Visibility == ViewStates.Visible ? view : null);
             PickDateTime(view, pickup);
-            view.FindViewById<Button>(R.Id.searchVehicles).PerformClick();
+            view.FindViewById<Button>(R.Id.searchVehicles).Tap();
             Host.WaitFor(() => view.FindViewById<View>(R.Id.stationsRental_stationRental).IsShown && view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).ChildCount > 0 ? view : null);
             return view;
         }
@@ -185,14 +185,14 @@ namespace Droid.Tests
         /// </summary>
         private static void PickDateTime(View view, DateTime pickup, int field = R.Id.pickupDateTime)
         {
-            view.FindViewById<TextView>(field).PerformClick();
+            view.FindViewById<TextView>(field).Tap();
             var date = Host.WaitFor(() => ActivityThread.Dialogs.OfType<DatePickerDialog>().FirstOrDefault());
             date.DatePicker.UpdateDate(pickup.Year, pickup.Month - 1, pickup.Day);
-            date.GetButton((int)DialogButtonType.Positive).PerformClick();
+            date.GetButton((int)DialogButtonType.Positive).Tap();
             var time = Host.WaitFor(() => ActivityThread.Dialogs.OfType<TimePickerDialog>().FirstOrDefault());
             time.TimePicker.Hour = pickup.Hour;
             time.TimePicker.Minute = pickup.Minute;
-            time.GetButton((int)DialogButtonType.Positive).PerformClick();
+            time.GetButton((int)DialogButtonType.Positive).Tap();
             Looper.RunUntil(() => false, 200);
         }
 

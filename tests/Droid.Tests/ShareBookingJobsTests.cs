@@ -48,10 +48,10 @@ namespace Droid.Tests
 
             var directions = map.View.FindViewById<View>(Id.directions_cardview);
             Assert.Equal(ViewStates.Visible, directions.Visibility);
-            directions.FindViewById<Button>(Id.directions_progress_directions).PerformClick();
+            directions.FindViewById<Button>(Id.directions_progress_directions).Tap();
             Assert.StartsWith("geo:0,0?q=37.9795", ActivityThread.StartedIntents.Last().Data.ToString());
 
-            map.View.FindViewById<Button>(Id.button_cancel_reservation).PerformClick();
+            map.View.FindViewById<Button>(Id.button_cancel_reservation).Tap();
             Host.WaitFor(() => directions.Visibility == ViewStates.Gone ? directions : null);
             // The reserved vehicle's placeholder gives way to the free vehicles again.
             var google = Host.Find<SupportMapFragment>(activity).Map;
@@ -72,7 +72,7 @@ namespace Droid.Tests
             Host.WaitFor(() => Host.Find<TabsAppFragment>(activity) is var t && t != tabs ? t : null);
 
             pin = GetTheCar(activity, pin);
-            pin.FindViewById<TextView>(Id.request_pin_reset).PerformClick();
+            pin.FindViewById<TextView>(Id.request_pin_reset).Tap();
             Host.WaitFor(() => DialogMessage(activity.GetString(QuaroLix.Droid.Resource.String.caption_pin_code_reset)));
             EnterPin(pin, Id.one, Id.two, Id.three, Id.four);
             Host.WaitFor(() => Host.Find<DamagesFragment>(activity));
@@ -85,17 +85,17 @@ namespace Droid.Tests
             var activity = Reserve();
             EnterPin(GetTheCar(activity), Id.one, Id.two, Id.three, Id.four);
             var damages = Host.WaitFor(() => Host.Find<DamagesFragment>(activity)?.View);
-            damages.FindViewById<Button>(Id.next).PerformClick();
-            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).Tap();
+            damages.FindViewById<Button>(Id.next).Tap();
 
             var unlock = Host.WaitFor(() => Host.Find<VehicleUnlockFragment>(activity)?.View);
-            unlock.FindViewById<ImageButton>(Id.makeCall).PerformClick();
+            unlock.FindViewById<ImageButton>(Id.makeCall).Tap();
             Assert.Equal("tel:+302100000000", ActivityThread.StartedIntents.Last().Data.ToString());
-            unlock.FindViewById<ImageButton>(Id.info).PerformClick();
+            unlock.FindViewById<ImageButton>(Id.info).Tap();
             Assert.Equal("https://www.example.com/info", ActivityThread.StartedIntents.Last().Data.ToString());
 
             var button = Host.WaitFor(() => unlock.FindViewById<Button>(Id.lockUnlock) is { Text: var t } b && t == activity.GetString(QuaroLix.Droid.Resource.String.unlockButtonText) ? b : null);
-            button.PerformClick();
+            button.Tap();
             Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("LivePriceFragment"));
             var id = Call(HttpMethod.Get, "/member/state")["results"][0]["id"].ToString();
             Assert.Equal("ontrip", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
@@ -113,7 +113,7 @@ namespace Droid.Tests
             }
             unlock = Host.WaitFor(() => Host.Find<VehicleUnlockFragment>(activity)?.View);
             button = Host.WaitFor(() => unlock.FindViewById<Button>(Id.lockUnlock) is { Text: var t } b && t == activity.GetString(QuaroLix.Droid.Resource.String.@lock) ? b : null);
-            button.PerformClick();
+            button.Tap();
             Host.WaitFor(() => Call(HttpMethod.Get, "/member/state")["results"].AsArray().Count == 0 ? unlock : null);
         }
 
@@ -125,7 +125,7 @@ namespace Droid.Tests
         {
             var map = ShareMapTab(activity);
             var getCar = Host.WaitFor(() => map.View.FindViewById<Button>(Id.directions_progress_get_car) is { Enabled: true } b && map.View.FindViewById<View>(Id.directions_cardview).Visibility == ViewStates.Visible ? b : null);
-            getCar.PerformClick();
+            getCar.Tap();
             return Host.WaitFor(() => activity.SupportFragmentManager.Fragments.OfType<VerificationFragment>().LastOrDefault()?.View is var v && v != earlier ? v : null);
         }
 
@@ -133,9 +133,9 @@ namespace Droid.Tests
         {
             foreach (var digit in digits)
             {
-                pin.FindViewById<Button>(digit).PerformClick();
+                pin.FindViewById<Button>(digit).Tap();
             }
-            pin.FindViewById<Button>(Id.verify).PerformClick();
+            pin.FindViewById<Button>(Id.verify).Tap();
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Droid.Tests
             Assert.Equal(tarif, confirm.FindViewById<TextView>(Id.tarif).Text);
             var booking = Call(HttpMethod.Get, "/member/state")["results"][0];
             Assert.Equal(code, booking["information"]["code"].ToString());
-            confirm.FindViewById<Button>(Id.ok).PerformClick();
+            confirm.FindViewById<Button>(Id.ok).Tap();
             Looper.RunUntil(() => Host.Find<ConfirmReservationFragment>(activity) == null, 2000);
             return activity;
         }
@@ -185,7 +185,7 @@ namespace Droid.Tests
                 google.PerformMarkerClick(Host.WaitFor(() => google.Markers.FirstOrDefault(m => m.Snippet == vehicle && (string)m.Tag == "vehicle")));
                 Looper.RunUntil(() => details.Visibility == ViewStates.Visible, 2000);
             }
-            details.FindViewById<Button>(Id.reserve_button).PerformClick();
+            details.FindViewById<Button>(Id.reserve_button).Tap();
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Droid.Tests
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
             Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
 
-            view.FindViewById<ImageButton>(R.Id.button_location_tabs).PerformClick();
+            view.FindViewById<ImageButton>(R.Id.button_location_tabs).Tap();
             Host.WaitFor(() => map.CameraPosition.Target.Latitude == 37.9838 ? map : null);
         }
 
@@ -46,18 +46,18 @@ namespace Droid.Tests
         {
             var (_, view, map) = OpenShareMap();
 
-            view.FindViewById<ImageButton>(R.Id.button_search_tabs).PerformClick();
+            view.FindViewById<ImageButton>(R.Id.button_search_tabs).Tap();
             var address = view.FindViewById<TextView>(R.Id.address);
             Host.WaitFor(() => address.Text?.Trim() == "37.9838, 23.7275" ? address : null);
             Host.WaitFor(() => view.FindViewById<View>(R.Id.background) is { Visibility: ViewStates.Visible } b ? b : null);
 
             // Backing out of the picker once, then picking a place.
             ActivityThread.StartedIntents.Clear();
-            view.FindViewById<View>(R.Id.background).PerformClick();
+            view.FindViewById<View>(R.Id.background).Tap();
             Host.WaitFor(() => ActivityThread.StartedIntents.FirstOrDefault());
             ActivityThread.FinishStartedActivity(Result.Canceled, null);
             Host.WaitFor(() => Core.Domain.App.ZALNODORApp.Store.GetState().SearchBarState.PlacesOpen == false ? address : null);
-            view.FindViewById<View>(R.Id.background).PerformClick();
+            view.FindViewById<View>(R.Id.background).Tap();
             Host.WaitFor(() => ActivityThread.StartedIntents.Count == 2 ? address : null);
             var place = new Place("p1", "Piraeus port", "Akti Miaouli", new LatLng(37.942, 23.646));
             ActivityThread.FinishStartedActivity(Result.Ok, new Intent().PutExtra(Autocomplete.ExtraPlace, place));
@@ -73,13 +73,13 @@ namespace Droid.Tests
             // Where no vehicle is, the filter button does nothing.
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(38.3, 23.3), 13));
             Host.WaitFor(() => VehicleMarkers(map) == 0 ? map : null);
-            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
+            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).Tap();
             Looper.RunUntil(() => false, 300);
             Assert.Null(Host.Find<FilterFragment>(activity));
 
             map.PerformCameraGesture(CameraUpdateFactory.NewLatLngZoom(new LatLng(37.98, 23.73), 13));
             Host.WaitFor(() => VehicleMarkers(map) == 3 ? map : null);
-            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).PerformClick();
+            view.FindViewById<ImageButton>(R.Id.button_filter_tabs).Tap();
             var filter = Host.WaitFor(() => Host.Find<FilterFragment>(activity)?.View);
             var types = filter.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.list_car_types);
             // The screen asks for its lists twice as it starts; the user picks once they are in.
@@ -88,12 +88,12 @@ namespace Droid.Tests
             Looper.RunUntil(() => false, 500);
             var scooter = Host.WaitFor(() => types.FindViewHolderForAdapterPosition(1)?.ItemView);
             Assert.Equal("scooter", scooter.FindViewById<TextView>(R.Id.textViewListItemValue).Text);
-            scooter.PerformClick();
+            scooter.Tap();
 
             var apply = filter.FindViewById<Button>(R.Id.apply_filter);
             Host.WaitFor(() => apply.Text == "Apply 1 filter" ? apply : null);
             Assert.Equal("( 1 )", filter.FindViewById<TextView>(R.Id.selection_types).Text);
-            apply.PerformClick();
+            apply.Tap();
 
             // The map comes back in the tabs' overlay container, above the first one.
             var back = Host.WaitFor(() => activity.SupportFragmentManager.Fragments.OfType<MapFragment>().FirstOrDefault(f => f.View != view));
@@ -117,12 +117,12 @@ namespace Droid.Tests
             var card = Host.WaitFor(() => cards.FindViewHolderForAdapterPosition(0)?.ItemView);
             Assert.Equal("YHA-1001", card.FindViewById<TextView>(R.Id.plate).Text);
 
-            card.FindViewById<Button>(R.Id.price_button).PerformClick();
+            card.FindViewById<Button>(R.Id.price_button).Tap();
             var pricing = view.FindViewById<View>(R.Id.pricing_view);
             Host.WaitFor(() => pricing.Visibility == ViewStates.Visible ? pricing : null);
             var prices = view.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(R.Id.prices);
             Assert.Equal(3, prices.GetAdapter().ItemCount);
-            view.FindViewById<ImageButton>(R.Id.icon_close_pricing).PerformClick();
+            view.FindViewById<ImageButton>(R.Id.icon_close_pricing).Tap();
             Host.WaitFor(() => pricing.Visibility == ViewStates.Gone ? pricing : null);
 
             // Tapping the map closes the card (the camera is on the car now); zoomed out again,
@@ -140,7 +140,7 @@ namespace Droid.Tests
             Assert.Equal(1, list.GetAdapter().ItemCount);
             Assert.Equal("YHA-1002", row.FindViewById<TextView>(R.Id.plate).Text);
 
-            row.FindViewById<Button>(R.Id.vehicle_select_button).PerformClick();
+            row.FindViewById<Button>(R.Id.vehicle_select_button).Tap();
             Host.WaitFor(() => details.Visibility == ViewStates.Visible ? details : null);
             Assert.Equal("GPS", view.FindViewById<TextView>(R.Id.equipment).Text);
         }

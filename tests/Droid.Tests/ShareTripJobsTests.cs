@@ -31,7 +31,7 @@ namespace Droid.Tests
             var live = OpenLivePrice(activity);
 
             Host.WaitFor(() => live.View.FindViewById<TextView>(Id.price).Text is string s && s.Contains("2€") ? s : null);
-            live.View.FindViewById<ImageButton>(Id.back).PerformClick();
+            live.View.FindViewById<ImageButton>(Id.back).Tap();
             Host.WaitFor(() => Host.Find<TabsAppFragment>(activity));
         }
 
@@ -54,7 +54,7 @@ namespace Droid.Tests
             EndTrip(live);
             Confirm3DSecure(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
-            error.GetButton(-1).PerformClick();
+            error.GetButton(-1).Tap();
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
@@ -62,19 +62,19 @@ namespace Droid.Tests
             var activity = (MainActivity)ActivityThread.CurrentActivity;
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
             Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
-            damages.FindViewById<Button>(Id.next).PerformClick();
-            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).Tap();
+            damages.FindViewById<Button>(Id.next).Tap();
 
             // J17: the lock screen asks for a rating first
             var rating = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity)?.View);
             rating.FindViewById<RatingBar>(Id.rating).Rating = 4;
             rating.FindViewById<EditText>(Id.comments).Text = "Clean car";
-            rating.FindViewById<Button>(Id.submit).PerformClick();
+            rating.FindViewById<Button>(Id.submit).Tap();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity) == null ? activity : null);
 
             var unlock = Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity).View;
             Assert.Equal("Lock", unlock.FindViewById<Button>(Id.lockUnlock).Text);
-            unlock.FindViewById<Button>(Id.lockUnlock).PerformClick();
+            unlock.FindViewById<Button>(Id.lockUnlock).Tap();
             Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) == null ? activity : null);
             using var http = Member(Secure);
             Assert.Empty(Send(http, HttpMethod.Get, "/member/state", null).AsArray());
@@ -88,17 +88,17 @@ namespace Droid.Tests
             var activity = OnTrip(paid: true);
             Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
             var unlock = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
-            Host.WaitFor(() => unlock.View.FindViewById<Button>(Id.lockUnlock).Text == "Lock" ? unlock.View : null).FindViewById<ImageButton>(Id.takePhoto).PerformClick();
+            Host.WaitFor(() => unlock.View.FindViewById<Button>(Id.lockUnlock).Text == "Lock" ? unlock.View : null).FindViewById<ImageButton>(Id.takePhoto).Tap();
 
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View);
             Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
             damages.FindViewById<CheckBox>(Id.cb_front).Checked = true;
-            damages.FindViewById<Button>(Id.next).PerformClick();
-            damages.FindViewById<ImageView>(Id.img_photo1).PerformClick();
+            damages.FindViewById<Button>(Id.next).Tap();
+            damages.FindViewById<ImageView>(Id.img_photo1).Tap();
             var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.ListView != null));
-            photo.ListView.GetChildAt(0).PerformClick();
+            photo.ListView.GetChildAt(0).Tap();
             Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo1).Drawable);
-            damages.FindViewById<Button>(Id.next).PerformClick();
+            damages.FindViewById<Button>(Id.next).Tap();
 
             var lockScreen = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) is var f && f != unlock ? f : null);
             Looper.RunUntil(() => false, 1000);
@@ -134,7 +134,7 @@ namespace Droid.Tests
             var tabs = Host.Find<TabsAppFragment>(activity);
             tabs.View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
             var back = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Map.MapFragment>(activity)?.View?.FindViewById<Button>(Id.backTobookingTrip) is Button b && b.Visibility == ViewStates.Visible ? b : null);
-            back.PerformClick();
+            back.Tap();
             return Host.WaitFor(() => activity.SupportFragmentManager.FindFragmentByTag("LivePriceFragment"));
         }
 
@@ -144,9 +144,9 @@ namespace Droid.Tests
         /// </summary>
         private static void EndTrip(View live)
         {
-            Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip) is Button b && b.Visibility == ViewStates.Visible && b.Alpha == 1 ? b : null, 90000).PerformClick();
+            Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip) is Button b && b.Visibility == ViewStates.Visible && b.Alpha == 1 ? b : null, 90000).Tap();
             var confirm = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.GetButton(-3) != null));
-            confirm.GetButton(-3).PerformClick();
+            confirm.GetButton(-3).Tap();
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Droid.Tests
             Assert.Null(Host.Find<TabsAppFragment>(activity));
 
             Host.StartServer();
-            retry.View.FindViewById<Button>(QuaroLix.Droid.Resource.Id.close).PerformClick();
+            retry.View.FindViewById<Button>(QuaroLix.Droid.Resource.Id.close).Tap();
 
             Host.WaitFor(() => Host.Find<TabsAppFragment>(activity));
         }
