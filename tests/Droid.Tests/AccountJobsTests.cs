@@ -213,11 +213,12 @@ namespace Droid.Tests
         /// </summary>
         private static void AddCard(View payments, int provider)
         {
+            int registrations = Regex.Matches(Member(HttpMethod.Get, "/member/transactions", null), "Card registration").Count;
             PickProvider(payments, provider);
-            // The page is opened, the registration settled at the server, and the list back.
+            // The page is opened (it settles one more registration at the server), and the list back.
             var web = payments.FindViewById<Android.Webkit.WebView>(Resource.Id.webView);
-            Host.WaitFor(() => web.Url?.Contains("register") == true ? web : null);
-            Host.WaitFor(() => web.Url == "about:blank" && !Member(HttpMethod.Get, "/member/transactions", null).Contains("pending") ? web : null);
+            Host.WaitFor(() => web.Url == "about:blank" && Member(HttpMethod.Get, "/member/transactions", null) is var t && !t.Contains("pending")
+                && Regex.Matches(t, "Card registration").Count > registrations ? web : null);
         }
 
         private static InfoFragment OpenInfo(MainActivity activity)

@@ -77,11 +77,10 @@ namespace Droid.Tests
             var view = Groups(activity, DateTime.Today.AddDays(3).AddHours(10));
             view.FindViewById<RecyclerView>(R.Id.VehicleGroupsList).GetChildAt(0).Tap();
             var detail = Host.WaitFor(() => view.FindViewById<View>(R.Id.group_details) is var d && d.Visibility == ViewStates.Visible ? d : null);
-            Assert.Equal("Toyota Yaris or similar", detail.FindViewById<TextView>(R.Id.titleTextView).Text);
+            Host.WaitFor(() => detail.FindViewById<TextView>(R.Id.titleTextView) is { Text: "Toyota Yaris or similar" } title ? title : null);
             var rows = detail.FindViewById<RecyclerView>(R.Id.recyclerViewDetails);
             string Total() => rows.ChildCount < 7 ? null : rows.GetChildAt(rows.ChildCount - 3).FindViewById<TextView>(R.Id.TextTotalPrice)?.Text;
-            Host.WaitFor(() => Total());
-            Assert.Equal("31.50€", Total());
+            Host.WaitFor(() => Total() == "31.50€" ? rows : null);
 
             // The additional driver (7 a day, toggled) and the full cover (12 a day, from the popup);
             // the pay-now discount is on the group price only.
