@@ -64,7 +64,8 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// A new install: empty preferences and no container yet; MainActivity builds it.
+        /// A new install: empty preferences, the default position and no container yet; MainActivity
+        /// builds it.
         /// </summary>
         public static MainActivity Launch()
         {
@@ -77,6 +78,7 @@ namespace Droid.Tests
                 return false;
             }, 500);
             Environment.SetEnvironmentVariable("QUAROLIX_DATA_DIR", Directory.CreateTempSubdirectory("quarolix").FullName);
+            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
             Ioc.Container = null;
             ActivityThread.Dialogs.Clear();
             return ActivityThread.Launch<MainActivity>();
@@ -126,15 +128,20 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// The user taps the view once the screen has settled: the main loop runs until the app's
-        /// background work is done (presenters subscribe on the task pool, so a screen that shows
-        /// its first state may not yet take a tap), for at most two seconds.
+        /// The user taps the view once the screen has settled.
         /// </summary>
         public static bool Tap(this View view)
         {
-            Looper.RunUntil(() => ThreadPool.PendingWorkItemCount == 0 && BusyThreads() <= _idleBusyThreads, 2000);
+            Settle();
             return view.PerformClick();
         }
+
+        /// <summary>
+        /// The main loop runs until the app's background work is done (presenters subscribe on the
+        /// task pool, so a screen that shows its first state may not yet take a tap), for at most
+        /// two seconds.
+        /// </summary>
+        public static void Settle() => Looper.RunUntil(() => ThreadPool.PendingWorkItemCount == 0 && BusyThreads() <= _idleBusyThreads, 2000);
 
         /// <summary>
         /// Pool threads busy while no app works (the test's own, the runner's): the fewest seen

@@ -105,8 +105,11 @@ namespace Droid.Tests
             details = OpenDetails(activity);
             Host.WaitFor(() => ButtonTexts(details).Contains(end) ? details : null);
             Click(details, end);
-            var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
+            Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity), 20000);
+            // The photos' screen as it stands once settled (the rating opening beside it can show it anew)
+            Host.Settle();
             var ended = Host.Find<SelectedRentalReservationFragment>(activity);
+            var damages = Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity).View;
             damages.FindViewById<Button>(Resource.Id.next).Tap();
             damages.FindViewById<Button>(Resource.Id.next).Tap();
             // Once the photos are sent the details screen shows anew, with Confirm
@@ -114,7 +117,6 @@ namespace Droid.Tests
             details = Host.WaitFor(() => Host.Find<SelectedRentalReservationFragment>(activity) is { } f && f != ended && ButtonTexts(f.View).Contains(confirm) ? f.View : null);
             Click(details, confirm);
             Host.WaitFor(() => Member("GET", $"/member/reservations/{id}/report", "").Contains("\"state\":\"completed\"") ? details : null);
-            Environment.SetEnvironmentVariable("QUAROLIX_POSITION", null);
             Leave(activity);
         }
 

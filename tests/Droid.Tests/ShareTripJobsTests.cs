@@ -52,13 +52,13 @@ namespace Droid.Tests
 
             // The member's Viva card needs its 3-D Secure page; confirming it lands on the return address.
             EndTrip(live);
-            Confirm3DSecure(live);
+            string confirmed = Confirm3DSecure(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
             error.GetButton(-1).Tap();
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
-            Confirm3DSecure(live);
+            Confirm3DSecure(live, confirmed);
             var activity = (MainActivity)ActivityThread.CurrentActivity;
             var damages = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Damages.DamagesFragment>(activity)?.View, 20000);
             Host.WaitFor(() => damages.FindViewById<TextView>(Id.title).Text == "After your trip" ? damages : null);
@@ -150,13 +150,16 @@ namespace Droid.Tests
         }
 
         /// <summary>
-        /// The cardholder confirms the 3-D Secure page shown in the live price's web view (follows
-        /// its link, as a tap would).
+        /// The cardholder confirms the 3-D Secure page of a new charge shown in the live price's web
+        /// view (follows its link, which names the charge, as a tap would).
         /// </summary>
-        private static void Confirm3DSecure(View live)
+        private static string Confirm3DSecure(View live, string confirmed = null)
         {
-            var web = Host.WaitFor(() => live.FindViewById<WebView>(Id.web_view) is var w && w.Visibility == ViewStates.Visible && w.Data?.Contains("3-D Secure") == true ? w : null, 20000);
-            web.LoadUrl(Regex.Match(web.Data, "href=\"([^\"]+)\"").Groups[1].Value);
+            string Link(WebView w) => Regex.Match(w.Data ?? "", "href=\"([^\"]+)\"").Groups[1].Value;
+            var web = Host.WaitFor(() => live.FindViewById<WebView>(Id.web_view) is var w && w.Visibility == ViewStates.Visible && w.Data?.Contains("3-D Secure") == true && Link(w) != confirmed ? w : null, 20000);
+            string link = Link(web);
+            web.LoadUrl(link);
+            return link;
         }
 
         private static string Text(Dialog dialog, int id) => dialog.FindViewById<TextView>(id)?.Text;
