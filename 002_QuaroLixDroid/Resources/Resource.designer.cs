@@ -148,6 +148,7 @@ namespace QuaroLix.Droid
             public const int not_filled_pin_dot = 0x7f050026;
             public const int roof_box = 0x7f050027;
             public const int roof_rack2 = 0x7f050028;
+            public const int tick = 0x7f05002b;
             public const int wc = 0x7f050029;
             public const int x_mark = 0x7f05002a;
         }
@@ -898,6 +899,7 @@ namespace QuaroLix.Droid
             public const int error_viva_api = 0x7f09005b;
             public const int error_wrong_conditions = 0x7f09005c;
             public const int euro = 0x7f09005d;
+            public const int expired_reservation_button = 0x7f0900f6;
             public const int extend6hText = 0x7f09005e;
             public const int extend_button = 0x7f09005f;
             public const int extendMaxText = 0x7f090060;
@@ -916,6 +918,7 @@ namespace QuaroLix.Droid
             public const int @lock = 0x7f09006d;
             public const int map_reservation_details_go_to = 0x7f09006e;
             public const int map_your_rental = 0x7f09006f;
+            public const int match_conditions_title = 0x7f0900f7;
             public const int minimum_fee = 0x7f090070;
             public const int minute = 0x7f090071;
             public const int minutes = 0x7f090072;
@@ -952,6 +955,11 @@ namespace QuaroLix.Droid
             public const int pin_mismatch = 0x7f090091;
             public const int pin_should_be_4_chars = 0x7f090092;
             public const int pin_should_be_int = 0x7f090093;
+            public const int precondition_charging = 0x7f0900f8;
+            public const int precondition_engine_off = 0x7f0900f9;
+            public const int precondition_in_area = 0x7f0900fa;
+            public const int precondition_in_station = 0x7f0900fb;
+            public const int precondition_key_in_place = 0x7f0900fc;
             public const int preferences_name = 0x7f090094;
             public const int price_day = 0x7f090095;
             public const int price_days = 0x7f090096;
@@ -1029,6 +1037,9 @@ namespace QuaroLix.Droid
             public const int unlockButtonText = 0x7f0900de;
             public const int unlockButtonTextUnlocked = 0x7f0900df;
             public const int up_to = 0x7f0900e0;
+            public const int update_button = 0x7f0900fd;
+            public const int update_text = 0x7f0900fe;
+            public const int update_title = 0x7f0900ff;
             public const int user_type_title = 0x7f0900e1;
             public const int Vat = 0x7f0900e2;
             public const int vehicle_charging = 0x7f0900e3;

@@ -149,6 +149,7 @@ namespace Droid.Tests
             {
                 var activity = Host.Started();
                 var update = Host.WaitFor(() => Host.Find<UpdateFragment>(activity)?.View);
+                Assert.Equal(new[] { "Update required", "A newer version of the app is required.", "Go to store" }, new[] { Resource.Id.updatefragment_title, Resource.Id.updatefragment_text, Resource.Id.updatefragment_okbtn }.Select(id => update.FindViewById<TextView>(id).Text));
                 update.FindViewById<Button>(Resource.Id.updatefragment_okbtn).Tap();
                 Host.WaitFor(() => ActivityThread.StartedIntents.LastOrDefault(i => i.Data?.ToString().StartsWith("market://details?id=") == true));
 

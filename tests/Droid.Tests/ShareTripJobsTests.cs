@@ -46,7 +46,11 @@ namespace Droid.Tests
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":true}");
             EndTrip(live);
             var conditions = Host.WaitFor(() => ActivityThread.Dialogs.FirstOrDefault(d => d.FindViewById<ImageView>(Id.precondition_3_done)?.Drawable?.Name == "x_mark"));
-            Assert.Equal(new[] { "The vehicle is outside the allowed area", "The key is not in its place", "The engine is not off" }, new[] { Id.text_1, Id.text_2, Id.text_3 }.Select(id => Text(conditions, id)));
+            // A met row keeps its label and shows its tick; the failed row turns into its red sentence
+            Assert.Equal(new[] { "In the allowed area", "Key in place", "The engine is not off" }, new[] { Id.text_1, Id.text_2, Id.text_3 }.Select(id => Text(conditions, id)));
+            var met = conditions.FindViewById<ImageView>(Id.precondition_1_done);
+            Assert.Equal((ViewStates.Visible, "tick"), (met.Visibility, met.Drawable?.Name));
+            Assert.Equal((int)Android.Graphics.Color.ParseColor("#E53935"), conditions.FindViewById<TextView>(Id.text_3).CurrentTextColor);
             Host.WaitFor(() => conditions.IsShowing ? null : conditions);
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
