@@ -50,7 +50,7 @@ namespace Droid.Tests
             Assert.Equal(new[] { "In the allowed area", "Key in place", "The engine is not off" }, new[] { Id.text_1, Id.text_2, Id.text_3 }.Select(id => Text(conditions, id)));
             var met = conditions.FindViewById<ImageView>(Id.precondition_1_done);
             Assert.Equal((ViewStates.Visible, "tick"), (met.Visibility, met.Drawable?.Name));
-            Assert.Equal((int)Android.Graphics.Color.ParseColor("#E53935"), conditions.FindViewById<TextView>(Id.text_3).CurrentTextColor);
+            Assert.Equal(live.Context.Resources.GetColor(QuaroLix.Droid.Resource.Color.stateRed), conditions.FindViewById<TextView>(Id.text_3).CurrentTextColor);
             Host.WaitFor(() => conditions.IsShowing ? null : conditions);
             Host.Post("/test/vehicles/1/telemetry", "{\"engine_on\":false}");
 
