@@ -130,13 +130,13 @@ namespace Core.Domain.App {
                     // available and not yet set up; a matching user without face unlock gives
                     // SetupLater, anything else AlreadySetup.
                     if(!string.IsNullOrEmpty(accountManager.GetEmailFromDeviceUser()) &&
-                       accountManager.GetEmail().Equals(accountManager.GetEmailFromDeviceUser()) &&
+                       string.Equals(accountManager.GetEmail(), accountManager.GetEmailFromDeviceUser()) &&
                        accountManager.GetHasFaceId() &&
                        !accountManager.GetHasAlreadyFaceId()
                     )
                         faceIdType = UserPromptForFaceId.SetupNow;
                     else if(!string.IsNullOrEmpty(accountManager.GetEmailFromDeviceUser()) &&
-                            accountManager.GetEmail().Equals(accountManager.GetEmailFromDeviceUser()) &&
+                            string.Equals(accountManager.GetEmail(), accountManager.GetEmailFromDeviceUser()) &&
                             !accountManager.GetHasFaceId())
                         faceIdType = UserPromptForFaceId.SetupLater;
 
