@@ -44,7 +44,18 @@ namespace Core.Domain.Geofences
                                 res.Description = response.Description;
                                 // Type matching is exact and case-sensitive; a null Type throws
                                 // and ends in the error branch.
-                                res.Results = response.Results.ToList().Where(geofence => geofence.Type.Equals("area")).ToList();
+                                try
+                                {
+                                    res.Results = response.Results.ToList().Where(geofence => geofence.Type.Equals("area")).ToList();
+                                }
+                                catch (Exception e)
+                                {
+                                    dispatch(GeofencesFailed(ErrorFactory.CreateError(e)));
+
+                                    if (!fromPresenter)
+                                        disposables.Clear();
+                                    return;
+                                }
                             }
                             else
                             {
