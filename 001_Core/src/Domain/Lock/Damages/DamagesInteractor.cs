@@ -23,7 +23,7 @@ namespace Core.Domain.Lock.Damages
             ZALNODORApp.Store
                 .Select(state => state.ReservationState)
                 .DistinctUntilChanged(state => state.ReservationReport)
-                .Zip(
+                .CombineLatest(
                     Observable.Return(ZALNODORApp.Store.GetState().TabState.CurrentTab),
                     (reservationState, index) => new
                     {
