@@ -112,7 +112,7 @@ namespace Core.Domain.Lock
                 )
                 .Select(state => state.DamagesInfo.DamagesImagesSent)
                 .DistinctUntilChanged()
-                .Zip(
+                .WithLatestFrom(
                     ZALNODORApp.Store
                         .Select(state => state.CompanyState.Company.Settings.ShowDamages),
                     (report, showDamages) => new
@@ -145,7 +145,7 @@ namespace Core.Domain.Lock
                 )
                 .Select(state => state.DamagesInfo.DamagesImagesSent)
                 .DistinctUntilChanged()
-                .Zip(
+                .WithLatestFrom(
                     ZALNODORApp.Store
                         .Select(state => state.CompanyState.Company.Settings.ShowDamages),
                     (report, showDamages) => new
