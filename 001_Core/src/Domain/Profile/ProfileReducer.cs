@@ -333,11 +333,10 @@ namespace Core.Domain.Profile
                     var card = previous?.CardProfile?.Result?.Cards.Where(c => c.GetId() == success.Id).SingleOrDefault();
                     if (card != null)
                     {
-                        // The card is removed from the list already held in the previous state,
-                        // and no new card profile is built. Anything still holding the earlier
-                        // state sees the shorter list, and the CardProfile async wrapper itself is
-                        // left unchanged.
-                        previous?.CardProfile?.Result?.Cards.Remove(card);
+                        // A new card profile is built without the card, so the list held in the
+                        // previous state is left as it was.
+                        var remaining = new UserCardProfile(previous.CardProfile.Result.Cards.Where(c => c != card).ToList());
+                        return previous.With(CardProfile: previous.CardProfile.ResultState(remaining), DeleteCardRequested: previous.DeleteCardRequested.ResultState((success.Id, success.Provider)));
                     }
 
                     // Only the id and provider of the deleted card are recorded, as the (Id, Name)
