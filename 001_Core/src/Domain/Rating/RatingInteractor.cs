@@ -34,8 +34,8 @@ namespace Core.Domain.Rating
                 // success reaches subscribers once.
                 return ZALNODORApp.Store
                     .Select(state => state.RatingState.RatingSucceeded)
-                    .Where(rating => rating)
                     .DistinctUntilChanged()
+                    .Where(rating => rating)
                     .ManageThreading();
             }
 
@@ -73,11 +73,11 @@ namespace Core.Domain.Rating
             get
             {
                 // Only states with an ended, selected rental pass. DistinctUntilChanged works on
-                // the reservation State, so each change of state shows the screen at most once.
+                // the show condition, so each time it becomes true the screen shows at most once.
                 return ZALNODORApp.Store
-                    .Where(state => ShouldShowRentalRating(state))
-                    .Select(state => state.ReservationState.SelectedRentalReservation.State)
+                    .Select(state => ShouldShowRentalRating(state))
                     .DistinctUntilChanged()
+                    .Where(show => show)
                     .Select(_ => new ShowRentalRating() as UiState);
             }
         }
