@@ -203,7 +203,7 @@ namespace Core.Domain.Reservation
                         Console.WriteLine(details.VehicleId);
                     })
                     .SelectMany(ZALNODORApp.Api.ReserveVehicle(details, manager.GetToken()))
-                    .Where(result => result.Success)
+                    .Select(result => result.Success ? result : throw new Exception("Vehicle reservation was not successful"))
                     .Select(result => result.Results)
                     .Do(reservation => dispatch(new ReservationIdCreated(reservation)))
                     .SelectMany(
@@ -265,6 +265,7 @@ namespace Core.Domain.Reservation
                             "paypass" => ZALNODORApp.Api.CancelReservationPaypass(id.ToString(), manager.GetToken()),
                             _ => ZALNODORApp.Api.CancelReservationPaymentExpress(id.ToString(), manager.GetToken()) //payex
                         })
+                        .Select(response => response.Success ? response : throw new Exception("Reservation cancellation was not successful"))
                         .SubscribeOn(ZALNODORApp.BackgroundPolicy.Scheduler)
                         .Subscribe(response =>
                         {
@@ -276,23 +277,23 @@ namespace Core.Domain.Reservation
                                 dispatch(RentalReservationCancellationRequestSucceeded(response.Success));
                                 // Follow-up thunks go through ZALNODORApp.Store.Dispatch, not the
                                 // local dispatch, so the nested creators run as full store
-                                // actions. They also receive the same disposables, so in the
-                                // non-presenter case the Clear below can end their subscriptions
-                                // too.
+                                // actions. They receive the same disposables only for a presenter,
+                                // so in the non-presenter case the Clear below does not end their
+                                // subscriptions.
                                 ZALNODORApp.Store.Dispatch(vehicleGroupsActionCreator.SelectVehicleGroupResult(-1));
                                 dispatch(new RentalReservationSelected(-1));
                                 ZALNODORApp.Store.Dispatch(new NewRentalReservationMarked());
                                 //Request telemetry after cancellation when rental to update rental state
-                                ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, disposables, fromPresenter));
+                                ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, fromPresenter ? disposables : new CompositeDisposable(), fromPresenter));
                             }
                             else
                             {                                                                     
-                                // response.Success is passed along, but the success action carries
-                                // no value, so a false Success still ends up on the success path.
+                                // Only a response with Success set reaches this point; a false
+                                // Success goes to the error path instead.
                                 dispatch(VehicleReservationCancellationSucceeded(response.Success));
                                 ZALNODORApp.Store.Dispatch(searchActionCreator.SelectSearchResult(-1));
                                 //Request search again when vehicle reservation is cancelled to update search list
-                                ZALNODORApp.Store.Dispatch(searchActionCreator.Search(ZALNODORApp.Store.GetState().SearchState.SearchTerms, manager, disposables, fromPresenter));
+                                ZALNODORApp.Store.Dispatch(searchActionCreator.Search(ZALNODORApp.Store.GetState().SearchState.SearchTerms, manager, fromPresenter ? disposables : new CompositeDisposable(), fromPresenter));
                             }
 
                             if (fromPresenter)
@@ -368,6 +369,7 @@ namespace Core.Domain.Reservation
                 state) => Observable.Return(true)
                         .StartWith()
                         .SelectMany( _ => ZALNODORApp.Api.CancelReservationViva(id.ToString(), manager.GetToken()))
+                        .Select(response => response.Success ? response : throw new Exception("Reservation cancellation was not successful"))
                         .SubscribeOn(ZALNODORApp.BackgroundPolicy.Scheduler)
                         .Subscribe(response =>
                         {
@@ -380,14 +382,14 @@ namespace Core.Domain.Reservation
                                 dispatch(new RentalReservationSelected(-1));
                                 ZALNODORApp.Store.Dispatch(new NewRentalReservationMarked());
                                 //Request telemetry after cancellation when rental to update rental state
-                                ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, disposables, fromPresenter));
+                                ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, fromPresenter ? disposables : new CompositeDisposable(), fromPresenter));
                             }
                             else
                             {
                                 dispatch(VehicleReservationCancellationSucceeded(response.Success));
                                 ZALNODORApp.Store.Dispatch(searchActionCreator.SelectSearchResult(-1));
                                 //Request search again when vehicle reservation is cancelled to update search list
-                                ZALNODORApp.Store.Dispatch(searchActionCreator.Search(ZALNODORApp.Store.GetState().SearchState.SearchTerms, manager, disposables, fromPresenter));
+                                ZALNODORApp.Store.Dispatch(searchActionCreator.Search(ZALNODORApp.Store.GetState().SearchState.SearchTerms, manager, fromPresenter ? disposables : new CompositeDisposable(), fromPresenter));
                             }
                             if (fromPresenter)
                             {
@@ -602,6 +604,19 @@ namespace Core.Domain.Reservation
         }
 
         /// <summary>
+        /// A poll that gets no answer (a network error) is reported and skipped, so the next poll
+        /// still runs. An error answer from the server, such as a 401, still ends the polling.
+        /// </summary>
+        private static IObservable<T> SkipFailedPoll<T>(IObservable<T> source, Action<Exception> onError)
+        {
+            return source.Catch<T, Refit.ApiRequestException>(error =>
+            {
+                onError(error);
+                return Observable.Empty<T>();
+            });
+        }
+
+        /// <summary>
         /// A one-shot telemetry fetch. There is no SubscribeOn here, so the work runs on the thread
         /// that dispatches it.
         /// </summary>
@@ -676,7 +691,7 @@ namespace Core.Domain.Reservation
                 dispatch,
                 state) => Observable.Interval(TimeSpan.FromSeconds(seconds))
                     .StartWith(0)
-                    .SelectMany(ZALNODORApp.Api.GetReservedVehicleTelemetry(manager.GetToken()))
+                    .SelectMany(SkipFailedPoll(ZALNODORApp.Api.GetReservedVehicleTelemetry(manager.GetToken()), error => dispatch(TelemetryRequestFailed(ErrorFactory.CreateError(error)))))
                     .SubscribeOn(ZALNODORApp.BackgroundPolicy.Scheduler)
                     .Subscribe(response =>
                         {
@@ -741,7 +756,7 @@ namespace Core.Domain.Reservation
                     .Subscribe(response =>
                     {
                         dispatch(VehicleGroupRequestSucceeded(response.Results.Reservation));
-                        ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, disposables, fromPresenter));
+                        ZALNODORApp.Store.Dispatch(RequestTelemetry(manager, fromPresenter ? disposables : new CompositeDisposable(), fromPresenter));
                         // Pay-later bookings clear the group selection. Pay-now bookings record
                         // the new rental reservation instead.
                         if(!vehicleGroupToReserve.PayNow)
