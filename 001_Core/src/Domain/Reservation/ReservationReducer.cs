@@ -220,8 +220,8 @@ namespace Core.Domain.Reservation
                         // The previous selection is looked up by Id in the fresh list, so the
                         // stored instance is the new one carrying the parsed dates. If it is no
                         // longer present, it collapses to the -1 marker.
-                        var selectedReservation = previous.SelectedRentalReservation;
-                        if (previous.SelectedRentalReservation.Id != -1)
+                        var selectedReservation = previous.SelectedRentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
+                        if (selectedReservation.Id != -1)
                         {
                             // FirstOrDefault returns the first match. Duplicate Ids in the list
                             // resolve to the earliest entry.
@@ -288,8 +288,8 @@ namespace Core.Domain.Reservation
                                 }
                             });
 
-                            var selectedReservation = previous.SelectedRentalReservation;
-                            if (previous.SelectedRentalReservation.Id != -1)
+                            var selectedReservation = previous.SelectedRentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
+                            if (selectedReservation.Id != -1)
                             {
                                 var _selectedReservation = telemetryRequestSucceeded.RentalReservations?.FirstOrDefault(x => x.Id == selectedReservation.Id);
                                 selectedReservation = _selectedReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
