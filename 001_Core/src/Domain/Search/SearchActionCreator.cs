@@ -142,6 +142,7 @@ namespace Core.Domain.Search
                     .SelectMany(a => FromAsync(token => Task.Run(() => Geocoding.GetPlacemarksAsync(latitude, longitude), token)))
                     .Select(placemarks => placemarks?.FirstOrDefault())
                     .Where(placemark => placemark != null)
+                    .FirstAsync()
                     .SubscribeOn(BackgroundPolicy.Scheduler)
                     .Subscribe(placemark =>
                     {
