@@ -83,9 +83,9 @@ namespace Core.Domain.Search
             if (filter.Equipments?.Count > 0)
                 vehicles = vehicles.Where(v => filter.Equipments.Any(equip => v.Equipment.Contains(equip.Value))).ToImmutableList();
 
-            // Comparison is by sorted ids only, so ids {3,1} equal {1,3}; a match returns the
+            // Comparison is by vehicles sorted by id, so ids {3,1} equal {1,3}; a match returns the
             // cached list, keeping the reference stable for DistinctUntilChanged.
-            if (FilteredVehicles.OrderBy(sveh => sveh.Id).Select(sveh => sveh.Id).SequenceEqual(vehicles.OrderBy(veh => veh.Id).Select(veh => veh.Id)))
+            if (FilteredVehicles.OrderBy(sveh => sveh.Id).SequenceEqual(vehicles.OrderBy(veh => veh.Id)))
                 return new Async<ImmutableList<Vehicle>>().Copy(source.Vehicles, FilteredVehicles);
 
             // The cache is rebuilt from the new filtered list before it is returned with source's
