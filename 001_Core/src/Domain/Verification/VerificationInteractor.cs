@@ -21,11 +21,10 @@ namespace Core.Domain.Verification
                       .ManageThreading();
 
         /// <summary>
-        /// This assumes that a non-null report has a Reservation; a null one throws inside the
-        /// selector.
+        /// A report without a Reservation is treated as not verified.
         /// </summary>
         public static IObservable<bool> Verified =>
-                      ZALNODORApp.Store.Select(state => state.ReservationState.ReservationReport != null && state.ReservationState.ReservationReport.Reservation.State == Domain.App.Constants.States.Verified)
+                      ZALNODORApp.Store.Select(state => state.ReservationState.ReservationReport?.Reservation != null && state.ReservationState.ReservationReport.Reservation.State == Domain.App.Constants.States.Verified)
                       .DistinctUntilChanged()
                       .ManageThreading();
 
