@@ -160,6 +160,20 @@ namespace Core.Presentation.LockUnlock
                                       .ManageThreading()
                                       .Subscribe(time =>
                                       {
+                                          // An empty value marks expiry. The timer is torn down
+                                          // before cancelling, so CancelReservation runs once and
+                                          // not on every later tick.
+                                          if (string.IsNullOrEmpty(time))
+                                          {
+                                              if (_timeDisp == null)
+                                              {
+                                                  return;
+                                              }
+                                              _timeDisp.Dispose();
+                                              _timeDisp = null;
+                                              CancelReservation();
+                                              return;
+                                          }
                                           View?.ShowStopTime(time);
                                       });
             }
@@ -176,13 +190,10 @@ namespace Core.Presentation.LockUnlock
             {
                 var timeNow = DateTime.Now.ToUniversalTime();
                 var eta = (endTime - timeNow).TotalSeconds;
-                // On expiry the timer is torn down before cancelling, so CancelReservation runs
-                // once and not on every later tick.
+                // On expiry an empty value is returned; the subscriber tears the timer down and
+                // cancels on the UI thread.
                 if (eta < 0)
                 {
-                    _timeDisp?.Dispose();
-                    _timeDisp = null;
-                    CancelReservation();
                     return string.Empty;
                 }
                 // Only minutes and seconds are formatted, so hours are dropped: 3725 s remaining
@@ -257,9 +268,8 @@ namespace Core.Presentation.LockUnlock
 
         public void LockVehicle()
         {
-            // Reservation.Id is read without a null check on Reservation, so a report without a
-            // reservation throws here instead of skipping.
-            var reservationId = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation.Id;
+            // A report without a reservation yields a null id, so the request is skipped.
+            var reservationId = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation?.Id;
             if (reservationId != null)
             {
                 ZALNODORApp.Store.Dispatch(_lockUnlockActionCreator.RequestLock(reservationId.Value,
@@ -271,7 +281,7 @@ namespace Core.Presentation.LockUnlock
 
         public void UnlockVehicle()
         {
-            var reservationId = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation.Id;
+            var reservationId = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation?.Id;
             if (reservationId != null)
             {
                 ZALNODORApp.Store.Dispatch(_lockUnlockActionCreator.RequestUnLock(reservationId.Value,
