@@ -185,9 +185,10 @@ namespace Core.Presentation.MapRental
 
                 case ChooseProtectionClicked _:
                     // Looks up the currently selected group by id. If no group matches,
-                    // vehicleGroup is null, and reading Protections throws.
+                    // no protection choices are shown.
                     var vehicleGroup = ZALNODORApp.Store.GetState().SearchState.VehicleGroups.Result.FirstOrDefault(x => x.Id == ZALNODORApp.Store.GetState().SearchState.VehicleGroupSelectedId);
-                    _emitterRental.OnNext(new ShowProtectionChoices(vehicleGroup.Protections));
+                    if (vehicleGroup != null)
+                        _emitterRental.OnNext(new ShowProtectionChoices(vehicleGroup.Protections));
                     break;
 
                 case ChooseExtrasClicked chooseExtrasClicked:
