@@ -28,6 +28,7 @@ namespace Core.Presentation.RentalReservationDetails
                   .Where(cost => cost != null)
                   .Select(cost => cost.Result)
                   .Where(cost => cost != null)
+                  .Where(cost => (ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation?.Id ?? -1) != -1)
                   .DistinctUntilChanged()
                   .Select(cost =>
                   {
@@ -38,8 +39,8 @@ namespace Core.Presentation.RentalReservationDetails
                       // A missing company, info or currency gives an empty string before the
                       // symbol lookup.
                       var currency = ZALNODORApp.Store.GetState()?.CompanyState?.Company?.Info?.Currency ?? string.Empty;
-                      // The day price comes from the selected reservation's vehicle group. This
-                      // throws if no reservation is selected when a search cost arrives.
+                      // The day price comes from the selected reservation's vehicle group. Results
+                      // are held back above while no reservation is selected.
                       var model = ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation.VehicleGroup.PricingModel.DayPrice;
                       return (UiState) new ShowPriceDetails(outdateCost.Result, currency.ToCurrencySymbol(), model);
                   });
@@ -291,10 +292,10 @@ namespace Core.Presentation.RentalReservationDetails
                   .Select(state => state.CompanyState.Company.Settings.MaxNumberOfExtensionDays)
                   .Where(days => days.HasValue)
                   .DistinctUntilChanged()
-                  .Zip(Observable.Return(ZALNODORApp.Store.GetState().ReservationState.SelectedRentalReservation), 
+                  .CombineLatest(ZALNODORApp.Store.Select(state => state.ReservationState.SelectedRentalReservation), 
                        (days, reservation) => new { MaxAllowedDays = days, Reservation = reservation})
                   .Where(zip => zip.Reservation != null && zip.Reservation.Id != -1)
-                  .DistinctUntilChanged()
+                  .DistinctUntilChanged(zip => (zip.MaxAllowedDays, zip.Reservation.Id, zip.Reservation.ReservationInformation.StopDateTime))
                   .Select(result =>
                   {
                       // The suggested stop date is the current stop plus the allowed maximum, e.g.
