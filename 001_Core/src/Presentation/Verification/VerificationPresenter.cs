@@ -78,7 +78,7 @@ namespace Core.Presentation.Verification
         {
             // Any missing link in the company chain yields null, which falls through to the fixed
             // default address.
-            var infoUrl = ZALNODORApp.Store.GetState().CompanyState?.Company?.Info?.Url.Information;
+            var infoUrl = ZALNODORApp.Store.GetState().CompanyState?.Company?.Info?.Url?.Information;
             View?.ShowInfo(!string.IsNullOrEmpty(infoUrl) ? infoUrl : "https://www.fleetinfo.example/");
         }
 
