@@ -725,10 +725,11 @@ namespace Android.Webkit
     /// <summary>
     /// A WebView: LoadUrl requests the page as a WebView does (a plain GET, the body shown whatever
     /// the status, an empty page when the server cannot be reached; about:blank is not requested)
-    /// and LoadData takes the data as the page; each reports the page to the client as started,
-    /// then, once loaded, as finished on the main loop, and keeps the page's text. Url is the last
-    /// page asked for, and a test calls LoadUrl itself to follow a link (a payment provider's
-    /// redirect). EvaluateJavascript runs no script but the one that reads the page's text.
+    /// and LoadData takes the data as the page (decoded first when its encoding is base64); each
+    /// reports the page to the client as started, then, once loaded, as finished on the main loop,
+    /// and keeps the page's text. Url is the last page asked for, and a test calls LoadUrl itself
+    /// to follow a link (a payment provider's redirect). EvaluateJavascript runs no script but the
+    /// one that reads the page's text.
     /// </summary>
     public class WebView : ViewGroup
     {
@@ -769,10 +770,10 @@ namespace Android.Webkit
         public void LoadData(string data, string mimeType, string encoding)
         {
             Url = "data:" + mimeType;
-            Data = data;
+            Data = encoding == "base64" ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data)) : data;
             Log.Info("WebView", "load data " + mimeType);
             _client?.OnPageStarted(this, Url, null);
-            Finish(Url, Task.FromResult(TextOf(data, mimeType)));
+            Finish(Url, Task.FromResult(TextOf(Data, mimeType)));
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Android.Webkit;
 using Autofac;
 using Core.Data.Di;
@@ -79,9 +80,9 @@ namespace QuaroLix.Droid.CardPayment
 
         public void LoadHtml(string html)
         {
-            // LoadData expects the HTML as is, and the charset given here must match the page's
-            // encoding.
-            _webView.LoadData(html, "text/html; charset=UTF-8", "UTF-8");
+            // LoadData gets the HTML base64-encoded, and the charset given here must match the
+            // encoding of the bytes.
+            _webView.LoadData(Convert.ToBase64String(Encoding.UTF8.GetBytes(html)), "text/html; charset=UTF-8", "base64");
         }
         
         private void OnCardlinkTransactionState(WebClientState state)
