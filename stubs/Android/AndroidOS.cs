@@ -217,6 +217,16 @@ namespace Android.OS
         public bool GetBoolean(string key) => GetBoolean(key, false);
 
         public bool GetBoolean(string key, bool defaultValue) => _values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
+
+        public void PutDouble(string key, double value) => _values[key] = value;
+
+        public double GetDouble(string key) => _values.TryGetValue(key, out var value) && value is double d ? d : 0;
+
+        public void PutFloat(string key, float value) => _values[key] = value;
+
+        public float GetFloat(string key) => GetFloat(key, 0);
+
+        public float GetFloat(string key, float defaultValue) => _values.TryGetValue(key, out var value) && value is float f ? f : defaultValue;
     }
 
     public interface IBinder : Android.Runtime.IJavaObject

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using Android.Graphics;
+using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
@@ -73,10 +74,29 @@ namespace QuaroLix.Droid.Filter
             _mapRadius = mapRadius;
             _latitude = latitude;
             _longitude = longitude;
+            var args = new Bundle();
+            args.PutDouble(ArgLatitude, latitude);
+            args.PutDouble(ArgLongitude, longitude);
+            args.PutFloat(ArgMapRadius, mapRadius);
+            Arguments = args;
         }
+
+        public FilterFragment()
+        {
+        }
+
+        private const string ArgLatitude = "filter_latitude";
+        private const string ArgLongitude = "filter_longitude";
+        private const string ArgMapRadius = "filter_map_radius";
 
         internal override View InitView(View rootView)
         {
+            if (Arguments != null)
+            {
+                _latitude = Arguments.GetDouble(ArgLatitude);
+                _longitude = Arguments.GetDouble(ArgLongitude);
+                _mapRadius = Arguments.GetFloat(ArgMapRadius);
+            }
 
             // A clickable root consumes touches, so taps on empty areas do not reach the views
             // drawn beneath this fragment.
