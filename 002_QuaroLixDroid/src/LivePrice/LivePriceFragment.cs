@@ -500,6 +500,7 @@ namespace QuaroLix.Droid.LivePrice
 							   ? dots + "."
 							   : ""
 							  )
+					  .ManageThreading()
 					  .Subscribe(_ =>
 						title.Text = GetString(Resource.String.dialog_conditions_error_title) + dots
 					  )
