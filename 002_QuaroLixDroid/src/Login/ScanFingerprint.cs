@@ -38,6 +38,11 @@ namespace QuaroLix.Droid.Login
         {
             // With attachToRoot set to true, the layout's children go into this panel.
             _view =  Android.Views.LayoutInflater.From(context)?.Inflate(Resource.Layout.view_fingerprint, this, true);
+            _cancel = _view?.FindViewById<Android.Widget.Button>(Resource.Id.bt_cancel);
+            this.UiEvents = Observable.FromEventPattern(
+                handler => this._cancel.Click += handler,
+                handler => this._cancel.Click -= handler
+            ).Select(_ => new FingerPrintEvents.FingerScanCancelled() as UiEvent);
         }
 
         protected override void OnFinishInflate()
@@ -46,7 +51,7 @@ namespace QuaroLix.Droid.Login
             _cancel = _view?.FindViewById<Android.Widget.Button>(Resource.Id.bt_cancel);
 
 
-            // UiEvents is only assigned once inflation finishes, so it is null before that. The
+            // UiEvents is assigned in Initialize and assigned again once inflation finishes. The
             // click handler is attached only while something is subscribed, and each tap emits one
             // FingerScanCancelled.
             this.UiEvents = Observable.FromEventPattern(
