@@ -93,8 +93,20 @@ namespace QuaroLix.Droid.Map
         /// The filter flag, centre and radius are passed on to MapComponent once the map is ready;
         /// the radius defaults to 5000.
         /// </summary>
+        public MapFragment() : this(false)
+        {
+        }
+
         public MapFragment(bool hasTabs, bool fromFilter = false, double latitude = 0, double longitude = 0, float mapRadius = 5000)
         {
+            var args = new Bundle();
+            args.PutBoolean("hasTabs", hasTabs);
+            args.PutBoolean("fromFilter", fromFilter);
+            args.PutDouble("latitude", latitude);
+            args.PutDouble("longitude", longitude);
+            args.PutFloat("mapRadius", mapRadius);
+            Arguments = args;
+
             _fromFilter = fromFilter;
             _mapRadius = mapRadius;
             _latitude = latitude;
@@ -105,6 +117,15 @@ namespace QuaroLix.Droid.Map
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var view = inflater.Inflate(Resource.Layout.fragment_map, container, false);
+
+            if (Arguments != null)
+            {
+                _hasTabs = Arguments.GetBoolean("hasTabs");
+                _fromFilter = Arguments.GetBoolean("fromFilter");
+                _latitude = Arguments.GetDouble("latitude");
+                _longitude = Arguments.GetDouble("longitude");
+                _mapRadius = Arguments.GetFloat("mapRadius", 5000);
+            }
 
             _navigationBarComponent = new NavigationBarComponent(view, _hasTabs);
             _searchBarComponent = new SearchComponent(view);
