@@ -143,7 +143,7 @@ namespace QuaroLix.Droid.Map.PricingView.Adapter
                     {
                         _items.Add(new PriceItem
                         {
-                            Title = $"{_context.GetString(Resource.String.pricingbottomsheetfragment_after)} {model.DiscountPackages[i].EndHour} {_context.GetString(Resource.String.pricingbottomsheetfragment_hourstring)} ({model.DiscountPackages[i].StartHour}-{model.DiscountPackages[i].EndHour})",
+                            Title = $"{_context.GetString(Resource.String.pricingbottomsheetfragment_after)} {model.DiscountPackages[i].StartHour} {_context.GetString(Resource.String.pricingbottomsheetfragment_hourstring)} ({model.DiscountPackages[i].StartHour}-{model.DiscountPackages[i].EndHour})",
                             Value = currency.Item2 ? $"({model.DiscountPackages[i].Discount * 100d}% {_context.GetString(Resource.String.pricingbottomsheetfragment_discount)}) {model.DiscountPackages[i].Cost}{currency.Item1}/{_context.GetString(Resource.String.pricingbottomsheetfragment_item)}" :
                             $"({model.DiscountPackages[i].Discount * 100d}% {_context.GetString(Resource.String.pricingbottomsheetfragment_discount)}) {currency.Item1}{model.DiscountPackages[i].Cost}/{_context.GetString(Resource.String.pricingbottomsheetfragment_item)}"
                         });
