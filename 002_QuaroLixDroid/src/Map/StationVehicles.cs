@@ -117,6 +117,7 @@ namespace QuaroLix.Droid.Map
             _textBlockingSpot = _view.FindViewById<TextView>(Resource.Id.text_blocking_spots);
             _helperParkGuide = _view.FindViewById<TextView>(Resource.Id.helper_park_guide);
             _directions = _view.FindViewById<Button>(Resource.Id.directions);
+            _directions.Click += (sender, e) => OpenDirections();
 
             // Each subscription attaches its own Click handler, and disposing that subscription
             // detaches it again.
