@@ -84,7 +84,7 @@ namespace QuaroLix.Droid.Map.VehicleCount
             if (_countLabel.Visibility == ViewStates.Visible) { return; }
             _countLabel.Visibility = ViewStates.Visible;
             _helperCountView.Visibility = ViewStates.Visible;
-            _helper.Visibility = ViewStates.Gone;
+            _helper.Visibility = string.IsNullOrEmpty(_helper.Text) ? ViewStates.Gone : ViewStates.Visible;
         }
 
         public void Hide()
