@@ -34,9 +34,9 @@ namespace QuaroLix.Droid.Map.VehicleView
                                               int position)
         {
             var viewHolder = holder as VehicleViewHolder;
-            // The item is taken from AdapterPosition rather than position. During pending layout
+            // The item is taken from position rather than AdapterPosition. During pending layout
             // changes AdapterPosition can be NO_POSITION (-1), and indexing with it would throw.
-            var vehicle = Items[viewHolder.AdapterPosition];
+            var vehicle = Items[position];
 
             viewHolder.Title.Text = vehicle.Name;
             viewHolder.Plate.Text = vehicle.Plate;
