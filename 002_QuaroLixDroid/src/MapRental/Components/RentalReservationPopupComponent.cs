@@ -130,8 +130,9 @@ namespace QuaroLix.Droid.MapRental.Components
                 }
                 else
                 {
-                    // Without the option to extend there is no title or message, only an
-                    // acknowledge button.
+                    // Without the option to extend there is only an acknowledge button.
+                    builder.SetTitle(_uiView.Context.GetString(Resource.String.ending_period));
+                    builder.SetMessage($"{_uiView.Context.GetString(Resource.String.rentals_expireIn)} {expiresInMinutes} {(expiresInMinutes == 1 ? _uiView.Context.GetString(Resource.String.minute) : _uiView.Context.GetString(Resource.String.minutes))}");
                     builder.SetNeutralButton(Resource.String.ok, (c, ev) =>
                     {
                         _expiringReservationDialog?.Dismiss();
