@@ -29,6 +29,7 @@ namespace AndroidX.RecyclerView.Widget
 
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
+        private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
         private bool _binding;
@@ -58,9 +59,9 @@ namespace AndroidX.RecyclerView.Widget
 
         public LayoutManager GetLayoutManager() => _layoutManager;
 
-        public void AddItemDecoration(ItemDecoration decor)
-        {
-        }
+        public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
+
+        public int ItemDecorationCount => _decorations.Count;
 
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
 

@@ -67,12 +67,12 @@ namespace QuaroLix.Droid.MapRental.StationRentals
                .DownSample(width: Image.Resources.DisplayMetrics.WidthPixels)
                .Into(Image);
 
-            // This runs on every bind: layout manager and adapter are replaced, and another
-            // divider decoration is added each time.
+            // This runs on every bind: layout manager and adapter are replaced; the
+            // divider decoration is added only once.
             EquipmentsView.SetBackgroundColor(Color.ParseColor(context.GetString(Resource.Color.colorWhite)));
             // Four columns, vertical orientation.
             EquipmentsView.SetLayoutManager(new AndroidX.RecyclerView.Widget.GridLayoutManager(context, 4, 1, false));
-            EquipmentsView.AddItemDecoration(new DividerItemDecoration(context, 0));
+            if (EquipmentsView.ItemDecorationCount == 0) EquipmentsView.AddItemDecoration(new DividerItemDecoration(context, 0));
 
             _equipmentsAdapter = new EquipmentsAdapter(true);
             // Tile order is fuel, gear, seats, suitcases, then the group's own equipment; the
