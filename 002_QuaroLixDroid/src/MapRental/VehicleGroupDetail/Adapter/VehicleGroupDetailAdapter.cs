@@ -94,23 +94,24 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.Adapter
         }
 
         /// <summary>
-        /// Positions above 3 read _vehicleGroup.Extras, so the vehicle group must be set before
-        /// rows past the protection are laid out.
+        /// Positions above 3 read _vehicleGroup.Extras; with no vehicle group or no extras list
+        /// they are laid out as if there were no extras.
         /// </summary>
         public override int GetItemViewType(int position) {
+            var extrasCount = _vehicleGroup?.Extras?.Count ?? 0;
             if (position == 0) {
                 return Resource.Layout.item_header_details;
             } else if (position == 1 || position == 3) {
                 return Resource.Layout.item_vehicle_details_recycler_header;
             } else if (position == 2) {
                 return Resource.Layout.item_vehicle_details_protection;
-            } else if (position > 3 && position <= 3 + _vehicleGroup.Extras.Count) {
+            } else if (position > 3 && position <= 3 + extrasCount) {
                 return Resource.Layout.item_vehicle_details_extras;
-            } else if (position > 3 + _vehicleGroup.Extras.Count && position <= 3 + _vehicleGroup.Extras.Count + 1) {
+            } else if (position > 3 + extrasCount && position <= 3 + extrasCount + 1) {
                 return Resource.Layout.item_vehicle_group_detail_total_price;
-            } else if (position > 3 + _vehicleGroup.Extras.Count + 1 && position <= 3 + _vehicleGroup.Extras.Count + 2) {
+            } else if (position > 3 + extrasCount + 1 && position <= 3 + extrasCount + 2) {
                 return Resource.Layout.item_vehicle_group_detail_pay_now;
-            } else if (position > 3 + _vehicleGroup.Extras.Count + 2) {
+            } else if (position > 3 + extrasCount + 2) {
                 return Resource.Layout.item_vehicle_group_detail_register_or_pay;
             }
 
