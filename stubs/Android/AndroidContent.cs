@@ -419,6 +419,13 @@ namespace Android.Content.Res
     }
 
     /// <summary>
+    /// A tint list; the stand-in keeps it whole and draws nothing.
+    /// </summary>
+    public class ColorStateList : Java.Lang.Object
+    {
+    }
+
+    /// <summary>
     /// The app's resources: values from Resources/values(-language)/*.xml, names from the app's
     /// Resource class. A missing resource throws NotFoundException, as on a device.
     /// </summary>

@@ -150,7 +150,14 @@ namespace Android.Graphics.Drawables
 
         public Color? ColorFilter { get; private set; }
 
-        public void SetTint(int tintColor) => Tint = tintColor;
+        public void SetTint(int tintColor) => (Tint, TintList) = (tintColor, null);
+
+        public Android.Content.Res.ColorStateList TintList { get; private set; }
+
+        /// <summary>
+        /// Sets the tint list in place of a single tint; null clears the tint.
+        /// </summary>
+        public void SetTintList(Android.Content.Res.ColorStateList tint) => (Tint, TintList) = (null, tint);
 
         public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = color;
 

@@ -315,7 +315,7 @@ namespace QuaroLix.Droid.Profile
                 .LoadBase64String(avatar)
                 .Transform(new CircleTransformation(10, Context.GetString(Resource.Color.blueish)))
                 .DownSample(_profileImage.Height)
-                .Success(() => _profileImage.Drawable.SetTint(0))
+                .Success(() => _profileImage.Drawable.SetTintList(null))
                 .Into(_profileImage);
             _username.Text = email;
             // Verified accounts get the green account label. Unverified ones get the red prompt to
