@@ -112,10 +112,10 @@ namespace QuaroLix.Droid.Register
 
         private void SetupSubscription()
         {
-            // Back presses arrive from the activity-wide dispatcher, so the hidden check stops
-            // this screen from navigating while another fragment is on top of it.
+            // Back presses arrive from the activity-wide dispatcher, so the hidden and camera checks
+            // stop this screen from navigating while another fragment is on top of it.
             BackPressedDispatcher.OnBackPressedIntent()
-                .Where(_ => !IsHidden)
+                .Where(_ => !IsHidden && !(MainActivity?.SupportFragmentManager.FindFragmentById(Resource.Id.mainFrame) is CameraFragment))
                 .Subscribe(ConsumeBackPressed)
                 .DisposeWith(Disposables);
             
@@ -128,13 +128,13 @@ namespace QuaroLix.Droid.Register
                 .DisposeWith(Disposables);
 
             // Throttle only lets a click through after 500 ms with no further click, so a burst of
-            // taps makes one registration call. The call then runs on the throttle's scheduler
-            // thread instead of the UI thread, which matters for anything in RegisterUser that
+            // taps makes one registration call. The throttle emits on its scheduler thread, so the
+            // call is posted back to the UI thread, which matters for anything in RegisterUser that
             // touches views.
             Observable.FromEventPattern(h => _registerButton.Click += h, h => _registerButton.Click -= h)
                 .Throttle(TimeSpan.FromMilliseconds(500))
                 .Select(a => a.EventArgs)
-                .Subscribe(_ => RegisterUser())
+                .Subscribe(_ => MainActivity?.RunOnUiThread(RegisterUser))
                 .DisposeWith(Disposables);
 
             Observable.FromEventPattern(h => _customerType.Click += h, h => _customerType.Click -= h)
@@ -188,15 +188,17 @@ namespace QuaroLix.Droid.Register
         }
 
         /// <summary>
-        /// The camera is added over this fragment without a back stack entry. OnAttachFragment is
-        /// where it gets its callback.
+        /// The camera is added over this fragment without a back stack entry. It gets its callback
+        /// here before it is added.
         /// </summary>
         public void ShowSelfieCamera()
         {
+            var camera = new CameraFragment();
+            camera.SetCameraSelfie(this);
             MainActivity.SupportFragmentManager
                 .BeginTransaction()
                 .SetCustomAnimations(Resource.Animation.slide_in_bottom, Resource.Animation.slide_out_bottom)
-                .Add(Resource.Id.mainFrame, new CameraFragment())
+                .Add(Resource.Id.mainFrame, camera)
                 .CommitAllowingStateLoss();
         }
 
