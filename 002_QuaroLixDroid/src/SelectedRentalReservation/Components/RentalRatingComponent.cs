@@ -30,9 +30,10 @@ namespace QuaroLix.Droid.SelectedRentalReservation.Components
                 _ratingFragment.SetRental(true);
                 // The dialog is shown only when it is not already up, so repeated rating states do
                 // not stack dialogs.
-                if (_ratingFragment.Dialog == null)
+                if (_ratingFragment.Dialog == null && !_ratingFragment.IsAdded)
                 {
                     _ratingFragment.Show(_owner.ChildFragmentManager,nameof(RatingFragment));
+                    _owner.ChildFragmentManager.ExecutePendingTransactions();
 
                 }
             }
