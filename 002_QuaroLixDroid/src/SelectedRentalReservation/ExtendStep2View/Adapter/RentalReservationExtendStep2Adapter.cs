@@ -223,12 +223,12 @@ namespace QuaroLix.Droid.SelectedRentalReservation.ExtendStep2View.Adapter
                 });
             }
 
-            // This is built outside the null checks above, so it reads cost.Total directly.
+            // This is built outside the null checks above, so the amount is left empty when cost.Total is null.
             _finalPrice = new PriceDetails.PriceElement
             {
                 Value = string.Empty,
                 Title = _context.GetString(Resource.String.rd_reservation_extend_cost_card_sumary).ToUpper(),
-                Cost = _currency.showAfter ? $"{cost.Total.Gross:0.00}{_currency.currency}" : $"{_currency.currency}{cost.Total.Gross:0.00}"
+                Cost = _currency.showAfter ? $"{cost.Total?.Gross:0.00}{_currency.currency}" : $"{_currency.currency}{cost.Total?.Gross:0.00}"
             };
         }
     }
