@@ -355,7 +355,14 @@ namespace Android.Views
 
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public void AddView(View child)
+        public int IndexOfChild(View child) => _children.IndexOf(child);
+
+        public void AddView(View child) => AddView(child, -1);
+
+        /// <summary>
+        /// Inserts the child at the index; -1 adds it last.
+        /// </summary>
+        public void AddView(View child, int index)
         {
             if (child.Parent != null)
             {
@@ -363,7 +370,7 @@ namespace Android.Views
             }
             child.LayoutParameters ??= GenerateDefaultLayoutParams();
             child.Parent = this;
-            _children.Add(child);
+            _children.Insert(index < 0 ? _children.Count : index, child);
         }
 
         public void RemoveView(View view)

@@ -55,11 +55,16 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
             
             // Map options are only accepted at construction, so a second MapView is built from the
             // inflated view's context to turn on lite mode.
-            mMapView = new MapView(mMapView.Context, options);
+            MapView inflatedMapView = mMapView;
+            mMapView = new MapView(inflatedMapView.Context, options);
 
             mMapView.Clickable = false;
             mMapView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             mMapView.SetMinimumHeight(200);
+            ViewGroup mapParent = (ViewGroup)inflatedMapView.Parent;
+            int mapIndex = mapParent.IndexOfChild(inflatedMapView);
+            mapParent.RemoveView(inflatedMapView);
+            mapParent.AddView(mMapView, mapIndex);
             int resultCode = Android.Gms.Common.GoogleApiAvailability.Instance
                     .IsGooglePlayServicesAvailable(mMapView.Context);
             // Without Play services the map is never requested, so OnMapReady never runs and Map
