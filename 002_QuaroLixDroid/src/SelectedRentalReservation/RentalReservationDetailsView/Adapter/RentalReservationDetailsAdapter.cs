@@ -188,17 +188,17 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
         }
 
         /// <summary>
-        /// Positions 0 and 1 are fixed as map and header, even though _mapRow can be 0; the price
-        /// offsets below assume the map occupies position 0.
+        /// Position 0 is the map only when _mapRow is 1, and the header follows it; the price
+        /// offsets below match whether the map occupies position 0.
         /// </summary>
         public override int GetItemViewType(int position)
         {
-            if (position == 0)
+            if (_mapRow == 1 && position == 0)
             {
                 return Resource.Layout.vg_details_map_view;
             }
 
-            if (position == 1)
+            if (position == _mapRow)
             {
                 return Resource.Layout.VehicleGroupHeader;
             }
@@ -224,9 +224,9 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                 return Resource.Layout.PriceDetailsFinal;
             }
 
-            // Every row after the final one, except the last, is a button. If there is no footer,
-            // the last row is still given the footer layout.
-            if ((_hasButtonOne || _hasButtonTwo) && position != ItemCount - 1)
+            // Every row after the final one is a button, except the last row when a footer is
+            // present.
+            if ((_hasButtonOne || _hasButtonTwo) && (position != ItemCount - 1 || !_hasFooter))
             {
                 return Resource.Layout.RentalReservationDetailsButton;
             }
