@@ -160,6 +160,12 @@ namespace Android.Gms.Maps
             var zoom = span <= 0 ? 21f : (float)Math.Max(2, Math.Min(21, Math.Log(360 / span, 2)));
             return new CameraPosition(bounds.Center, zoom);
         });
+
+        /// <summary>
+        /// The same move for a map of the given size in pixels; the stand-in draws no map, so the
+        /// size does not change it.
+        /// </summary>
+        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int width, int height, int padding) => NewLatLngBounds(bounds, padding);
     }
 
     /// <summary>

@@ -105,7 +105,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
 
             var mapOptions = new GoogleMapOptions();
 
-            var mapFragment = SupportMapFragment.NewInstance(mapOptions);
+            var mapFragment = _fragmentManager.FindFragmentById(mapHolder.Id) as SupportMapFragment ?? SupportMapFragment.NewInstance(mapOptions);
 
             // The map callback is only requested when Play Services is available. Without it, the
             // fragment is still added but no markers are drawn.
@@ -117,8 +117,8 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
             }
 
             var fragmentManager = _fragmentManager;
-            // Adds the fragment only once per container id. Later binds still create a fragment
-            // and may request its map, but that fragment is never attached.
+            // Adds the fragment only once per container id. Later binds reuse the attached
+            // fragment and request its map again.
             if (fragmentManager.FindFragmentById(mapHolder.Id) == null)
             {
                 // Allowing state loss lets binding happen after the activity state was saved,
@@ -240,8 +240,10 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
             else
             {
                 var padding = 0;
-                // With padding 0, the bounds move before the map is laid out can throw.
-                var cameraUpdate = CameraUpdateFactory.NewLatLngBounds(bounds, padding);
+                // Passing an explicit size lets the bounds move work before the map is laid out.
+                int width = MapLayout.Width > 0 ? MapLayout.Width : MapLayout.Resources.DisplayMetrics.WidthPixels;
+                int height = (int) TypedValue.ApplyDimension(ComplexUnitType.Dip, 200, MapLayout.Resources.DisplayMetrics);
+                var cameraUpdate = CameraUpdateFactory.NewLatLngBounds(bounds, width, height, padding);
 
                 Map.MoveCamera(cameraUpdate);
             }
