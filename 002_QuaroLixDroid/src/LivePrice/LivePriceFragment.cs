@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -695,7 +696,7 @@ namespace QuaroLix.Droid.LivePrice
 			_webClientSubscription = client.TransactionEnded.ManageThreading()
 									  .Subscribe(state => OnVivaNativeTransactionState(state)).DisposeWith(Disposables);
 			_webView.SetWebViewClient(client);
-			_webView.LoadData(vivaChargeToken.HTMLRedirect, "text/html; charset=UTF-8", "UTF-8");
+			_webView.LoadData(Convert.ToBase64String(Encoding.UTF8.GetBytes(vivaChargeToken.HTMLRedirect)), "text/html; charset=UTF-8", "base64");
 			_webView.Visibility = ViewStates.Visible;
 		}
 		

@@ -25,6 +25,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Text;
 using Core.Domain.Errors;
 
 namespace QuaroLix.Droid.Profile.Info
@@ -659,8 +660,8 @@ namespace QuaroLix.Droid.Profile.Info
             _webClientSubscription = webClient.TransactionEnded.ManageThreading()
                 .Subscribe(state => OnVivaNativeTransactionState(state));
             _webView.SetWebViewClient(webClient);
-            // The redirect is HTML markup, not a URL, so it is loaded as inline data.
-            _webView.LoadData(vivaChargeToken.HTMLRedirect, "text/html; charset=UTF-8", "UTF-8");
+            // The redirect is HTML markup, not a URL, so it is loaded as inline data, base64-encoded.
+            _webView.LoadData(Convert.ToBase64String(Encoding.UTF8.GetBytes(vivaChargeToken.HTMLRedirect)), "text/html; charset=UTF-8", "base64");
         }
 
         /// <summary>
