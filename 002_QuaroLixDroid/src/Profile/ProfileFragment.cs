@@ -429,7 +429,7 @@ namespace QuaroLix.Droid.Profile
                 .LoadBase64String(file)
                 .Transform(new CircleTransformation(10, Context.GetString(Resource.Color.blueish)))
                 .DownSample(_profileImage.Height)
-                .Success(() => _profileImage.Drawable.SetTint(0))
+                .Success(() => _profileImage.Drawable.SetTintList(null))
                 .Into(_profileImage);
         }
 
