@@ -41,7 +41,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.Adapter
                         .Into(_imageVehicle);
 
             _recyclerElements.SetLayoutManager(new GridLayoutManager(_imageVehicle.Context, 4, GridLayoutManager.Vertical, false));
-            _recyclerElements.AddItemDecoration(new DividerItemDecoration(_imageVehicle.Context, DividerItemDecoration.Horizontal));
+            if (_recyclerElements.ItemDecorationCount == 0) _recyclerElements.AddItemDecoration(new DividerItemDecoration(_imageVehicle.Context, DividerItemDecoration.Horizontal));
 
             // Each bind builds a new equipment adapter.
             _equipmentsAdapter = new EquipmentsAdapter(false);
