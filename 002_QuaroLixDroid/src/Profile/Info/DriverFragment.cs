@@ -806,12 +806,14 @@ namespace QuaroLix.Droid.Profile.Info
         public void ShowSelfieCamera()
         {
             // The camera is added over the fragment container rather than replacing it, so this
-            // fragment stays underneath. CommitAllowingStateLoss avoids an exception if state has
-            // already been saved.
+            // fragment stays underneath; it gets its callback before it is added.
+            // CommitAllowingStateLoss avoids an exception if state has already been saved.
+            var camera = new CameraFragment();
+            camera.SetCameraSelfie(this);
             MainActivity.SupportFragmentManager
                 .BeginTransaction()
                 .SetCustomAnimations(Resource.Animation.slide_in_left, Resource.Animation.slide_out_right)
-                .Add(Resource.Id.fragment_container, new CameraFragment())
+                .Add(Resource.Id.fragment_container, camera)
                 .CommitAllowingStateLoss();
         }
 
