@@ -158,9 +158,8 @@ namespace QuaroLix.Droid.Camera
         }
 
         /// <summary>
-        /// Copies the JPEG bytes out of the image, hands them to the receiver and removes this
-        /// screen. Without a receiver set through SetCameraSelfie, the first fragment on the
-        /// activity that implements ICamera (searched through child fragments) gets them.
+        /// Copies the JPEG bytes out of the image, hands them to the receiver set through
+        /// SetCameraSelfie and removes this screen.
         /// </summary>
         public void ShowPreview(Image image)
         {
@@ -169,19 +168,13 @@ namespace QuaroLix.Droid.Camera
             buffer.Get(bytes);
             image.Close();
 
-            (_cameraSelfie ?? FindReceiver(Activity.SupportFragmentManager.Fragments))?.SavePicture(bytes);
+            _cameraSelfie?.SavePicture(bytes);
             Activity.SupportFragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
         }
 
         public void ShowToast(string text)
         {
             Toast.MakeText(Activity, text, ToastLength.Short).Show();
-        }
-
-        private static ICamera FindReceiver(IList<Fragment> fragments)
-        {
-            return fragments.OfType<ICamera>().FirstOrDefault()
-                ?? fragments.Select(fragment => FindReceiver(fragment.ChildFragmentManager.Fragments)).FirstOrDefault(receiver => receiver != null);
         }
     }
 }
