@@ -63,6 +63,10 @@ namespace Core.Tests
 
             Assert.Equal(new[] { 1 }, result.Result.Select(v => v.Id));
             Assert.Equal(3, SearchInteractor.Filter((new Filter(), new Async<ImmutableList<Vehicle>>().ResultState(vehicles))).Result.Count);
+
+            // A new search result with the same vehicles, one of them with a new capacity, shows the new one.
+            var updated = vehicles.SetItem(0, new Vehicle { Id = 1, Type = "car", Equipment = new List<string> { "GPS" }, Capacity = 20 });
+            Assert.Equal(20, SearchInteractor.Filter((new Filter(), new Async<ImmutableList<Vehicle>>().ResultState(updated))).Result.Single(v => v.Id == 1).Capacity);
         }
     }
 }
