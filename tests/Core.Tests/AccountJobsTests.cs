@@ -5,7 +5,7 @@ using Xunit;
 namespace Core.Tests
 {
     /// <summary>
-    /// J27: the rules of the new password on the security screen.
+    /// The rules of the new password on the security screen.
     /// </summary>
     public class AccountJobsTests
     {

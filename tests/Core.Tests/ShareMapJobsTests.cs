@@ -16,7 +16,7 @@ using Xunit;
 namespace Core.Tests
 {
     /// <summary>
-    /// The rules the share map (J6-J9) rests on: which panel a selection opens, the search bar's
+    /// The rules the share map rests on: which panel a selection opens, the search bar's
     /// reducer, and the client-side vehicle filter.
     /// </summary>
     public class ShareMapJobsTests

@@ -21,8 +21,8 @@ using Xunit;
 namespace Droid.Tests
 {
     /// <summary>
-    /// The account jobs from the user tab: J22 personal info (driver, billing, cards), J24
-    /// history, J25 FAQ, J26 settings, J27 security.
+    /// The account jobs from the user tab: personal info (driver, billing, cards), history, FAQ,
+    /// settings, security.
     /// </summary>
     public class AccountJobsTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J2 push token, J3 update dialog, J4 login, J5 register, J23 account home: each from the
+    /// Push token, update dialog, login, register, account home: each from the
     /// app's start through the login/profile tab.
     /// </summary>
     public class AuthJobsTests
@@ -30,7 +30,7 @@ namespace Droid.Tests
         public void Login_shows_errors_resets_password_resends_verification_and_logs_in_by_fingerprint()
         {
             var activity = Host.Started();
-            // What an earlier login and the fingerprint setting (J26) leave on the device.
+            // What an earlier login and the fingerprint setting leave on the device.
             var accounts = Accounts();
             accounts.SaveEmail("driver@example.com");
             accounts.SaveEmailFromDeviceUser("driver@example.com");

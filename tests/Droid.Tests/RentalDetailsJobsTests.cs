@@ -18,7 +18,7 @@ using Xunit;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J21: a rental reservation (booked by the test's own call as the logged-in member) opened
+    /// A rental reservation (booked by the test's own call as the logged-in member) opened
     /// from the rental map's reservations list, and its details screen's actions.
     /// </summary>
     public class RentalDetailsJobsTests

@@ -23,13 +23,13 @@ using R = QuaroLix.Droid.Resource;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J18-J20: the rental map's station search, a vehicle group's detail up to paying, and the
+    /// The rental map's station search, a vehicle group's detail up to paying, and the
     /// reservations list with its popups.
     /// </summary>
     public class RentalJobsTests
     {
         [Fact]
-        public void J18_station_dates_and_search_list_the_groups_of_the_pickup_station()
+        public void Station_dates_and_search_list_the_groups_of_the_pickup_station()
         {
             var activity = Host.Started();
             var view = Host.WaitFor(() => Host.Find<MapRentalFragment>(activity)?.View);
@@ -70,7 +70,7 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void J19_group_detail_extras_protection_price_then_pay_now_declined_then_accepted()
+        public void Group_detail_extras_protection_price_then_pay_now_declined_then_accepted()
         {
             var activity = Host.LoggedIn();
             AddCardlinkCard();
@@ -118,7 +118,7 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void J20_reservations_list_with_the_active_popup_then_the_expired_one_leads_to_details()
+        public void Reservations_list_with_the_active_popup_then_the_expired_one_leads_to_details()
         {
             var activity = Host.LoggedIn();
             Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(R.Id.nav_host_fragment).SelectedItemId = R.Id.click_list;

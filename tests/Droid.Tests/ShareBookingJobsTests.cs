@@ -25,7 +25,7 @@ using Id = QuaroLix.Droid.Resource.Id;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J10-J12, J14: reserve a shared vehicle from the share map tab (or be sent to log in),
+    /// Reserve a shared vehicle from the share map tab (or be sent to log in),
     /// directions and cancel, the PIN with its reset, and the unlock screen: call, info, unlock,
     /// and lock once the trip is paid.
     /// </summary>
@@ -100,7 +100,7 @@ namespace Droid.Tests
             var id = Call(HttpMethod.Get, "/member/state")["results"][0]["id"].ToString();
             Assert.Equal("ontrip", Call(HttpMethod.Get, "/member/state")["results"][0]["state"].ToString());
 
-            // The trip ended and paid (J16) by the test's own calls; back on the map the app asks to lock.
+            // The trip ended and paid by the test's own calls; back on the map the app asks to lock.
             Call(HttpMethod.Put, $"/member/reservations/{id}/endtrip");
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             Call(HttpMethod.Post, $"/member/reservations/{id}/pay/paypal");

@@ -18,7 +18,7 @@ using R = QuaroLix.Droid.Resource;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J6-J9: the share map tab: markers and shapes, place search, filters, vehicle and station details.
+    /// The share map tab: markers and shapes, place search, filters, vehicle and station details.
     /// </summary>
     public class ShareMapJobsTests
     {

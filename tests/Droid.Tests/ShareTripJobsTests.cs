@@ -18,7 +18,7 @@ using Id = QuaroLix.Droid.Resource.Id;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J13, J15-J17: a share trip from the live price to the end, payment, photos, lock and rating.
+    /// A share trip from the live price to the end, payment, photos, lock and rating.
     /// The trip itself (reserve, PIN, unlock) is set up through the server's own routes.
     /// </summary>
     public class ShareTripJobsTests
@@ -69,7 +69,7 @@ namespace Droid.Tests
             damages.FindViewById<Button>(Id.next).Tap();
             damages.FindViewById<Button>(Id.next).Tap();
 
-            // J17: the lock screen asks for a rating first
+            // The lock screen asks for a rating first
             var rating = Host.WaitFor(() => Host.Find<QuaroLix.Droid.Rating.RatingFragment>(activity)?.View);
             rating.FindViewById<RatingBar>(Id.rating).Rating = 4;
             rating.FindViewById<EditText>(Id.comments).Text = "Clean car";

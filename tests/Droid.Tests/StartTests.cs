@@ -8,7 +8,7 @@ using Xunit;
 namespace Droid.Tests
 {
     /// <summary>
-    /// J1: from MainActivity through the splash and the company step to the tabs, with the
+    /// From MainActivity through the splash and the company step to the tabs, with the
     /// server's init data in the store; and the retry dialog when the server is down.
     /// </summary>
     public class StartTests
