@@ -29,11 +29,11 @@ namespace QuaroLix.Droid.Map.PricingView.Adapter
             // position's view type.
             switch (holder)
             {
-                case PriceHeaderViewHolder reader:
-                    reader.Bind(_items[position].Title);
+                case PriceHeaderViewHolder headerHolder:
+                    headerHolder.Bind(_items[position].Title);
                     break;
-                case PriceValueViewHolder teacher:
-                    teacher.Bind(_items[position].Title, _items[position].Value);
+                case PriceValueViewHolder valueHolder:
+                    valueHolder.Bind(_items[position].Title, _items[position].Value);
                     break;
                 default:
                     break;
