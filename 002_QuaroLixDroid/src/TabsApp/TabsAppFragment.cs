@@ -27,10 +27,10 @@ namespace QuaroLix.Droid.TabsApp
     /// </summary>
     public class TabsAppFragment : ZALNODORFragment, IUserLogged
     {
-        private AndroidX.Fragment.App.Fragment _fragment1 = new MapRentalFragment();
-        private AndroidX.Fragment.App.Fragment _fragment2 = new Map.MapFragment(true, false);
-        private AndroidX.Fragment.App.Fragment _fragment3 = new Login.LoginFragment();
-        private AndroidX.Fragment.App.Fragment _fragment4 = new Profile.ProfileFragment();
+        private AndroidX.Fragment.App.Fragment _rentalMapFragment = new MapRentalFragment();
+        private AndroidX.Fragment.App.Fragment _shareMapFragment = new Map.MapFragment(true, false);
+        private AndroidX.Fragment.App.Fragment _loginFragment = new Login.LoginFragment();
+        private AndroidX.Fragment.App.Fragment _profileFragment = new Profile.ProfileFragment();
 
         private TabsPresenter _presenter;
         private UpdateComponent _updateComponent;
@@ -63,7 +63,7 @@ namespace QuaroLix.Droid.TabsApp
 
             _fragmentManager = MainActivity.SupportFragmentManager;
             
-            _active = _fragment1;
+            _active = _rentalMapFragment;
             var activeName = 1;
             
             // The user tab maps to the profile or the login fragment depending on _userIsLogged.
@@ -71,27 +71,27 @@ namespace QuaroLix.Droid.TabsApp
             switch (_currentId)
             {
                 case Resource.Id.click_list:
-                    _active = _fragment1;
+                    _active = _rentalMapFragment;
                     activeName = 1;
                     break;
                 case Resource.Id.click_map:
-                    _active = _fragment2;
+                    _active = _shareMapFragment;
                     activeName = 2;
                     break;
                 case Resource.Id.click_user:
                     if (_userIsLogged)
                     {
-                        _active = _fragment4;
+                        _active = _profileFragment;
                         activeName = 4;
                     }
                     else
                     {
-                        _active = _fragment3;
+                        _active = _loginFragment;
                         activeName = 3;
                     }
                     break;
                 default:
-                    _active = _fragment4;
+                    _active = _profileFragment;
                     activeName = 4;
                     break;
             }
@@ -183,9 +183,9 @@ namespace QuaroLix.Droid.TabsApp
         {
             return id switch
             {
-                Resource.Id.click_list => _fragment1,
-                Resource.Id.click_map => _fragment2,
-                _ => _userIsLogged ? _fragment4 : _fragment3
+                Resource.Id.click_list => _rentalMapFragment,
+                Resource.Id.click_map => _shareMapFragment,
+                _ => _userIsLogged ? _profileFragment : _loginFragment
             };
         }
 
@@ -217,10 +217,10 @@ namespace QuaroLix.Droid.TabsApp
                         .BeginTransaction()
                         .SetCustomAnimations(Resource.Animation.slide_from_right,
                             Resource.Animation.slide_to_left)
-                        .Replace(Resource.Id.frameLayout, _fragment1, "_fragment1")
+                        .Replace(Resource.Id.frameLayout, _rentalMapFragment, "_fragment1")
                         .SetReorderingAllowed(true)
                         .CommitAllowingStateLoss();
-                    _active = _fragment1;
+                    _active = _rentalMapFragment;
                     _currentId = Resource.Id.click_list;
                     // The bar is changed only after _active is updated, so the echoed selection
                     // event finds _active equal to the new fragment and stops.
@@ -231,10 +231,10 @@ namespace QuaroLix.Droid.TabsApp
                         .BeginTransaction()
                         .SetCustomAnimations(Resource.Animation.slide_from_right,
                             Resource.Animation.slide_to_left)
-                        .Replace(Resource.Id.frameLayout, _fragment2, "_fragment2")
+                        .Replace(Resource.Id.frameLayout, _shareMapFragment, "_fragment2")
                         .SetReorderingAllowed(true)
                         .CommitAllowingStateLoss();
-                    _active = _fragment2;
+                    _active = _shareMapFragment;
                     _currentId = Resource.Id.click_map;
                     if (!fromButtonTap) { _bottomNavigation.SelectedItemId = Resource.Id.click_map; }
                     break;
@@ -245,10 +245,10 @@ namespace QuaroLix.Droid.TabsApp
                             .BeginTransaction()
                             .SetCustomAnimations(Resource.Animation.slide_from_right,
                                 Resource.Animation.slide_to_left)
-                            .Replace(Resource.Id.frameLayout, _fragment4, "_fragment4")
+                            .Replace(Resource.Id.frameLayout, _profileFragment, "_fragment4")
                             .SetReorderingAllowed(true)
                             .CommitAllowingStateLoss();
-                        _active = _fragment4;
+                        _active = _profileFragment;
                     }
                     else
                     {
@@ -256,10 +256,10 @@ namespace QuaroLix.Droid.TabsApp
                             .BeginTransaction()
                             .SetCustomAnimations(Resource.Animation.slide_from_right,
                                 Resource.Animation.slide_to_left)
-                            .Replace(Resource.Id.frameLayout, _fragment3, "_fragment3")
+                            .Replace(Resource.Id.frameLayout, _loginFragment, "_fragment3")
                             .SetReorderingAllowed(true)
                             .CommitAllowingStateLoss();
-                        _active = _fragment3;
+                        _active = _loginFragment;
                     }
                     if (!fromButtonTap) { _bottomNavigation.SelectedItemId = Resource.Id.click_user; }
                     _currentId = Resource.Id.click_user;
