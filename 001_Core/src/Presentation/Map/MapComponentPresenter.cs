@@ -291,10 +291,9 @@ namespace Core.Presentation.Map
                     ZALNODORApp.Store.Dispatch(new Search.Actions.ChangeSearchBar());
                     break;
 
-                case AddressAsked _:
-                    var @event = (AddressAsked)uiEvent;
+                case AddressAsked addressAsked:
                     ZALNODORApp.Store.Dispatch(
-                        _searchActionCreator.FindLocation(@event.Latitude, @event.Longitude, Disposables));
+                        _searchActionCreator.FindLocation(addressAsked.Latitude, addressAsked.Longitude, Disposables));
                     // Anonymous users hit the public station and search requests. Logged-in users
                     // send the token through accountManager.
                     if (string.IsNullOrEmpty(accountManager.GetToken())) //if user is not logged
@@ -302,9 +301,9 @@ namespace Core.Presentation.Map
                         ZALNODORApp.Store.Dispatch(_stationsActionCreator.PublicRequestStations(Disposables));
                         ZALNODORApp.Store.Dispatch(_searchActionCreator.PublicSearch(new SearchTerms
                         {
-                            Longitude = (float) @event.Longitude,
-                            Latitude = (float) @event.Latitude,
-                            Radius = @event.Radius
+                            Longitude = (float) addressAsked.Longitude,
+                            Latitude = (float) addressAsked.Latitude,
+                            Radius = addressAsked.Radius
                         }, Disposables));
                     }
                     else //if the user is logged in
@@ -313,9 +312,9 @@ namespace Core.Presentation.Map
                             Disposables));
                         ZALNODORApp.Store.Dispatch(_searchActionCreator.Search(new SearchTerms
                         {
-                            Longitude = (float) @event.Longitude,
-                            Latitude = (float) @event.Latitude,
-                            Radius = @event.Radius
+                            Longitude = (float) addressAsked.Longitude,
+                            Latitude = (float) addressAsked.Latitude,
+                            Radius = addressAsked.Radius
                         }, accountManager, Disposables));
                     }
 
@@ -325,9 +324,8 @@ namespace Core.Presentation.Map
                     ZALNODORApp.Store.Dispatch(new OpenPlaces());
                     break;
 
-                case PlacePicked _:
-                    var @event2 = (PlacePicked)uiEvent;
-                    ZALNODORApp.Store.Dispatch(new PickPlace(@event2.Place));
+                case PlacePicked placePicked:
+                    ZALNODORApp.Store.Dispatch(new PickPlace(placePicked.Place));
                     break;
 
                 // Normal State
@@ -354,33 +352,31 @@ namespace Core.Presentation.Map
 
                     break;
                 }
-                case MarkerClicked _:
+                case MarkerClicked marker:
                     var state = ZALNODORApp.Store.GetState()?.AppUiState?.UiShareState;
                     var asNormal = state as States.NormalState;
                     // && binds tighter than ||. The station-only check therefore applies only to
                     // TripState, while NormalState and VehicleDetailsState accept both station and
                     // vehicle markers.
-                    if (asNormal != null && asNormal != null || (state as States.VehicleDetailsState) != null || (state as States.TripState) != null && ((MarkerClicked)uiEvent).Type == Station)
+                    if (asNormal != null && asNormal != null || (state as States.VehicleDetailsState) != null || (state as States.TripState) != null && marker.Type == Station)
                     {
-                        if (uiEvent is MarkerClicked data && data.Type == Station)
-                            ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchStationResult(data.Id));
-                        else if (uiEvent is MarkerClicked data1 && data1.Type == Vehicle)
-                            ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchResult(data1.Id));
+                        if (marker.Type == Station)
+                            ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchStationResult(marker.Id));
+                        else if (marker.Type == Vehicle)
+                            ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchResult(marker.Id));
                     }
 
                     break;
 
-                case CameraMoveEnded _:
-                    var item = (CameraMoveEnded)uiEvent;
+                case CameraMoveEnded item:
                     // A camera position of exactly 0,0 is treated as no position and ignored.
                     if (item.Latitude == 0 && item.Longitude == 0) return;
-                    Location Center = new Location(item.Latitude, item.Longitude);
-                    ZALNODORApp.Store.Dispatch(new CameraLocationUpdateReceived (Center));
+                    ZALNODORApp.Store.Dispatch(new CameraLocationUpdateReceived (new Location(item.Latitude, item.Longitude)));
 
                     // The area is re-queried only when neither a vehicle nor a station is
                     // selected. Camera moves that follow a selection do not replace the results
                     // the selection points into.
-                    if (ZALNODORApp.Store.GetState()?.SearchState?.SelectedId == -1 && ZALNODORApp.Store.GetState()?.SearchState?.StationShareSelectedId == -1)
+                    if (ZALNODORApp.Store.GetState()?.SearchState?.SelectedId == NoneSelected && ZALNODORApp.Store.GetState()?.SearchState?.StationShareSelectedId == NoneSelected)
                     {
                         ZALNODORApp.Store.Dispatch(_searchActionCreator.FindLocation(item.Latitude, item.Longitude,
                             Disposables));
@@ -410,20 +406,18 @@ namespace Core.Presentation.Map
                     
                     break;
 
-                case FilterClicked _:
-                    var @event1 = (FilterClicked)uiEvent;
+                case FilterClicked filterClicked:
                     var vehicles = ZALNODORApp.Store.GetState()?.SearchState?.Vehicles?.Result?.Count;
                     // Filters open when results exist or a filter is already set, so a filter that
                     // emptied the results can still be changed. A null count compares as false.
                     if (vehicles > 0 ||
                         ZALNODORApp.Store.GetState()?.SearchState?.Filter?.IsEmpty == false)
-                        _emitter?.OnNext(new ShowFilters(@event1.Latitude, @event1.Longitude,
-                            @event1.RadiusOnFilterClick));
+                        _emitter?.OnNext(new ShowFilters(filterClicked.Latitude, filterClicked.Longitude,
+                            filterClicked.RadiusOnFilterClick));
                     break;
 
-                case CloseFilterClicked _:
-                    var @event3 = (CloseFilterClicked)uiEvent;
-                    _emitter?.OnNext(new HideFilters(@event3.Latitude, @event3.Longitude, @event3.RadiusOnFilterClick));
+                case CloseFilterClicked closeFilterClicked:
+                    _emitter?.OnNext(new HideFilters(closeFilterClicked.Latitude, closeFilterClicked.Longitude, closeFilterClicked.RadiusOnFilterClick));
                     break;
 
                 case LocationClicked _:
@@ -505,14 +499,14 @@ namespace Core.Presentation.Map
 
                     break;
 
-                case ScrollVehicleEnded _:
+                case ScrollVehicleEnded scrollEnded:
                     // Scrolling the vehicle carousel makes the vehicle it settles on the selected
                     // one.
-                    ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchResult((uiEvent as ScrollVehicleEnded).Vehicle.Id));
+                    ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchResult(scrollEnded.Vehicle.Id));
                     break;
 
-                case StationVehicleSelected _:
-                    ZALNODORApp.Store.Dispatch(_searchActionCreator?.SelectSearchResult((uiEvent as StationVehicleSelected).Vehicle.Id));
+                case StationVehicleSelected stationVehicleSelected:
+                    ZALNODORApp.Store.Dispatch(_searchActionCreator?.SelectSearchResult(stationVehicleSelected.Vehicle.Id));
                     break;
 
                 case CloseStationDetailsClicked _:
