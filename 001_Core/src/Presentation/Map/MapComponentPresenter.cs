@@ -518,7 +518,7 @@ namespace Core.Presentation.Map
                 case CancelReservationClicked _:
                     // This is empty when any link of the chain is null. An empty value rules out
                     // the branches that need a method name.
-                    var paypaldirections = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation?.Member?.Payment?.PrimaryMethod ?? String.Empty;
+                    var primaryPaymentMethod = ZALNODORApp.Store.GetState()?.ReservationState?.ReservationReport?.Reservation?.Member?.Payment?.PrimaryMethod ?? String.Empty;
                     // A Paypass payment takes precedence over the primary method and is cancelled
                     // with the fixed "paypass" method.
                     if (ZALNODORApp.Store.GetState().ReservationState != null &&
@@ -535,7 +535,7 @@ namespace Core.Presentation.Map
                                 accountManager, Disposables, _searchActionCreator, _vehicleGroupsActionCreator, true, "paypass"));
                     }     
                     else if (ZALNODORApp.Store.GetState().ReservationState != null &&
-                            ZALNODORApp.Store.GetState().ReservationState.ReservationId != null && !string.IsNullOrEmpty(paypaldirections) && paypaldirections.Equals("cardlink") )
+                            ZALNODORApp.Store.GetState().ReservationState.ReservationId != null && !string.IsNullOrEmpty(primaryPaymentMethod) && primaryPaymentMethod.Equals("cardlink") )
                     {
                         // No dispatch happens for cardlink. The view handles the
                         // CancellingReservation state.
@@ -543,7 +543,7 @@ namespace Core.Presentation.Map
                     }                                                  
                     else if (ZALNODORApp.Store.GetState().ReservationState != null &&
                              ZALNODORApp.Store.GetState().ReservationState.ReservationId != null &&
-                             !string.IsNullOrEmpty(paypaldirections) &&paypaldirections.Equals("viva"))
+                             !string.IsNullOrEmpty(primaryPaymentMethod) &&primaryPaymentMethod.Equals("viva"))
                     {
                         // Viva cancellation starts here and finishes in VivaCancelAfterRedirect,
                         // after the payment redirect returns.
@@ -551,11 +551,11 @@ namespace Core.Presentation.Map
                     }
                     else if (ZALNODORApp.Store.GetState().ReservationState != null &&
                              ZALNODORApp.Store.GetState().ReservationState.ReservationId != null &&
-                            ! string.IsNullOrEmpty(paypaldirections))
+                            ! string.IsNullOrEmpty(primaryPaymentMethod))
                     ZALNODORApp.Store.Dispatch(
                         _reservationActionCreator.RequestReservationCancellation(
                             ZALNODORApp.Store.GetState().ReservationState.ReservationReport.Reservation.Id, false,
-                            accountManager, Disposables, _searchActionCreator, _vehicleGroupsActionCreator, true, paypaldirections));
+                            accountManager, Disposables, _searchActionCreator, _vehicleGroupsActionCreator, true, primaryPaymentMethod));
                     break;
                 case VivaCancelAfterRedirect _:
                     // Reads the reservation id from the report kept in the store since the viva
@@ -576,26 +576,26 @@ namespace Core.Presentation.Map
                     // Looks up the vehicle that is currently selected, not an id carried by the
                     // event.
                     Vehicle selectedVehicle = ZALNODORApp.Store.GetState().SearchState.Vehicles.Result.FirstOrDefault(v => v.Id == ZALNODORApp.Store.GetState().SearchState.SelectedId);
-                    var countryCodeCurrency = ZALNODORApp.Store.GetState()?.CompanyState?.Company?.Info?.Currency ?? String.Empty;
+                    var currencyCode = ZALNODORApp.Store.GetState()?.CompanyState?.Company?.Info?.Currency ?? String.Empty;
 
                     if (selectedVehicle != null && selectedVehicle.PricingModel != null)
                     {
                         // With no company currency set, the euro symbol is used as the fallback.
-                        var countryCodeCurrencyResult = (!String.IsNullOrEmpty(countryCodeCurrency)) ? countryCodeCurrency.ToCurrencySymbol() : ("€", true);
-                        _emitter.OnNext(new ShowPriceDetails(selectedVehicle.PricingModel, countryCodeCurrencyResult));
+                        var currencySymbol = (!String.IsNullOrEmpty(currencyCode)) ? currencyCode.ToCurrencySymbol() : ("€", true);
+                        _emitter.OnNext(new ShowPriceDetails(selectedVehicle.PricingModel, currencySymbol));
                     }
                     break;
                 case PriceDetailsOfVehicleInStationClicked priceDetails:
 
                     // Looks up the vehicle by the id in the event, because station lists show
                     // vehicles other than the selected one.
-                    Vehicle veh2 = ZALNODORApp.Store.GetState().SearchState.Vehicles.Result.FirstOrDefault(v => v.Id == priceDetails.Id);
-                    var countryCodeCurrency2 = ZALNODORApp.Store.GetState()?.CompanyState?.Company?.Info?.Currency ?? String.Empty;
+                    Vehicle stationVehicle = ZALNODORApp.Store.GetState().SearchState.Vehicles.Result.FirstOrDefault(v => v.Id == priceDetails.Id);
+                    var stationCurrencyCode = ZALNODORApp.Store.GetState()?.CompanyState?.Company?.Info?.Currency ?? String.Empty;
 
-                    if (veh2 != null && veh2.PricingModel != null)
+                    if (stationVehicle != null && stationVehicle.PricingModel != null)
                     {
-                        var countryCodeCurrencyResult2 = (!String.IsNullOrEmpty(countryCodeCurrency2)) ? countryCodeCurrency2.ToCurrencySymbol() : ("€", true);
-                        _emitter.OnNext(new ShowPriceDetails(veh2.PricingModel, countryCodeCurrencyResult2));
+                        var stationCurrencySymbol = (!String.IsNullOrEmpty(stationCurrencyCode)) ? stationCurrencyCode.ToCurrencySymbol() : ("€", true);
+                        _emitter.OnNext(new ShowPriceDetails(stationVehicle.PricingModel, stationCurrencySymbol));
                     }
                     break;
                 case ClosePriceDetailsOfVehicleClicked _:
