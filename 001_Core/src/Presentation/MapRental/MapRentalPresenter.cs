@@ -161,14 +161,14 @@ namespace Core.Presentation.MapRental
                     // selected, so other map states get no redundant dispatch.
                     var stationRentalState = ZALNODORApp.Store.GetState()?.AppUiState?.UiRentalState as StationRentalSelectedState;
                     if (stationRentalState != null)
-                        ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchStationResult(-1, true));
+                        ZALNODORApp.Store.Dispatch(_searchActionCreator.SelectSearchStationResult(NoneSelected, true));
 
                     break;
 
                 case CloseStationRental _:
                     // Deselecting with -1 and then emitting StationRentalClosed lets the view
                     // close its panel after the store has cleared the selection.
-                    ZALNODORApp.Store.Dispatch(_searchActionCreator?.SelectSearchStationResult(-1, true));
+                    ZALNODORApp.Store.Dispatch(_searchActionCreator?.SelectSearchStationResult(NoneSelected, true));
                     _emitterRental.OnNext(new StationRentalClosed());
                     break;
 
@@ -180,7 +180,7 @@ namespace Core.Presentation.MapRental
                     break;
 
                 case VehicleGroupDeselected _:
-                    ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1));
+                    ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected));
                     break;
 
                 case ChooseProtectionClicked _:
@@ -469,17 +469,17 @@ namespace Core.Presentation.MapRental
                 .Merge(ErrorInteractor.StationsRentalErrored)
                 .Merge(ErrorInteractor.ReservationsRentalErrored)
                 .Merge(ErrorInteractor.ReservationCostErrored)
-                .Merge(RentalReservationDetailsInteractor.PaymentExpressErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
-                .Merge(RentalReservationDetailsInteractor.PaypalErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
-                .Merge(_paymentsInteractor.PaymentErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
+                .Merge(RentalReservationDetailsInteractor.PaymentExpressErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
+                .Merge(RentalReservationDetailsInteractor.PaypalErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
+                .Merge(_paymentsInteractor.PaymentErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
                 .Merge(ErrorInteractor.VivaErrored.Do(state =>
                 {
                     // Viva errors clear the group selection unless the emitted state is
                     // IdleRentalState.
                     if (!(state is IdleRentalState))
-                        ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1));
+                        ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected));
                 }))
-                .Merge(RentalReservationDetailsInteractor.PaypassErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
+                .Merge(RentalReservationDetailsInteractor.PaypassErrored.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
                 .Merge(ErrorInteractor.ReservationErrored)
                 .Merge(RentalReservationDetailsInteractor.CancelErrored);
 
@@ -533,7 +533,7 @@ namespace Core.Presentation.MapRental
                 }))
                 .Merge(ReservationInteractor.RentalReservations)
                 .Merge(ReservationInteractor.ShowSelectedReservation)
-                .Merge(RentalReservationDetailsInteractor.VivaPaid.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
+                .Merge(RentalReservationDetailsInteractor.VivaPaid.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
                 .Merge(RentalReservationDetailsInteractor.VivaIsPaying)
                 .Merge(ReservationInteractor.ReservationForPaying.Do(reservation =>
                 {
@@ -557,17 +557,17 @@ namespace Core.Presentation.MapRental
                         }
                     }
                 }))
-                .Merge(RentalReservationDetailsInteractor.PaymentExpressFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
-                .Merge(RentalReservationDetailsInteractor.PaypalFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
+                .Merge(RentalReservationDetailsInteractor.PaymentExpressFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
+                .Merge(RentalReservationDetailsInteractor.PaypalFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
                 .Merge(_paymentsInteractor.PaymentFinished.Do(_ =>
                 {
                     // After a successful payment, the new reservation is marked, the group
                     // selection is cleared and telemetry is refreshed.
                     ZALNODORApp.Store.Dispatch(new NewRentalReservationMarked());
-                    ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1));
+                    ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected));
                     ZALNODORApp.Store.Dispatch(_reservationActionCreator.RequestTelemetry(_accountManager, Disposables, true));
                 }))
-                .Merge(RentalReservationDetailsInteractor.PaypassFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(-1))))
+                .Merge(RentalReservationDetailsInteractor.PaypassFinished.Do(_ => ZALNODORApp.Store.Dispatch(_vehicleGroupsActionCreator.SelectVehicleGroupResult(NoneSelected))))
                 .Merge(RentalReservationDetailsInteractor.PaymentExpressStarted)
                 .Merge(RentalReservationDetailsInteractor.PaypalStarted)
                 .Merge(RentalReservationDetailsInteractor.PaypassStarted)

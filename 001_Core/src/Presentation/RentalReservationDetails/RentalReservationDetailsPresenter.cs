@@ -224,7 +224,7 @@ namespace Core.Presentation.RentalReservationDetails
                     break;
                 case RentalReservationEndedClicked _:
                     _emitterReservation.OnNext(new RentalReservationEnded());
-                    ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                    ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     break;
                 case RentalReservationLockClicked _:
                 {
@@ -464,7 +464,7 @@ namespace Core.Presentation.RentalReservationDetails
                     {
                         // A successful payment clears the selection and closes the details screen.
                         // The same applies to each *Finished handler below.
-                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     }),
                     RentalReservationDetailsInteractor.VivaIsPaying,
                     RentalReservationDetailsInteractor.UnlockLoading,
@@ -472,19 +472,19 @@ namespace Core.Presentation.RentalReservationDetails
                     RentalReservationDetailsInteractor.CancelFinished,
                     RentalReservationDetailsInteractor.PaymentExpressFinished.Do(_ =>
                     {
-                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     }),
                     RentalReservationDetailsInteractor.PaypalFinished.Do(_ =>
                     {
-                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     }),
                     _paymentsInteractor.PaymentFinished.Do(_ =>
                     {
-                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     }),
                     RentalReservationDetailsInteractor.PaypassFinished.Do(_ =>
                     {
-                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(-1));
+                        ZALNODORApp.Store.Dispatch(new RentalReservationSelected(_noneSelected));
                     }),
                     RentalReservationDetailsInteractor.PaymentExpressStarted,
                     RentalReservationDetailsInteractor.PaypalStarted,
