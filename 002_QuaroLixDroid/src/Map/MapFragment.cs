@@ -44,7 +44,6 @@ using QuaroLix.Droid.Map.VehicleView;
 using QuaroLix.Droid.MapRental.Components;
 using QuaroLix.Droid.TabsApp;
 using Xamarin.Essentials;
-using XamarinColor = Android.Graphics.Color;
 using GooglePlay = Android.Gms.Common.GoogleApiAvailability;
 using Android.Gms.Tasks;
 using Android.Gms.Common;

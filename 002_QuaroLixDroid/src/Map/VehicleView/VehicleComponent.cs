@@ -17,7 +17,7 @@ using Core.Presentation.Map.VehicleView.States;
 using FFImageLoading;
 using QuaroLix.Droid.Base;
 using QuaroLix.Droid.Transitions;
-using JavaIObject = Java.Lang.Object;
+using JavaObject = Java.Lang.Object;
 
 namespace QuaroLix.Droid.Map.VehicleView
 {
@@ -25,7 +25,7 @@ namespace QuaroLix.Droid.Map.VehicleView
     /// Binds the vehicle card strip and its details panel to the map screen, turning view
     /// interactions into UiEvents and applying UiStates through Render.
     /// </summary>
-    public class VehicleComponent : JavaIObject, Transition.ITransitionListener
+    public class VehicleComponent : JavaObject, Transition.ITransitionListener
     {
         readonly ConstraintLayout          _vehicleDetails;
         readonly RecyclerView              _vehicles;

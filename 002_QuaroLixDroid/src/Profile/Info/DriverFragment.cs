@@ -15,7 +15,6 @@ using QuaroLix.Droid.Camera;
 using QuaroLix.Droid.Camera.Interfaces;
 using QuaroLix.Droid.Interactors;
 using Core.Data.Di;
-using android = Android;
 using Core.Data.DTO.Accounts;
 using Core.Extensions;
 using Core.Presentation.Profile.Driver;
@@ -530,7 +529,7 @@ namespace QuaroLix.Droid.Profile.Info
 
             // DatePickerDialog counts months from zero, while DateTime counts them from one. This
             // is why one is subtracted here, for example May (5) is passed as 4.
-            var picker = new android.App.DatePickerDialog(MainActivity, new DatePickerListener(this), BirthDate.Year, BirthDate.Month - 1, BirthDate.Day);
+            var picker = new Android.App.DatePickerDialog(MainActivity, new DatePickerListener(this), BirthDate.Year, BirthDate.Month - 1, BirthDate.Day);
             picker.Show();
         }
         
@@ -592,7 +591,7 @@ namespace QuaroLix.Droid.Profile.Info
                 if (view != null)
                 {
                     if (view is TextView textView)
-                        textView.SetTextColor(new android.Graphics.Color(ContextCompat.GetColor(MainActivity, Resource.Color.zalnodorPink)));
+                        textView.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(MainActivity, Resource.Color.zalnodorPink)));
                 }
 
                 _unsavedDriver.Visibility = ViewStates.Visible;
@@ -610,7 +609,7 @@ namespace QuaroLix.Droid.Profile.Info
                 if (view != null)
                 {
                     if (view is TextView textView)
-                        textView.SetTextColor(new android.Graphics.Color(ContextCompat.GetColor(MainActivity, Resource.Color.zalnodorText2)));
+                        textView.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(MainActivity, Resource.Color.zalnodorText2)));
                 }
 
                 _unsavedDriver.Visibility = ViewStates.Gone;

@@ -9,7 +9,6 @@ using AndroidX.Core.Content;
 using Core.Data.Di;
 using Core.Extensions;
 using Core.Presentation.ProfileTabsPresenter;
-using LabelAndroidX = AndroidX.Fragment.App.Fragment;
 using QuaroLix.Droid.Base;
 using Autofac;
 using Core.Presentation.Splash.States;
@@ -240,7 +239,7 @@ namespace QuaroLix.Droid.Profile.Info
 
             public override int Count => Tabs;
 
-            public override LabelAndroidX GetItem(int position)
+            public override Fragment GetItem(int position)
             {
                 switch (position)
                 {
