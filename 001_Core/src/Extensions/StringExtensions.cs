@@ -16,7 +16,7 @@ namespace Core.Extensions
             String.IsNullOrEmpty(input) ? String.Empty :
             input.First().ToString().ToUpper() + input.Substring(1);
 
-        public static string RemoveLinq(this string s, IEnumerable<char> chars)
+        public static string RemoveChars(this string s, IEnumerable<char> chars)
             => new string(s.Where(c => !chars.Contains(c)).ToArray());
 
         /// <summary>

@@ -173,7 +173,7 @@ namespace QuaroLix.Droid.Profile.Info
                 .Select(_ => new VivaNativeCard()
                 { 
                     Name = _cardName.Text,
-                    Number = _cardNumber.Text.RemoveLinq(new[] { '-' }),
+                    Number = _cardNumber.Text.RemoveChars(new[] { '-' }),
                     CVV = _cardCVV.Text,
                     ExpirationDate = DateTime.ParseExact(_expDate.Text, "MM/yyyy", CultureInfo.InvariantCulture)
                 });
@@ -274,7 +274,7 @@ namespace QuaroLix.Droid.Profile.Info
                 && !_expDate.Text.Equals(GetString(Resource.String.today))
                 && _cardCVV.CurrentTextColor != new Color(ContextCompat.GetColor(Context, Resource.Color.lighterred))
                 && _cardNumber.CurrentTextColor != new Color(ContextCompat.GetColor(Context, Resource.Color.lighterred))
-                && _cardNumber.Text.RemoveLinq(new[] { '-' }).Length == 16
+                && _cardNumber.Text.RemoveChars(new[] { '-' }).Length == 16
                 && _cardCVV.Text.Length == 3)
             {
                 _addCard.Alpha = 1f;
