@@ -288,7 +288,7 @@ namespace Core.Domain.Profile
                         // Allowed or Unknown and the HasPush setting is on; otherwise the login
                         // result is wrapped as it is so both branches yield the same anonymous
                         // shape.
-                        if(((int)ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == (int)NotificationsStatus.Enabled ||
+                        if((ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == NotificationsStatus.Enabled ||
                         ZALNODORApp.Store.GetState().NotificationsState.NotificationsStatus == NotificationsStatus.Unknown) && Constants.Settings.HasPush)
                             {
                                 // Zip waits for the token update to return before the login result

@@ -363,9 +363,8 @@ namespace Core.Domain.Reservation
                     // The selection is only resolved from the already loaded rental list. An
                     // unknown Id or an empty or unloaded list gives the -1 marker.
                     var rentalReservation = previous.RentalReservations?.Result?.FirstOrDefault(x => x.Id.Equals(rentalReservationSelected.Id));
-                    var _rentalReservation = rentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 };
                     return previous.With(
-                        SelectedRentalReservation: _rentalReservation
+                        SelectedRentalReservation: rentalReservation ?? new Core.Data.DTO.Reservation() { Id = -1 }
                     );
                 case VerificationRequested _:
                     return previous.With(

@@ -235,7 +235,7 @@ namespace Core.Domain.Search
                         {
                             Latitude = setTerms.Latitude,
                             Longitude = setTerms.Longitude,
-                            Radius = (float)setTerms.Radius
+                            Radius = setTerms.Radius
                         });
                     
                 case VehicleGroupsRequested _:

@@ -397,8 +397,7 @@ namespace Core.Presentation.LivePrice
 
         public void OnTripEnded(ReservationEndedReport report)
         {
-            int numberOfPreconditionsToMeet = -1;
-            numberOfPreconditionsToMeet = report.Conditions.Count;
+            int numberOfPreconditionsToMeet = report.Conditions.Count;
             this.View?.PrepareConditionsDialog(numberOfPreconditionsToMeet + 1);
 
             // One tick per second for each condition, then one Idle tick and one ConditionsMet

@@ -52,8 +52,7 @@ namespace QuaroLix.Droid.Profile.History
 			// Passing false keeps the inflated row detached; RecyclerView attaches it itself.
 			var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.charge_row_layout, parent, false);
 
-			var vh = new ChargeViewHolder(itemView);
-			return vh;
+			return new ChargeViewHolder(itemView);
 		}
 
 

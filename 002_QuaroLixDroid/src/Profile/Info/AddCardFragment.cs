@@ -49,9 +49,7 @@ namespace QuaroLix.Droid.Profile.Info
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.dialog_addCard, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.dialog_addCard, container, false);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -39,8 +39,7 @@ namespace QuaroLix.Droid.Profile.Info
             var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.item_payment_method, parent, false);
             // Every holder shares the adapter's two subjects, so one subscription to each
             // observable covers rows created later as well.
-            var viewHolder = new PaymentsViewHolder(view, _makePrimary, _deleteCard);
-            return viewHolder;
+            return new PaymentsViewHolder(view, _makePrimary, _deleteCard);
         }
     }
 
