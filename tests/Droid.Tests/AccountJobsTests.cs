@@ -261,7 +261,7 @@ namespace Droid.Tests
         {
             var dialog = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.IsShowing && d.FindViewById<TextView>(Android.Resource.Id.Message) != null));
             var message = dialog.FindViewById<TextView>(Android.Resource.Id.Message).Text;
-            dialog.GetButton(-1).Tap();
+            dialog.GetButton((int)Android.Content.DialogButtonType.Positive).Tap();
             return message;
         }
     }

@@ -58,7 +58,7 @@ namespace Droid.Tests
             EndTrip(live);
             string confirmed = Confirm3DSecure(live);
             var error = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => Text(d, Android.Resource.Id.Message) == "Payment declined"));
-            error.GetButton(-1).Tap();
+            error.GetButton((int)Android.Content.DialogButtonType.Positive).Tap();
 
             Host.Post("/test/payments/accept", "{\"accept\":true}");
             EndTrip(live);
@@ -149,8 +149,8 @@ namespace Droid.Tests
         private static void EndTrip(View live)
         {
             Host.WaitFor(() => live.FindViewById<Button>(Id.end_trip) is Button b && b.Visibility == ViewStates.Visible && b.Alpha == 1 ? b : null, 90000).Tap();
-            var confirm = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.GetButton(-3) != null));
-            confirm.GetButton(-3).Tap();
+            var confirm = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.GetButton((int)Android.Content.DialogButtonType.Neutral) != null));
+            confirm.GetButton((int)Android.Content.DialogButtonType.Neutral).Tap();
         }
 
         /// <summary>

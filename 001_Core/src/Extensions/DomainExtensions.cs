@@ -63,10 +63,10 @@ namespace Core.Extensions
 
             switch (currency)
             {
-                case "EUR":
+                case Currencies.Euro:
                     return ("€", true);
-                case "USD":
-                case "NZD":
+                case Currencies.USDollar:
+                case Currencies.NZDollar:
                     return ("$", false);
                 default:
                     return ("€", true);

@@ -63,7 +63,7 @@ public class RatingFragment : DialogFragment, IRatingView
  {
   var displaySize = new Point();
   Dialog.Window.WindowManager.DefaultDisplay.GetSize(displaySize);
-  Dialog.Window.SetLayout((int)(displaySize.X * 0.9), -2);
+  Dialog.Window.SetLayout((int)(displaySize.X * 0.9), ViewGroup.LayoutParams.WrapContent);
   Dialog.Window.SetGravity(GravityFlags.Center);
   base.OnResume();
  }

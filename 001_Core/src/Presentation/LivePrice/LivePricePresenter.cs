@@ -339,7 +339,7 @@ namespace Core.Presentation.LivePrice
                 {
                     if (vehicle.IsFloating == false)
                     {
-                        answer = vehicle.FuelType.Equals("electric") ? AllPreconditions : FloatingPreconditions + 1;
+                        answer = vehicle.FuelType.Equals("electric") ? AllPreconditions : StationPreconditions;
                     }
                 }
             }

@@ -80,7 +80,7 @@ namespace QuaroLix.Droid.Map.Update
             Dialog.Window.WindowManager.DefaultDisplay.GetSize(size);
             // Sets the width to 90% of the display. -2 is WRAP_CONTENT for the height, so a 1080
             // px wide screen gives 972 px.
-            Dialog.Window.SetLayout((int)(size.X * 0.9), -2);
+            Dialog.Window.SetLayout((int)(size.X * 0.9), ViewGroup.LayoutParams.WrapContent);
             Dialog.Window.SetGravity(GravityFlags.Center);
             // Swallows the Back key so the dialog cannot be closed that way.
             Dialog.SetOnKeyListener(new KeyListener());

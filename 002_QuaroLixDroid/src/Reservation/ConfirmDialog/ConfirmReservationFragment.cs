@@ -86,7 +86,7 @@ public class ConfirmReservationFragment : DialogFragment, IReservationView
   // that gives 972 pixels. This runs before base.OnResume so the size applies as the dialog shows.
   var displaySize = new Point();
   Dialog.Window.WindowManager.DefaultDisplay.GetSize(displaySize);
-  Dialog.Window.SetLayout((int)(displaySize.X * 0.9), -2);
+  Dialog.Window.SetLayout((int)(displaySize.X * 0.9), ViewGroup.LayoutParams.WrapContent);
   Dialog.Window.SetGravity(GravityFlags.Center);
   base.OnResume();
  }
