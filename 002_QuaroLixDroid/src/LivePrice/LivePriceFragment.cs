@@ -250,7 +250,7 @@ namespace QuaroLix.Droid.LivePrice
 			}
 		}
 
-		public void ShowPrice(LivePricing livePrice, (string currency, bool isPreAuth) currency)
+		public void ShowPrice(LivePricing livePrice, (string Symbol, bool SymbolAfterAmount) currency)
 		{
 			// The boolean in the currency tuple decides where the symbol goes: true puts it after
 			// the value, false puts it before.
@@ -700,7 +700,7 @@ namespace QuaroLix.Droid.LivePrice
 			_webView.Visibility = ViewStates.Visible;
 		}
 		
-		public void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string currency, bool isPreAuth) currency)
+		public void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string Symbol, bool SymbolAfterAmount) currency)
 		{
 			if (_endTripDialog == null)
 			{

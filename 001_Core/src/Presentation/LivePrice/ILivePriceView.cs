@@ -28,7 +28,7 @@ namespace Core.Presentation.LivePrice
         /// <summary>
         /// The tuple pairs the currency with whether the amount is a pre-authorisation.
         /// </summary>
-        void ShowPrice(LivePricing livePrice, (string currency, bool isPreAuth) currency);
+        void ShowPrice(LivePricing livePrice, (string Symbol, bool SymbolAfterAmount) currency);
 
         void ShowOutOfZone(bool isOutOfZone);
 
@@ -66,7 +66,7 @@ namespace Core.Presentation.LivePrice
 
         void ShowEndTripConfirmation();
 
-        void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string currency, bool isPreAuth) currency);
+        void ShowEndTripConfirmationWithDeltaFuel(LiveData liveData, (string Symbol, bool SymbolAfterAmount) currency);
 
         void SetRental(bool hasRental);
 

@@ -25,7 +25,7 @@ namespace QuaroLix.Droid.Map.VehicleView
         /// Symbol and whether it comes before the amount; this is stored here but not used when
         /// binding a card.
         /// </summary>
-        public (string Symbol, bool Front) Currency { get; internal set; }
+        public (string Symbol, bool SymbolAfterAmount) Currency { get; internal set; }
         public bool DisableClicking { get; internal set; }
         Subject<UiEvent> _emitter = new Subject<UiEvent>();
         public IObservable<UiEvent> Emitter => _emitter.AsObservable();

@@ -83,7 +83,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail
             );
         }
              
-        public void BindVehicleGroup(VehicleGroup vehicleGroup, (string Mu, bool Initial) currency)
+        public void BindVehicleGroup(VehicleGroup vehicleGroup, (string Symbol, bool SymbolAfterAmount) currency)
         {
             _vehicleGroupDetailAdapter.SetCurrency(currency);
             _vehicleGroupDetailAdapter.SetVehicleGroup(vehicleGroup);
@@ -182,7 +182,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail
             _vehicleGroupDetailAdapter.SetIsUserLogged(false);
         }
 
-        public void ShowPriceDetails(ReservationCost cost, Price vehicleGroupPrice, (string Unit, bool Initial) currency)
+        public void ShowPriceDetails(ReservationCost cost, Price vehicleGroupPrice, (string Symbol, bool SymbolAfterAmount) currency)
         {
             _priceDetails.Visibility = ViewStates.Visible;
             _priceDetails?.BindData(cost, vehicleGroupPrice, currency);

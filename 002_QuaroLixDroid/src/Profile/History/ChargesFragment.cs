@@ -78,7 +78,7 @@ namespace QuaroLix.Droid.Profile.History
 		{
 		}
 
-		public void ShowTransactionHistory(ImmutableList<Transaction> result, (string currency, bool isPreAuth) currency)
+		public void ShowTransactionHistory(ImmutableList<Transaction> result, (string Symbol, bool SymbolAfterAmount) currency)
 		{
 			// Set before UpdateItems so rows bound during the update use the new currency.
 			_chargesAdapter.Currency = currency;

@@ -97,7 +97,7 @@ namespace QuaroLix.Droid.Profile.History
             MainActivity.ShowErrorDialog(error);
         }
 
-        public void ShowReservationHistory(ImmutableList<ReservationHistory> result, (string currency, bool isPreAuth) currency)
+        public void ShowReservationHistory(ImmutableList<ReservationHistory> result, (string Symbol, bool SymbolAfterAmount) currency)
         {
             // Set before UpdateItems so rows bound during the update use the new currency.
             _historyAdapter.Currency = currency;

@@ -17,12 +17,12 @@ namespace Core.Presentation.Map.States
         public sealed class ShowReservationReport : ReservationStates
         {
             public ReservationReport ReservationReport { get; }
-            public (string Tag, bool ShouldAnimate) Currency { get; }
+            public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
             /// <summary>
             /// Currency pairs a display tag with a flag telling the view whether to animate it.
             /// </summary>
-            public ShowReservationReport(ReservationReport report, (string Tag, bool ShouldAnimate) currency)
+            public ShowReservationReport(ReservationReport report, (string Symbol, bool SymbolAfterAmount) currency)
             {
                 ReservationReport = report;
                 Currency = currency;

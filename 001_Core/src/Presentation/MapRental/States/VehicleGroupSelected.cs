@@ -12,9 +12,9 @@ namespace Core.Presentation.MapRental.States
     /// <summary>
     /// Currency abbreviation plus whether amounts use a comma as separator.
     /// </summary>
-    public (string Abbreviation, bool UsesComa) Currency { get; }
+    public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
-    public VehicleGroupSelected(VehicleGroup vehicleGroup, (string Abbreviation, bool UsesComa) currency)
+    public VehicleGroupSelected(VehicleGroup vehicleGroup, (string Symbol, bool SymbolAfterAmount) currency)
     {
       VehicleGroup = vehicleGroup;
       Currency = currency;

@@ -17,7 +17,7 @@ namespace Core.Presentation.Profile.History
         /// <summary>
         /// The tuple pairs the currency with whether amounts are pre-authorisations.
         /// </summary>
-        void ShowReservationHistory(ImmutableList<ReservationHistory> result, (string currency, bool isPreAuth) currency);
+        void ShowReservationHistory(ImmutableList<ReservationHistory> result, (string Symbol, bool SymbolAfterAmount) currency);
     }
 
     public interface ITransactionHistoryView : IView
@@ -29,6 +29,6 @@ namespace Core.Presentation.Profile.History
         /// <summary>
         /// Transactions use the same currency tuple as the reservation history.
         /// </summary>
-        void ShowTransactionHistory(ImmutableList<Transaction> result, (string currency, bool isPreAuth) currency);
+        void ShowTransactionHistory(ImmutableList<Transaction> result, (string Symbol, bool SymbolAfterAmount) currency);
     }
 }

@@ -285,21 +285,21 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
         /// Rebuilds both price lists from scratch. _vehicleGroup must already be set if
         /// vehicleGroupPrice is non-null, because its description is read here.
         /// </summary>
-        public void BindCost(CostAnalysis cost, Price vehicleGroupPrice, Price finalPrice, Duration duration, (string Symbol, bool IsPrefix) currency)
+        public void BindCost(CostAnalysis cost, Price vehicleGroupPrice, Price finalPrice, Duration duration, (string Symbol, bool SymbolAfterAmount) currency)
         {
             _priceDetails = new List<PriceElement>();
             
             if (vehicleGroupPrice != null)
             {
-                // When currency.IsPrefix is true the symbol goes after the amount, for example
-                // "12.50€/day" with the per-day string from resources; when false it goes before.
-                // This inverted use of the flag holds for every price below.
+                // When currency.SymbolAfterAmount is true the symbol goes after the amount, for
+                // example "12.50€/day" with the per-day string from resources; when false it goes
+                // before. The same holds for every price below.
                 _priceDetails.Add(
                     new PriceElement
                     {
                         Value = "1x",
                         Title = _vehicleGroup.Information.Description,
-                        Cost = currency.IsPrefix ? $"{vehicleGroupPrice.Gross:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{vehicleGroupPrice.Gross:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
+                        Cost = currency.SymbolAfterAmount ? $"{vehicleGroupPrice.Gross:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{vehicleGroupPrice.Gross:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
                     });    
             }
 
@@ -310,7 +310,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                     {
                         Value = "1x",
                         Title = cost.ProtectionCost.Title,
-                        Cost = currency.IsPrefix ? $"{cost.ProtectionCost.Price.Day.Gross:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{cost.ProtectionCost.Price.Day.Gross:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
+                        Cost = currency.SymbolAfterAmount ? $"{cost.ProtectionCost.Price.Day.Gross:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{cost.ProtectionCost.Price.Day.Gross:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
                     });
             }
 
@@ -327,7 +327,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                         {
                             Value = $"{extra.Count}x",
                             Title = extra.Alias,
-                            Cost = currency.IsPrefix ? $"{extra.Day:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{extra.Day:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
+                            Cost = currency.SymbolAfterAmount ? $"{extra.Day:0.00}{currency.Symbol}{_mainActivity.GetString(Resource.String.PerDay)}" : $"{currency.Symbol}{extra.Day:0.00}{_mainActivity.GetString(Resource.String.PerDay)}"
                         });
                 });
             }
@@ -341,7 +341,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                     {
                         Value = string.Empty,
                         Title = _mainActivity.GetString(Resource.String.Subtotal),
-                        Cost = currency.IsPrefix ? $"{cost.WithoutVatDay.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{cost.WithoutVatDay.Gross:0.00}"
+                        Cost = currency.SymbolAfterAmount ? $"{cost.WithoutVatDay.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{cost.WithoutVatDay.Gross:0.00}"
                     });
             }
 
@@ -354,7 +354,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                     {
                         Value = string.Empty,
                         Title = duration == null ? _mainActivity.GetString(Resource.String.FullPrice) : duration.TimeElements.Days == 1 ? $"{_mainActivity.GetString(Resource.String.FinalCostDay)} ({duration.TimeElements.Days} {_mainActivity.GetString(Resource.String.Day)})" : $"{_mainActivity.GetString(Resource.String.FinalCostDay)} ({duration.TimeElements.Days} {_mainActivity.GetString(Resource.String.Days)})",
-                        Cost = currency.IsPrefix ? $"{finalPrice.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{finalPrice.Gross:0.00}"
+                        Cost = currency.SymbolAfterAmount ? $"{finalPrice.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{finalPrice.Gross:0.00}"
                     });
             }
 
@@ -365,7 +365,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                     {
                         Value = string.Empty,
                         Title = _mainActivity.GetString(Resource.String.Vat),
-                        Cost = currency.IsPrefix ? $"{cost.VatCost.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{cost.VatCost.Gross:0.00}"
+                        Cost = currency.SymbolAfterAmount ? $"{cost.VatCost.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{cost.VatCost.Gross:0.00}"
                     });
             }
 
@@ -378,7 +378,7 @@ namespace QuaroLix.Droid.SelectedRentalReservation.RentalReservationDetailsView.
                     {
                         Value = string.Empty,
                         Title = _mainActivity.GetString(Resource.String.TotalPrice).ToUpper(),
-                        Cost = currency.IsPrefix ? $"{finalPrice.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{finalPrice.Gross:0.00}"
+                        Cost = currency.SymbolAfterAmount ? $"{finalPrice.Gross:0.00}{currency.Symbol}" : $"{currency.Symbol}{finalPrice.Gross:0.00}"
                     };
             }
         }

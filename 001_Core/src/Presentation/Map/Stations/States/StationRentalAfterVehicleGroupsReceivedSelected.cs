@@ -11,13 +11,13 @@ namespace Core.Presentation.Map.Stations.States
         public DateTime ReturnDateTime { get; }
         public Station Station { get; }
         public ImmutableList<VehicleGroup> AssignedVehicleGroups { get; }
-        public (string Tag, bool ShouldAnimate) Currency { get; }
+        public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
         /// <summary>
         /// The start and end parameters map to Pickup and Return and are stored as given, with no
         /// empty-date fallback.
         /// </summary>
-        public StationRentalAfterVehicleGroupsReceivedSelected(Station station, ImmutableList<VehicleGroup> assignedVehicleGroups, (string Tag, bool ShouldAnimate) currency,
+        public StationRentalAfterVehicleGroupsReceivedSelected(Station station, ImmutableList<VehicleGroup> assignedVehicleGroups, (string Symbol, bool SymbolAfterAmount) currency,
         DateTime startDateTime, DateTime endDateTime)
         {
             Station = station;

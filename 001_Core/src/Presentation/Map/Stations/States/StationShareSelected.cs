@@ -8,12 +8,12 @@ namespace Core.Presentation.Map.Stations.States
     {
         public Station Station { get; }
         public ImmutableList<Vehicle> AssignedVehicles { get; }
-        public (string Tag, bool ShouldAnimate) Currency { get; }
+        public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
         /// <summary>
         /// A null vehicle list becomes an empty list, so AssignedVehicles is never null.
         /// </summary>
-        public StationShareSelected(Station station, ImmutableList<Vehicle> assignedVehicles, (string Tag, bool ShouldAnimate) currency)
+        public StationShareSelected(Station station, ImmutableList<Vehicle> assignedVehicles, (string Symbol, bool SymbolAfterAmount) currency)
         {
             Station = station;
             AssignedVehicles = assignedVehicles ?? ImmutableList<Vehicle>.Empty;

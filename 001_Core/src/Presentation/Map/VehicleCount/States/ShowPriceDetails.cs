@@ -11,9 +11,9 @@ namespace Core.Presentation.Map.VehicleCount.States
     public class ShowPriceDetails : UiState
     {
         public PricingModel PricingModel { get; }
-        public (string Tag, bool ShouldAnimate) Currency { get; }
+        public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
-        public ShowPriceDetails(PricingModel pricingModel, (string Tag, bool ShouldAnimate) currency)
+        public ShowPriceDetails(PricingModel pricingModel, (string Symbol, bool SymbolAfterAmount) currency)
         {
             PricingModel = pricingModel;
             Currency = currency;

@@ -12,9 +12,9 @@ namespace Core.Presentation.MapRental.States.Reservations
     /// <summary>
     /// Currency abbreviation plus whether amounts use a comma as separator.
     /// </summary>
-    public (string Abbreviation, bool UsesComa) Currency { get; }
+    public (string Symbol, bool SymbolAfterAmount) Currency { get; }
 
-    public ReservationDetails(Core.Data.DTO.Reservation reservation, (string Abbreviation, bool UsesComa) currency)
+    public ReservationDetails(Core.Data.DTO.Reservation reservation, (string Symbol, bool SymbolAfterAmount) currency)
     {
       Reservation = reservation;
       Currency = currency;

@@ -12,13 +12,13 @@ namespace Core.Presentation.MapRental.States.VehicleGroupDetail
     /// <summary>
     /// Currency abbreviation plus whether amounts use a comma as separator.
     /// </summary>
-    public (string Abbreviation, bool UsesComa) Currency { get; }
+    public (string Symbol, bool SymbolAfterAmount) Currency { get; }
     public Price PricePerDay { get; }
 
     /// <summary>
     /// The price argument is stored as the per day price.
     /// </summary>
-    public ShowPriceDetails(ReservationCost reservationCost, (string Abbreviation, bool UsesComa) currency, Price price)
+    public ShowPriceDetails(ReservationCost reservationCost, (string Symbol, bool SymbolAfterAmount) currency, Price price)
     {
       ReservationCost = reservationCost;
       Currency = currency;
