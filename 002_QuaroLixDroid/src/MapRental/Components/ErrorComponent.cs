@@ -63,8 +63,8 @@ namespace QuaroLix.Droid.MapRental.Components
                     {
                         // When the login screen is already open, the error dialog is shown instead
                         // of navigating to login again.
-                        var isLogged = _activity?.SupportFragmentManager?.Fragments?.Any(x => x is LoginFragment) ?? false;
-                        if (!isLogged)
+                        var isLoginShown = _activity?.SupportFragmentManager?.Fragments?.Any(x => x is LoginFragment) ?? false;
+                        if (!isLoginShown)
                         {
                             // Without a rental, the user goes to login; with one, the user goes
                             // back to the tabs.

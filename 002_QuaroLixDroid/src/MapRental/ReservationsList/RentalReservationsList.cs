@@ -101,14 +101,14 @@ namespace QuaroLix.Droid.MapRental.ReservationsList
             // MeasureSpec 0 means unspecified, so the title reports its wanted height even before
             // the first layout pass.
             _reservationsTitle.Measure(0, 0);
-            var heightotalTitle = _reservationsTitle.MeasuredHeight;
+            var titleHeight = _reservationsTitle.MeasuredHeight;
 
             _constraintSet = new ConstraintSet();
             _constraintSet.Clone(_constraintLayout);
-            var params1 = (ConstraintLayout.LayoutParams)_reservationsTitle.LayoutParameters;
+            var titleLayoutParams = (ConstraintLayout.LayoutParams)_reservationsTitle.LayoutParameters;
             // Max height is the screen height minus the title height times density and the title's
             // top and bottom margins. For example, 2000 - (2.5 * 40 + 16 + 16) = 1868 px.
-            _constraintSet.ConstrainMaxHeight(Resource.Id.rental_reservations_recycler_view, (int) (displaymetrics.HeightPixels - (displaymetrics.Density * heightotalTitle + params1.BottomMargin + params1.TopMargin)));
+            _constraintSet.ConstrainMaxHeight(Resource.Id.rental_reservations_recycler_view, (int) (displaymetrics.HeightPixels - (displaymetrics.Density * titleHeight + titleLayoutParams.BottomMargin + titleLayoutParams.TopMargin)));
             _constraintSet.ApplyTo(_constraintLayout);
         }
 
