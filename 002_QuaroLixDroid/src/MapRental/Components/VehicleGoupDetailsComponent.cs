@@ -105,19 +105,19 @@ namespace QuaroLix.Droid.MapRental.Components
                 case VivaIsPaying vivaIsPaying:
                     _loadingView.Visibility = ViewStates.Visible;
                     break;
-                case PaymentExpressPaying vivaIsPaying:
+                case PaymentExpressPaying paymentExpressPaying:
                     _loadingView.Visibility = ViewStates.Visible;
                     break;
-                case Core.Presentation.PaymentPresenter.UiStates.PaymentStarted vivaIsPaying:
+                case Core.Presentation.PaymentPresenter.UiStates.PaymentStarted paymentStarted:
                     _loadingView.Visibility = ViewStates.Visible;
                     break;
                 case VivaPaidState vivaPaidState:
                     _loadingView.Visibility = ViewStates.Gone;
                     break;
-                case PaymentExpressPaid vivaPaidState:
+                case PaymentExpressPaid paymentExpressPaid:
                     _loadingView.Visibility = ViewStates.Gone;
                     break;
-                case Core.Presentation.PaymentPresenter.UiStates.PaymentFinished vivaPaidState:
+                case Core.Presentation.PaymentPresenter.UiStates.PaymentFinished paymentFinished:
                     _loadingView.Visibility = ViewStates.Gone;
                     break;
                 // A failure during reservation only hides the overlay; the retry, later and cancel
