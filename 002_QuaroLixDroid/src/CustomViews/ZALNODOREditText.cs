@@ -47,8 +47,7 @@ namespace QuaroLix.Droid.CustomViews
                 Hint = "-";
             }
             
-            var c2 = new Color(ContextCompat.GetColor(Context, Resource.Color.zalnodorLightPink));
-            SetHintTextColor(c2);
+            SetHintTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.zalnodorLightPink)));
         }
 
         /// <summary>

@@ -46,8 +46,8 @@ namespace Core.Domain.Company
         {
             switch (action)
             {
-                case CompanyFetched action_company_fetched:
-                    return previous.With(action_company_fetched.Company);
+                case CompanyFetched companyFetched:
+                    return previous.With(companyFetched.Company);
                 default:
                     return previous;
             }
