@@ -25,7 +25,7 @@ namespace QuaroLix.Droid.MapRental.StationRentals
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            // Each holder receives the full list saved by DownCastElements, not the shortened one.
+            // Each holder receives the full list saved by LimitWithMoreTile, not the shortened one.
             return new EquipmentViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.EquipmentsCell, parent, false), _delegate, _allEquipmnets);
         }
 
@@ -91,7 +91,7 @@ namespace QuaroLix.Droid.MapRental.StationRentals
         /// The full list is saved before trimming so everything stays reachable; with
         /// numberOfElements of 4 or fewer items nothing is cut.
         /// </summary>
-        public void DownCastElements(int numberOfElements)
+        public void LimitWithMoreTile(int numberOfElements)
         {
             _allEquipmnets = new List<Equipment>();
             _allEquipmnets.AddRange(_items);

@@ -92,7 +92,7 @@ namespace QuaroLix.Droid.MapRental.StationRentals
 
             // With more than four items this keeps three plus a "More" tile, e.g. six items become
             // three plus "More".
-            _equipmentsAdapter.DownCastElements(4);
+            _equipmentsAdapter.LimitWithMoreTile(4);
 
             EquipmentsView.SetAdapter(_equipmentsAdapter);
             _equipmentsAdapter.UpdateItems(_equipmentsAdapter.GetItems().ToImmutableList());

@@ -68,7 +68,7 @@ namespace QuaroLix.Droid.MapRental.VehicleGroupDetail.Adapter
 
 
             // Runs after every item is added and before the adapter is attached and updated.
-            _equipmentsAdapter.DownCastElements(4);
+            _equipmentsAdapter.LimitWithMoreTile(4);
             _recyclerElements.SetAdapter(_equipmentsAdapter);
             _equipmentsAdapter.UpdateItems(_equipmentsAdapter.GetItems().ToImmutableList());
         }
