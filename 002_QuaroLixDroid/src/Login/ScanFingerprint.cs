@@ -39,20 +39,9 @@ namespace QuaroLix.Droid.Login
             // With attachToRoot set to true, the layout's children go into this panel.
             _view =  Android.Views.LayoutInflater.From(context)?.Inflate(Resource.Layout.view_fingerprint, this, true);
             _cancel = _view?.FindViewById<Android.Widget.Button>(Resource.Id.bt_cancel);
-            this.UiEvents = Observable.FromEventPattern(
-                handler => this._cancel.Click += handler,
-                handler => this._cancel.Click -= handler
-            ).Select(_ => new FingerPrintEvents.FingerScanCancelled() as UiEvent);
-        }
 
-        protected override void OnFinishInflate()
-        {
-            base.OnFinishInflate();
-            _cancel = _view?.FindViewById<Android.Widget.Button>(Resource.Id.bt_cancel);
-
-
-            // UiEvents is assigned in Initialize and assigned again once inflation finishes. The
-            // click handler is attached only while something is subscribed, and each tap emits one
+            // UiEvents is assigned here, so a panel built in code has it too. The click handler is
+            // attached only while something is subscribed, and each tap emits one
             // FingerScanCancelled.
             this.UiEvents = Observable.FromEventPattern(
                 handler => this._cancel.Click += handler,

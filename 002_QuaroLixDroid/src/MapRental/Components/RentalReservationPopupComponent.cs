@@ -105,10 +105,10 @@ namespace QuaroLix.Droid.MapRental.Components
             if (_expiringReservationDialog == null)
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(_uiView.Context);
+                builder.SetTitle(_uiView.Context.GetString(Resource.String.ending_period));
+                builder.SetMessage($"{_uiView.Context.GetString(Resource.String.rentals_expireIn)} {expiresInMinutes} {(expiresInMinutes == 1 ? _uiView.Context.GetString(Resource.String.minute) : _uiView.Context.GetString(Resource.String.minutes))}");
                 if (canExtend)
                 {
-                    builder.SetTitle(_uiView.Context.GetString(Resource.String.ending_period));
-                    builder.SetMessage($"{_uiView.Context.GetString(Resource.String.rentals_expireIn)} {expiresInMinutes} {(expiresInMinutes == 1 ? _uiView.Context.GetString(Resource.String.minute) : _uiView.Context.GetString(Resource.String.minutes))}");
                     // Extend asks the presenter to go on with the reservation, then drops the
                     // dialog so the next warning builds a new one.
                     builder.SetNeutralButton(Resource.String.opt_extend, (c, ev) =>
@@ -131,8 +131,6 @@ namespace QuaroLix.Droid.MapRental.Components
                 else
                 {
                     // Without the option to extend there is only an acknowledge button.
-                    builder.SetTitle(_uiView.Context.GetString(Resource.String.ending_period));
-                    builder.SetMessage($"{_uiView.Context.GetString(Resource.String.rentals_expireIn)} {expiresInMinutes} {(expiresInMinutes == 1 ? _uiView.Context.GetString(Resource.String.minute) : _uiView.Context.GetString(Resource.String.minutes))}");
                     builder.SetNeutralButton(Resource.String.ok, (c, ev) =>
                     {
                         _expiringReservationDialog?.Dismiss();
