@@ -1,5 +1,6 @@
 // Stand-in for the device parts of Xamarin.Essentials, off a phone: the position comes from the
-// QUAROLIX_POSITION setting ("lat,lon", default near Athens) and the platform is Android.
+// QUAROLIX_POSITION setting ("lat,lon", default near Athens; "off" when location services are off)
+// and the platform is Android.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,12 +69,15 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// The device position, read from QUAROLIX_POSITION on every request.
+    /// The device position, read from QUAROLIX_POSITION on every request; "off" fails the request
+    /// as a device with location services off does.
     /// </summary>
     public static class Geolocation
     {
         public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) =>
-            Task.FromResult(Current());
+            Environment.GetEnvironmentVariable("QUAROLIX_POSITION") == "off"
+                ? Task.FromException<Location>(new FeatureNotEnabledException())
+                : Task.FromResult(Current());
 
         internal static Location Current()
         {
@@ -103,6 +107,12 @@ namespace Xamarin.Essentials
             return Task.FromResult(placemarks);
         }
     }
+
+    public class PermissionException : Exception { }
+
+    public class FeatureNotSupportedException : Exception { }
+
+    public class FeatureNotEnabledException : Exception { }
 
     public class Placemark
     {

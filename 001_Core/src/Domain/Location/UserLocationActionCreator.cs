@@ -78,7 +78,8 @@ namespace Core.Domain.Location
 
         /// <summary>
         /// Polls the location right away and then every 5 seconds. Each request uses medium
-        /// accuracy with a 5 second timeout. The loop runs until the disposables are disposed.
+        /// accuracy with a 5 second timeout. A request that fails dispatches LocationFailed and
+        /// the next one is made all the same. The loop runs until the disposables are disposed.
         /// </summary>
         public StoreExtensions.ActionsCreator<AppState> StartLocationUpdates(CompositeDisposable disposables)
         {
@@ -89,6 +90,14 @@ namespace Core.Domain.Location
                     .SelectMany(_ => Observable.FromAsync(
                         async ct => await Geolocation.GetLocationAsync(
                             new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(5)), ct))
+                        .Catch((Exception error) =>
+                        {
+                            ZALNODORApp.Store.Dispatch(LocationFailed(
+                                error is PermissionException ? new LocationError.PermissionsDeniedForLocation() :
+                                error is FeatureNotSupportedException ? new LocationError.LocationNotSupported() :
+                                (LocationError)new LocationError.LocationNotEnabled()));
+                            return Observable.Empty<Location>();
+                        })
                     )
                     .Do(location =>
                     {
