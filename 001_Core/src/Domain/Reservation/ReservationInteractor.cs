@@ -98,14 +98,15 @@ namespace Core.Domain.Reservation
                 .ManageThreading();
 
         /// <summary>
-        /// This is recomputed on every store change while a report and a user location exist.
-        /// Missing vehicle coordinates become 0 through GetValueOrDefault. The result is in
-        /// kilometres, and equal consecutive distances are not repeated.
+        /// This is recomputed on every store change while a report with the vehicle's telemetry
+        /// and a user location exist. Missing vehicle coordinates become 0 through
+        /// GetValueOrDefault. The result is in kilometres, and equal consecutive distances are not
+        /// repeated.
         /// </summary>
         public static IObservable<double> DistanceFromReservedVehicle =>
             Store
                 .Select(state => state.ReservationState.ReservationReport)
-                .Where(report => report != null && Store.GetState().UserLocationState.UserLocation != null)
+                .Where(report => report?.Reservation?.ReservedVehicleDetails?.Telemetry != null && Store.GetState().UserLocationState.UserLocation != null)
                 .Select(report => Xamarin.Essentials.Location.CalculateDistance(
                     Store.GetState().UserLocationState.UserLocation.Latitude, 
                     Store.GetState().UserLocationState.UserLocation.Longitude, 
@@ -134,8 +135,8 @@ namespace Core.Domain.Reservation
         public static IObservable<ReservationReport> ReservationReportForLock =>
             Store
                 .Select(state => state.ReservationState.ReservationReport)
-                .Where(report => (report == null))
                 .DistinctUntilChanged()
+                .Where(report => (report == null))
                 .ManageThreading();
         
         /// <summary>
@@ -153,13 +154,13 @@ namespace Core.Domain.Reservation
                 .ManageThreading();
         
         /// <summary>
-        /// Zip pairs the three streams by position and emits only once each has produced a value.
-        /// For example, if the company settings give 5 free, 10 pre and 15 max cancellation
-        /// minutes, a start of 10:00 becomes 10:30. If the start time does not match the member's
-        /// format, the current local time is used instead.
+        /// CombineLatest takes the latest value of each of the three streams and emits only once
+        /// each has produced a value. For example, if the company settings give 5 free, 10 pre and
+        /// 15 max cancellation minutes, a start of 10:00 becomes 10:30. If the start time does not
+        /// match the member's format, the current local time is used instead.
         /// </summary>
         public static IObservable<DateTime> ActiveReservationTime =>
-            StartTimeObs().Zip(CompanyCancellationTime(), DateTimeFormat(), (StartTime, Time, DateTimeFormat) => new {StartTime, Time, DateTimeFormat})
+            StartTimeObs().CombineLatest(CompanyCancellationTime(), DateTimeFormat(), (StartTime, Time, DateTimeFormat) => new {StartTime, Time, DateTimeFormat})
                 .Select(item =>
                     DateTime.TryParseExact(item.StartTime, item.DateTimeFormat, CultureInfo.InvariantCulture,
                         DateTimeStyles.None, out DateTime dateTime)
@@ -385,7 +386,7 @@ namespace Core.Domain.Reservation
         /// <summary>
         /// Skip(1) has the same role as in ReservationMadeActive. An Id of -1 means no vehicle is
         /// assigned. The rental is looked up by vehicle id in the current rental list, and a
-        /// missing match falls back to idle.
+        /// missing list or match falls back to idle.
         /// </summary>
         public static IObservable<UiState> VehicleAssigned =>
             Store
@@ -393,7 +394,7 @@ namespace Core.Domain.Reservation
                 .DistinctUntilChanged()
                 .Select(result => {
                     if (result == -1) return (UiState)new IdleRentalState();
-                    var rental = ZALNODORApp.Store.GetState().ReservationState.RentalReservations.Result.FirstOrDefault(x => x.VehicleId == result) ;
+                    var rental = ZALNODORApp.Store.GetState().ReservationState.RentalReservations.Result?.FirstOrDefault(x => x.VehicleId == result) ;
                     if (rental == null) return new IdleRentalState();
 	                if (rental.State == Constants.States.OnTrip) return new IdleRentalState();
                     // Active rentals take precedence over plain assignment, so an assigned vehicle
