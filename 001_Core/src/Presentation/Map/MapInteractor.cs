@@ -49,7 +49,7 @@ namespace Core.Presentation.Map
                                                                           HasFilter = ZALNODORApp.Store.GetState()?.SearchState?.Filter?.IsEmpty != false
                                                                       })
                                                               .DistinctUntilChanged(enable => enable.FilterEnabled)
-                                                              .Where(enable => enable.FilterEnabled || enable.HasFilter)
+                                                              .Where(enable => enable.FilterEnabled || !enable.HasFilter)
                                                               .Select(enable =>
                                                                   {
                                                                       // There are no vehicles left under a non-empty
@@ -163,7 +163,9 @@ namespace Core.Presentation.Map
                               }
                               else
                               {
-                                  return result.StationsShare.Result;
+                                  // A new list, as the stations were changed in place: the same
+                                  // list would be taken for no change below.
+                                  return result.StationsShare.Result.ToList().ToImmutableList();
                               }
                           })
                   .DistinctUntilChanged()

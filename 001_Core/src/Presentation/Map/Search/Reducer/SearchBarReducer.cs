@@ -31,9 +31,8 @@ namespace Core.Presentation.Map.Search.Reducer
                 case ReverseGeocoding.Success succeeded:
                     return previous.With(Placemark: previous.Placemark.ResultState(succeeded.Placemark));
                 case ReverseGeocoding.Failed _:
-                    // A failure resets to a fresh Async rather than recording an error. Because of
-                    // that, UnknownPlacemark does not fire from this path.
-                    return previous.With(Placemark: new Domain.Async.Async<Xamarin.Essentials.Placemark>());
+                    // A failure records an error, which UnknownPlacemark reports.
+                    return previous.With(Placemark: previous.Placemark.ErrorState(new Domain.Errors.PlacesError()));
                 case SetShareState state:
                     // Any share state other than NormalState forces the bar closed; NormalState
                     // leaves it untouched.
