@@ -297,11 +297,15 @@ namespace QuaroLix.Droid.Damages
 
 		void ImageOptionSelected(int option, int id)
 		{
-			// Index 0 matches the first entry of the options array. Reordering the array changes
-			// which choice opens the camera.
+			// Indexes 0 and 1 match the entries of the options array. Reordering the array changes
+			// which choice opens the camera and which the gallery.
 			if (option == 0)
 			{
 				_presenter?.TakePhotoClicked(id);
+			}
+			else if (option == 1)
+			{
+				_presenter?.PickPhotoClicked(id);
 			}
 
 			// Clearing the field after dismissing lets the next slot tap build a fresh dialog.

@@ -113,6 +113,24 @@ namespace Core.Presentation.Damages
         }
 
         /// <summary>
+        /// A photo picked from the gallery for a slot replaces the one before, as a new photo does.
+        /// </summary>
+        public void PickPhotoClicked(int slot)
+        {
+            CrossMedia.Current.PickPhotoAsync(PhotoSettings.GeneratePickPhotoSettings())
+                .ToObservable()
+                .Select(mediaFile => File.ReadAllBytes(mediaFile.Path))
+                .Select(Convert.ToBase64String)
+                .ManageThreading()
+                .Subscribe(photo =>
+                {
+                    _photos[slot] = photo;
+                    View?.ShowImgThumbnail(photo, slot);
+                }, _ => { })
+                .DisposeWith(Disposables);
+        }
+
+        /// <summary>
         /// fromUser is true for a tap on Next, false when the parts step is skipped; the step then
         /// shows without a transition.
         /// </summary>
