@@ -148,9 +148,9 @@ namespace QuaroLix.Droid.SelectedRentalReservation.ExtendStep2View
         {
             _priceDetailsAdapter.BindVehicleGroup(vehicleGroup);
             _priceDetailsAdapter.BindData(vehicleGroupPrice, duration, currency);
-            // Resets the picker start to the current end time on each bind, discarding any earlier
-            // picker date.
-            _dateOfPicker = stopDateTime.ToUniversalTime();
+            // The picker date follows the presenter's new end time on each bind, so pay asks for
+            // the end time that was chosen.
+            _dateOfPicker = newStopDateTime.ToUniversalTime();
             _priceDetailsAdapter.NotifyDataSetChanged();
             FixOptions(stopDateTime, _maxExtendDateTime);
             // The custom text shows the presenter's new end time only when no quick choice is
@@ -218,9 +218,10 @@ namespace QuaroLix.Droid.SelectedRentalReservation.ExtendStep2View
         public void FetchTimeFromDialog(int hour, int minute)
         {
             DateTime currentFetchDate = new DateTime(_dateOfPicker.Year, _dateOfPicker.Month, _dateOfPicker.Day, hour, minute, 0);
-            // The date picker limits whole days only, so a time earlier on the end day is rejected
-            // here and the picker date is left unchanged.
-            if (currentFetchDate < _stopDateTime)
+            // The date picker limits whole days only, so a time earlier on the end day, or later
+            // than the limit on the last day, is rejected here and the picker date is left
+            // unchanged.
+            if (currentFetchDate < _stopDateTime || currentFetchDate > _maxExtendDateTime)
             {
                 ShowEndTripConfirmation();
                 return;
