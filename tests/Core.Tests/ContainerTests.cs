@@ -69,7 +69,7 @@ namespace Core.Tests
             }
         }
 
-        private static void Build(int port)
+        internal static void Build(int port)
         {
             Looper.PrepareMainLooper();
             var registrations = new PlatformRegistrations($"http://127.0.0.1:{port}/api/v1", Android.App.Application.Context);

@@ -35,7 +35,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void Search_bar_toggles_opens_places_and_closes_when_the_map_leaves_its_normal_state()
+        public void Search_bar_toggles_opens_places_closes_when_the_map_leaves_its_normal_state_and_records_a_failed_address()
         {
             var bar = SearchBarReducer.Reduce(new SearchBarState(), new ChangeSearchBar());
             Assert.True(bar.IsOpen);
@@ -44,6 +44,8 @@ namespace Core.Tests
             Assert.True(SearchBarReducer.Reduce(bar, new SetShareState(new NormalState())).IsOpen);
             Assert.False(SearchBarReducer.Reduce(bar, new SetShareState(new VehicleDetailsState())).IsOpen);
             Assert.False(SearchBarReducer.Reduce(bar, new ChangeSearchBar()).IsOpen);
+            // A failed reverse geocoding is recorded, so the bar reports the unknown address
+            Assert.NotNull(SearchBarReducer.Reduce(bar, new ReverseGeocoding.Failed()).Placemark.Error);
         }
 
         [Fact]

@@ -88,10 +88,31 @@ namespace Droid.Tests
             Assert.Equal(new[] { extend, end }, Host.WaitFor(() => ButtonTexts(details) is { Length: 2 } t && t[1] == end ? t : null));
             Assert.Contains("\"state\":\"ontrip\"", Member("GET", $"/member/reservations/{id}/report", ""));
 
+            // A chosen return time later than the limit on the last allowed day is refused
+            Click(details, extend);
+            details.FindViewById<Button>(Resource.Id.re_details_extend_step_1_more_options_button).Tap();
+            var step2 = Host.WaitFor(() => details.FindViewById<View>(Resource.Id.viewExtendStep2) is { Visibility: ViewStates.Visible } v ? v : null);
+            var chosen = step2.FindViewById<TextView>(Resource.Id.extendDatePickText);
+            string before = chosen.Text;
+            int dialogs = Android.App.ActivityThread.Dialogs.Count;
+            chosen.Tap();
+            var date = Host.WaitFor(() => Android.App.ActivityThread.Dialogs.Skip(dialogs).OfType<Android.App.DatePickerDialog>().FirstOrDefault());
+            var last = DateTimeOffset.FromUnixTimeMilliseconds(date.DatePicker.MaxDate).LocalDateTime;
+            date.DatePicker.UpdateDate(last.Year, last.Month - 1, last.Day);
+            date.GetButton((int)Android.Content.DialogButtonType.Positive).Tap();
+            var time = Host.WaitFor(() => Android.App.ActivityThread.Dialogs.Skip(dialogs).OfType<Android.App.TimePickerDialog>().FirstOrDefault());
+            (time.TimePicker.Hour, time.TimePicker.Minute) = (23, 59);
+            time.GetButton((int)Android.Content.DialogButtonType.Positive).Tap();
+            string refused = activity.GetString(Resource.String.endTripText);
+            Host.WaitFor(() => Android.App.ActivityThread.Dialogs.Skip(dialogs).Select(d => d.FindViewById<TextView>(Android.Resource.Id.Message)?.Text).FirstOrDefault(t => t == refused));
+            Looper.RunUntil(() => false, 500);
+            Assert.Equal(before, chosen.Text);
+            step2.FindViewById<View>(Resource.Id.imageButtonCloseExtend).Tap();
+
             // +10 minutes: the extension's payment is declined, the next one is priced from the new
             // return time and pays what both extensions owe
             Member("POST", "/test/payments/accept", "{\"accept\":false}");
-            int dialogs = Android.App.ActivityThread.Dialogs.Count;
+            dialogs = Android.App.ActivityThread.Dialogs.Count;
             ExtendBy10Minutes(details);
             Host.WaitFor(() => Android.App.ActivityThread.Dialogs.Skip(dialogs).Select(d => d.FindViewById<TextView>(Android.Resource.Id.Message)?.Text).FirstOrDefault(t => t == "Payment declined"));
             Member("POST", "/test/payments/accept", "{\"accept\":true}");

@@ -87,7 +87,7 @@ namespace Droid.Tests
         }
 
         [Fact]
-        public void Damage_report_with_a_photo_after_the_paid_trip_goes_back_to_the_lock_screen()
+        public void Damage_report_with_a_photo_taken_and_one_from_the_gallery_after_the_paid_trip_goes_back_to_the_lock_screen()
         {
             var activity = OnTrip(paid: true);
             Host.Find<TabsAppFragment>(activity).View.FindViewById<BottomNavigationView>(Id.nav_host_fragment).SelectedItemId = Id.click_map;
@@ -102,6 +102,10 @@ namespace Droid.Tests
             var photo = Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().FirstOrDefault(d => d.ListView != null));
             photo.ListView.GetChildAt(0).Tap();
             Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo1).Drawable);
+            // The second photo is chosen from the gallery
+            damages.FindViewById<ImageView>(Id.img_photo2).Tap();
+            Host.WaitFor(() => ActivityThread.Dialogs.OfType<AlertDialog>().LastOrDefault(d => d.ListView != null && d.IsShowing)).ListView.GetChildAt(1).Tap();
+            Host.WaitFor(() => damages.FindViewById<ImageView>(Id.img_photo2).Drawable);
             damages.FindViewById<Button>(Id.next).Tap();
 
             var lockScreen = Host.WaitFor(() => Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity) is var f && f != unlock ? f : null);
@@ -109,7 +113,7 @@ namespace Droid.Tests
             Assert.Same(lockScreen, Host.Find<QuaroLix.Droid.VehicleUnlock.VehicleUnlockFragment>(activity));
             using var http = Member();
             var report = Send(http, HttpMethod.Get, "/member/state", null)[0]["information"]["report"];
-            Assert.Equal("{\"damages\":1,\"images\":1}", report.ToJsonString());
+            Assert.Equal("{\"damages\":1,\"images\":2}", report.ToJsonString());
         }
 
         /// <summary>
