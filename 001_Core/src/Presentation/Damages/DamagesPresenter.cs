@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
 using Core.Data.DTO;
 using Core.Domain.App;
 using Core.Domain.Async;
@@ -15,6 +16,7 @@ using Core.Domain.Tabs;
 using Core.Extensions;
 using Core.Presentation.Base;
 using Plugin.Media;
+using Plugin.Media.Abstractions;
 
 namespace Core.Presentation.Damages
 {
@@ -99,17 +101,7 @@ namespace Core.Presentation.Damages
         /// </summary>
         public void TakePhotoClicked(int slot)
         {
-            CrossMedia.Current.TakePhotoAsync(PhotoSettings.GenerateTakePhotoSettings())
-                .ToObservable()
-                .Select(mediaFile => File.ReadAllBytes(mediaFile.Path))
-                .Select(Convert.ToBase64String)
-                .ManageThreading()
-                .Subscribe(photo =>
-                {
-                    _photos[slot] = photo;
-                    View?.ShowImgThumbnail(photo, slot);
-                }, _ => { })
-                .DisposeWith(Disposables);
+            ShowPhotoInSlot(CrossMedia.Current.TakePhotoAsync(PhotoSettings.GenerateTakePhotoSettings()), slot);
         }
 
         /// <summary>
@@ -117,9 +109,14 @@ namespace Core.Presentation.Damages
         /// </summary>
         public void PickPhotoClicked(int slot)
         {
-            CrossMedia.Current.PickPhotoAsync(PhotoSettings.GeneratePickPhotoSettings())
+            ShowPhotoInSlot(CrossMedia.Current.PickPhotoAsync(PhotoSettings.GeneratePickPhotoSettings()), slot);
+        }
+
+        private void ShowPhotoInSlot(Task<MediaFile> mediaFile, int slot)
+        {
+            mediaFile
                 .ToObservable()
-                .Select(mediaFile => File.ReadAllBytes(mediaFile.Path))
+                .Select(media => File.ReadAllBytes(media.Path))
                 .Select(Convert.ToBase64String)
                 .ManageThreading()
                 .Subscribe(photo =>
